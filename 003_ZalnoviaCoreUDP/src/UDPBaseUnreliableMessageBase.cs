@@ -1,0 +1,15 @@
+namespace Zalnovia.Core.UDP
+{
+    public abstract class UDPBaseUnreliableMessageBase : UDPUnreliableMessageBase
+    {
+        public sealed override int GetProtocolId()
+        {
+            return 0;
+        }
+        public override void CreateHeader(SessionInfo session)
+        {
+            base.CreateHeader(session);
+            this.Header.version = UDPBaseMessageFactory.udpBaseProtocolVersion;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace GooglePlayGames.BasicApi
+{
+    public enum DataSource
+    {
+        /// <summary>
+        /// ReadCacheOrNetwork is 0, so it is the value when unset.
+        /// </summary>
+        ReadCacheOrNetwork              = 0,
+        ReadNetworkOnly                 = 1,
+    }
+}

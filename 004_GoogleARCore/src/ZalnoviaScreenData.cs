@@ -1,0 +1,4 @@
+/// <summary>
+/// Base type for payloads passed to typed screens.
+/// </summary>
+public class ZalnoviaScreenData { }
