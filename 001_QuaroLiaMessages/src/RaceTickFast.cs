@@ -125,7 +125,7 @@ namespace QuaroLia.Messages
             
             // The number of entries comes from the set bits, so with an empty mask the array is
             // empty and the loop does not run.
-            int numberOfTickUpdates = ByteHelpers.Bitcount(carIndiciesMask);
+            int numberOfTickUpdates = (int)ByteHelpers.Bitcount(carIndiciesMask);
             TickUpdates = new CarTickFast[numberOfTickUpdates];
 
             int foundTicks = 0;

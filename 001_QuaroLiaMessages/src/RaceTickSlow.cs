@@ -65,7 +65,7 @@ namespace QuaroLia.Messages
             TrackWetness = reader.ReadByte();
             Temperature = reader.ReadByte();
             
-            int numberOfTickUpdates = ByteHelpers.Bitcount(carIndicesMask);
+            int numberOfTickUpdates = (int)ByteHelpers.Bitcount(carIndicesMask);
             CarUpdates = new CarTickSlow[numberOfTickUpdates];
 
             int foundTicks = 0;

@@ -156,7 +156,7 @@ namespace Zalnovia.Core.UDP
                 localSequenceHistory <<= difference;
                 localSequenceHistory |= 1;
             }
-            else if (difference > 32)
+            else if (difference > -32)
             {
                // Out of order packets. Account for this by applying the value to our sequence history. 
                 uint newBit = (uint)1 << Math.Abs(difference);
