@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Color : IEquatable<Color>
+    public partial struct Color : IEquatable<Color>
     {
         public float r;
         public float g;
@@ -65,7 +65,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Color32 : IEquatable<Color32>
+    public partial struct Color32 : IEquatable<Color32>
     {
         public byte r;
         public byte g;

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public class Component : Object
+    public partial class Component : Object
     {
         [NonSerialized] internal GameObject m_gameObject;
 
@@ -102,7 +102,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component
+    public partial class Behaviour : Component
     {
         [NonSerialized] bool m_enabled = true;
 

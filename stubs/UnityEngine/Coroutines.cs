@@ -10,7 +10,7 @@ namespace UnityEngine
     {
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed partial class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_owner;
         internal IEnumerator m_root;
@@ -109,7 +109,7 @@ namespace UnityEngine
     /// <summary>
     /// Work that completes over frames; a coroutine that yields it resumes once isDone.
     /// </summary>
-    public class AsyncOperation : YieldInstruction
+    public partial class AsyncOperation : YieldInstruction
     {
         bool m_isDone;
 

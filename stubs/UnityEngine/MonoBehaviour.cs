@@ -7,7 +7,7 @@ using System.Collections;
 
 namespace UnityEngine
 {
-    public class MonoBehaviour : Behaviour
+    public partial class MonoBehaviour : Behaviour
     {
         [NonSerialized] internal bool m_awoken;
         [NonSerialized] internal bool m_started;

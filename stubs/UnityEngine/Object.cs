@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public class Object
+    public partial class Object
     {
         static int s_nextInstanceId = 1;
 

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Rect
+    public partial struct Rect
     {
         public float x;
         public float y;

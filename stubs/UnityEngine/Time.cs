@@ -2,7 +2,7 @@
 // All of them are simulated, so a frame lasts what the host says it lasts.
 namespace UnityEngine
 {
-    public static class Time
+    public static partial class Time
     {
         static float s_deltaTime;
         static float s_time;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public partial class Transform : Component, IEnumerable
     {
         [NonSerialized] internal Transform m_parent;
         [NonSerialized] internal List<Transform> m_children = new List<Transform>();

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Vector2 : IEquatable<Vector2>
+    public partial struct Vector2 : IEquatable<Vector2>
     {
         public float x;
         public float y;
@@ -71,7 +71,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Vector4
+    public partial struct Vector4
     {
         public float x;
         public float y;
