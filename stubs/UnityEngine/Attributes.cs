@@ -6,7 +6,6 @@ namespace UnityEngine
     /// <summary>
     /// A private field with this attribute is serialized, and so copied by Instantiate.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
     }

@@ -1,29 +1,33 @@
-// Stand-in for Unity's engine (UnityEngine.Debug): log messages go to the console, warnings and
-// errors to standard error.
+// Stand-in for Unity's engine (UnityEngine.Debug): log messages go to standard output, warnings
+// and errors to standard error, whatever Console.Out has been redirected to (as Unity's log is).
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
     public static partial class Debug
     {
+        static readonly TextWriter s_out = new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true };
+        static readonly TextWriter s_error = new StreamWriter(Console.OpenStandardError()) { AutoFlush = true };
+
         public static void Log(object message)
         {
-            Console.WriteLine(message);
+            s_out.WriteLine(message);
         }
 
         public static void Log(object message, Object context)
         {
-            Console.WriteLine(message);
+            s_out.WriteLine(message);
         }
 
         public static void LogFormat(string format, params object[] args)
         {
-            Console.WriteLine(args.Length == 0 ? format : string.Format(format, args));
+            s_out.WriteLine(args.Length == 0 ? format : string.Format(format, args));
         }
 
         public static void LogWarning(object message)
         {
-            Console.Error.WriteLine("Warning: " + message);
+            s_error.WriteLine("Warning: " + message);
         }
 
         public static void LogWarning(object message, Object context)
@@ -38,7 +42,7 @@ namespace UnityEngine
 
         public static void LogError(object message)
         {
-            Console.Error.WriteLine("Error: " + message);
+            s_error.WriteLine("Error: " + message);
         }
 
         public static void LogError(object message, Object context)
@@ -53,7 +57,7 @@ namespace UnityEngine
 
         public static void LogException(Exception exception)
         {
-            Console.Error.WriteLine("Exception: " + exception);
+            s_error.WriteLine("Exception: " + exception);
         }
     }
 }

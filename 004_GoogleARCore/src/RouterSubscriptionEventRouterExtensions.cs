@@ -1,0 +1,9 @@
+using System;
+
+public static class RouterSubscriptionEventRouterExtensions
+{
+    public static RouterSubscription Subscribe(this EventRouter router, Action<Enum, object> handler, Enum code)
+    {
+        return router.Subscribe(handler, new[] { code });
+    }
+}
