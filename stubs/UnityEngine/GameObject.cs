@@ -285,5 +285,16 @@ namespace UnityEngine
                 }
             }
         }
+
+        public void SendMessage(string methodName, object value)
+        {
+            foreach (Component c in m_components.ToArray())
+            {
+                if (c is MonoBehaviour b && !b.m_destroyed)
+                {
+                    EngineHost.Send(b, methodName, value);
+                }
+            }
+        }
     }
 }
