@@ -6,7 +6,7 @@ namespace UnityEngine
     /// <summary>
     /// A private field with this attribute is serialized, and so copied by Instantiate.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class SerializeField : Attribute
     {
     }

@@ -10,7 +10,7 @@ using System.Runtime.Serialization;
 
 namespace UnityEngine
 {
-    public static class EngineHost
+    public static partial class EngineHost
     {
         static readonly List<GameObject> s_gameObjects = new List<GameObject>();
         static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
@@ -33,6 +33,7 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
             Time.Advance(deltaTime);
+            CompletePendingLoads();
             CallStart();
             Time.s_inFixedStep = true;
             try
@@ -55,6 +56,11 @@ namespace UnityEngine
             ResumeCoroutines(c => c.m_waitingFor is WaitForEndOfFrame);
             RunPendingDestroys();
         }
+
+        /// <summary>
+        /// Completes the loads started in an earlier frame (Resources.LoadAsync); in Resources.cs.
+        /// </summary>
+        static partial void CompletePendingLoads();
 
         /// <summary>
         /// Destroys every object and clears the clocks, as if the player had been restarted.
