@@ -1,0 +1,102 @@
+// Stand-in for Unity's engine (UnityEngine.Input, Touch, TouchPhase, KeyCode): there is no
+// screen to touch, no keyboard and no mouse: no touches, no keys or buttons down, the mouse at
+// the origin, axes and the accelerometer at rest.
+namespace UnityEngine
+{
+    public static partial class Input
+    {
+        public static int touchCount
+        {
+            get { return 0; }
+        }
+
+        public static Touch[] touches
+        {
+            get { return new Touch[0]; }
+        }
+
+        public static bool touchPressureSupported
+        {
+            get { return false; }
+        }
+
+        public static Vector3 mousePosition
+        {
+            get { return Vector3.zero; }
+        }
+
+        public static Vector2 mouseScrollDelta
+        {
+            get { return Vector2.zero; }
+        }
+
+        public static Vector3 acceleration
+        {
+            get { return Vector3.zero; }
+        }
+
+        /// <summary>
+        /// A touch by index; with no touches, any index is out of range.
+        /// </summary>
+        public static Touch GetTouch(int index)
+        {
+            return touches[index];
+        }
+
+        public static float GetAxis(string axisName)
+        {
+            return 0f;
+        }
+
+        public static bool GetKey(KeyCode key)
+        {
+            return false;
+        }
+
+        public static bool GetKeyDown(KeyCode key)
+        {
+            return false;
+        }
+
+        public static bool GetMouseButton(int button)
+        {
+            return false;
+        }
+
+        public static bool GetMouseButtonDown(int button)
+        {
+            return false;
+        }
+
+        public static bool GetMouseButtonUp(int button)
+        {
+            return false;
+        }
+    }
+
+    public partial struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public TouchPhase phase { get; set; }
+        public float pressure { get; set; }
+        public int tapCount { get; set; }
+    }
+
+    public enum TouchPhase
+    {
+        Began = 0,
+        Moved = 1,
+        Ended = 3,
+        Canceled = 4
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Escape = 27,
+        JoystickButton0 = 330
+    }
+}
