@@ -199,7 +199,7 @@ public class ContentManager : MonoBehaviour
     /// </summary>
     IEnumerator OnLatestContentRetrieved(Action OnSuccess, Action OnFailure)
     {
-        IDictionary<String, Object> response = new Dictionary<String, Object>();
+        IDictionary<String, object> response = new Dictionary<String, object>();
         Debug.Log("[ContentManager] - Get latest content - using server");
         yield return StartCoroutine(m_networkInterface.getLatestContent(null, response));
 
