@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine.SystemInfo, Screen, SleepTimeout, QualitySettings,
 // Handheld): the device the game would run on is not here. SystemInfo tells what this machine
-// is (no graphics device); the screen is a fixed 1920x1080 landscape phone screen; quality
+// is (no graphics device); the screen is a fixed 1080x1920 portrait phone screen; quality
 // levels are held; vibration does nothing.
 using System;
 using System.Runtime.InteropServices;
@@ -102,12 +102,12 @@ namespace UnityEngine
     {
         public static int width
         {
-            get { return 1920; }
+            get { return 1080; }
         }
 
         public static int height
         {
-            get { return 1080; }
+            get { return 1920; }
         }
 
         public static float dpi
