@@ -196,6 +196,7 @@ namespace UnityEngine
             set
             {
                 sharedMaterial = value;
+                m_ownsMaterial = true;
             }
         }
 
