@@ -1,8 +1,0 @@
-// pending: owned by the Unity core helper
-namespace UnityEngine
-{
-    public struct TextGenerationSettings
-    {
-        public Vector2 generationExtents;
-    }
-}
