@@ -20,6 +20,18 @@ namespace UnityEngine
             get { return Environment.MachineName; }
         }
 
+        /// <summary>
+        /// The same for every run on this machine.
+        /// </summary>
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                byte[] hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
+                return Convert.ToHexString(hash).ToLowerInvariant();
+            }
+        }
+
         public static DeviceType deviceType
         {
             get { return DeviceType.Handheld; }

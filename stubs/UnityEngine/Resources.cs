@@ -59,6 +59,13 @@ namespace UnityEngine
             return request;
         }
 
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object
+        {
+            var request = new ResourceRequest(Load<T>(path));
+            s_pending.Add(request);
+            return request;
+        }
+
         /// <summary>
         /// Nothing is loaded that could be unloaded; done at once.
         /// </summary>
