@@ -1,5 +1,4 @@
 using System.Collections;
-using Helpers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -24,7 +24,12 @@ public abstract class EventSubscriber : MonoBehaviour
         m_subscriptions.Clear();
     }
 
-    protected abstract void Subscribe();
+    /// <summary>
+    /// Names the events to listen to; a subclass overrides it and may call the base.
+    /// </summary>
+    protected virtual void Subscribe()
+    {
+    }
 
     protected void SubscribeTo(Enum code, Action handler)
     {

@@ -111,7 +111,7 @@ public class SeriesItem : F1ScrollRectItem
         if(offerID != null)
         {
             ZalnoviaScreenManager.OpenPopup(
-                UIBox.PopupNames.NewSpecialOfferPopup,
+                PopupNames.NewSpecialOfferPopup,
                 new UINewSpecialOfferPopup.Data(offerID)
             );
         }

@@ -227,14 +227,14 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 		if (success)
 		{
 			UIConfirmPopup.Data data = new UIConfirmPopup.Data(ZalnoviaCore.Localise("AR_SCREENSHOT_SAVED_TITLE"), ZalnoviaCore.Localise("AR_SCREENSHOT_SAVED_MESSAGE"));
-			data.SetOneButton(show: true);
+			data.SetOneButton(isOneButton: true);
 			ZalnoviaScreenManager.OpenPopup(PopupNames.ConfirmPopup, data);
 			m_photoWatermark.SetActive(false);
 			PreviewScreenshot();
 			return;
 		}
 		UIConfirmPopup.Data data2 = new UIConfirmPopup.Data(ZalnoviaCore.Localise("AR_SCREENSHOT_FAILED_TITLE"), ZalnoviaCore.Localise("AR_SCREENSHOT_FAILED_MESSAGE"));
-		data2.SetOneButton(show: true);
+		data2.SetOneButton(isOneButton: true);
 		ZalnoviaScreenManager.OpenPopup(PopupNames.ConfirmPopup, data2);
 		m_photoWatermark.SetActive(false);
 	}

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Audio;
 using System.Collections.Generic;
 using System;
-using CurveExtended;
 
 /// <summary>
 /// Central audio hub driven by events: two music sources for crossfades, one ambient source, and

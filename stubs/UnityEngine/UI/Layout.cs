@@ -1,5 +1,5 @@
 // Stand-in for Unity's UI (UnityEngine.UI: LayoutGroup, HorizontalLayoutGroup,
-// VerticalLayoutGroup, LayoutRebuilder, CanvasScaler, GraphicRaycaster, RectMask2D, ToggleGroup):
+// VerticalLayoutGroup, LayoutRebuilder, CanvasScaler, GraphicRaycaster, RectMask2D):
 // holders of their settings. No layout is computed, no scaling applied and nothing is masked;
 // GraphicRaycaster finds the raycast-target graphics of its canvas under a point, taking the
 // world x/y of the UI as screen pixels (a screen-space canvas at scale 1 placed at the origin of
@@ -123,10 +123,6 @@ namespace UnityEngine.UI
     }
 
     public class RectMask2D : UIBehaviour
-    {
-    }
-
-    public class ToggleGroup : UIBehaviour
     {
     }
 }

@@ -48,6 +48,16 @@ namespace UnityEngine.UI
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] float m_Value;
 
+        public float maxValue
+        {
+            get { return m_MaxValue; }
+            set
+            {
+                m_MaxValue = value;
+                m_Value = Mathf.Clamp(m_Value, m_MinValue, m_MaxValue);
+            }
+        }
+
         /// <summary>
         /// Kept between the slider's minimum and maximum.
         /// </summary>

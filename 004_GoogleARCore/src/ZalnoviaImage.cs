@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+/// <summary>
+/// The game's UI image.
+/// </summary>
+public class ZalnoviaImage : Image
+{
+}
