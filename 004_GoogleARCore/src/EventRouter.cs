@@ -57,7 +57,17 @@ public class EventRouter
         return new RouterSubscription(() => m_handlers.RemoveAll(added.Contains));
     }
 
-    public void RouteEvent(Enum code, object parameter = null)
+    /// <summary>
+    /// Routes the event to its handlers. One argument is handed on as the parameter; several are
+    /// handed on together as an object array.
+    /// </summary>
+    public void RouteEvent(Enum code, params object[] parameters)
+    {
+        object parameter = parameters == null || parameters.Length == 0 ? null : parameters.Length == 1 ? parameters[0] : parameters;
+        Route(code, parameter);
+    }
+
+    private void Route(Enum code, object parameter)
     {
         foreach (Handler entry in m_handlers.ToArray())
         {
@@ -74,7 +84,7 @@ public class EventRouter
     public void RoutePersistentEvent(Enum code, object parameter = null)
     {
         m_persistentEvents[code] = parameter;
-        RouteEvent(code, parameter);
+        Route(code, parameter);
     }
 
     public void RemoveHandlerForAll(Action handler)

@@ -9,7 +9,7 @@ public class RESTAPIRequest
     /// <summary>
     /// Constructor that takes an object to post in the body of the request as part of the constructor
     /// </summary>
-    public RESTAPIRequest(System.String url, System.String payload, IDictionary<System.String, System.String> headers, Action<IDictionary<System.String, System.Object>> successCallback, Action<int, System.String> failureCallback , int maxRetries)
+    public RESTAPIRequest(System.String url, System.String payload, IDictionary<System.String, System.String> headers, Action<IDictionary<System.String, System.Object>> successCallback, Action<int, System.String> failureCallback , int maxRetries = 10)
     {
         this.Init(url, headers, maxRetries);
         this.Payload = payload;
