@@ -1,6 +1,4 @@
 using Zalnovia.Core;
-using Zalnovia.SessionState;
-using Zalnovia.UDP;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

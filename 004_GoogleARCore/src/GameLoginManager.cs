@@ -57,10 +57,8 @@ public class GameLoginManager : LoginManager
 
     public void SyncPlayerInfo(Action<IDictionary<string, object>> onSuccess = null, Action<int, string> onFailure = null)
     {
-        const float kSyncTimeoutSeconds = 10.0f;
-        const bool kUseEncryption = true;
-
-        Game.NetworkRequest("api/game/sync", null, onSuccess, onFailure, kUseEncryption, kSyncTimeoutSeconds);
+        // Quiet: a failed sync is reported by OnSyncFailure, not by the generic error popup.
+        Game.NetworkRequest("api/game/sync", null, onSuccess, onFailure, true);
     }
 
     /// <summary>Synchronizes the game with the server state. (E.g. Content, Cards, Crates, FTUE, etc).</summary>
@@ -88,7 +86,7 @@ public class GameLoginManager : LoginManager
         {
             // Calls SyncServer again once content arrives. If the content is still not cached, it
             // keeps fetching with no limit.
-            contentManager.RetrieveLatestContent(SyncServer);
+            contentManager.RetrieveLatestContent(SyncServer, null);
         }
     }
 
@@ -129,7 +127,7 @@ public class GameLoginManager : LoginManager
         // A 406 is treated as stale content: fetch fresh content, then sync again. Any other
         // status, or running out of retries, stops the boot.
         if (status == 406 && m_syncRetries < kMaxSyncRetries)
-            Game.ContentManager.RetrieveLatestContent(SyncServer);
+            Game.ContentManager.RetrieveLatestContent(SyncServer, null);
         else
         {
             Debug.Log($"[GameLoginManager] OnSyncFailure. Status={status}, Retries={m_syncRetries}, stopping boot...");

@@ -97,7 +97,8 @@ public class LoginManager : MonoBehaviour
             Log("Forcing host type to Prod");
             m_hostType = ZalnoviaBackend.HostType.Prod;
         }        
-        hostUrl = m_prodHost;
+        // The host is scene data; where the scene leaves it empty, GAME_REST_HOST names it.
+        hostUrl = string.IsNullOrEmpty(m_prodHost) ? Environment.GetEnvironmentVariable("GAME_REST_HOST") : m_prodHost;
 
         ZalnoviaSingleton<ZalnoviaBackend>.Get.Init<ZalnoviaBackend_RESTAPI>(CreateZalnoviaBackend(hostUrl));
 

@@ -177,7 +177,7 @@ public class SeriesList : ExportableScriptableObject
             // With the default host type the local track list is kept. Otherwise it is filtered
             // down to the server's ids, which can only remove tracks and which repeated calls
             // cannot undo.
-            if (Game.LoginManager.HostType != default(LoginManager.EHostType))
+            if (Game.LoginManager.HostType != default(ZalnoviaBackend.HostType))
             {
                 List<string> trackIds = series.GetList<string>("trackIds");
                 // The local order is kept; the order of the server ids is ignored.
