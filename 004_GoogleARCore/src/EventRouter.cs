@@ -67,6 +67,23 @@ public class EventRouter
         Route(code, parameter);
     }
 
+    /// <summary>
+    /// Routes the event named by a string, as inspector-wired calls and animation events name it:
+    /// "Member" or "EnumType.Member". It reaches the handlers of every code of that name.
+    /// </summary>
+    public void RouteEvent(string eventName, params object[] parameters)
+    {
+        object parameter = parameters == null || parameters.Length == 0 ? null : parameters.Length == 1 ? parameters[0] : parameters;
+        foreach (Handler entry in m_handlers.ToArray())
+        {
+            string name = entry.Code.ToString();
+            if ((name == eventName || entry.Code.GetType().Name + "." + name == eventName) && m_handlers.Contains(entry))
+            {
+                Deliver(entry, parameter);
+            }
+        }
+    }
+
     private void Route(Enum code, object parameter)
     {
         foreach (Handler entry in m_handlers.ToArray())

@@ -248,7 +248,7 @@ public class ZalnoviaScreenBase : MonoBehaviour
         // in has the last word.
         if (IsPopup == false && IsOverlay == false)
         {
-            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.CloseUnusedOverlays, m_overlays);
+            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.CloseUnusedOverlays, (object)m_overlays);
         }
         foreach (OverlayNamesClass overlay in m_overlays)
         {
