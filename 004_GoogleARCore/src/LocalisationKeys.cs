@@ -1,6 +1,6 @@
 /// <summary>
 /// Every member takes its number from its position, starting at 0 for None and counting up by one
-/// per line, so the last member, Custom, is 664. Unity serialises enum fields as that number.
+/// per line, so the last member, Custom, is 669. Unity serialises enum fields as that number.
 /// Adding, removing or reordering any member shifts every later value, and saved scenes, prefabs or
 /// stored data would then point at a different key. New keys are only safe to add just before
 /// Custom, or with explicit values.
@@ -723,9 +723,20 @@ public enum LocalisationKeys
     WTE_TITLE,
     WTE_WATCH_ANOTHER,
     X_RACES,
+    // Keys used by files from other versions.
+    DRIVER_CARDS,
+    POPUP_RESULTS_TIERS_BONUS,
+    POPUP_RESULTS_TIERS_NO_BONUS,
+    SERIES_PRIZE,
+    VIEW_TOP_TITLE_PARTNERS,
     /// <summary>
     /// Custom is the highest value. Code that uses it as an upper bound or as a marker for text
     /// supplied at runtime relies on it staying last.
     /// </summary>
-    Custom
+    Custom,
+
+    // Other spellings of None, used by files from other versions.
+    NONE = None,
+    NULL = None,
+    NULL_KEY = None,
 }

@@ -11,4 +11,9 @@ public enum WeeklyEventState
     /// RetryAwarding is 4, after Finished; numeric order is not lifecycle order.
     /// </summary>
     RetryAwarding                   = 4,
+
+    // Other spellings of Scheduling (an event that has not started), used by files from other
+    // versions.
+    Inactive                        = Scheduling,
+    Empty                           = Scheduling,
 }

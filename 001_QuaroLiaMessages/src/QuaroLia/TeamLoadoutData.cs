@@ -27,5 +27,22 @@ namespace QuaroLia
                 m_suspensionComponent, m_brakesComponent, m_engineComponent, m_gearboxComponent
             };
         }
+
+        /// <summary>
+        /// A copy with every level one lower: the game counts card levels from 1, the server and the
+        /// exported data from 0.
+        /// </summary>
+        public TeamLoadoutData WithZeroIndexedLevels()
+        {
+            var copy = new TeamLoadoutData();
+            var from = Cards();
+            var to = copy.Cards();
+            for (int i = 0; i < from.Length; i++)
+            {
+                to[i].Guid = from[i].Guid;
+                to[i].Level = from[i].Level - 1;
+            }
+            return copy;
+        }
     }
 }
