@@ -107,7 +107,7 @@ public class GameLoginManager : LoginManager
         // Update the owned and available number of crates.
         CrateManager.Get.SetRecordsFromServer(response);
         
-        Game.FTUE.SetFlagsFromServer(data);
+        Game.FTUE.SetFlagsFromServer(data, true);
         Game.LeaderboardManager.SetPendingEventPrizesFromServer(data);
         Game.LeaderboardManager.SetWeeklyEventDataFromServer(data);
         Game.LeaderboardManager.SetWeeklyEventPlayerDataFromServer(data);
