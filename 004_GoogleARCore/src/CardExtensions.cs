@@ -19,4 +19,14 @@ public static partial class CardExtensions
 
         return new[] {name.Substring(0, space), name.Substring(space + 1)};
     }
+
+    /// <summary>
+    /// The driver card of this sheet row (one level of one driver).
+    /// </summary>
+    public static DriverCard ToCard(this DriversData driver)
+    {
+        return new DriverCard(driver.Guid, driver.Name, driver.Tagname, driver.Level, driver.Cardstoupgrade,
+            driver.RARITY, driver.Coinstoupgrade, driver.Icon, driver.Overtaking, driver.Blocking, driver.Smoothness,
+            driver.Fueluse, driver.Tyreuse, driver.Wetweatherability, driver.Series);
+    }
 }
