@@ -11,16 +11,12 @@ public class WTEPromotionAd
         m_reward = new RewardData(helper);
     }
 
-    public RewardData.Type RewardType => m_reward.RewardType;
-
     /// <summary>
     /// The crate given, for a crate reward.
     /// </summary>
     public string ItemGUID => m_reward.ItemGuid;
 
     public int Amount => m_reward.Amount;
-
-    public string DisplayIcon => m_reward.DisplayIcon;
 
     public bool IsSoftCurrency => m_reward.RewardType == RewardData.Type.SoftCurrency;
 
