@@ -1,13 +1,10 @@
 using System;
 
-using Stats;
-
 using TMPro;
 
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
-using F1Api;
 
 /// <summary>
 /// One boost card in the inventory or equip popup: shows owned count and effects, and raises

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using TMPro;
 
-using QuaroLia.Cards;
 
 /// <summary>
 /// Stats version of the card popup: shows the selected card against the equipped cards and runs
