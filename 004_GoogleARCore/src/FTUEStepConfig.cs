@@ -301,9 +301,9 @@ public class FTUEStepConfig
 
     public void ShowHUDWidget()
     {
-        if (m_hudWidgetToShow != UIRaceScreen.EWidgetType.None)
+        if (m_hudWidgetToShow != UIRaceScreen.EWidgetType.NONE)
         {
-            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.ToggleHUDWidget, m_hudWidgetToShow, true);
+            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.ToggleHUDWidget, new object[] { m_hudWidgetToShow, true });
         }
     }
 

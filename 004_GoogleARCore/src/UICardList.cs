@@ -51,7 +51,7 @@ public class UICardList : MonoBehaviour
 			ComponentCard playerCard = cardManager.GetPlayerCard<ComponentCard>(componentCard.GUID);
 			TeamLoadout playerLoadout = Game.SeriesList.GetPlayerLoadout();
 			bool equipped = playerLoadout.IsEquipped(componentCard);
-			uILootCard2.SetItem(playerCard, cardRecordAmount, cardRecordLevel, absolute: false);
+			uILootCard2.SetItem(playerCard, cardRecordAmount, cardRecordLevel, isStoreItem: false);
 			uILootCard2.SetEquipped(equipped);
 			uILootCard2.SetCardName(CardExtensions.FirstLastNames(componentCard));
 			if (cardManager.DoesOwnCard(componentCard.GUID))

@@ -134,7 +134,7 @@ public class UICrateInfoPopup : ZalnoviaPopupBase<UICrateInfoPopup.Data>
 		// Refresh rush cost when bought (using ManyItems crate purchase)
 		if(m_crateRecord != null)
 		{
-			m_rushUnlockButton.SetupPurchase(m_crateRecord.RushCost);
+			m_rushUnlockButton.SetupPurchase(m_crateRecord.RushCost, true);
 		}
 	}
 
