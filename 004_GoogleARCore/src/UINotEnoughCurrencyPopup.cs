@@ -1,3 +1,4 @@
+using UI.Screens;
 using UnityEngine;
 
 public class UINotEnoughCurrencyPopup : ZalnoviaPopupBase<UINotEnoughCurrencyPopup.Data>
