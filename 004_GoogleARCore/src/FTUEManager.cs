@@ -223,7 +223,7 @@ public class FTUEManager : MonoBehaviour {
       if (m_abConfigs != null && m_abConfigs.Length > 0) {
          // The first entry matching the current test group wins; later duplicates are ignored.
          foreach (var config in m_abConfigs) {
-            if (config.Group == Screens.ABTestingGroup) {
+            if (config.Group == ZalnoviaScreenManager.ABTestingGroup) {
                m_config = config.Config;
                Log($"Loaded custom config for test group {config.Group}: {m_config.name}");
                break;
@@ -755,7 +755,7 @@ public class FTUEManager : MonoBehaviour {
          m_ftueUIInstance.Show();
          if (Game.Race != null)
          {
-            Screens.ClosePopup(PopupNames.RankingPopup);
+            ZalnoviaScreenManager.ClosePopup(PopupNames.RankingPopup);
          }
          IsStepVisible = true;
       }
