@@ -304,7 +304,7 @@ public class FTUEStepConfig
     {
         if (m_hudWidgetToShow != UIRaceScreen.EWidgetType.NONE)
         {
-            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.ToggleHUDWidget, new object[] { m_hudWidgetToShow, true });
+            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.ToggleHUDWidget, m_hudWidgetToShow, true);
         }
     }
 
