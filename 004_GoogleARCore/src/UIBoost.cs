@@ -1,5 +1,6 @@
 using System;
 
+
 using TMPro;
 
 using UnityEngine;
