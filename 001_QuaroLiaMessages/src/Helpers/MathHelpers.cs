@@ -1,6 +1,7 @@
 namespace QuaroLia.Helpers
 {
     using System;
+    using UnityEngineNetStandard;
 
     ///<summary>
 
@@ -53,6 +54,14 @@ namespace QuaroLia.Helpers
         {
             float wrapped = value % max;
             return wrapped < 0f ? wrapped + max : wrapped;
+        }
+
+        /// <summary>
+        /// The track plane: x stays x and z becomes y, height is dropped.
+        /// </summary>
+        public static HVector2 Vector3dTo2d(HVector3 v)
+        {
+            return new HVector2(v.x, v.z);
         }
     }
 }

@@ -9,9 +9,15 @@ namespace QuaroLia
         ///</summary>
     public static class HDebug
     {
+        /// <summary>
+        /// Where the lines go; the console unless a binder (QuaroLiaNetStandardDLLBinder) hands them
+        /// to the engine's log.
+        /// </summary>
+        public static Action<string> Output = Console.WriteLine;
+
         public static void Log(string message)
         {
-            Console.WriteLine(message);
+            Output(message);
         }
     }
 }

@@ -1,0 +1,74 @@
+// Stand-in for the game's race simulation (the race server's library is not here): how fast a car
+// goes, as plain factors of its stats, tyres, driving style, weather and boost.
+using QuaroLia;
+
+public static class ServerCarController
+{
+    /// <summary>
+    /// The lines across the track the cars run on (0 the left edge, 1 the right), by car index.
+    /// </summary>
+    public static readonly float[] RACING_LINE_DISTANCES = { 0.35f, 0.5f, 0.65f };
+
+    /// <summary>
+    /// Metres per second of an average car on fresh hard tyres in the dry.
+    /// </summary>
+    public const float BaseSpeed = 50f;
+
+    public const float PitLaneSpeed = 22f;
+    public const float Acceleration = 10f;
+    public const float Braking = 20f;
+
+    public static float GetTargetSpeed(ServerCar car, ETyreType tyres, EDrivingStyle style, float tyreCondition, float wetness)
+    {
+        DriverData driver = car.Driver;
+        float speed = BaseSpeed * (0.92f + 0.12f * car.Stats.ComponentPerformance());
+
+        float skill = CarStats.Normalise((driver.Overtaking + driver.Blocking + driver.Smoothness) / 3f);
+        speed *= 0.98f + 0.04f * skill;
+
+        float wetSkill = CarStats.Normalise(driver.WetnessAbility) + (car.Boost != null ? car.Boost.WetnessModifier : 0f);
+        speed *= GetTyreGrip(tyres, wetness, wetSkill) + (car.Boost != null ? car.Boost.GripModifier : 0f);
+        speed *= 0.9f + 0.1f * tyreCondition;
+        speed *= GetStyleFactor(style);
+
+        if (car.Boost != null)
+        {
+            speed *= 1f + car.Boost.SpeedModifier;
+        }
+        if (car.Breakdown)
+        {
+            speed *= 0.85f;
+        }
+        return speed;
+    }
+
+    /// <summary>
+    /// Softs grip best in the dry, inters lose little in the wet; a driver good in the wet (0 to 1)
+    /// loses less on dry tyres.
+    /// </summary>
+    public static float GetTyreGrip(ETyreType tyres, float wetness, float wetSkill)
+    {
+        switch (tyres)
+        {
+            case ETyreType.Soft:
+                return 1.02f - 0.3f * wetness * (1f - 0.5f * wetSkill);
+            case ETyreType.Inter:
+                return 0.96f + 0.02f * wetness;
+            default:
+                return 1f - 0.3f * wetness * (1f - 0.5f * wetSkill);
+        }
+    }
+
+    public static float GetStyleFactor(EDrivingStyle style)
+    {
+        switch (style)
+        {
+            case EDrivingStyle.Eco:
+                return 0.97f;
+            case EDrivingStyle.Push:
+                return 1.03f;
+            default:
+                return 1f;
+        }
+    }
+}
