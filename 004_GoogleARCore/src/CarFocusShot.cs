@@ -33,7 +33,7 @@ public class CarFocusShot : MonoBehaviour
         var paletteTinters = GetComponentsInChildren<PaletteTinter>(true);
         // The local player's tint differs from a rival's, so all tinters, inactive ones included,
         // are switched.
-        var driverImageType = isOwnPlayer ? Palette.EItemType.FocusShotP1 : Palette.EItemType.FocusShotP2;
+        var driverImageType = isOwnPlayer ? Palette.EItemType.PlayerTeam : Palette.EItemType.RivalTeam;
         foreach (var paletteTinter in paletteTinters)
         {
             paletteTinter.ItemType = driverImageType;

@@ -1,5 +1,4 @@
 using QuaroLia;
-using Zalnovia.Core.Maths.Auxillary;
 using UnityEngine;
 
 /// <summary>

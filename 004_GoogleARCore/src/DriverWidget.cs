@@ -158,7 +158,7 @@ public class DriverWidget : UpdateDuringRace
             float fuel = car.Fuel;
             // The fuel bar fills by the fuel fraction, but its label shows the fuel remaining as
             // laps.
-            float fuelLaps = car.GetRemainingFuelAsLaps();
+            float fuelLaps = car.GetRemainingFuelAsLaps(car.DrivingStyle);
             UpdateFuelBar(m_fuelFillBar, m_fuelRemaining, m_fuelWarningAnimator, fuel, fuelLaps);
             m_fuelDeltaArrow.SetBool("FuelDown", car.DrivingStyle == QuaroLia.EDrivingStyle.Lean);
             m_fuelDeltaArrow.SetBool("Off", car.DrivingStyle == QuaroLia.EDrivingStyle.Normal);

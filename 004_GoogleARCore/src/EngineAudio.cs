@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.Audio;
-using F1SimInterface;
 using System.Collections.Generic;
-using CurveExtended;
 
 /// <summary>
 /// Blends three layers of engine sound. On-load clips play while rpm is rising and off-load clips

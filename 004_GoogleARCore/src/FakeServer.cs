@@ -1,5 +1,4 @@
 using System;
-using Zalnovia.Core.Graphics;
 using Zalnovia.Core.UDP;
 using QuaroLia;
 using QuaroLia.Messages;
@@ -7,7 +6,6 @@ using System.Collections;
 using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
-using Util;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;

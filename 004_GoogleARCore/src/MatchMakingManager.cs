@@ -272,7 +272,7 @@ public class MatchMakingManager : MonoBehaviour
         {
             Debug.LogErrorFormat("Matchmaking Error {0}: {1}", errorcode, message);
             OnComplete(false);
-        }, retries:10);
+        }, maxRetries:10);
     }
     
     public SessionInfo GetSessionInfo()
@@ -538,7 +538,7 @@ public class MatchMakingManager : MonoBehaviour
 
         if (sessionInfo != null)
         {
-            if (sessionInfo.GetState() == SessionInfo.SessionConnectionState.Unavailable)
+            if (sessionInfo.GetState() == SessionInfo.SessionConnectionState.Disconnected)
             {
                 // Only a session that has received at least one packet counts as dropped. One
                 // still connecting, with timeLastReceived at 0, is left to the awaiter.

@@ -204,7 +204,7 @@ public class PitStopCameraController : MonoBehaviour
 				m_rivalIsInPitLane = rivalIsInPitLane;
 			}
 
-			if (pitAnimation.State != PitStopAnimationController.AnimationState.Idle)
+			if (pitAnimation.State != PitStopAnimationController.AnimationState.None)
 			{
 				// Any state other than Idle moves the timeline to the animation state's own clock.
 				time = pitAnimation.CurrentStateTime;

@@ -197,7 +197,7 @@ public class QualifyingCameraManager : MonoBehaviour
 		// A trail is only ever switched on here, never off; once active the car is skipped.
 		if (!(car == null) && !car.Effects.QualifyingTrailActive && car.TrackDistance / trackDistance > m_trailActivateThreshold)
 		{
-			car.Effects.ToggleQualifyingTrail(isActive: true);
+			car.Effects.ToggleQualifyingTrail(visible: true);
 		}
 	}
 

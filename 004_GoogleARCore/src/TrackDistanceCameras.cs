@@ -1,6 +1,5 @@
 using Cinemachine;
 using System.Collections.Generic;
-using Zalnovia.Core.Maths.Auxillary;
 using UnityEngine;
 
 /// <summary>

@@ -48,7 +48,7 @@ public class TrackTester : MonoBehaviour
 	private bool		m_includeRival;
 
 	[SerializeField]
-	private FakeServer.LoadoutOverride	m_overrideLoadouts = FakeServer.LoadoutOverride.None;
+	private FakeServer.LoadoutOverride	m_overrideLoadouts = FakeServer.LoadoutOverride.Normal;
 	[SerializeField]
 	private bool						m_driver1Boost;
 	[SerializeField]

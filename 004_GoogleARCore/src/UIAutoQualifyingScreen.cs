@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using F1GameRules;
+using static F1GameRules;
 using QuaroLia;
 
 public class UIAutoQualifyingScreen : ZalnoviaScreenBase

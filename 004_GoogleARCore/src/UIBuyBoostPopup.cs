@@ -101,7 +101,7 @@ public class UIBuyBoostPopup : ZalnoviaScreenBase<UIBuyBoostPopup.Data>
             UIBoostEffect effect = Instantiate(m_boostEffect, m_boostEffectsParent);
 
             effect.gameObject.SetActive(true);
-            effect.SetEffect(modifier, remove: false);
+            effect.SetEffect(modifier, showPercent: false);
         }
     }
 

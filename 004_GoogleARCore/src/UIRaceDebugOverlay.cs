@@ -157,7 +157,7 @@ public class UIRaceDebugOverlay : ZalnoviaScreenBase
             m_sessionInfo.text = string.Format("Player {0} in Session {1}", sessionInfo.playerId, sessionInfo.sessionID);
             // Session debug text takes the current time as milliseconds since the Unix epoch.
             m_sessionInfo.text += sessionInfo.DebugInfoToString((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds);
-            m_sessionInfo.text += "\nRTT: " + sessionInfo.runningExponentialRTT;
+            m_sessionInfo.text += "\nRTT: " + sessionInfo.debugStats.runningExponentialRTT;
         }
         else if (Game.FTUE.IsFTUEInPracticeRace)
         {

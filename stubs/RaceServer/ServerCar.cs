@@ -2,6 +2,7 @@
 // simulation runs it.
 using System;
 using Newtonsoft.Json.Linq;
+using UnityEngineNetStandard;
 
 namespace QuaroLia
 {
@@ -113,6 +114,38 @@ namespace QuaroLia
         public float FinishTime { get; set; }
         public float GapTime { get; set; }
         public ServerBoost Boost { get; set; }
+
+        /// <summary>
+        /// What the race debug overlay shows of a car: whether it is still on the straight it
+        /// started on, on a straight at all, how many cars (itself too) are within 30 m, its health,
+        /// how far off the middle of the track it runs, and the cars close ahead and behind.
+        /// </summary>
+        public bool OnStartingStraight;
+        public bool OnStraight;
+        public int Congestion;
+        public float Health = 1f;
+        public float LineDeviationAIDebug;
+        public ServerCar m_slowDownForCar;
+        public ServerCar m_carToOvertake;
+        public ServerCar m_carToBlock;
+
+        /// <summary>
+        /// The layout the car drives on.
+        /// </summary>
+        public TrackLayout Layout { get; set; }
+
+        /// <summary>
+        /// Where the car's line goes over the next metres (ServerCarController.RACING_LINE_DISTANCES).
+        /// </summary>
+        public HVector3[] GetRacingLineCoordinates()
+        {
+            var points = new HVector3[ServerCarController.RACING_LINE_DISTANCES.Length];
+            for (int i = 0; i < points.Length; i++)
+            {
+                points[i] = Layout.GetPositionAtDistance(Distance + ServerCarController.RACING_LINE_DISTANCES[i], Line);
+            }
+            return points;
+        }
 
         public bool Retired
         {

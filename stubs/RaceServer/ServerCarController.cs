@@ -1,13 +1,20 @@
 // Stand-in for the game's race simulation (the race server's library is not here): how fast a car
 // goes, as plain factors of its stats, tyres, driving style, weather and boost.
+using System;
 using QuaroLia;
+using UnityEngineNetStandard;
 
 public static class ServerCarController
 {
     /// <summary>
-    /// The lines across the track the cars run on (0 the left edge, 1 the right), by car index.
+    /// How far ahead of a car, in metres, its racing line is looked at.
     /// </summary>
-    public static readonly float[] RACING_LINE_DISTANCES = { 0.35f, 0.5f, 0.65f };
+    public static readonly float[] RACING_LINE_DISTANCES = { 5f, 10f, 20f, 40f };
+
+    /// <summary>
+    /// Sharpest turn, in degrees over the next 40 m, still counted as a straight.
+    /// </summary>
+    public const float StraightTurnDegrees = 10f;
 
     /// <summary>
     /// Metres per second of an average car on fresh hard tyres in the dry.
@@ -57,6 +64,17 @@ public static class ServerCarController
             default:
                 return 1f - 0.3f * wetness * (1f - 0.5f * wetSkill);
         }
+    }
+
+    /// <summary>
+    /// Whether the track runs straight for the next 40 m from a distance.
+    /// </summary>
+    public static bool IsStraight(TrackLayout layout, float distance)
+    {
+        HVector3 here = layout.GetDirectionAtDistance(distance);
+        HVector3 ahead = layout.GetDirectionAtDistance(distance + 40f);
+        float cos = (here.x * ahead.x + here.z * ahead.z) / Math.Max(0.0001f, (float)Math.Sqrt((here.x * here.x + here.z * here.z) * (ahead.x * ahead.x + ahead.z * ahead.z)));
+        return cos >= Math.Cos(StraightTurnDegrees * Math.PI / 180.0);
     }
 
     public static float GetStyleFactor(EDrivingStyle style)

@@ -58,6 +58,7 @@ public class ServerRace
     private float m_winnerFinishTime = -1f;
     private int m_winner = -1;
     private float m_pitDistance;
+    private float m_startingStraight;
 
     public ServerRace(F1ServerRaceInitializationObject init)
     {
@@ -98,6 +99,7 @@ public class ServerRace
     public float RaceTime
     {
         get { return m_raceTime; }
+        protected set { m_raceTime = value; }
     }
 
     public int NumTeams
@@ -174,8 +176,17 @@ public class ServerRace
 
         int pitPoint = m_layout.TrackPoints.FindIndex(p => p.Type == AITrackPoint.EType.PitStop);
         m_pitDistance = pitPoint < 0 ? 0f : m_layout.GetPointDistance(pitPoint);
+        m_startingStraight = 0f;
+        while (m_startingStraight < m_layout.TrackDistance && ServerCarController.IsStraight(m_layout, m_startingStraight))
+        {
+            m_startingStraight += 10f;
+        }
         if (Cars != null)
         {
+            foreach (ServerCar car in Cars)
+            {
+                car.Layout = m_layout;
+            }
             placeOnGrid();
         }
     }
@@ -324,12 +335,19 @@ public class ServerRace
 
     public void UpdateTick()
     {
+        Step(MatchRunner.TickSeconds * m_speed);
+    }
+
+    /// <summary>
+    /// Runs the race on by dt seconds.
+    /// </summary>
+    protected void Step(float dt)
+    {
         if (m_state != SimulationInstanceState.Running || m_layout == null)
         {
             return;
         }
 
-        float dt = MatchRunner.TickSeconds * m_speed;
         if (dt <= 0f)
         {
             return;
@@ -668,6 +686,7 @@ public class ServerRace
         }
 
         updateRanks();
+        updateDebugState();
         sendTicks(m_raceTime);
 
         m_slowTickTimer += dt;
@@ -891,6 +910,25 @@ public class ServerRace
             ahead = car;
         }
         Cars.UpdateTeamRankings();
+    }
+
+    private void updateDebugState()
+    {
+        List<ServerCar> cars = Cars.Where(c => !c.IsSafetyCar).OrderBy(c => c.Distance).ToList();
+        for (int i = 0; i < cars.Count; i++)
+        {
+            ServerCar car = cars[i];
+            ServerCar ahead = i + 1 < cars.Count ? cars[i + 1] : null;
+            ServerCar behind = i > 0 ? cars[i - 1] : null;
+            car.OnStartingStraight = car.Distance < m_startingStraight;
+            car.OnStraight = ServerCarController.IsStraight(m_layout, car.Distance);
+            car.Congestion = cars.Count(c => Math.Abs(c.Distance - car.Distance) <= 30f);
+            car.Health = car.Breakdown ? 0.5f : 1f;
+            car.LineDeviationAIDebug = car.Line - 0.5f;
+            car.m_carToOvertake = ahead != null && ahead.Distance - car.Distance <= 15f ? ahead : null;
+            car.m_carToBlock = behind != null && car.Distance - behind.Distance <= 15f ? behind : null;
+            car.m_slowDownForCar = car.m_carToOvertake != null && car.m_carToOvertake.Distance - car.Distance <= 5f && car.m_carToOvertake.Speed < car.Speed ? car.m_carToOvertake : null;
+        }
     }
 
     private int leadingTeam()

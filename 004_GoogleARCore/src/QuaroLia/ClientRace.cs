@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ExtensionMethods;
 using QuaroLia.Messages;
-using QuaroLia.PitStops;
 using Zalnovia.Core.UDP;
 using JetBrains.Annotations;
 using UnityEngine;
@@ -706,7 +705,7 @@ namespace QuaroLia
             Debug.Log(string.Format("Reporting end of qualifying anim"));
 
             Cars.UpdateQualifyRanks();
-            CarSprite.ShowAll(false);
+            CarSprite.ShowAll(false, 0f, 1f, false);
             CarEffects.ShowAll(true);
 
             foreach (ClientCar car in Cars)
@@ -945,7 +944,7 @@ namespace QuaroLia
                 }
             }
             Cars.UpdateQualifyRanks();
-            CarSprite.ShowAll(false);
+            CarSprite.ShowAll(false, 0f, 1f, false);
             CarEffects.ShowAll(true);
 
             Debug.Log("Invoking RaceQualifyingReceived");
@@ -1327,18 +1326,18 @@ namespace QuaroLia
 
             // The finished-race counter is incremented before results are written, because the
             // write uses the new count.
-            Save.Current.m_racesFinished++;
+            SaveManager.Current.m_racesFinished++;
 
             if (request.Winner == PlayerTeamIndex)
             {
-                m_networking.WriteRaceResults(Save.Current.m_racesFinished, true);
+                m_networking.WriteRaceResults(SaveManager.Current.m_racesFinished, true);
                 SetRaceResult(RaceResult.Win,
                     String.Format("Race finished, winner is player team. Player({0}) == Winner({1})", PlayerTeamIndex,
                         request.Winner));
             }
             else
             {
-                m_networking.WriteRaceResults(Save.Current.m_racesFinished, false);
+                m_networking.WriteRaceResults(SaveManager.Current.m_racesFinished, false);
                 SetRaceResult(RaceResult.Loss,
                     String.Format("Race finished, winner is NOT player team. Player({0}) == Winner({1})", PlayerTeamIndex,
                         request.Winner));

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public partial class LightGlow
+{
+    private Vector3 m_forward;
+}

@@ -1,0 +1,141 @@
+namespace QuaroLia
+{
+    using System;
+    using System.Collections.Generic;
+    using QuaroLia.Messages;
+    using UnityEngineNetStandard;
+
+    ///<summary>
+
+        /// Shows the race a little behind the server's ticks, blending between the two ticks either
+        /// side of the time shown, so ticks that arrive unevenly still move the cars evenly. When no
+        /// newer tick has come the client's copy of the race guesses on from the last one.
+        ///
+        ///</summary>
+    public class TickSmootherJitterFix : ITickSmoother
+    {
+        /// <summary>
+        /// How far behind the newest tick the race is shown, in seconds.
+        /// </summary>
+        public const float Delay = 0.1f;
+
+        /// <summary>
+        /// Falling further behind than this skips ahead.
+        /// </summary>
+        private const float k_maxLag = 0.5f;
+
+        private const int k_maxTicks = 32;
+
+        private readonly LocalPredictionRace m_race;
+        private readonly List<RaceTickFast> m_ticks = new List<RaceTickFast>();
+        private float m_shownTime;
+        private float m_predictedTime;
+        private int m_predictions;
+
+        public TickSmootherJitterFix(LocalPredictionRace race)
+        {
+            m_race = race;
+        }
+
+        public string DebugString
+        {
+            get { return string.Format("Jitter fix: {0} ticks, shown {1:0.00}s, {2} predicted", m_ticks.Count, m_shownTime, m_predictions); }
+        }
+
+        public void PutTick(RaceTickFast tick)
+        {
+            RaceTickFast latest = m_ticks.Count > 0 ? m_ticks[m_ticks.Count - 1] : null;
+            if (latest != null && tick.RaceTime < latest.RaceTime)
+            {
+                return;
+            }
+            if (latest != null && tick.RaceTime == latest.RaceTime)
+            {
+                m_ticks[m_ticks.Count - 1] = tick;
+            }
+            else
+            {
+                m_ticks.Add(tick);
+            }
+            if (m_ticks.Count > k_maxTicks)
+            {
+                m_ticks.RemoveAt(0);
+            }
+
+            m_race.SyncTo(tick);
+            m_predictedTime = tick.RaceTime;
+        }
+
+        public RaceTickFast GetTick(float deltaTime)
+        {
+            if (m_ticks.Count == 0)
+            {
+                return null;
+            }
+
+            RaceTickFast latest = m_ticks[m_ticks.Count - 1];
+            if (latest.RaceTime <= 0f)
+            {
+                m_shownTime = 0f;
+                return latest;
+            }
+
+            m_shownTime += deltaTime;
+            if (m_shownTime < latest.RaceTime - k_maxLag)
+            {
+                m_shownTime = latest.RaceTime - Delay;
+            }
+
+            if (m_shownTime > latest.RaceTime)
+            {
+                // Out of ticks: the copy of the race runs on from the last one.
+                m_predictions++;
+                RaceTickFast predicted = m_race.Predict(m_shownTime - m_predictedTime);
+                m_predictedTime = m_shownTime;
+                return latest.WithPredictionDataFrom(predicted);
+            }
+
+            int next = m_ticks.FindIndex(t => t.RaceTime >= m_shownTime);
+            RaceTickFast after = m_ticks[next];
+            if (next == 0 || after.TickUpdates.Length != m_ticks[next - 1].TickUpdates.Length)
+            {
+                return after;
+            }
+
+            RaceTickFast before = m_ticks[next - 1];
+            float span = after.RaceTime - before.RaceTime;
+            float t = span > 0f ? (m_shownTime - before.RaceTime) / span : 1f;
+
+            var positions = new HVector2[before.TickUpdates.Length];
+            var yaws = new float[before.TickUpdates.Length];
+            for (int i = 0; i < positions.Length; i++)
+            {
+                CarTickFast a = before.TickUpdates[i];
+                CarTickFast b = after.TickUpdates[i];
+                positions[i] = new HVector2((b.WorldPosX - a.WorldPosX) * t, (b.WorldPosY - a.WorldPosY) * t);
+                yaws[i] = angleBetween(a.Yaw, b.Yaw) * t;
+            }
+
+            RaceTickFast blended = before.WithAdjustments(positions, yaws);
+            blended.RaceTime = m_shownTime;
+            return blended;
+        }
+
+        /// <summary>
+        /// The shortest turn from one yaw to another, in radians.
+        /// </summary>
+        private static float angleBetween(float from, float to)
+        {
+            double delta = (to - from) % (2.0 * Math.PI);
+            if (delta > Math.PI)
+            {
+                delta -= 2.0 * Math.PI;
+            }
+            else if (delta < -Math.PI)
+            {
+                delta += 2.0 * Math.PI;
+            }
+            return (float)delta;
+        }
+    }
+}
