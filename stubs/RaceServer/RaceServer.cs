@@ -196,6 +196,11 @@ namespace GameServer
             foreach (UDPMessageBase message in match.Handler.GetReceivedMessages())
             {
                 match.Race.HandleClientMessage(c_PlayerTeam, message);
+                if (message is QualifyingPlayerLoaded)
+                {
+                    // No second player came: the rival is driven by the server from now on.
+                    match.Handler.QueueSendMessage(new PlayerSwappedForBot());
+                }
             }
 
             for (int i = 0; i < ticks && !match.Race.IsRaceOver(); i++)
@@ -307,7 +312,6 @@ namespace GameServer
             match.Race.Init();
             match.Race.ReplaceNetworking(match);
             match.Race.Start();
-            match.Handler.QueueSendMessage(new PlayerSwappedForBot());
             return true;
         }
 
