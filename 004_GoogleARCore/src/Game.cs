@@ -567,7 +567,7 @@ public class Game : ZalnoviaSingleton<Game>
                 SessionInfo sessionInfo = MatchMaking.GetSessionInfo();
                 // A match session that is not connected when the network returns is ended and the
                 // player is sent home.
-                if (sessionInfo != null && sessionInfo.GetState() != SessionInfo.SessionConnectionState.CONNECTED)
+                if (sessionInfo != null && sessionInfo.GetState() != SessionInfo.SessionConnectionState.Connected)
                 {
                     MatchMaking.EndMatch();
 

@@ -57,6 +57,18 @@ public class MatchMakingManager : MonoBehaviour
     public bool IsGoodConnection { get; private set; }
 
     public bool CanStartMatchmaking { get; private set; }
+
+    /// <summary>
+    /// 10500, or the port GAME_RACE_SERVER_PORT gives.
+    /// </summary>
+    private static int RaceServerPort
+    {
+        get
+        {
+            int port;
+            return int.TryParse(Environment.GetEnvironmentVariable("GAME_RACE_SERVER_PORT"), out port) ? port : 10500;
+        }
+    }
     #endregion Private Variables
     #region Start/Reset
     public RaceReady RaceReadyMessage { get; private set; }
@@ -70,7 +82,8 @@ public class MatchMakingManager : MonoBehaviour
 
     private void OnPlatformInitialized()
     {
-        m_remoteAddress = m_prodHost;
+        // With no host set, GAME_RACE_SERVER_HOST names the race server (e.g. one on this machine).
+        m_remoteAddress = string.IsNullOrEmpty(m_prodHost) ? Environment.GetEnvironmentVariable("GAME_RACE_SERVER_HOST") : m_prodHost;
     }
     #endregion Start/Reset
     #region Matchmaking
@@ -434,7 +447,7 @@ public class MatchMakingManager : MonoBehaviour
                 {
                     if (address.AddressFamily == AddressFamily.InterNetwork)
                     {
-                        info.remoteAddress = new IPEndPoint(address, 10500);
+                        info.remoteAddress = new IPEndPoint(address, RaceServerPort);
                         break;
                     }
                     else if (address.AddressFamily == AddressFamily.InterNetworkV6)
@@ -442,7 +455,7 @@ public class MatchMakingManager : MonoBehaviour
                         if (address.IsIPv4MappedToIPv6)
                         {
                             IPAddress ipAddress = address.MapToIPv4();
-                            info.remoteAddress = new IPEndPoint(ipAddress, 10500);
+                            info.remoteAddress = new IPEndPoint(ipAddress, RaceServerPort);
                         }
                     }
                 }
