@@ -26,6 +26,11 @@ namespace QuaroLia
 
         private const int k_maxTicks = 32;
 
+        /// <summary>
+        /// The share of its distance from the target the shown clock closes each step.
+        /// </summary>
+        private const float k_catchUp = 0.1f;
+
         private readonly LocalPredictionRace m_race;
         private readonly List<RaceTickFast> m_ticks = new List<RaceTickFast>();
         private float m_shownTime;
@@ -80,10 +85,17 @@ namespace QuaroLia
                 return latest;
             }
 
+            // The clock shown runs with the frames and is drawn towards Delay behind the newest
+            // tick; far off, it jumps there.
+            float target = latest.RaceTime - Delay;
             m_shownTime += deltaTime;
-            if (m_shownTime < latest.RaceTime - k_maxLag)
+            if (Math.Abs(m_shownTime - target) > k_maxLag)
             {
-                m_shownTime = latest.RaceTime - Delay;
+                m_shownTime = target;
+            }
+            else
+            {
+                m_shownTime += (target - m_shownTime) * k_catchUp;
             }
 
             if (m_shownTime > latest.RaceTime)
