@@ -102,11 +102,6 @@ public class ServerRace
         protected set { m_raceTime = value; }
     }
 
-    public int NumTeams
-    {
-        get { return m_loaded.Length; }
-    }
-
     /// <summary>
     /// The teams driven by their clients come first.
     /// </summary>
