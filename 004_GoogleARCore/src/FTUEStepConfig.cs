@@ -302,7 +302,7 @@ public class FTUEStepConfig
 
     public void ShowHUDWidget()
     {
-        if (m_hudWidgetToShow != UIRaceScreen.EWidgetType.None)
+        if (m_hudWidgetToShow != UIRaceScreen.EWidgetType.NONE)
         {
             EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.ToggleHUDWidget, m_hudWidgetToShow, true);
         }
