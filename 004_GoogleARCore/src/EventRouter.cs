@@ -57,31 +57,45 @@ public class EventRouter
         return new RouterSubscription(() => m_handlers.RemoveAll(added.Contains));
     }
 
-    /// <summary>
-    /// Routes the event to its handlers. One argument is handed on as the parameter; several are
-    /// handed on together as an object array.
-    /// </summary>
-    public void RouteEvent(Enum code, params object[] parameters)
+    public void RouteEvent(Enum code)
     {
-        object parameter = parameters == null || parameters.Length == 0 ? null : parameters.Length == 1 ? parameters[0] : parameters;
+        Route(code, null);
+    }
+
+    public void RouteEvent(Enum code, object parameter)
+    {
         Route(code, parameter);
+    }
+
+    /// <summary>
+    /// Several arguments are handed on together, as one object array.
+    /// </summary>
+    public void RouteEvent(Enum code, object first, object second, params object[] more)
+    {
+        Route(code, Pack(first, second, more));
     }
 
     /// <summary>
     /// Routes the event named by a string, as inspector-wired calls and animation events name it:
     /// "Member" or "EnumType.Member". It reaches the handlers of every code of that name.
     /// </summary>
-    public void RouteEvent(string eventName, params object[] parameters)
+    public void RouteEvent(string eventName)
     {
-        object parameter = parameters == null || parameters.Length == 0 ? null : parameters.Length == 1 ? parameters[0] : parameters;
         foreach (Handler entry in m_handlers.ToArray())
         {
             string name = entry.Code.ToString();
             if ((name == eventName || entry.Code.GetType().Name + "." + name == eventName) && m_handlers.Contains(entry))
             {
-                Deliver(entry, parameter);
+                Deliver(entry, null);
             }
         }
+    }
+
+    private static object[] Pack(object first, object second, object[] more)
+    {
+        var parameters = new List<object> { first, second };
+        parameters.AddRange(more ?? new object[] { null });
+        return parameters.ToArray();
     }
 
     private void Route(Enum code, object parameter)
