@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using F1.Gamemodes.Blueprints;
 using TMPro;
 
 public class AnimationEventParticles : MonoBehaviour

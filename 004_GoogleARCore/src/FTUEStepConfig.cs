@@ -239,7 +239,7 @@ public class FTUEStepConfig
     {
         if (Game.Race != null)
         {
-            ClientCar car = Game.Race.Cars.GetLocalPlayerCar();
+            ClientCar car = Game.Race.Cars.GetLocalPlayerCar(0);
             // Worn out means condition at or below the trigger, for example 0.5 or lower with the
             // default setting. A missing local car counts as not worn.
             return car != null && car.TyreCondition <= Game.FTUE.TyreConditionPitStopTrigger;

@@ -67,7 +67,7 @@ public class UICardsScreenBoostsOverlay : ZalnoviaScreenBase
     
     private void SelectBoost(UIBoost uiBoost, string guid)
     {
-        UIBuyBoostPopup.Data data = new UIBuyBoostPopup.Data(guid);
+        UIBuyBoostPopup.Data data = new UIBuyBoostPopup.Data(guid, null, true);
         ZalnoviaScreenManager.OpenPopup(PopupNames.BuyBoostPopup, data);
     }
 }

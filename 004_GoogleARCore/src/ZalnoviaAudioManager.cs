@@ -364,7 +364,7 @@ public class ZalnoviaAudioManager : EventSubscriber
                 // the clip on the main music source once it is ready.
                 activeMusicSource.volume = audioParams.m_volume;
                 activeMusicSource.pitch = audioParams.m_pitch;
-                clip.NotifyWhenReady(DelayedPlayMusicCallback);
+                clip.NotifyWhenReady(DelayedPlayMusicCallback, 0);
             }
         }
         else
@@ -615,7 +615,7 @@ public class ZalnoviaAudioManager : EventSubscriber
             {
                 m_settings.m_ambientSource.volume = audioParams.m_volume;
                 m_settings.m_ambientSource.pitch = audioParams.m_pitch;
-                clip.NotifyWhenReady(DelayedPlayAmbientCallback);
+                clip.NotifyWhenReady(DelayedPlayAmbientCallback, 0);
             }
         }
         else

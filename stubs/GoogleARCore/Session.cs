@@ -1,5 +1,5 @@
-// Stand-in for the Google ARCore SDK's device classes (GoogleARCore: Session, ARCoreSession,
-// SessionStatus, DetectedPlane, ApkAvailabilityStatus, AsyncTask, AndroidPermissionsManager and its
+// Stand-in for the Google ARCore SDK's device classes (GoogleARCore: Session, Frame, TrackableHit,
+// ARCoreSession, SessionStatus, DetectedPlane, ApkAvailabilityStatus, AsyncTask, AndroidPermissionsManager and its
 // result; GoogleARCore.CrossPlatform.XPAnchor; GoogleARCoreInternal.NativeSession). The AR device is
 // not here: AR is not supported, no plane is ever detected, and permission requests answer refused.
 // The SDK's enums stay in 004_GoogleARCore/src/GoogleARCore*.
@@ -36,6 +36,23 @@ namespace GoogleARCore
         public static void GetTrackables<T>(List<T> trackables)
         {
             trackables.Clear();
+        }
+    }
+
+    public struct TrackableHit
+    {
+        public Vector3 Position { get; private set; }
+    }
+
+    public static class Frame
+    {
+        /// <summary>
+        /// Nothing is tracked, so a ray from the screen hits nothing.
+        /// </summary>
+        public static bool Raycast(float x, float y, TrackableHitFlags filter, out TrackableHit hit)
+        {
+            hit = default(TrackableHit);
+            return false;
         }
     }
 

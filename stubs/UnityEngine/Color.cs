@@ -35,6 +35,7 @@ namespace UnityEngine
         public static Color gray { get { return grey; } }
 
         public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
+        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
 
         public static Color Lerp(Color a, Color b, float t)
         {

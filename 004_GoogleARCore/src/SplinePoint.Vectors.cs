@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public partial class SplinePoint
+{
+    [SerializeField] Vector3 m_pos;
+    [SerializeField] Vector3 m_normal;
+}
