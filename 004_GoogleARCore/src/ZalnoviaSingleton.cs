@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// One instance per type: Get answers the instance in the scene, creating it on its own object
-/// when there is none; Create makes it if it does not exist yet.
+/// One instance per type: Get answers the instance in the scene, creating it when there is none;
+/// Create makes it if it does not exist yet, from the prefab of the type's name in Resources where
+/// there is one, else on an object of its own.
 /// </summary>
 public class ZalnoviaSingleton<T> : MonoBehaviour where T : MonoBehaviour
 {
@@ -23,9 +24,10 @@ public class ZalnoviaSingleton<T> : MonoBehaviour where T : MonoBehaviour
         T instance = Find();
         if (instance == null)
         {
-            var owner = new GameObject(typeof(T).Name);
+            var prefab = Resources.Load<GameObject>(typeof(T).Name);
+            GameObject owner = prefab != null ? Instantiate(prefab) : new GameObject(typeof(T).Name);
             DontDestroyOnLoad(owner);
-            instance = owner.AddComponent<T>();
+            instance = owner.GetComponent<T>() ?? owner.AddComponent<T>();
             s_instance = instance;
         }
         return instance;

@@ -87,6 +87,13 @@ namespace GameServer
             return Int(m_document, key);
         }
 
+        /// <summary>
+        /// Stand-in only, for a host or a test that starts at the home screen: a player signing up
+        /// has already played the tutorial (starter cards given, its races done), as one who
+        /// reinstalled the game would have.
+        /// </summary>
+        public bool NewPlayersHaveFinishedTutorial { get; set; }
+
         private ServerUser NewUser(string id, string deviceId)
         {
             var now = NowUnlocked;
@@ -101,6 +108,14 @@ namespace GameServer
                 OffersTriggered = now,
                 AdsPeriodEnd = now.Date.AddDays(1)
             };
+            if (NewPlayersHaveFinishedTutorial)
+            {
+                ClaimStarterCards(user);
+                foreach (string flag in new[] { "TrainingRaceReward", "EasyRace1Reward", "EasyRace2Reward" })
+                {
+                    SetFtueFlag(user, flag, FtueCompleted);
+                }
+            }
             foreach (var livery in m_liveryDefs.Values)
             {
                 if (Int(livery, "cost") == 0)
