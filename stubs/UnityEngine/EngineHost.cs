@@ -185,7 +185,46 @@ namespace UnityEngine
 
         internal static Component CreateComponent(Type type)
         {
-            return (Component)Activator.CreateInstance(type, true);
+            var component = (Component)Activator.CreateInstance(type, true);
+            InitSerializedDefaults(component, 0);
+            return component;
+        }
+
+        /// <summary>
+        /// As Unity's serializer leaves a new object: its serialized strings empty rather than
+        /// null, its arrays and lists empty, its serializable objects created.
+        /// </summary>
+        internal static void InitSerializedDefaults(object target, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(Object) && type != typeof(object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!IsSerialized(field) || field.GetValue(target) != null)
+                    {
+                        continue;
+                    }
+                    Type fieldType = field.FieldType;
+                    if (fieldType == typeof(string))
+                    {
+                        field.SetValue(target, string.Empty);
+                    }
+                    else if (fieldType.IsArray)
+                    {
+                        field.SetValue(target, Array.CreateInstance(fieldType.GetElementType(), 0));
+                    }
+                    else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        field.SetValue(target, Activator.CreateInstance(fieldType));
+                    }
+                    else if (depth < 7 && fieldType.IsClass && !typeof(Object).IsAssignableFrom(fieldType) && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    {
+                        object value = Activator.CreateInstance(fieldType, true);
+                        InitSerializedDefaults(value, depth + 1);
+                        field.SetValue(target, value);
+                    }
+                }
+            }
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            EngineHost.InitSerializedDefaults(instance, 0);
             EngineHost.Send(instance, "Awake");
             EngineHost.Send(instance, "OnEnable");
             return instance;
