@@ -60,7 +60,7 @@ public class QualifyingCountdown : MonoBehaviour
 	{
 		string text = string.Empty;
 		// Without a formatting key the number is followed by the localised seconds suffix.
-		text = ((m_localisation.Value == LocalisationKeys.None) ? (m_lastServerCountdown + Game.Localise(LocalisationKeys.GENERAL_TIME_SECOND)) : Game.Localise(m_localisation.Value, m_lastServerCountdown));
+		text = ((m_localisation.Value == LocalisationKeys.NULL) ? (m_lastServerCountdown + Game.Localise(LocalisationKeys.GENERAL_TIME_SECOND)) : Game.Localise(m_localisation.Value, m_lastServerCountdown));
 		if (m_timerSeconds != null)
 		{
 			m_timerSeconds.text = text;

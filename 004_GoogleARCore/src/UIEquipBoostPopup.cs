@@ -35,7 +35,7 @@ public class UIEquipBoostPopup : ZalnoviaScreenBase
         if (payload is int)
         {
             m_driverIndex = (int)payload;
-            m_title.text = Game.Localise(m_driverIndex == 0 ? LocalisationKeys.BOOST_EQUIP_TITLE_DRIVER_1 : LocalisationKeys.BOOST_EQUIP_TITLE_DRIVER_2);
+            m_title.text = Game.Localise(m_driverIndex == 0 ? LocalisationKeys.DRIVER_CARDS : LocalisationKeys.VIEW_TOP_TITLE_PARTNERS);
             RefreshBoosts();
         }
     }
