@@ -19,6 +19,7 @@ namespace Host
             rest.NewPlayersHaveFinishedTutorial = true;
             rest.Start(0);
             var race = new RaceServer(rest);
+            race.AddTrack(FirstScene.TrackLayoutGuid, FirstScene.Layout());
             race.Start(0);
             Environment.SetEnvironmentVariable("GAME_REST_HOST", rest.BaseUrl);
             Environment.SetEnvironmentVariable("GAME_RACE_SERVER_HOST", "127.0.0.1");

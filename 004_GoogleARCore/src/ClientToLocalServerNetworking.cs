@@ -14,6 +14,7 @@ public class ClientToLocalServerNetworking : INetworkingClient, IRaceServerNetwo
     private readonly ServerRace m_race;
     private readonly List<IClientNetworkReceiver> m_clients = new List<IClientNetworkReceiver>();
     private readonly ClientToServerNetworkLogger m_logger = new ClientToServerNetworkLogger("LocalRace");
+    private uint m_sequence;
 
     public ClientToLocalServerNetworking(ServerRace race)
     {
@@ -63,6 +64,9 @@ public class ClientToLocalServerNetworking : INetworkingClient, IRaceServerNetwo
             return;
         }
 
+        // Numbered as a session numbers what it sends, so that the client applies the messages of
+        // a frame in the order they were sent.
+        message.Header = new ZalnoviaUDPProtocolHeader { sequence = ++m_sequence };
         foreach (IClientNetworkReceiver client in m_clients.ToArray())
         {
             client.HandleNetworkMessage(message);
