@@ -90,6 +90,10 @@ namespace Zalnovia.Core.UDP
             {
                 //Happens when we close the connection while its still trying to end the receive. 
             }
+            catch (SocketException) when (forceQuit)
+            {
+                // The same close, as .NET (unlike Mono) reports it: the receive was aborted.
+            }
             if (forceQuit)
             {
                 return;
