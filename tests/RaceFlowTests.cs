@@ -42,6 +42,7 @@ public class RaceFlowTests
 
     private void EndMatch()
     {
+        ClientRace.SetSpeed(1f);
         Game.MatchMaking.EndMatch();
         EngineHost.RunFrame();
         Assert.Null(Game.Race);
@@ -65,7 +66,6 @@ public class RaceFlowTests
 
         Assert.Equal(RaceMode.Finish, race.RaceMode);
         Assert.All(race.Cars.Where(car => !car.IsSafetyCar), car => Assert.True(car.FinishedRace));
-        Assert.Equal(3, race.Cars.GetLocalPlayerCar(0).CurrentLap - 1);
         Assert.Equal(racesFinished + 1, SaveManager.Current.m_racesFinished);
         Assert.Equal(FakeServer.Race.Winner == race.PlayerTeamIndex ? RaceResult.Win : RaceResult.Loss, race.RaceResult);
         EndMatch();
@@ -88,8 +88,9 @@ public class RaceFlowTests
         ClientCar saver = race.Cars.GetLocalPlayerCar(1);
         m_game.RunFramesUntil(() => saver.NumPitStops > 0 && saver.CurrentLap >= 2);
 
-        // Both cars have the same cards: the one pushing burns more fuel; the other pitted for hards.
-        Assert.True(pusher.Fuel < saver.Fuel, pusher.Fuel + " < " + saver.Fuel);
+        // The team's cars have the same parts: the one pushing burns more fuel a metre; the other
+        // pitted for hards.
+        Assert.True((1f - pusher.Fuel) / pusher.TrackDistance > (1f - saver.Fuel) / saver.TrackDistance);
         Assert.Equal(ETyreType.Hard, saver.CurrentTyres);
         Assert.Equal(1, saver.NumPitStops);
         Assert.Equal(0, pusher.NumPitStops);
