@@ -258,23 +258,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in EngineHost.LiveGameObjects())
-            {
-                if (go.activeInHierarchy && go.tag == tag)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return EngineHost.LiveGameObjects().FindAll(go => go.activeInHierarchy && go.tag == tag).ToArray();
-        }
-
         public void SendMessage(string methodName)
         {
             foreach (Component c in m_components.ToArray())

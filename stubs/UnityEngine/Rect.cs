@@ -44,10 +44,5 @@ namespace UnityEngine
         {
             return Contains(new Vector2(point.x, point.y));
         }
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
     }
 }

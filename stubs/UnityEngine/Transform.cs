@@ -115,26 +115,6 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_parent)
-            {
-                if (t == parent)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in m_children.ToArray())
-            {
-                child.SetParent(null, true);
-            }
-        }
-
         public int GetSiblingIndex()
         {
             return m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
@@ -149,11 +129,6 @@ namespace UnityEngine
             List<Transform> siblings = m_parent.m_children;
             siblings.Remove(this);
             siblings.Insert(Math.Max(0, Math.Min(index, siblings.Count)), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
         }
 
         public void SetAsLastSibling()
@@ -250,16 +225,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 direction)
         {
             return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            position += rotation * translation;
         }
 
         public void Rotate(Vector3 eulers)
