@@ -34,6 +34,7 @@ namespace UnityEngine
         {
             Time.Advance(deltaTime);
             CompletePendingLoads();
+            SceneManagement.SceneManager.CompletePendingBuilds();
             CallStart();
             Time.s_inFixedStep = true;
             try

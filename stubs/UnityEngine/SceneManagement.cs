@@ -1,6 +1,8 @@
 // Stand-in for Unity's engine (UnityEngine.SceneManagement): there are no scene files, so loading
 // a scene loads nothing and is done at once; the scene then counts as loaded. A single-mode load
 // destroys, at the end of the frame, the objects not kept with DontDestroyOnLoad, as Unity does.
+// A scene the host has given a builder (StandInSetScene) is built again at the start of the next
+// frame, as Unity loads a scene's objects.
 using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
@@ -39,6 +41,30 @@ namespace UnityEngine.SceneManagement
     public static partial class SceneManager
     {
         internal static readonly List<string> s_loaded = new List<string>();
+        static readonly Dictionary<string, System.Action> s_builders = new Dictionary<string, System.Action>();
+        static readonly List<System.Action> s_pendingBuilds = new List<System.Action>();
+
+        /// <summary>
+        /// Stand-in only: what builds the scene of the given build index when it is loaded.
+        /// </summary>
+        public static void StandInSetScene(int sceneBuildIndex, System.Action build)
+        {
+            s_builders["Scene " + sceneBuildIndex] = build;
+        }
+
+        /// <summary>
+        /// Builds the scenes loaded in an earlier frame; called by the frame loop.
+        /// </summary>
+        internal static void CompletePendingBuilds()
+        {
+            System.Action[] builds = s_pendingBuilds.ToArray();
+            s_pendingBuilds.Clear();
+            foreach (System.Action build in builds)
+            {
+                build();
+            }
+        }
+
         public static Scene GetSceneByName(string name)
         {
             return new Scene(s_loaded.Contains(name) ? name : null);
@@ -91,6 +117,10 @@ namespace UnityEngine.SceneManagement
             if (!s_loaded.Contains(name))
             {
                 s_loaded.Add(name);
+            }
+            if (s_builders.TryGetValue(name, out System.Action build))
+            {
+                s_pendingBuilds.Add(build);
             }
         }
 
