@@ -100,6 +100,9 @@ namespace Host
             showroom.m_homeScreenCameras.AddComponent<PlayableDirector>();
             Set(Game, "m_showroom", showroom);
 
+            // The game's section of the debug panel.
+            Child(root, nameof(DebugGame), typeof(DebugGame));
+
             Set(Game, "m_offlinePopup", Popup(LocalisationKeys.POPUP_OFFLINE_TITLE, LocalisationKeys.POPUP_OFFLINE_CONTENT));
             Set(Game, "m_offlineBootPopup", Popup(LocalisationKeys.POPUP_OFFLINE_TITLE, LocalisationKeys.POPUP_OFFLINE_CONTENT));
             Set(Game, "m_serverErrorPopup", Popup(LocalisationKeys.CONNECTION_ERROR_TITLE, LocalisationKeys.SERVER_ERROR));

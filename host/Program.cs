@@ -24,7 +24,10 @@ namespace Host
             Environment.SetEnvironmentVariable("GAME_REST_HOST", rest.BaseUrl);
             Environment.SetEnvironmentVariable("GAME_RACE_SERVER_HOST", "127.0.0.1");
             Environment.SetEnvironmentVariable("GAME_RACE_SERVER_PORT", race.Port.ToString());
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-host-" + Guid.NewGuid().ToString("N"));
+            if (Environment.GetEnvironmentVariable(Application.PersistentDataPathVariable) == null)
+            {
+                Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-host-" + Guid.NewGuid().ToString("N"));
+            }
 
             try
             {

@@ -253,6 +253,10 @@ public class Game : ZalnoviaSingleton<Game>
         Diagnostics.Create();
         ShaderLods.Create();
         HapticsManager.Create();
+        if (Debug.isDebugBuild)
+        {
+            DebugPanel.Create();
+        }
 
         // A runtime copy of the series list is used so changes made while playing do not modify
         // the asset.
@@ -1288,7 +1292,13 @@ public class Game : ZalnoviaSingleton<Game>
         Create_ZalnoviaAds();
         Create_ZalnoviaAnalytics();
         Create_ZalnoviaSupport();
+        bool isFirstBoot = !ZalnoviaSaveManager<Save>.HasInstance;
         Create_SaveSystem();
+        // The command line acts once, on the save just loaded.
+        if (isFirstBoot)
+        {
+            ProcessCommandLineArgs();
+        }
 
         EventRouter.Global.RoutePersistentEvent(BootCodes.BOOT_PlatformInitialized);
     }

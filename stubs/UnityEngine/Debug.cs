@@ -11,6 +11,14 @@ namespace UnityEngine
         static readonly TextWriter s_out = new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true };
         static readonly TextWriter s_error = new StreamWriter(Console.OpenStandardError()) { AutoFlush = true };
 
+        /// <summary>
+        /// The app runs as a development build.
+        /// </summary>
+        public static bool isDebugBuild
+        {
+            get { return true; }
+        }
+
         public static void Log(object message)
         {
             s_out.WriteLine(message);

@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine: the player loop. A host program or a test builds its objects,
 // then calls RunFrame once per frame; each call runs Start, FixedUpdate, Update, coroutines,
-// Invoke calls, LateUpdate, end-of-frame coroutines and pending destroys, in Unity's order.
+// Invoke calls, LateUpdate, OnGUI, end-of-frame coroutines and pending destroys, in Unity's order.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,6 +54,7 @@ namespace UnityEngine
             ResumeCoroutines(IsDueInUpdate);
             RunInvokes();
             ForEachRunning(b => Send(b, "LateUpdate"));
+            ForEachRunning(b => Send(b, "OnGUI"));
             ResumeCoroutines(c => c.m_waitingFor is WaitForEndOfFrame);
             RunPendingDestroys();
         }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine.GUI, GUILayout, GUIStyle, TextGenerator and their
-// types): immediate-mode GUI calls draw nothing and no button is ever pressed; styles hold their
-// settings. A TextGenerator has no font to measure with, so it breaks lines only where the text
+// types): immediate-mode GUI calls draw nothing; a button is pressed only when a host or test has
+// pressed its label (StandInPress), the next time it is drawn; styles hold their settings. A TextGenerator has no font to measure with, so it breaks lines only where the text
 // has line breaks.
 using System.Collections.Generic;
 
@@ -21,9 +21,19 @@ namespace UnityEngine
         {
         }
 
+        static readonly List<string> s_pressed = new List<string>();
+
+        /// <summary>
+        /// Stand-in only: presses the button of the given label the next time it is drawn.
+        /// </summary>
+        public static void StandInPress(string text)
+        {
+            s_pressed.Add(text);
+        }
+
         public static bool Button(string text)
         {
-            return false;
+            return s_pressed.Remove(text);
         }
 
         public static void BeginVertical()

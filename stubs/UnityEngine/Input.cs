@@ -1,18 +1,35 @@
 // Stand-in for Unity's engine (UnityEngine.Input, Touch, TouchPhase, KeyCode): there is no
-// screen to touch, no keyboard and no mouse: no touches, no keys or buttons down, the mouse at
-// the origin, axes and the accelerometer at rest.
+// screen to touch, no keyboard and no mouse: no touches but those a host or test makes for the
+// next frame (StandInTouch), no keys or buttons down, the mouse at the origin, axes and the
+// accelerometer at rest.
 namespace UnityEngine
 {
     public static partial class Input
     {
+        static Touch[] s_touches = new Touch[0];
+        static int s_touchFrame = -1;
+
+        /// <summary>
+        /// Stand-in only: fingers that touch the middle of the screen in the next frame.
+        /// </summary>
+        public static void StandInTouch(int fingers)
+        {
+            s_touches = new Touch[fingers];
+            for (int i = 0; i < fingers; i++)
+            {
+                s_touches[i] = new Touch { fingerId = i, position = new Vector2(Screen.width / 2f, Screen.height / 2f), phase = TouchPhase.Began, tapCount = 1 };
+            }
+            s_touchFrame = Time.frameCount + 1;
+        }
+
         public static int touchCount
         {
-            get { return 0; }
+            get { return touches.Length; }
         }
 
         public static Touch[] touches
         {
-            get { return new Touch[0]; }
+            get { return Time.frameCount == s_touchFrame ? s_touches : new Touch[0]; }
         }
 
         public static bool touchPressureSupported
