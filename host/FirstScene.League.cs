@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -19,6 +22,32 @@ namespace Host
         {
             switch (name)
             {
+                case nameof(ScreenNames.HomeScreen):
+                    // The league's button.
+                    Button(prefab, "LeagueButton", ScreenNames.LeaderboardScreen);
+                    break;
+                case nameof(ScreenNames.LeaderboardScreen):
+                    var leaderboard = prefab.GetComponent<UILeaderboardScreen>();
+                    ContentItem(leaderboard, "m_myLeagueScrollRect", typeof(LeagueScrollerItem));
+                    ContentItem(leaderboard, "m_friendLeaderboardScrollRect", typeof(LeagueScrollerItem));
+                    ContentItem(leaderboard, "m_globalLeaderboardScrollRect", typeof(LeagueScrollerItem)).GetComponent<LeagueScrollerItem>().LeaderboardType = ELeaderboardType.Global;
+                    ContentItem(leaderboard, "m_divisionScrollRect", typeof(UILeagueResultsDivisionScrollerItem));
+                    break;
+                case nameof(ScreenNames.LeagueEndedScreen):
+                    var ended = prefab.GetComponent<UILeagueEndedScreen>();
+                    Set(ContentItem(ended, "m_leagueEndedScrollRect", typeof(LeagueScrollerItem)).GetComponent<LeagueScrollerItem>(), "m_isLeagueEndedScreen", true);
+                    var division = Child(prefab, "PlayerDivision", typeof(UIGenericItem)).GetComponent<UIGenericItem>();
+                    Set(division, "m_boundFields", new[]
+                    {
+                        new UIGenericItem.FieldBinding { Id = "Icon", Image = Child(division.gameObject, "Icon", typeof(RectTransform), typeof(ZalnoviaImage)).GetComponent<ZalnoviaImage>() },
+                        new UIGenericItem.FieldBinding { Id = "Name", Text = Child(division.gameObject, "Name", typeof(RectTransform), typeof(ZalnoviaText)).GetComponent<ZalnoviaText>() }
+                    });
+                    Set(ended, "m_playerDivision", division);
+                    break;
+                case nameof(ScreenNames.LeagueDivisionResultsScreen):
+                    Set(ContentItem(prefab.GetComponent<UILeagueDivisionResultsScreen>(), "m_leagueScrollRect", typeof(UILeagueResultsDivisionScrollerItem))
+                        .GetComponent<UILeagueResultsDivisionScrollerItem>(), "m_isEndOfLeagueDivisionScroll", true);
+                    break;
                 case nameof(PopupNames.RaceWeekendRulesPopup):
                     // Two pages: the rounds, then the prizes.
                     Set(prefab.GetComponent<UIRaceWeekendRulesPopup>(), "m_pages", new[] { Child(prefab, "Rounds"), Child(prefab, "Prizes") });
@@ -27,6 +56,30 @@ namespace Host
                     Set(prefab.GetComponent<UIRaceWeekendJoinPopup>(), "m_qualifyingRounds", QualifyingRounds(prefab));
                     break;
             }
+        }
+
+        /// <summary>
+        /// A button that goes to a screen.
+        /// </summary>
+        private static ZalnoviaButton Button(GameObject prefab, string name, ScreenNames screen)
+        {
+            var button = Child(prefab, name, typeof(RectTransform), typeof(Image), typeof(ZalnoviaButton)).GetComponent<ZalnoviaButton>();
+            Set(button, "m_targetScreen", new ScreenNamesClass(screen));
+            return button;
+        }
+
+        /// <summary>
+        /// The item a screen's scroll rect spawns its rows from: beside its rows, not among them. A
+        /// list has no page dots.
+        /// </summary>
+        private GameObject ContentItem(ZalnoviaScreenBase screen, string scrollRect, Type item)
+        {
+            var rect = (F1ScrollRect)screen.GetType().GetField(scrollRect, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+            GameObject row = Child(rect.gameObject, "Item", typeof(RectTransform), item);
+            Fill(row.GetComponent(item), row, 1);
+            Set(rect, "m_contentItem", row);
+            Set(rect, "m_pageIndicator", null);
+            return row;
         }
 
         /// <summary>

@@ -37,6 +37,35 @@ public class LeagueAndTutorialTests
         Assert.True(thrown.Count == 0, string.Join("\n", thrown));
     }
 
+    /// <summary>
+    /// A rival: a player signed up through the REST stand-in's own API, registered in the
+    /// current league event.
+    /// </summary>
+    private void Rival()
+    {
+        using var http = new System.Net.Http.HttpClient { BaseAddress = new Uri(m_game.Server.BaseUrl) };
+        string token = null;
+        Newtonsoft.Json.Linq.JObject Post(string path, object body)
+        {
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, path)
+            {
+                Content = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body ?? new object()))
+            };
+            if (token != null)
+            {
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            }
+            var response = http.Send(request);
+            Assert.True(response.IsSuccessStatusCode, path);
+            return Newtonsoft.Json.Linq.JObject.Parse(response.Content.ReadAsStringAsync().Result);
+        }
+        token = (string)Post("reg/factory", new { deviceId = Guid.NewGuid().ToString() })["registrationToken"];
+        token = (string)Post("api/game/register", null)["loginToken"];
+        token = (string)Post("api/game/login_v2", null)["accessToken"];
+        string eventId = (string)Post("api/league/weeklyleague/current", null)["weeklyEvent"]["id"];
+        Post("api/league/register", new { eventId });
+    }
+
     private long ServerCurrency(string currency)
     {
         return (long)((IDictionary<string, object>)m_game.Request("api/game/sync")["user"])[currency];
@@ -82,6 +111,54 @@ public class LeagueAndTutorialTests
         Assert.Equal(coins, Game.SessionState.SoftCurrency);
         NoExceptionsSince(exceptions, "RaceWeekend");
         Game.SessionState.DidEnterRaceWeekend = false;
+        m_game.Home();
+    }
+
+    [Fact]
+    public void TheLeaderboardRegistersThePlayerListsItsTabsAndAfterTheWeekClaimsThePrize()
+    {
+        m_game.Home();
+        int exceptions = m_game.Exceptions.Count;
+        Rival();
+        Rival();
+        ZalnoviaButton button = m_game.Open<UIHomeScreen>().transform.Find("LeagueButton").GetComponent<ZalnoviaButton>();
+        m_game.Click(button);
+        var screen = m_game.Open<UILeaderboardScreen>();
+        F1ScrollRect Tab(string name) => (F1ScrollRect)typeof(UILeaderboardScreen).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(screen);
+
+        // The screen registers the player in the league, whose bucket holds the rivals.
+        m_game.RunFramesUntil(() => Game.LeaderboardManager.IsPlayerRegistered() && Tab("m_myLeagueScrollRect").NumItemsInScroller >= 3);
+        var league = (IDictionary<string, object>)m_game.Request("api/league/weeklyleague/current")["playerData"];
+        Assert.Equal(Game.LeaderboardManager.BucketID, (string)league["bucketId"]);
+        Assert.True(Tab("m_myLeagueScrollRect").NumItemsInScroller >= 3);
+        m_game.Tap(screen, "ShowFriendsLeaderboard");
+        Assert.True(Tab("m_friendLeaderboardScrollRect").NumItemsInScroller >= 1);
+        m_game.Tap(screen, "ShowDivisions");
+        Assert.Equal(Game.LeaderboardManager.NumberOfDivisions, Tab("m_divisionScrollRect").NumItemsInScroller);
+        m_game.Tap(screen, "ShowLeagueLeaderboard");
+
+        // A visit after the week's end claims the prize and shows the league's end, then the
+        // divisions, then the prize's crate.
+        m_game.Home();
+        int cards = Game.CardManager.GetUniqueComponents().Concat<Card>(Game.CardManager.GetUniqueDrivers()).Sum(card => Game.CardManager.GetCardRecordAmount(card.GUID));
+        m_game.Server.AdvanceClock(TimeSpan.FromDays(8));
+        m_game.Click(button);
+        m_game.RunFramesUntil(() => m_game.Open<UILeagueEndedScreen>() != null);
+        m_game.Tap(m_game.Open<UILeagueEndedScreen>(), "ClickContinue");
+        m_game.RunFramesUntil(() => m_game.Open<UILeagueDivisionResultsScreen>() != null);
+        m_game.Tap(m_game.Open<UILeagueDivisionResultsScreen>(), "ClickContinue");
+        var crate = m_game.Open<UIOpenCratePopup>();
+        Assert.NotNull(crate);
+        Assert.True(Game.CardManager.GetUniqueComponents().Concat<Card>(Game.CardManager.GetUniqueDrivers()).Sum(card => Game.CardManager.GetCardRecordAmount(card.GUID)) > cards);
+        Assert.Empty((List<object>)m_game.Request("api/league/pendingprizes")["pendingEventPrizes"]);
+        while (crate != null)
+        {
+            m_game.Tap(crate, "ShowNextReward");
+            crate = m_game.Open<UIOpenCratePopup>();
+        }
+        m_game.RunFramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.HomeScreen);
+        Assert.Equal(ScreenNames.HomeScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+        NoExceptionsSince(exceptions, "League");
         m_game.Home();
     }
 }
