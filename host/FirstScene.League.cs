@@ -13,9 +13,90 @@ namespace Host
         private const string k_overtakeBoost = "b0000000-0000-4000-8000-000000000001";
         private const string k_gripBoost = "b0000000-0000-4000-8000-000000000002";
 
+        // The server's liveries (stubs/GameServer/content.json), and the catalogue's colours.
+        private static readonly string[] s_liveries =
+        {
+            "11000000-0000-4000-8000-000000000001", "11000000-0000-4000-8000-000000000002", "11000000-0000-4000-8000-000000000003"
+        };
+        private static readonly Color[] s_colours = { Color.red, Color.white, new Color(0f, 0.3f, 1f), Color.black, new Color(1f, 0.9f, 0f), Color.green };
+
+        private LiveriesDatabase m_liveries;
+        private CarLivery m_playerLivery;
+        private CarLivery m_rivalLivery;
+
         partial void LoadLeague(GameObject root)
         {
             Set(Game, "m_raceWeekend", RaceWeekend());
+            Set(UnityEngine.Resources.Load<GameObject>(nameof(LiveriesManager)).GetComponent<LiveriesManager>(), "m_database", LiveryCatalogue());
+        }
+
+        /// <summary>
+        /// The player's and the rival's liveries, of the one catalogue.
+        /// </summary>
+        private void Liveries()
+        {
+            LiveryCatalogue();
+            Game.PlayerLivery = m_playerLivery;
+            Game.RivalLivery = m_rivalLivery;
+        }
+
+        /// <summary>
+        /// The liveries' one catalogue, which the player's and the rival's liveries, the liveries
+        /// manager and the customisation screen share: the server's liveries, each with two colour
+        /// presets, and six colours. Made once: like Unity's assets, it and what the game sets on it
+        /// (ownership, prices) outlive a scene load.
+        /// </summary>
+        private LiveriesDatabase LiveryCatalogue()
+        {
+            if (m_liveries != null)
+            {
+                return m_liveries;
+            }
+            LiveryColourSettings[] colours = s_colours.Select((colour, i) => Asset<LiveryColourSettings>(settings =>
+            {
+                settings.Id = "12000000-0000-4000-8000-00000000000" + (i + 1);
+                settings.UIColour = colour;
+                settings.Material = Art<Material>("Liveries/Colours/" + (i + 1));
+            })).ToArray();
+            LiveryColourPreset[] presets = Enumerable.Range(0, colours.Length)
+                .Select(i => Asset<LiveryColourPreset>(preset =>
+                {
+                    preset.Primary = colours[i];
+                    preset.Secondary = colours[(i + 1) % colours.Length];
+                    preset.Tertiary = colours[(i + 3) % colours.Length];
+                })).ToArray();
+            LiverySettings[] liveries = s_liveries.Select((id, i) => Asset<LiverySettings>(livery =>
+            {
+                livery.Id = id;
+                livery.Material = Art<Material>("Liveries/Decals/" + (i + 1));
+                livery.Presets = new List<LiveryColourPreset> { presets[2 * i], presets[2 * i + 1] };
+            })).ToArray();
+            m_liveries = Asset<LiveriesDatabase>(database =>
+            {
+                database.CompleteLiveries = new LiverySettings[0];
+                database.Decals = liveries;
+                database.Colours = colours;
+                database.Presets = presets;
+            });
+            m_liveries.DefaultLivery = CarLivery(0);
+            m_playerLivery = CarLivery(0);
+            m_rivalLivery = CarLivery(3);
+            return m_liveries;
+        }
+
+        /// <summary>
+        /// A livery of the catalogue: its first decals, in one of its presets.
+        /// </summary>
+        private CarLivery CarLivery(int preset)
+        {
+            return Asset<CarLivery>(livery =>
+            {
+                Set(livery, "m_database", m_liveries);
+                Set(livery, "m_liveryDecals", m_liveries.Decals[0]);
+                Set(livery, "m_colourPrimary", m_liveries.Presets[preset].Primary);
+                Set(livery, "m_colourSecondary", m_liveries.Presets[preset].Secondary);
+                Set(livery, "m_colourTertiary", m_liveries.Presets[preset].Tertiary);
+            });
         }
 
         partial void DressLeague(string name, GameObject prefab)
@@ -47,6 +128,18 @@ namespace Host
                 case nameof(ScreenNames.LeagueDivisionResultsScreen):
                     Set(ContentItem(prefab.GetComponent<UILeagueDivisionResultsScreen>(), "m_leagueScrollRect", typeof(UILeagueResultsDivisionScrollerItem))
                         .GetComponent<UILeagueResultsDivisionScrollerItem>(), "m_isEndOfLeagueDivisionScroll", true);
+                    break;
+                case nameof(ScreenNames.CarCustomisationScreen):
+                    // The catalogue's lists, their items on the player's livery; a button to the
+                    // AR viewer.
+                    var customisation = prefab.GetComponent<UICarCustomisationScreen>();
+                    Set(customisation, "m_database", LiveryCatalogue());
+                    Set(customisation, "m_playerLivery", m_playerLivery);
+                    foreach (string item in new[] { "m_decalPrefab", "m_colourPrefab", "m_presetPrefab" })
+                    {
+                        Set(typeof(UICarCustomisationScreen).GetField(item, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(customisation), "m_playerLivery", m_playerLivery);
+                    }
+                    Button(prefab, "ArButton", ScreenNames.ArVehicleViewer);
                     break;
                 case nameof(PopupNames.RaceWeekendRulesPopup):
                     // Two pages: the rounds, then the prizes.

@@ -161,4 +161,62 @@ public class LeagueAndTutorialTests
         NoExceptionsSince(exceptions, "League");
         m_game.Home();
     }
+
+    private IDictionary<string, object> ServerUser()
+    {
+        return m_game.Request("api/game/sync");
+    }
+
+    private IEnumerable<string> ServerLiveries()
+    {
+        return ((List<object>)ServerUser()["liveries"]).Select(livery => (string)((IDictionary<string, object>)livery)["id"]);
+    }
+
+    [Fact]
+    public void TheCustomisationScreenListsTheServersLiveriesAndEquipsAndBuysThem()
+    {
+        const string free = "11000000-0000-4000-8000-000000000001", bought = "11000000-0000-4000-8000-000000000002", dear = "11000000-0000-4000-8000-000000000003";
+        m_game.Home();
+        int exceptions = m_game.Exceptions.Count;
+        m_game.Tap(m_game.Open<UIPlayerBar>(), "ClickPLayerProfileButton");
+        m_game.Tap(m_game.Open<UIPlayerProfilePopup>(), "GoToLiveryScreen");
+        m_game.RunFramesUntil(() => m_game.Open<UICarCustomisationScreen>() != null && !GestureController.WaitingForScreens);
+        var screen = m_game.Open<UICarCustomisationScreen>();
+        Dictionary<string, UILiveryItem> liveries = screen.GetComponentsInChildren<UILiveryItem>()
+            .ToDictionary(item => ((LiverySettings)typeof(UILiveryItem).GetField("m_settings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(item)).Id);
+        Assert.Equal(new[] { free, bought, dear }, liveries.Keys.OrderBy(id => id));
+        Assert.Equal(6, screen.GetComponentsInChildren<UILiveryColourItem>().Length);
+
+        // Too dear: the not-enough-currency popup, and nothing sent.
+        long cash = (long)((IDictionary<string, object>)ServerUser()["user"])["hardCurrency"];
+        m_game.Tap(liveries[dear], "Select");
+        m_game.Tap(screen, "BuySelected");
+        m_game.Tap(m_game.Open<UINotEnoughCurrencyPopup>(), "Cancel", (GameObject)null);
+        Assert.DoesNotContain(ServerLiveries(), id => id == dear);
+
+        // One the player can afford: bought on both sides, and equipped.
+        m_game.Tap(liveries[bought], "Select");
+        m_game.Tap(screen, "BuySelected");
+        m_game.RunFramesUntil(() => Game.SessionState.PremiumCurrency < cash);
+        m_game.RunFrames(10);
+        IDictionary<string, object> user = ServerUser();
+        Assert.Equal(cash - 15, Game.SessionState.PremiumCurrency);
+        Assert.Equal(cash - 15, (long)((IDictionary<string, object>)user["user"])["hardCurrency"]);
+        Assert.Contains(bought, ServerLiveries());
+        Assert.Equal(bought, (string)user["liveryId"]);
+
+        // Equipping an owned livery in another colour changes the server's livery.
+        m_game.Tap(liveries[free], "Select");
+        m_game.Tap(screen, "ShowTabColours");
+        m_game.Tap(screen, "ShowColourSelector", 0);
+        UILiveryColourItem colour = screen.GetComponentsInChildren<UILiveryColourItem>().Last();
+        m_game.Tap(colour, "Select");
+        m_game.RunFrames(10);
+        user = ServerUser();
+        Assert.Equal(free, (string)user["liveryId"]);
+        Assert.Equal(Game.Get.PlayerLivery.ColourPrimary.Id, (string)user["liveryColourId"]);
+        Assert.Equal("12000000-0000-4000-8000-000000000006", Game.Get.PlayerLivery.ColourPrimary.Id);
+        NoExceptionsSince(exceptions, "Livery");
+        m_game.Home();
+    }
 }
