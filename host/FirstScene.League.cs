@@ -141,6 +141,18 @@ namespace Host
                     }
                     Button(prefab, "ArButton", ScreenNames.ArVehicleViewer);
                     break;
+                case nameof(ScreenNames.ArVehicleViewer):
+                    // Five car sizes; the player's livery, then the teams'. What shows once a plane
+                    // is found, the car placed or a photo taken starts hidden.
+                    var viewer = prefab.GetComponent<UIARVehicleViewer>();
+                    foreach (string hidden in new[] { "m_placeCar", "m_carPrefab", "m_buttonCallouts", "m_photoWatermark", "m_screenshotPreview" })
+                    {
+                        ((GameObject)typeof(UIARVehicleViewer).GetField(hidden, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(viewer)).SetActive(false);
+                    }
+                    Set(viewer, "m_carScales", new List<float> { 0.25f, 0.5f, 1f, 2f, 4f });
+                    Set(viewer, "m_teamOrder", new List<QuaroLia.Team> { QuaroLia.Team.Player, QuaroLia.Team.Rookie, QuaroLia.Team.Ravenhill, QuaroLia.Team.Ferrari });
+                    Set(viewer, "m_userLivery", m_playerLivery);
+                    break;
                 case nameof(PopupNames.RaceWeekendRulesPopup):
                     // Two pages: the rounds, then the prizes.
                     Set(prefab.GetComponent<UIRaceWeekendRulesPopup>(), "m_pages", new[] { Child(prefab, "Rounds"), Child(prefab, "Prizes") });

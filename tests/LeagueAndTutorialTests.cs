@@ -219,4 +219,38 @@ public class LeagueAndTutorialTests
         NoExceptionsSince(exceptions, "Livery");
         m_game.Home();
     }
+
+    [Fact]
+    public void TheArViewerScansCyclesLiveriesAndItsScreenshotIsRefused()
+    {
+        m_game.Home();
+        int exceptions = m_game.Exceptions.Count;
+        m_game.Tap(m_game.Open<UIPlayerBar>(), "ClickPLayerProfileButton");
+        m_game.Tap(m_game.Open<UIPlayerProfilePopup>(), "GoToLiveryScreen");
+        m_game.RunFramesUntil(() => m_game.Open<UICarCustomisationScreen>() != null && !GestureController.WaitingForScreens);
+        m_game.Click(m_game.Open<UICarCustomisationScreen>().transform.Find("ArButton").GetComponent<ZalnoviaButton>());
+        var viewer = m_game.Open<UIARVehicleViewer>();
+        GameObject Part(string name) => (GameObject)typeof(UIARVehicleViewer).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(viewer);
+        var body = (MeshRenderer)typeof(UIARVehicleViewer).GetField("m_bodyMesh", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(viewer);
+
+        // No AR here: no plane is found, so the viewer stays scanning.
+        m_game.RunFrames(30);
+        Assert.True(Part("m_scanRoom").activeSelf);
+        Assert.False(Part("m_placeCar").activeSelf);
+
+        // The player's livery, then the teams' round to the player's again.
+        Assert.Same(Game.Get.PlayerLivery.FinalMaterial, body.material);
+        m_game.Tap(viewer, "OnToggleLiveryRight");
+        Assert.Same(Game.Palette.TeamMaterial(QuaroLia.Team.Rookie), body.material);
+        m_game.Tap(viewer, "OnToggleLiveryLeft");
+        m_game.Tap(viewer, "OnToggleLiveryLeft");
+        Assert.Same(Game.Palette.TeamMaterial(QuaroLia.Team.Ferrari), body.material);
+
+        // Storage is refused: the failed screenshot's popup.
+        m_game.Tap(viewer, "OnScreenshot");
+        Assert.NotNull(m_game.Open<UIConfirmPopup>());
+        m_game.Tap(m_game.Open<UIConfirmPopup>(), "Cancel", (GameObject)null);
+        NoExceptionsSince(exceptions, "ARVehicleViewer");
+        m_game.Home();
+    }
 }
