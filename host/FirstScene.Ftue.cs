@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -18,10 +20,52 @@ namespace Host
             Set(ftue, "m_defaultConfig", Asset<FTUEConfiguration>(config =>
             {
                 Set(config, "m_steps", Steps());
+                Set(config, "m_trainingRace", TrainingRace());
+                // The race slows to a stop for a step, and speeds back up after it.
+                Set(config, "m_slowDownRaceCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+                Set(config, "m_speedUpRaceCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
                 Set(config, "m_easyRaces", new[] { RaceConfig() });
             }));
+            Set(ftue, "m_UIPrefab", FtueUI());
+            // Among the track's cameras: the shot of the player's two cars the training race
+            // starts on, and the touch control of the race camera, whose turn and zoom the camera
+            // steps measure.
+            Track();
+            var cameras = UnityEngine.Resources.Load<GameObject>("Tracks/Track").GetComponentInChildren<CameraController>(true);
+            Set(cameras, "m_startingFTUEFocusShotPrefab", Prefab("FTUEFocusShot", typeof(FTUECarFocusShot)).GetComponent<FTUECarFocusShot>());
+            ((Component)typeof(CameraController).GetField("m_aerialCameraPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cameras))
+                .gameObject.AddComponent<CameraTouch>();
+            Set(ftue, "m_ftueTeamLoadout", Loadout());
             Fill(ftue, child, 1);
             return ftue;
+        }
+
+        /// <summary>
+        /// The training race: an easy race of six teams (the other teams are numbered after the
+        /// player's, below the safety car's) whose soft tyres are worn half way within the first
+        /// of its laps, so that its pit stop comes in the race.
+        /// </summary>
+        private LocalRaceConfig TrainingRace()
+        {
+            LocalRaceConfig race = RaceConfig();
+            race.m_loadouts = race.m_loadouts.Take(6).ToArray();
+            race.CustomRules.Data.TyreRangeMeters = new[] { 0f, 2000f, 4000f, 2500f, 3000f };
+            return race;
+        }
+
+        /// <summary>
+        /// The tutorial's UI, on a canvas of its own: the dialog, whose text is animated, the input
+        /// blocker, the gestures.
+        /// </summary>
+        private FTUEUI FtueUI()
+        {
+            GameObject prefab = Prefab(nameof(FTUEUI), typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster), typeof(FTUEUI));
+            var ui = prefab.GetComponent<FTUEUI>();
+            Set(ui, "m_canvas", prefab.GetComponent<Canvas>());
+            Set(ui, "m_canvasRaycaster", prefab.GetComponent<GraphicRaycaster>());
+            var text = (UIAnimatedText)typeof(UIFTUEDialog).GetField("m_animatedText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui.FTUEDialog);
+            text.gameObject.AddComponent<ZalnoviaText>();
+            return ui;
         }
 
         /// <summary>
@@ -43,8 +87,7 @@ namespace Host
                 Step("Race Setup", race, EFTUELocalFlag.RaceSetup, on: ScreenNames.RaceScreen, overlay: OverlayNames.FTUEStartOfRaceOverlay,
                     unblock: MultiplayerEventCode.FTUEStartRace, texts: new[] { LocalisationKeys.FTUE_START_RACE }),
                 Step("Race Start", race, EFTUELocalFlag.RaceStarted),
-                Step("Race Camera Toggle", race, EFTUELocalFlag.AllowCameraToggle, delay: 2f, pause: true,
-                    unblock: MultiplayerEventCode.PlayerToggledCamera, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_TOGGLE }),
+                Step("Race Camera Toggle", race, EFTUELocalFlag.AllowCameraToggle, delay: 6f, pause: true, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_TOGGLE }),
                 Step("Race Camera Rotate", race, EFTUELocalFlag.AllowCameraRotate, pause: true, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_ROTATE }),
                 Step("Race Camera Zoom", race, EFTUELocalFlag.AllowCameraZoom, pause: true, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_ZOOM }),
                 Step("Race Drivers", race, EFTUELocalFlag.AllowChangingDrivers, pause: true, widget: UIRaceScreen.EWidgetType.DriversWidgets,

@@ -253,4 +253,101 @@ public class LeagueAndTutorialTests
         NoExceptionsSince(exceptions, "ARVehicleViewer");
         m_game.Home();
     }
+
+    /// <summary>
+    /// The debug panel's Clear Save: the game restarts as a new player.
+    /// </summary>
+    private void ClearSave()
+    {
+        Input.StandInTouch(3);
+        m_game.RunFrames(1);
+        GUILayout.StandInPress("Clear Save");
+        m_game.RunFrames(3);
+    }
+
+    /// <summary>
+    /// A tap on the tutorial's dialog once its message has come in (the end of the message's
+    /// animation, which the engine would signal).
+    /// </summary>
+    private void TapDialog()
+    {
+        FTUEUI ui = Game.FTUE.FTUEUIInstance;
+        ui.MessageFinished();
+        m_game.Tap(ui.FTUEDialog, "Next");
+    }
+
+    /// <summary>
+    /// Frames until the tutorial shows the given step.
+    /// </summary>
+    private void Step(string id)
+    {
+        for (int i = 0; i < 10 && !(Game.FTUE.CurrentStepId == id && Game.FTUE.IsStepVisible); i++)
+        {
+            m_game.RunFramesUntil(() => Game.FTUE.CurrentStepId == id && Game.FTUE.IsStepVisible);
+        }
+        Assert.True(Game.FTUE.CurrentStepId == id && Game.FTUE.IsStepVisible, id + " is not shown: " + Game.FTUE.CurrentStepId);
+    }
+
+    private static T RaceScreenPart<T>(UIRaceScreen race, string name)
+    {
+        return (T)typeof(UIRaceScreen).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(race);
+    }
+
+    [Fact]
+    public void ANewPlayerIsTaughtFromTheTermsThroughTheTrainingRaceAndTheCrateToHome()
+    {
+        m_game.Home();
+        int exceptions = m_game.Exceptions.Count;
+        m_game.Server.NewPlayersHaveFinishedTutorial = false;
+        try
+        {
+            ClearSave();
+            m_game.RunFramesUntil(() => Game.IsLoaded && m_game.Open<UIFTUEIntroScreen>() != null);
+            Assert.NotNull(m_game.Open<UIFTUEIntroScreen>());
+            m_game.Tap(m_game.Open<UIFTUEIntroScreen>(), "AcceptTerms");
+            TapDialog();
+            TapDialog();
+            m_game.RunFramesUntil(() => m_game.Open<UICarCustomisationScreen>() != null && !GestureController.WaitingForScreens);
+            m_game.Tap(m_game.Open<UICarCustomisationScreen>(), "FTUEAdvance");
+            Step("Race Setup");
+
+            // The training race: the player starts it, then is shown the camera, the drivers,
+            // their speed, the tyres and the pit stop.
+            m_game.RunFrames(80);
+            m_game.Tap(m_game.Open<UIFTUEStartOfRaceOverlay>(), "StartRace");
+            Step("Race Camera Toggle");
+            TapDialog();
+            Step("Race Camera Rotate");
+            TapDialog();
+            Step("Race Camera Zoom");
+            TapDialog();
+            Step("Race Drivers");
+            var race = m_game.Open<UIRaceScreen>();
+            m_game.Tap(race, "SelectDriver", 1);
+            Step("Race Drivers Info");
+            TapDialog();
+            Step("Race Speed");
+            m_game.Tap(RaceScreenPart<UIDrivingStyleControls>(race, "m_driver1EngineMode"), "SetDrivingStyle_Attack");
+            Step("Race Speed Info");
+            TapDialog();
+            TapDialog();
+            Step("Race Tyre Wear");
+            TapDialog();
+            TapDialog();
+            Step("Race Pit Stop");
+            m_game.Tap(race, "OpenStrategyMenu", 0);
+            m_game.Tap(RaceScreenPart<UIPitControls>(race, "m_driver1PitControls"), "SelectHard");
+            Step("Race Pit Stop Info");
+            TapDialog();
+            Step("FTUE_BACK_FROM_TRAINING_RACE");
+            NoExceptionsSince(exceptions, "FTUE");
+        }
+        finally
+        {
+            // Back to a player past the tutorial, on the home screen.
+            m_game.Server.NewPlayersHaveFinishedTutorial = true;
+            ClearSave();
+            Assert.Null(m_game.Scene.RunUntilBooted(36000));
+        }
+    }
 }

@@ -860,6 +860,11 @@ namespace GameServer
             {
                 throw new Refusal(400, "Unknown flag state: " + state);
             }
+            if (flag == "StarterCardsAwarded")
+            {
+                // The flag is the award: setting it gives the starter cards, once.
+                return ClaimStarterCards(user);
+            }
             SetFtueFlag(user, flag, state == "Started" ? FtueStarted : FtueCompleted);
             var reply = Reply(user);
             reply["ftueProgress"] = FtueProgress(user);
