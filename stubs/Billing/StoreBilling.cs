@@ -1,13 +1,21 @@
 // Stand-in for the device's app-store billing (the platform store that charges real money), which
-// is not here: it knows no product prices, and every purchase answers cancelled, unpaid. Only a
-// test's own call (StandInPayNextPurchase) makes the next purchase answer paid.
+// is not here: it knows the game's products and their prices, and every purchase answers
+// cancelled, unpaid. Only a test's own call (StandInPayNextPurchase) makes the next purchase
+// answer paid.
 using System;
+using System.Collections.Generic;
 
 namespace Billing
 {
     public static class StoreBilling
     {
         static bool s_payNextPurchase;
+
+        // The products the store sells, with their prices, as set up in the store's console.
+        static readonly Dictionary<string, string> s_prices = new Dictionary<string, string>
+        {
+            { "cash_small", "0.99" },
+        };
 
         /// <summary>
         /// Stand-in only, for tests: the next purchase answers paid.
@@ -18,11 +26,12 @@ namespace Billing
         }
 
         /// <summary>
-        /// The price the store shows for a product; null, as no product is known here.
+        /// The price the store shows for a product; null for a product it does not sell.
         /// </summary>
         public static string GetPrice(string productId)
         {
-            return null;
+            string price;
+            return productId != null && s_prices.TryGetValue(productId, out price) ? price : null;
         }
 
         /// <summary>

@@ -309,6 +309,19 @@ namespace GameServer
 
         #region store and offers
 
+        /// <summary>Sets every player's currencies, as the game's support tools would.</summary>
+        public void SetCurrencies(int softCurrency, int hardCurrency)
+        {
+            lock (m_lock)
+            {
+                foreach (var user in m_users.Values)
+                {
+                    user.SoftCurrency = softCurrency;
+                    user.HardCurrency = hardCurrency;
+                }
+            }
+        }
+
         private JObject StoreEntry(ServerUser user, JObject def)
         {
             var entry = (JObject)def.DeepClone();
