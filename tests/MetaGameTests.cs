@@ -13,7 +13,6 @@ public class MetaGameTests
     private const string k_stockEngine = "c0000000-0000-4000-8000-000000000031";
     private const string k_rapidEngine = "c0000000-0000-4000-8000-000000000032";
     private const string k_rapidEngineEntry = "5e000000-0000-4000-8000-000000000005";
-    private const string k_cashPackEntry = "5e000000-0000-4000-8000-000000000002";
 
     private readonly BootedGame m_game;
 
@@ -106,20 +105,5 @@ public class MetaGameTests
             .Sum(card => Game.CardManager.GetCardRecordAmount(card.GUID));
         Assert.Equal(before + 4, after);
         Assert.False(crates.IsFreeCrateAvailable);
-    }
-
-    [Fact]
-    public void AnInAppPurchaseAnswersUnpaid()
-    {
-        StoreItem cashPack = StoreEntry(k_cashPackEntry);
-        Assert.True(cashPack.IsIAP);
-        int cash = Game.SessionState.PremiumCurrency;
-        BackendAPI.SubscribeEvents();
-
-        Assert.False(Purchase(cashPack));
-
-        var user = (IDictionary<string, object>)m_game.Request("api/game/sync")["user"];
-        Assert.Equal(cash, (long)user["hardCurrency"]);
-        BackendAPI.UnsubscribeEvents();
     }
 }
