@@ -152,7 +152,6 @@ public class CardsAndStoreTests
 
     private void Home()
     {
-        foreach (var e in m_game.Exceptions.Skip(m_before).Where(x => !x.Contains("UIHomeScreen") && !x.Contains("Showroom")).Select(x => string.Join("|", x.Split('\n').Take(5))).Distinct()) Console.WriteLine("DBGX " + e);
         m_game.Scene.ScreenManager.CloseAllPopups();
         m_game.GoTo(ScreenNames.HomeScreen);
         if (m_currencies != null)
