@@ -24,30 +24,12 @@ public class CardsAndStoreTests
     private const string k_goldCrateEntry = "5e000000-0000-4000-8000-000000000006";
 
     private readonly BootedGame m_game;
-    private readonly int m_before;
     private int[] m_currencies;
 
     public CardsAndStoreTests(BootedGame game)
     {
         m_game = game;
-        TempSharedParts();
-        m_before = game.Exceptions.Count;
-    }
-
-    // TEMPORARY until the lead's shared parts land on main: palette arrays and buttons.
-    private static void TempSharedParts()
-    {
-        var pal = Game.Palette;
-        if (pal.FrontWingImages.Length > 0) return;
-        pal.FrontWingImages = pal.RearWingImages = pal.SuspensionImages = pal.BrakesImages = pal.EngineImages = pal.GearboxImages = new Sprite[3];
-        pal.BoostTiers = new Sprite[5]; pal.SpecialOfferBackgrounds = new Palette.OfferBackground[1];
-        foreach (var b in new[] { "Normal", "Confirm", "Purchase", "Back", "Inactive" })
-        {
-            var go = new GameObject("Button - " + b, typeof(RectTransform), typeof(ZalnoviaButton));
-            go.SetActive(false);
-            var t = new GameObject("Label", typeof(RectTransform), typeof(ZalnoviaTextPro)); t.transform.SetParent(go.transform, false);
-            UnityEngine.Resources.Add("Buttons/Button - " + b, go);
-        }
+        m_game.Home();
     }
 
     private static T Get<T>(object target, string name)
@@ -111,15 +93,27 @@ public class CardsAndStoreTests
         return open();
     }
 
+    /// <summary>
+    /// A tap on a button of the bottom bar, unless its screen is already the current one.
+    /// </summary>
+    private void BottomBar(string button, ScreenNames screen)
+    {
+        if (m_game.Scene.ScreenManager.CurrentScreen.ScreenName != screen)
+        {
+            m_game.Click(Get<ZalnoviaButton>(m_game.Open<UIBottomBar>(), button));
+        }
+        Assert.Equal(screen, m_game.Scene.ScreenManager.CurrentScreen.ScreenName);
+    }
+
     private UICardScreen OpenCardsScreen()
     {
-        m_game.GoTo(ScreenNames.CardsScreen);
+        BottomBar("m_buttonCards", ScreenNames.CardsScreen);
         return Shown<UICardScreen>();
     }
 
     private UIStoreItem StoreTile(string entryId)
     {
-        m_game.GoTo(ScreenNames.StoreScreen);
+        BottomBar("m_buttonStore", ScreenNames.StoreScreen);
         return Shown<UIStoreScreen>().GetComponentsInChildren<UIStoreItem>()
             .Single(tile => Get<StoreItem>(tile, "item").Id == entryId);
     }
@@ -152,8 +146,7 @@ public class CardsAndStoreTests
 
     private void Home()
     {
-        m_game.Scene.ScreenManager.CloseAllPopups();
-        m_game.GoTo(ScreenNames.HomeScreen);
+        m_game.Home();
         if (m_currencies != null)
         {
             SetCurrencies(m_currencies[0], m_currencies[1]);
@@ -318,7 +311,7 @@ public class CardsAndStoreTests
     public void EveryStoreSectionIsBuiltFromTheServersStoreContent()
     {
         var entries = ((List<object>)m_game.Request("api/game/storecontent")["entries"]).Cast<IDictionary<string, object>>().ToList();
-        m_game.GoTo(ScreenNames.StoreScreen);
+        BottomBar("m_buttonStore", ScreenNames.StoreScreen);
         UIStoreScreen store = Shown<UIStoreScreen>();
         Func<string, IEnumerable<string>> shown = parent => Get<Transform>(store, parent).GetComponentsInChildren<UIStoreItem>()
             .Select(tile => Get<StoreItem>(tile, "item").Id).OrderBy(id => id);
