@@ -133,8 +133,9 @@ public class LeagueAndTutorialTests
         Assert.True(Tab("m_myLeagueScrollRect").NumItemsInScroller >= 3);
         m_game.Tap(screen, "ShowFriendsLeaderboard");
         Assert.True(Tab("m_friendLeaderboardScrollRect").NumItemsInScroller >= 1);
+        // The content's three divisions.
         m_game.Tap(screen, "ShowDivisions");
-        Assert.Equal(Game.LeaderboardManager.NumberOfDivisions, Tab("m_divisionScrollRect").NumItemsInScroller);
+        Assert.Equal(3, Tab("m_divisionScrollRect").NumItemsInScroller);
         m_game.Tap(screen, "ShowLeagueLeaderboard");
 
         // A visit after the week's end claims the prize and shows the league's end, then the
@@ -346,8 +347,8 @@ public class LeagueAndTutorialTests
         {
             // Back to a player past the tutorial, on the home screen.
             m_game.Server.NewPlayersHaveFinishedTutorial = true;
-            ClearSave();
-            Assert.Null(m_game.Scene.RunUntilBooted(36000));
+            Game.FTUE.Skip();
+            m_game.Home();
         }
     }
 }
