@@ -340,8 +340,58 @@ public class LeagueAndTutorialTests
             m_game.Tap(RaceScreenPart<UIPitControls>(race, "m_driver1PitControls"), "SelectHard");
             Step("Race Pit Stop Info");
             TapDialog();
+
+            // The race runs to its end; its winnings lead home, where the tutorial crate waits in
+            // the first slot: the player picks it, unlocks it, waits for it and opens it.
+            for (int i = 0; i < 10 && Game.ScreenManager.CurrentScreen.ScreenName != ScreenNames.RaceWinningsScreen; i++)
+            {
+                m_game.RunFramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.RaceWinningsScreen);
+            }
+            m_game.RunFrames(30);
+            m_game.Tap(Game.ScreenManager.CurrentScreen, "ClickContinue");
             Step("FTUE_BACK_FROM_TRAINING_RACE");
+            TapDialog();
+            Step("FrontEnd Select Crate");
+            UICrateSlot slot = m_game.Open<UIHomeScreen>().GetComponentsInChildren<UICrateSlot>().Single(crate => crate.m_slotIndex == 0);
+            Assert.True(CrateManager.Get.GetCrateRecordInSlot(0).IsFTUECrate);
+            m_game.Tap(slot, "OnClick");
+            Step("FrontEnd Unlock Crate");
+            m_game.Tap(m_game.Open<UICrateInfoPopup>(), "ClickStartUnlockButton");
+            for (int i = 0; i < 10 && !CrateManager.Get.GetCrateRecordInSlot(0).Unlocked; i++)
+            {
+                m_game.RunFramesUntil(() => CrateManager.Get.GetCrateRecordInSlot(0).Unlocked);
+            }
+            m_game.Tap(slot, "OnClick");
+            Step("FrontEnd Open Crate");
+            for (var crate = m_game.Open<UIOpenCratePopup>(); crate != null; crate = m_game.Open<UIOpenCratePopup>())
+            {
+                m_game.Tap(crate, "ShowNextReward");
+            }
+
+            // Back home with the starter cards, on both sides, and the tutorial's flags.
+            Step("FTUE_POST_OPEN_CRATE");
+            m_game.RunFrames(10);
+            var sync = m_game.Request("api/game/sync");
+            var deck = (IDictionary<string, object>)sync["deck"];
+            foreach (string card in new[] { "d0000000-0000-4000-8000-000000000001", "d0000000-0000-4000-8000-000000000002", "c0000000-0000-4000-8000-000000000031" })
+            {
+                Assert.True(Game.CardManager.DoesOwnCard(card), card);
+                Assert.Contains(((List<object>)deck["drivers"]).Concat((List<object>)deck["carparts"]), entry => (string)((IDictionary<string, object>)entry)["cardId"] == card);
+            }
+            var flags = (IDictionary<string, object>)((IDictionary<string, object>)sync["ftueProgress"])["ftueFlags"];
+            Assert.Equal(2L, flags[FTUEManager.kTrainingRaceRewardedFlag]);
+            Assert.Equal(2L, flags[FTUEManager.kStarterCardsRewardedFlag]);
+            TapDialog();
+            Step("FrontEnd Open Cards Screen");
             NoExceptionsSince(exceptions, "FTUE");
+
+            // A second boot resumes where the player left: the crate opened, the starter cards had.
+            Input.StandInTouch(3);
+            m_game.RunFrames(1);
+            GUILayout.StandInPress("Restart Game");
+            m_game.RunFrames(1);
+            Assert.Null(m_game.Scene.RunUntilBooted(36000));
+            Step("FTUE_POST_OPEN_CRATE");
         }
         finally
         {
