@@ -306,8 +306,10 @@ public class LeagueAndTutorialTests
             m_game.RunFramesUntil(() => Game.IsLoaded && m_game.Open<UIFTUEIntroScreen>() != null);
             Assert.NotNull(m_game.Open<UIFTUEIntroScreen>());
             m_game.Tap(m_game.Open<UIFTUEIntroScreen>(), "AcceptTerms");
+            Step("Intro");
             TapDialog();
             TapDialog();
+            Step("FTUE Liveries");
             m_game.RunFramesUntil(() => m_game.Open<UICarCustomisationScreen>() != null && !GestureController.WaitingForScreens);
             m_game.Tap(m_game.Open<UICarCustomisationScreen>(), "FTUEAdvance");
             Step("Race Setup");
