@@ -302,8 +302,15 @@ public class LeagueAndTutorialTests
         m_game.Server.NewPlayersHaveFinishedTutorial = false;
         try
         {
+            bool booted = false;
+            Application.LogCallback boot = (message, stackTrace, type) => booted |= message == "[Boot] Complete...";
+            Application.logMessageReceived += boot;
             ClearSave();
-            m_game.RunFramesUntil(() => Game.IsLoaded && m_game.Open<UIFTUEIntroScreen>() != null);
+            for (int i = 0; i < 10 && !booted; i++)
+            {
+                m_game.RunFramesUntil(() => booted);
+            }
+            Application.logMessageReceived -= boot;
             Assert.NotNull(m_game.Open<UIFTUEIntroScreen>());
             m_game.Tap(m_game.Open<UIFTUEIntroScreen>(), "AcceptTerms");
             Step("Intro");
