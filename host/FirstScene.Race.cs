@@ -24,6 +24,9 @@ namespace Host
                 track.TrackLayoutGUID = TrackLayoutGuid;
                 track.TrackDataGUID = TrackDataGuid;
                 track.NumberOfLaps = 3;
+                track.GrandPrixName = "Grand Prix";
+                track.CountryCode = "GB";
+                track.CountryDisplayName = "Great Britain";
                 track.Weather = new FixedWeather(WeatherType.Dry);
                 UnityEngine.Resources.Add("Tracks/Track", TrackPrefab());
             }));
@@ -51,7 +54,9 @@ namespace Host
         private CameraController Cameras(GameObject owner)
         {
             var cameras = owner.GetComponent<CameraController>();
-            Set(cameras, "m_raceCameraPrefab", Prefab("RaceCamera", typeof(Camera), typeof(CinemachineBrain)).GetComponent<CinemachineBrain>());
+            GameObject raceCamera = Prefab("RaceCamera", typeof(Camera), typeof(CinemachineBrain));
+            raceCamera.tag = "MainCamera";
+            Set(cameras, "m_raceCameraPrefab", raceCamera.GetComponent<CinemachineBrain>());
             Set(cameras, "m_aerialCameraPrefab", Prefab("AerialCamera", typeof(CinemachineVirtualCamera)).GetComponent<CinemachineVirtualCamera>());
             Set(cameras, "m_entireTrackCameraPrefab", Prefab("EntireTrackCamera", typeof(CinemachineVirtualCamera)).GetComponent<CinemachineVirtualCamera>());
             Set(cameras, "m_raceFinishCamerasPrefab", Prefab("RaceFinishCameras", typeof(TrackDistanceCameras)));
@@ -155,6 +160,153 @@ namespace Host
                 config.HasRival = true;
                 config.m_loadouts = Enumerable.Range(0, 12).Select(i => Loadout()).ToArray();
             });
+        }
+
+        partial void LoadRace(GameObject root)
+        {
+            // The UI's camera, which the driver tags are placed with.
+            Child(ScreenManager.gameObject, "UICamera", typeof(Camera), typeof(UICameraController));
+        }
+
+        partial void DressRace(string name, GameObject prefab)
+        {
+            switch (name)
+            {
+                case nameof(ScreenNames.SeriesScreen):
+                    // The scroll rect's item: a series card, cloned once per series.
+                    F1ScrollRect series = Get<F1ScrollRect>(prefab, "m_seriesScrollRect");
+                    Set(series, "m_contentItem", Item<SeriesItem>(series.gameObject));
+                    PageDots(series);
+                    break;
+                case nameof(ScreenNames.TrackLoadingScreen):
+                    // The world map's marker of the track's country, named by its code.
+                    Child(Get<Transform>(prefab, "m_countriesParent").gameObject, "GB Marker", typeof(Animator));
+                    break;
+                case nameof(ScreenNames.QualifyingScreen):
+                    QualifyingAnimation(Get<QualifyingCameraManager>(prefab, "m_cameraManager"));
+                    Indicator(Get<UIDriverIndicator>(prefab, "m_indicatorDriver0"));
+                    Indicator(Get<UIDriverIndicator>(prefab, "m_indicatorDriver1"));
+                    break;
+                case nameof(OverlayNames.RaceHUDDriverIndicatorsOverlay):
+                    foreach (UIDriverIndicator indicator in prefab.GetComponentsInChildren<UIDriverIndicator>(true))
+                    {
+                        Indicator(indicator);
+                    }
+                    break;
+                case nameof(ScreenNames.RaceScreen):
+                    // Each driver's widgets, the second driver's set to drive car 1.
+                    for (int driver = 0; driver < 2; driver++)
+                    {
+                        string prefix = "m_driver" + (driver + 1);
+                        var pit = Get<UIPitControls>(prefab, prefix + "PitControls");
+                        Animated(pit.gameObject);
+                        Set(pit, "m_driverIndex", driver);
+                        var style = Get<UIDrivingStyleControls>(prefab, prefix + "EngineMode");
+                        style.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+                        Animated(style.gameObject);
+                        Set(style, "m_driverIndex", driver);
+                        var boost = Get<UIRaceBoost>(prefab, prefix + "Boost");
+                        Animated(boost.gameObject);
+                        Set(boost, "m_driverIndex", driver);
+                        Set(boost, "m_boostEffects", Enumerable.Range(0, 3).Select(i => BoostEffect(boost.gameObject, i)).ToArray());
+                        var feedback = Get<UIDriverFeedback>(prefab, prefix + "Feedback");
+                        feedback.DriverIndex = driver;
+                        foreach (string button in new[] { "m_cancelButton", "m_actionButton" })
+                        {
+                            var owner = (Component)typeof(UIDriverFeedback).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(feedback);
+                            Child(owner.gameObject, "Label", typeof(RectTransform), typeof(ZalnoviaText));
+                        }
+                    }
+                    break;
+                case nameof(ScreenNames.MatchmakingScreen):
+                    // The screen's own animation: waiting, then the match found.
+                    prefab.AddComponent<Animator>();
+                    prefab.AddComponent<ZalnoviaAnimatedUI>();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The qualifying cameras' animator, on their object: its clip, entered on Start, takes the
+        /// cars round the track (QualifyingCarsProgress) in 6 s. It runs on past a lap, as each
+        /// car ends its flying lap 2 m a rank behind the line.
+        /// </summary>
+        private static void QualifyingAnimation(QualifyingCameraManager cameras)
+        {
+            var clip = new AnimationClip { name = "QualifyingLap" };
+            clip.SetCurve(string.Empty, typeof(QualifyingCameraManager), nameof(QualifyingCameraManager.QualifyingCarsProgress), AnimationCurve.Linear(0f, 0f, 6f, 1.1f));
+            var controller = new RuntimeAnimatorController { name = "Qualifying" };
+            controller.StandInAddTransition("Start", clip);
+            var animator = cameras.gameObject.AddComponent<Animator>();
+            animator.runtimeAnimatorController = controller;
+            Set(cameras, "m_mainAnimator", animator);
+        }
+
+        /// <summary>
+        /// An element its animator drives.
+        /// </summary>
+        private static void Animated(GameObject element)
+        {
+            element.AddComponent<Animator>();
+            element.AddComponent<ZalnoviaAnimatedUI>();
+        }
+
+        /// <summary>
+        /// One of a boost's effects, shown as it comes in and goes.
+        /// </summary>
+        private UIBoostEffect BoostEffect(GameObject owner, int index)
+        {
+            GameObject effect = Child(owner, "Effect" + index, typeof(RectTransform), typeof(UIBoostEffect));
+            Fill(effect.GetComponent<UIBoostEffect>(), effect, 3);
+            Animated(effect);
+            return effect.GetComponent<UIBoostEffect>();
+        }
+
+        /// <summary>
+        /// A driver's tag: the line that joins it to its car.
+        /// </summary>
+        private static void Indicator(UIDriverIndicator indicator)
+        {
+            indicator.gameObject.AddComponent<UnityEngine.UI.Extensions.UILineRenderer>().Points = new Vector2[2];
+        }
+
+        /// <summary>
+        /// A scroll rect's item: the template the rect clones, outside its layout group, its
+        /// references filled.
+        /// </summary>
+        private GameObject Item<T>(GameObject scrollRect) where T : MonoBehaviour
+        {
+            GameObject item = Child(scrollRect, typeof(T).Name, typeof(RectTransform), typeof(T));
+            Fill(item.GetComponent<T>(), item, 2);
+            return item;
+        }
+
+        /// <summary>
+        /// A scroll rect's page dots: the template of a dot.
+        /// </summary>
+        private void PageDots(F1ScrollRect scrollRect)
+        {
+            var dots = (F1ScrollRectPageIndicatorGroup)typeof(F1ScrollRect).GetField("m_pageIndicator", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scrollRect);
+            GameObject dot = Child(dots.gameObject, "PageDot", typeof(RectTransform), typeof(F1ScrollRectPageIndicator));
+            Fill(dot.GetComponent<F1ScrollRectPageIndicator>(), dot, 3);
+            Set(dots, "m_pageIndicatorTemplate", dot);
+        }
+
+        /// <summary>
+        /// A serialized reference of a prefab's screen.
+        /// </summary>
+        private static T Get<T>(GameObject prefab, string field) where T : class
+        {
+            object screen = prefab.GetComponent<ZalnoviaScreenBase>();
+            for (Type type = screen.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return (T)info.GetValue(screen);
+                }
+            }
+            throw new MissingFieldException(screen.GetType().Name, field);
         }
 
         private SeriesList SeriesList()

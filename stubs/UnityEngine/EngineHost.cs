@@ -53,6 +53,7 @@ namespace UnityEngine
             ForEachRunning(b => Send(b, "Update"));
             ResumeCoroutines(IsDueInUpdate);
             RunInvokes();
+            UpdateAnimators();
             ForEachRunning(b => Send(b, "LateUpdate"));
             ResumeCoroutines(c => c.m_waitingFor is WaitForEndOfFrame);
             RunPendingDestroys();
@@ -62,6 +63,11 @@ namespace UnityEngine
         /// Completes the loads started in an earlier frame (Resources.LoadAsync); in Resources.cs.
         /// </summary>
         static partial void CompletePendingLoads();
+
+        /// <summary>
+        /// Plays the animators' clips on by a frame; in Animation.cs.
+        /// </summary>
+        static partial void UpdateAnimators();
 
         /// <summary>
         /// Destroys every object and clears the clocks, as if the player had been restarted.

@@ -1,0 +1,88 @@
+using UnityEngine;
+
+/// <summary>
+/// After a race or a forfeit: asks the server for the race's winnings (the round-up) and shows
+/// what they brought, the coins and flags won or lost and the crate won; Continue goes on to the
+/// league's standings where the player is in a league, else home.
+/// </summary>
+public class UIRaceWinningsScreen : ZalnoviaScreenBase
+{
+    [SerializeField]
+    [Header("Race Winnings Screen")]
+    private GameObject m_wonTitle = null;
+
+    [SerializeField]
+    private GameObject m_lostTitle = null;
+
+    [SerializeField]
+    private ZalnoviaTextPro m_coins = null;
+
+    [SerializeField]
+    private ZalnoviaTextPro m_flags = null;
+
+    [SerializeField]
+    private GameObject m_crateWon = null;
+
+    [SerializeField]
+    private UICrateIcon m_crateIcon = null;
+
+    [SerializeField]
+    private GameObject m_continueButton = null;
+
+    private int m_softCurrency;
+    private int m_totalFlags;
+
+    public override void OnWillTransitionIn()
+    {
+        base.OnWillTransitionIn();
+
+        // A forfeited race is lost.
+        bool won = Game.Race != null && Game.Race.RaceResult == RaceResult.Win;
+        m_wonTitle.SetActive(won);
+        m_lostTitle.SetActive(!won);
+
+        m_coins.text = string.Empty;
+        m_flags.text = string.Empty;
+        m_crateWon.SetActive(false);
+        m_continueButton.SetActive(false);
+
+        // What the round-up changes is what the race brought.
+        m_softCurrency = Game.SessionState.SoftCurrency;
+        m_totalFlags = Game.SessionState.GetTotalFlags();
+        Game.MatchMaking.GetWinnings(ShowWinnings);
+    }
+
+    private void ShowWinnings(CrateRecord[] crates)
+    {
+        ShowChange(m_coins, Game.SessionState.SoftCurrency - m_softCurrency);
+        ShowChange(m_flags, Game.SessionState.GetTotalFlags() - m_totalFlags);
+
+        m_crateWon.SetActive(crates.Length > 0);
+        if (crates.Length > 0)
+        {
+            m_crateIcon.CrateType = crates[0].Type;
+        }
+
+        m_continueButton.SetActive(true);
+    }
+
+    private void ShowChange(ZalnoviaTextPro label, int change)
+    {
+        label.text = (change > 0 ? "+" : string.Empty) + change.ToString("N0");
+        label.color = change < 0 ? Game.Palette.LoseResourceColor : Game.Palette.GainResourceColor;
+    }
+
+    public void ClickContinue()
+    {
+        Game.MatchMaking.EndMatch();
+
+        if (Game.LeaderboardManager.IsPlayerRegistered())
+        {
+            GoToScreen(ScreenNames.LeaderboardPositionUpdatedScreen);
+        }
+        else
+        {
+            GoToScreen(ScreenNames.HomeScreen);
+        }
+    }
+}

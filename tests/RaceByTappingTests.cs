@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using QuaroLia;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A race as a player runs it, in the booted game: from the home screen's race button through the
+/// game mode, series, matchmaking, track loading and qualifying screens, the race and its
+/// controls, to the race-finished and winnings screens and back home; each step through the
+/// handlers the screens' buttons call.
+/// </summary>
+[Collection("Booted game")]
+public class RaceByTappingTests
+{
+    private readonly BootedGame m_game;
+
+    public RaceByTappingTests(BootedGame game)
+    {
+        m_game = game;
+        // TEMP: the finished tutorial's flags, until the tutorial's configuration gives them.
+        var flags = (Dictionary<EFTUELocalFlag, bool>)typeof(FTUEManager).GetField("m_localFTUEFlags", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game.FTUE);
+        foreach (EFTUELocalFlag flag in new[] { EFTUELocalFlag.Matchmaking, EFTUELocalFlag.WorldMapAnimationComplete, EFTUELocalFlag.AllowChangingDrivers, EFTUELocalFlag.AllowPitStops, EFTUELocalFlag.AllowChangingDriverSpeed, EFTUELocalFlag.AllowBackAction, EFTUELocalFlag.AllowCancelingPitStops })
+        {
+            flags[flag] = true;
+        }
+    }
+
+    private static T Field<T>(object owner, string name)
+    {
+        for (Type type = owner.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (field != null)
+            {
+                return (T)field.GetValue(owner);
+            }
+        }
+        throw new MissingFieldException(owner.GetType().Name, name);
+    }
+
+    /// <summary>
+    /// Frames of a twentieth of a second until the condition holds (a minute at most).
+    /// </summary>
+    private static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 1200 && !done(); i++)
+        {
+            EngineHost.RunFrame(1f / 20f);
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
+    private static ScreenNames Current => Game.ScreenManager.CurrentScreen.ScreenName;
+
+    private IDictionary<string, object> ServerUser => (IDictionary<string, object>)m_game.Request("api/game/sync")["user"];
+
+    /// <summary>
+    /// From the home screen's race button, the game mode, the first series, then matchmaking, the
+    /// track's loading and the qualifying laps, to the qualifying screen's tyre and ready panel.
+    /// </summary>
+    private UIAutoQualifyingScreen ToQualifying(string gameMode)
+    {
+        m_game.Home();
+        m_game.Tap(m_game.Open<UIHomeScreen>(), "ClickRaceButton");
+        m_game.Tap(m_game.Open<UIGameModeSelectScreen>(), gameMode);
+        Until(() => Game.MatchMaking.CanStartMatchmaking);
+        m_game.Tap(m_game.Open<UISeriesScreen>(), "SelectSeries", 0);
+        Assert.Equal(ScreenNames.MatchmakingScreen, Current);
+        Until(() => Current == ScreenNames.QualifyingScreen && Game.Race.RaceMode == RaceMode.PreRace);
+        var qualifying = m_game.Open<UIAutoQualifyingScreen>();
+        Assert.True(Field<GameObject>(qualifying, "m_startRaceScreen").activeInHierarchy);
+        return qualifying;
+    }
+
+    /// <summary>
+    /// Each driver's tyres, then ready: the countdown and the race.
+    /// </summary>
+    private void ReadyUp(UIAutoQualifyingScreen qualifying, ETyreType tyres)
+    {
+        m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "SetTyres", tyres);
+        m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver1"), "SetTyres", tyres);
+        m_game.Tap(qualifying, "PlayerReady");
+        Until(() => Current == ScreenNames.RaceScreen && Game.Race.RaceMode == RaceMode.Race);
+        Assert.Equal(RaceMode.Race, Game.Race.RaceMode);
+    }
+
+    /// <summary>
+    /// The race to its end, the race-finished screen, and the winnings screen with the round-up in.
+    /// </summary>
+    private UIRaceWinningsScreen ToWinnings()
+    {
+        Until(() => Current == ScreenNames.RaceFinishedScreen);
+        Assert.Equal(ScreenNames.RaceFinishedScreen, Current);
+        ClientRace.SetSpeed(1f);
+        Until(() => Current == ScreenNames.RaceWinningsScreen);
+        // The screen comes in, then the round-up.
+        m_game.RunFrames(5);
+        var winnings = m_game.Open<UIRaceWinningsScreen>();
+        Until(() => Field<GameObject>(winnings, "m_continueButton").activeSelf);
+        Assert.True(Field<GameObject>(winnings, "m_continueButton").activeSelf);
+        return winnings;
+    }
+
+    /// <summary>
+    /// Continue, through the league's standings where the player is in a league, to the home
+    /// screen, the race ended.
+    /// </summary>
+    private void Continue(UIRaceWinningsScreen winnings)
+    {
+        m_game.Tap(winnings, "ClickContinue");
+        Until(() => Current != ScreenNames.RaceWinningsScreen);
+        if (Current == ScreenNames.LeaderboardPositionUpdatedScreen)
+        {
+            m_game.Tap(m_game.Open<UILeaderboardPositionUpdatedScreen>(), "ClickContinue");
+        }
+        Until(() => Current == ScreenNames.HomeScreen);
+        Assert.Equal(ScreenNames.HomeScreen, Current);
+        Assert.Null(Game.Race);
+    }
+
+    [Fact]
+    public void ALocalRaceRunsByTappingFromTheRaceButtonToTheWinningsAndASecondLoadsTheTrackAgain()
+    {
+        for (int race = 0; race < 2; race++)
+        {
+            int racesFinished = SaveManager.Current.m_racesFinished;
+            ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Hard);
+            Assert.NotNull(FakeServer.Race);
+            Assert.Equal(1 + 2 * 12, Game.Race.Cars.NumCars);
+            Assert.All(FakeServer.Race.Cars.Where(car => car.TeamIndex == Game.Race.PlayerTeamIndex), car => Assert.Equal(ETyreType.Hard, car.CurrentTyres));
+            ClientRace.SetSpeed(10f);
+            UIRaceWinningsScreen winnings = ToWinnings();
+
+            Assert.Equal(racesFinished + 1, SaveManager.Current.m_racesFinished);
+            Assert.Equal(Game.Race.RaceResult == RaceResult.Win, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+            Continue(winnings);
+        }
+    }
+}
