@@ -166,6 +166,35 @@ namespace Host
         {
             // The UI's camera, which the driver tags are placed with.
             Child(ScreenManager.gameObject, "UICamera", typeof(Camera), typeof(UICameraController));
+
+            // What the drivers say on the radio, and what a tap on their message's button does.
+            root.GetComponentInChildren<Commentary>(true).Feedback = new List<DriverFeedback>
+            {
+                Feedback(EFeedbackId.DriverFuelCriticallyLow, EFeedbackActionId.TrackLimitsFeedback, EFeedbackReappearanceType.MustAccept, LocalisationKeys.RACE_FEEDBACK_OUT_OF_FUEL, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.GENERAL_BUTTON_OK),
+                Feedback(EFeedbackId.DriverFuelTooLittle, EFeedbackActionId.Feedback_SlowDown, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_LOWFUEL, LocalisationKeys.RACE_FEEDBACK_LOWFUEL_CANCEL, LocalisationKeys.RACE_FEEDBACK_LOWFUEL_CONFIRM),
+                Feedback(EFeedbackId.DriverFuelTooMuch, EFeedbackActionId.Feedback_SpeedUp, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_EXTRA_FUEL, LocalisationKeys.RACE_FEEDBACK_EXTRA_FUEL_CANCEL, LocalisationKeys.RACE_FEEDBACK_EXTRA_FUEL_CONFIRM),
+                Feedback(EFeedbackId.DriverNeedsWetTyres, EFeedbackActionId.Feedback_Pit_InvalidTyre, EFeedbackReappearanceType.MustReject, LocalisationKeys.RACE_FEEDBACK_RAIN, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
+                Feedback(EFeedbackId.DriverTyresTooMuchWear, EFeedbackActionId.Feedback_OpenPitMenu, EFeedbackReappearanceType.MustReject, LocalisationKeys.RACE_FEEDBACK_TIRES_LOW, LocalisationKeys.RACE_FEEDBACK_TIRES_LOW_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
+                Feedback(EFeedbackId.EngineBreakdownRace, EFeedbackActionId.Feedback_OpenPitMenu, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_COMPONENT_BROKEN, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
+                Feedback(EFeedbackId.PitStopSafetyCar, EFeedbackActionId.Feedback_OpenPitMenu, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_SAFETY_CAR, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
+            };
+        }
+
+        /// <summary>
+        /// A radio message, shown for 5 s after the first lap and before the last.
+        /// </summary>
+        private static DriverFeedback Feedback(EFeedbackId id, EFeedbackActionId action, EFeedbackReappearanceType reappearance, LocalisationKeys message, LocalisationKeys cancel, LocalisationKeys confirm)
+        {
+            return new DriverFeedback
+            {
+                FeedbackId = id,
+                FeedbackAction = action,
+                Reappearance = reappearance,
+                Message = new LocalisationKeysClass(message),
+                CancelButtonText = new LocalisationKeysClass(cancel),
+                ConfirmButtonText = new LocalisationKeysClass(confirm),
+                Duration = 5f
+            };
         }
 
         partial void DressRace(string name, GameObject prefab)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using QuaroLia;
+using QuaroLia.Messages;
 using UnityEngine;
 using Xunit;
 
@@ -138,5 +139,126 @@ public class RaceByTappingTests
             Assert.Equal(Game.Race.RaceResult == RaceResult.Win, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
             Continue(winnings);
         }
+    }
+
+    [Fact]
+    public void AnEasyRaceRunsByTappingAgainstTheEasyRacesRivalToTheWinnings()
+    {
+        UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_EasyMatch");
+        Assert.True(FakeServer.Race.IsEasyRace);
+        // The rival the easy race made is the one the screens show.
+        Assert.Equal(Game.Get.RivalProfile.Current.UserName, Field<ZalnoviaTextPro>(UnityEngine.Object.FindObjectOfType<UIMatchmakingScreen>(), "m_opponentName").text);
+        ReadyUp(qualifying, ETyreType.Soft);
+        ClientRace.SetSpeed(10f);
+        UIRaceWinningsScreen winnings = ToWinnings();
+
+        Assert.True(Game.Race.Cars.GetLocalPlayerCar(0).FinishedRace);
+        Assert.Equal(Game.Race.RaceResult == RaceResult.Win, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+        Continue(winnings);
+    }
+
+    [Fact]
+    public void AnOnlineDuelTakesTheEntryFeeOnBothSidesAndItsWinningsReachTheClient()
+    {
+        int fee = Game.SeriesList.GetSeries(0).Wager;
+        int coins = Game.SessionState.SoftCurrency;
+        m_game.RaceServer.Speed = 10f;
+        try
+        {
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+            Assert.Null(FakeServer.Race);
+            Assert.Equal(coins - fee, Game.SessionState.SoftCurrency);
+            Assert.Equal(coins - fee, (long)ServerUser["softCurrency"]);
+            ReadyUp(qualifying, ETyreType.Soft);
+            UIRaceWinningsScreen winnings = ToWinnings();
+
+            // The client's coins, flags and crates are the server's after the round-up.
+            bool won = Game.Race.RaceResult == RaceResult.Win;
+            Assert.Equal(won, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+            Assert.Equal(coins - fee + (won ? 2 * fee : 0), Game.SessionState.SoftCurrency);
+            int flags = Game.SessionState.GetTotalFlags();
+            int crates = ZalnoviaSingleton<CrateManager>.Get.NumCrates;
+            IDictionary<string, object> sync = m_game.Request("api/game/sync");
+            var user = (IDictionary<string, object>)sync["user"];
+            Assert.Equal(coins - fee + (won ? 2 * fee : 0), (long)user["softCurrency"]);
+            Assert.Equal(flags, ((List<object>)user["seriesFlags"]).Sum(f => (long)f));
+            Assert.Equal(crates, ((List<object>)sync["crateRecords"]).Count);
+            Continue(winnings);
+        }
+        finally
+        {
+            m_game.RaceServer.Speed = 1f;
+        }
+    }
+
+    [Fact]
+    public void InTheRaceEachDriversStyleAndPitStopTapsChangeThatDriversCar()
+    {
+        ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Soft);
+        var screen = m_game.Open<UIRaceScreen>();
+        var ticks = new Dictionary<int, CarTickFast>();
+        Game.Race.OnServerTick += tick =>
+        {
+            foreach (CarTickFast car in tick.TickUpdates)
+            {
+                ticks[car.index] = car;
+            }
+        };
+
+        var choices = new[] { ("SetDrivingStyle_Attack", "SelectHard", EDrivingStyle.Push, ETyreType.Hard), ("SetDrivingStyle_Conserve", "SelectWet", EDrivingStyle.Eco, ETyreType.Wet) };
+        for (int driver = 0; driver < 2; driver++)
+        {
+            m_game.Tap(screen, "SelectDriver", driver);
+            Assert.Equal(driver, RaceManager.SelectedDriver);
+            m_game.Tap(Field<UIDrivingStyleControls>(screen, "m_driver" + (driver + 1) + "EngineMode"), choices[driver].Item1);
+            m_game.Tap(screen, "TogglePitOptions", driver);
+            var pit = Field<UIPitControls>(screen, "m_driver" + (driver + 1) + "PitControls");
+            Assert.True(pit.IsVisible);
+            m_game.Tap(pit, choices[driver].Item2);
+            Assert.False(pit.IsVisible);
+        }
+        ClientRace.SetSpeed(10f);
+        ClientCar[] cars = { Game.Race.Cars.GetLocalPlayerCar(0), Game.Race.Cars.GetLocalPlayerCar(1) };
+        Until(() => cars.All(car => car.NumPitStops > 0));
+
+        for (int driver = 0; driver < 2; driver++)
+        {
+            CarTickFast tick = ticks[cars[driver].CarIndex];
+            Assert.Equal(choices[driver].Item3, tick.DrivingStyle);
+            Assert.Equal(choices[driver].Item4, tick.CurrentTyres);
+            Assert.Equal(1, cars[driver].NumPitStops);
+        }
+        Continue(ToWinnings());
+    }
+
+    [Fact]
+    public void TheDriversRadioMessagesAreAcceptedAndIgnoredOnTheDriversOwnWidgets()
+    {
+        ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Soft);
+        var screen = m_game.Open<UIRaceScreen>();
+        UIDriverFeedback[] radios = { Field<UIDriverFeedback>(screen, "m_driver1Feedback"), Field<UIDriverFeedback>(screen, "m_driver2Feedback") };
+        ClientCar[] cars = { Game.Race.Cars.GetLocalPlayerCar(0), Game.Race.Cars.GetLocalPlayerCar(1) };
+        var styles = new Dictionary<int, EDrivingStyle>();
+        Game.Race.OnServerTick += tick =>
+        {
+            foreach (CarTickFast car in tick.TickUpdates)
+            {
+                styles[car.index] = car.DrivingStyle;
+            }
+        };
+        ClientRace.SetSpeed(10f);
+
+        // Both drivers call in about their fuel: the first is told to save it, the second not.
+        Until(() => radios.All(radio => radio.HasLine));
+        Assert.All(cars, car => Assert.Equal(EFeedbackId.DriverFuelTooLittle, Game.Commentary.CurrentFeedback(car.DriverIndex).FeedbackId));
+        m_game.Tap(radios[0], "Confirm");
+        m_game.Tap(radios[1], "Cancel");
+        m_game.RunFrames(10);
+
+        Assert.All(radios, radio => Assert.False(radio.HasLine));
+        Assert.All(cars, car => Assert.Null(Game.Commentary.CurrentFeedback(car.DriverIndex)));
+        Assert.Equal(EDrivingStyle.Eco, styles[cars[0].CarIndex]);
+        Assert.Equal(EDrivingStyle.Medium, styles[cars[1].CarIndex]);
+        Continue(ToWinnings());
     }
 }

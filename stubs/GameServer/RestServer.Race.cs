@@ -191,9 +191,17 @@ namespace GameServer
         /// <summary>
         /// The state after the last race: crateRecords, boosts, offerReceipts, and the league
         /// player data (under weeklyEventPlayerData only when a reported result is rounded up).
+        /// A match of the user's that no result came for (forfeited, left, or given up in
+        /// matchmaking) is settled first, as lost; the race server's late report is then refused.
         /// </summary>
         private JObject RaceRoundup(ServerUser user)
         {
+            foreach (var match in m_matches.FindAll(m => m.UserId == user.Id && !m.ResultReported))
+            {
+                match.ResultReported = true;
+                ApplyRace(user, match.SeriesIndex, false, 0, new string[0]);
+                m_resultsToRoundUp.Add(match);
+            }
             bool afterResult = m_resultsToRoundUp.RemoveWhere(m => m.UserId == user.Id) > 0;
             var reply = Reply(user);
             AddCrates(reply, user);
