@@ -222,6 +222,20 @@ namespace Host
                         Indicator(indicator);
                     }
                     break;
+            }
+            switch (name)
+            {
+                // The race's overlays lie over the screen under them: the back key goes to it.
+                case nameof(OverlayNames.TrackLoadingHeaderOverlay):
+                case nameof(OverlayNames.TrackOverviewOverlay):
+                case nameof(OverlayNames.CountdownOverlay):
+                case nameof(OverlayNames.RaceHUDCommentaryOverlay):
+                case nameof(OverlayNames.RaceHUDSafetyCarOverlay):
+                case nameof(OverlayNames.RaceHUDWeatherOverlay):
+                case nameof(OverlayNames.RaceHUDPlayerBarOverlay):
+                case nameof(OverlayNames.RaceHUDDriverIndicatorsOverlay):
+                    Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_ignoreRaycastBack", true);
+                    break;
                 case nameof(ScreenNames.RaceScreen):
                     // Each driver's widgets, the second driver's set to drive car 1.
                     for (int driver = 0; driver < 2; driver++)

@@ -261,4 +261,19 @@ public class RaceByTappingTests
         Assert.Equal(EDrivingStyle.Medium, styles[cars[1].CarIndex]);
         Continue(ToWinnings());
     }
+
+    [Fact]
+    public void ScratchBack()
+    {
+        ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Soft);
+        var results = new List<UnityEngine.EventSystems.RaycastResult>();
+        var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f) };
+        UnityEngine.EventSystems.EventSystem.current.RaycastAll(data, results);
+        foreach (var r in results) Console.WriteLine("HIT " + r.gameObject.name + " " + r.gameObject.GetComponentInParent<ZalnoviaScreenBase>()?.name + " open " + r.gameObject.GetComponentInParent<ZalnoviaScreenBase>()?.IsOpen + " order " + r.gameObject.GetComponentInParent<Canvas>().sortingOrder + " sib " + r.gameObject.GetComponentInParent<Canvas>().transform.GetSiblingIndex());
+        EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.RaycastAndBack);
+        m_game.RunFrames(10);
+        Console.WriteLine("HIT popup " + Game.ScreenManager.IsPopupOpen(PopupNames.RaceForfeitPopup) + " current " + Current);
+        ClientRace.SetSpeed(10f);
+        Continue(ToWinnings());
+    }
 }

@@ -1,7 +1,9 @@
 // Stand-in for Unity's UI (UnityEngine.EventSystems: EventSystem, PointerEventData, RaycastResult
 // and the pointer and drag handler interfaces). RaycastAll asks every enabled GraphicRaycaster
-// for the graphics under the pointer, topmost first. No input is read: a host or a test sends
-// events by calling the handlers (e.g. Button.OnPointerClick).
+// for the graphics under the pointer, topmost first as Unity draws them: by sorting order, then
+// of canvases of one order the one drawn later (later in the hierarchy), then in a canvas the
+// graphic drawn later. No input is read: a host or a test sends events by calling the handlers
+// (e.g. Button.OnPointerClick).
 using System.Collections.Generic;
 using UnityEngine.UI;
 
@@ -35,7 +37,42 @@ namespace UnityEngine.EventSystems
         {
             raycastResults.Clear();
             GraphicRaycaster.RaycastAll(eventData, raycastResults);
-            raycastResults.Sort((a, b) => a.sortingOrder != b.sortingOrder ? b.sortingOrder.CompareTo(a.sortingOrder) : b.depth.CompareTo(a.depth));
+            raycastResults.Sort((a, b) =>
+            {
+                if (a.sortingOrder != b.sortingOrder)
+                {
+                    return b.sortingOrder.CompareTo(a.sortingOrder);
+                }
+                Canvas canvasA = a.gameObject.GetComponentInParent<Canvas>(), canvasB = b.gameObject.GetComponentInParent<Canvas>();
+                return canvasA != canvasB ? HierarchyOrder(canvasB.transform, canvasA.transform) : b.depth.CompareTo(a.depth);
+            });
+        }
+
+        /// <summary>
+        /// Which of two objects comes first in the hierarchy (its parent first, then by sibling
+        /// index); objects under different roots are not ordered.
+        /// </summary>
+        static int HierarchyOrder(Transform a, Transform b)
+        {
+            List<int> pathA = SiblingPath(a), pathB = SiblingPath(b);
+            for (int i = 0; i < pathA.Count && i < pathB.Count; i++)
+            {
+                if (pathA[i] != pathB[i])
+                {
+                    return i == 0 ? 0 : pathA[i].CompareTo(pathB[i]);
+                }
+            }
+            return pathA.Count.CompareTo(pathB.Count);
+        }
+
+        static List<int> SiblingPath(Transform transform)
+        {
+            var path = new List<int>();
+            for (; transform != null; transform = transform.parent)
+            {
+                path.Insert(0, transform.parent != null ? transform.GetSiblingIndex() : transform.GetInstanceID());
+            }
+            return path;
         }
     }
 
