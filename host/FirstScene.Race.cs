@@ -237,6 +237,8 @@ namespace Host
                     Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_ignoreRaycastBack", true);
                     break;
                 case nameof(ScreenNames.RaceScreen):
+                    // The back key does not leave the race: the screen offers to forfeit it.
+                    Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_backAction", new BackActionTypeClass(BackActionType.None));
                     // Each driver's widgets, the second driver's set to drive car 1.
                     for (int driver = 0; driver < 2; driver++)
                     {

@@ -6,6 +6,7 @@ using QuaroLia;
 using QuaroLia.Messages;
 using UnityEngine;
 using Xunit;
+using Zalnovia.Core.UDP;
 
 /// <summary>
 /// A race as a player runs it, in the booted game: from the home screen's race button through the
@@ -21,12 +22,6 @@ public class RaceByTappingTests
     public RaceByTappingTests(BootedGame game)
     {
         m_game = game;
-        // TEMP: the finished tutorial's flags, until the tutorial's configuration gives them.
-        var flags = (Dictionary<EFTUELocalFlag, bool>)typeof(FTUEManager).GetField("m_localFTUEFlags", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game.FTUE);
-        foreach (EFTUELocalFlag flag in new[] { EFTUELocalFlag.Matchmaking, EFTUELocalFlag.WorldMapAnimationComplete, EFTUELocalFlag.AllowChangingDrivers, EFTUELocalFlag.AllowPitStops, EFTUELocalFlag.AllowChangingDriverSpeed, EFTUELocalFlag.AllowBackAction, EFTUELocalFlag.AllowCancelingPitStops })
-        {
-            flags[flag] = true;
-        }
     }
 
     private static T Field<T>(object owner, string name)
@@ -89,13 +84,21 @@ public class RaceByTappingTests
     }
 
     /// <summary>
-    /// The race to its end, the race-finished screen, and the winnings screen with the round-up in.
+    /// The race to its end, the race-finished screen, and the winnings screen.
     /// </summary>
     private UIRaceWinningsScreen ToWinnings()
     {
         Until(() => Current == ScreenNames.RaceFinishedScreen);
         Assert.Equal(ScreenNames.RaceFinishedScreen, Current);
         ClientRace.SetSpeed(1f);
+        return Winnings();
+    }
+
+    /// <summary>
+    /// The winnings screen, with the round-up in.
+    /// </summary>
+    private UIRaceWinningsScreen Winnings()
+    {
         Until(() => Current == ScreenNames.RaceWinningsScreen);
         // The screen comes in, then the round-up.
         m_game.RunFrames(5);
@@ -263,17 +266,36 @@ public class RaceByTappingTests
     }
 
     [Fact]
-    public void ScratchBack()
+    public void TheBackKeyInARaceOpensTheForfeitPopupAndForfeitingLosesTheRaceOnBothSides()
     {
-        ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Soft);
-        var results = new List<UnityEngine.EventSystems.RaycastResult>();
-        var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f) };
-        UnityEngine.EventSystems.EventSystem.current.RaycastAll(data, results);
-        foreach (var r in results) Console.WriteLine("HIT " + r.gameObject.name + " " + r.gameObject.GetComponentInParent<ZalnoviaScreenBase>()?.name + " open " + r.gameObject.GetComponentInParent<ZalnoviaScreenBase>()?.IsOpen + " order " + r.gameObject.GetComponentInParent<Canvas>().sortingOrder + " sib " + r.gameObject.GetComponentInParent<Canvas>().transform.GetSiblingIndex());
-        EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.RaycastAndBack);
-        m_game.RunFrames(10);
-        Console.WriteLine("HIT popup " + Game.ScreenManager.IsPopupOpen(PopupNames.RaceForfeitPopup) + " current " + Current);
-        ClientRace.SetSpeed(10f);
-        Continue(ToWinnings());
+        int fee = Game.SeriesList.GetSeries(0).Wager;
+        int coins = Game.SessionState.SoftCurrency;
+        m_game.RaceServer.Speed = 10f;
+        try
+        {
+            ReadyUp(ToQualifying("SelectGameMode_Duel"), ETyreType.Soft);
+            SessionInfo session = Game.MatchMaking.GetSessionInfo();
+            GameServer.MatchTicket match = m_game.Server.FindMatch(session.sessionID, session.playerId);
+
+            // The device's back key: the screen under the middle of the screen takes it.
+            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.RaycastAndBack);
+            m_game.RunFrames(5);
+            var forfeit = m_game.Open<UIRaceForfeitPopup>();
+            Assert.NotNull(forfeit);
+            Assert.Equal(ScreenNames.RaceScreen, Current);
+            m_game.Tap(forfeit, "ForfeitRace");
+
+            Assert.Equal(RaceResult.Loss, Game.Race.RaceResult);
+            UIRaceWinningsScreen winnings = Winnings();
+            Assert.True(Field<GameObject>(winnings, "m_lostTitle").activeSelf);
+            Assert.True(match.ResultReported);
+            Assert.Equal(coins - fee, Game.SessionState.SoftCurrency);
+            Assert.Equal(coins - fee, (long)ServerUser["softCurrency"]);
+            Continue(winnings);
+        }
+        finally
+        {
+            m_game.RaceServer.Speed = 1f;
+        }
     }
 }

@@ -37,12 +37,41 @@ namespace GameServer
             public ServerRace Race;
             public bool Reported;
             public Stopwatch SinceFinish;
+            public readonly Dictionary<int, UDPMessageBase> Latest = new Dictionary<int, UDPMessageBase>();
+            public readonly Stopwatch SinceUpdate = Stopwatch.StartNew();
 
+            /// <summary>
+            /// A command goes out at once; of the updates (ticks), the latest of each kind goes out
+            /// at the session's send rate, as a snapshot: each update queued takes a sequence
+            /// number, and ticks simulated faster than real time would push the commands out of the
+            /// range the client's acks cover, so they would be sent again and again.
+            /// </summary>
             public void SendToTeam(int teamIndex, UDPMessageBase message)
             {
-                if (teamIndex == c_PlayerTeam)
+                if (teamIndex != c_PlayerTeam)
+                {
+                    return;
+                }
+                if (message.GetUDPMessageType() == UDPMessageBase.UDPMessageBaseType.Unreliable)
+                {
+                    Latest[message.GetMessagePayloadType()] = message;
+                }
+                else
                 {
                     Handler.QueueSendMessage(message);
+                }
+            }
+
+            public void QueueUpdates()
+            {
+                if (SinceUpdate.ElapsedMilliseconds >= Session.updateFrequnecyInMilliseconds)
+                {
+                    foreach (UDPMessageBase message in Latest.Values)
+                    {
+                        Handler.QueueSendMessage(message);
+                    }
+                    Latest.Clear();
+                    SinceUpdate.Restart();
                 }
             }
         }
@@ -219,6 +248,7 @@ namespace GameServer
                 finish(match);
             }
 
+            match.QueueUpdates();
             foreach (UDPMessageBase message in match.Handler.GetMessagesToSend())
             {
                 m_udpClient.Send(message, match.Session);
