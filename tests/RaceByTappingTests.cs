@@ -17,6 +17,9 @@ using Zalnovia.Core.UDP;
 [Collection("Booted game")]
 public class RaceByTappingTests
 {
+    private const string k_overtake = "b0000000-0000-4000-8000-000000000001";
+    private const string k_oneOvertake = "5e000000-0000-4000-8000-000000000007";
+
     private readonly BootedGame m_game;
 
     public RaceByTappingTests(BootedGame game)
@@ -38,11 +41,13 @@ public class RaceByTappingTests
     }
 
     /// <summary>
-    /// Frames of a twentieth of a second until the condition holds (a minute at most).
+    /// Frames of a twentieth of a second until the condition holds (for half a minute at most: the
+    /// race server runs in real time).
     /// </summary>
     private static void Until(Func<bool> done)
     {
-        for (int i = 0; i < 1200 && !done(); i++)
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (clock.Elapsed.TotalSeconds < 30 && !done())
         {
             EngineHost.RunFrame(1f / 20f);
             System.Threading.Thread.Sleep(1);
@@ -52,6 +57,34 @@ public class RaceByTappingTests
     private static ScreenNames Current => Game.ScreenManager.CurrentScreen.ScreenName;
 
     private IDictionary<string, object> ServerUser => (IDictionary<string, object>)m_game.Request("api/game/sync")["user"];
+
+    private long ServerBoosts(string id)
+    {
+        var boosts = (List<object>)((IDictionary<string, object>)m_game.Request("api/game/sync")["deck"])["boosts"];
+        return boosts.Cast<IDictionary<string, object>>().Where(boost => (string)boost["cardId"] == id).Sum(boost => (long)boost["amount"]);
+    }
+
+    /// <summary>
+    /// An online race with the player's currencies set on the server (as support would) for what
+    /// the test buys, put back afterwards; the race server at ten times real time from the start,
+    /// or only from the race on (the qualifying countdown then lasts long enough to shop in).
+    /// </summary>
+    private void Online(int softCurrency, bool fastQualifying, Action race)
+    {
+        int[] currencies = { Game.SessionState.SoftCurrency, Game.SessionState.PremiumCurrency };
+        m_game.Server.SetCurrencies(softCurrency, 0);
+        m_game.RaceServer.Speed = fastQualifying ? 10f : 1f;
+        try
+        {
+            race();
+        }
+        finally
+        {
+            m_game.RaceServer.Speed = 1f;
+            m_game.Server.SetCurrencies(currencies[0], currencies[1]);
+            Assert.Equal(currencies[0], (long)ServerUser["softCurrency"]);
+        }
+    }
 
     /// <summary>
     /// From the home screen's race button, the game mode, the first series, then matchmaking, the
@@ -297,5 +330,74 @@ public class RaceByTappingTests
         {
             m_game.RaceServer.Speed = 1f;
         }
+    }
+
+    [Fact]
+    public void BuyingBoostsInQualifyingAddsThemOnBothSidesAndWithoutEnoughCurrencyChargesNothing()
+    {
+        int fee = Game.SeriesList.GetSeries(0).Wager;
+        StoreItem one = ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(k_oneOvertake);
+        Online(fee + one.SoftCurrencyPrice, false, () =>
+        {
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+            int owned = Game.CardManager.GetCardRecordAmount(k_overtake);
+            m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
+            UIBoost overtake = m_game.Open<UIEquipBoostPopup>().GetComponentsInChildren<UIBoost>().Single(boost => Field<BoostCard>(boost, "m_boost").GUID == k_overtake);
+            m_game.Tap(overtake, "OpenBuyMore");
+            UIBuyBoostItem[] packs = Field<Transform>(m_game.Open<UIBuyBoostPopup>(), "m_storeItemsParent").GetComponentsInChildren<UIBuyBoostItem>();
+            Assert.Equal(k_oneOvertake, Field<StoreItem>(packs[0], "m_storeItem").Id);
+
+            m_game.Tap(packs[0], "OnClickPurchase");
+            Until(() => !Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+            Assert.Equal(owned + 1, Game.CardManager.GetCardRecordAmount(k_overtake));
+            Assert.Equal(0, Game.SessionState.SoftCurrency);
+            Assert.Equal(owned + 1, ServerBoosts(k_overtake));
+            Assert.Equal(0L, (long)ServerUser["softCurrency"]);
+
+            // The pack of three is more than is left: the race server buys nothing and does not
+            // answer; the race takes the waiting player on when its countdown ends.
+            m_game.Tap(packs[1], "OnClickPurchase");
+            m_game.RunFrames(50);
+            Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+            Assert.Equal(owned + 1, Game.CardManager.GetCardRecordAmount(k_overtake));
+            Assert.Equal(0, Game.SessionState.SoftCurrency);
+            Assert.Equal(owned + 1, ServerBoosts(k_overtake));
+            Assert.Equal(0L, (long)ServerUser["softCurrency"]);
+
+            m_game.RaceServer.Speed = 10f;
+            Continue(ToWinnings());
+        });
+    }
+
+    [Fact]
+    public void ABoostEquippedInQualifyingIsUsedInTheRaceAndSpentOnBothSides()
+    {
+        int fee = Game.SeriesList.GetSeries(0).Wager;
+        StoreItem one = ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(k_oneOvertake);
+        Online(fee + one.SoftCurrencyPrice, false, () =>
+        {
+            bool? bought = null;
+            BackendAPI.PurchaseStoreItem(one, () => bought = true, () => bought = false);
+            m_game.RunFramesUntil(() => bought != null);
+            int owned = Game.CardManager.GetCardRecordAmount(k_overtake);
+            Assert.True(owned > 0);
+
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+            m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
+            var equip = m_game.Open<UIEquipBoostPopup>();
+            m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => Field<BoostCard>(boost, "m_boost").GUID == k_overtake), "Select");
+            Assert.Equal(k_overtake, Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
+            m_game.Tap(equip, "Close");
+            m_game.RaceServer.Speed = 10f;
+            ReadyUp(qualifying, ETyreType.Soft);
+
+            // The race's boost widget of the first driver shows it.
+            Until(() => Game.Race.Cars.GetLocalPlayerCar(0).DoesHaveBoost);
+            m_game.RunFrames(5);
+            Assert.True(Field<UIRaceBoost>(m_game.Open<UIRaceScreen>(), "m_driver1Boost").GetComponent<ZalnoviaAnimatedUI>().GetBool("HasBoost"));
+            Continue(ToWinnings());
+            Assert.Equal(owned - 1, Game.CardManager.GetCardRecordAmount(k_overtake));
+            Assert.Equal(owned - 1, ServerBoosts(k_overtake));
+        });
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in for the game's REST server (the backend itself is not here): matchmaking, the race
-// results a race server reports, and the race round-up the client asks for afterwards.
+// Stand-in for the game's REST server (the backend itself is not here): matchmaking, the boosts a
+// race server buys for its player, the race results it reports, and the race round-up the client
+// asks for afterwards.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
@@ -56,6 +57,43 @@ namespace GameServer
                     AddCrateRecord(user, CrateOfType(CrateTypeStandard));
                 }
                 m_resultsToRoundUp.Add(match);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Boosts a player buys before a race, asked for by the race server of the match with this
+        /// key: the store entry's price is taken in its currency and its boosts added, as a store
+        /// purchase. False, with nothing charged, for an entry that is not boosts, is sold out or
+        /// that the player cannot afford; else the boost, the number added and the player's
+        /// balance in that currency.
+        /// </summary>
+        public bool BuyBoosts(string key, string storeEntryId, out string boostId, out int amount, out int balance)
+        {
+            lock (m_lock)
+            {
+                boostId = null;
+                amount = balance = 0;
+                var match = m_matches.FindLast(m => m.Key == key);
+                JObject def;
+                if (match == null || !m_storeDefs.TryGetValue(storeEntryId, out def) || Int(def, "type") != 2)
+                {
+                    return false;
+                }
+                var user = m_users[match.UserId];
+                int bought;
+                user.StorePurchases.TryGetValue(storeEntryId, out bought);
+                bool hard = Int(def, "hardCurrencyPrice") > 0;
+                if (bought >= Int(def, "maxAmount") || (hard ? user.HardCurrency : user.SoftCurrency) < Int(def, hard ? "hardCurrencyPrice" : "softCurrencyPrice"))
+                {
+                    return false;
+                }
+                Spend(user, hard ? "hardCurrency" : "softCurrency", Int(def, "softCurrencyPrice"), Int(def, "hardCurrencyPrice"), false);
+                user.StorePurchases[storeEntryId] = bought + 1;
+                boostId = (string)def["itemId"];
+                amount = Int(def, "amount");
+                AddCards(user, boostId, amount, new Outcome());
+                balance = hard ? user.HardCurrency : user.SoftCurrency;
                 return true;
             }
         }

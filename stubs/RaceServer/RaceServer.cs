@@ -2,7 +2,8 @@
 // (ServerRace) behind a UDP endpoint, the 003 library's ZalnoviaUDPClient with a
 // ServerSessionMessageHandler per match. A packet is taken only for a race the REST server
 // (RestServer) matchmade, with the proof of identity made from that match's key; the player
-// races the simulation's cars and a bot rival, and the result goes back to the REST server.
+// races the simulation's cars and a bot rival, boosts the player buys before the race are bought
+// from the REST server, and the result goes back to the REST server.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -32,6 +33,8 @@ namespace GameServer
         private class Match : IRaceServerNetworking
         {
             public MatchTicket Ticket;
+            public F1ServerRaceInitializationObject Init;
+            public readonly Dictionary<string, int> Purchases = new Dictionary<string, int>();
             public SessionInfo Session;
             public ServerSessionMessageHandler Handler;
             public ServerRace Race;
@@ -148,7 +151,7 @@ namespace GameServer
         private void run()
         {
             var clock = Stopwatch.StartNew();
-            double simulated = 0;
+            double simulated = 0, due = 0, elapsed = 0;
             while (m_running)
             {
                 foreach (ReceivedPacket packet in m_udpClient.GetMessages())
@@ -156,7 +159,10 @@ namespace GameServer
                     receive(packet);
                 }
 
-                double due = clock.Elapsed.TotalSeconds * m_speed;
+                // A change of speed counts from then on.
+                double now = clock.Elapsed.TotalSeconds;
+                due += (now - elapsed) * m_speed;
+                elapsed = now;
                 int ticks = 0;
                 while (simulated + MatchRunner.TickSeconds <= due && ticks < 1000)
                 {
@@ -224,6 +230,11 @@ namespace GameServer
 
             foreach (UDPMessageBase message in match.Handler.GetReceivedMessages())
             {
+                if (message is PurchaseBoosts)
+                {
+                    buyBoosts(match, (PurchaseBoosts)message);
+                    continue;
+                }
                 match.Race.HandleClientMessage(c_PlayerTeam, message);
                 if (message is QualifyingPlayerLoaded)
                 {
@@ -253,6 +264,30 @@ namespace GameServer
             {
                 m_udpClient.Send(message, match.Session);
             }
+        }
+
+        /// <summary>
+        /// Boosts bought before the race: the REST server charges the player and adds them, the
+        /// race can fit them, and the player is told. The request carries how many times the
+        /// player has bought from the entry in this race: one already answered is not charged
+        /// again; one the player cannot afford gets no answer.
+        /// </summary>
+        private void buyBoosts(Match match, PurchaseBoosts purchase)
+        {
+            string entryId = purchase.StoreEntryId.ToString();
+            int bought;
+            match.Purchases.TryGetValue(entryId, out bought);
+            if (purchase.Amount != bought || !m_rest.BuyBoosts(match.Ticket.Key, entryId, out string boostId, out int amount, out int balance))
+            {
+                return;
+            }
+            match.Purchases[entryId] = bought + 1;
+            object[] held = match.Init.boosts[c_PlayerTeam];
+            if (!held.Any(boost => (string)((JObject)boost)["Guid"] == boostId))
+            {
+                match.Init.boosts[c_PlayerTeam] = held.Concat(new[] { boostData(boostId, m_rest.Content) }).ToArray();
+            }
+            match.Handler.QueueSendMessage(new BoostPurchased(entryId, boostId, amount, balance));
         }
 
         private void finish(Match match)
@@ -338,6 +373,7 @@ namespace GameServer
                 }
             };
 
+            match.Init = init;
             match.Race = new ServerRace(init);
             match.Race.Init();
             match.Race.ReplaceNetworking(match);
@@ -486,24 +522,25 @@ namespace GameServer
         /// </summary>
         private static object[] boosts(MatchTicket ticket, JObject content)
         {
-            var result = new List<object>();
-            foreach (KeyValuePair<string, int> held in ticket.Boosts.Where(b => b.Value > 0))
+            return ticket.Boosts.Where(b => b.Value > 0).Select(b => boostData(b.Key, content)).Where(b => b != null).ToArray();
+        }
+
+        private static object boostData(string boostId, JObject content)
+        {
+            JObject boost = find(content["boosts"], boostId);
+            if (boost == null)
             {
-                JObject boost = find(content["boosts"], held.Key);
-                if (boost != null)
-                {
-                    result.Add(new JObject
-                    {
-                        ["Guid"] = held.Key,
-                        ["SpeedModifier"] = 0.01f * (int)boost["speedTier"],
-                        ["GripModifier"] = 0.01f * (int)boost["gripTier"],
-                        ["WetnessModifier"] = 0.01f * (int)boost["wetnessTier"],
-                        ["TyreUseModifier"] = -0.01f * (int)boost["tyreUseTier"],
-                        ["FuelUseModifier"] = -0.01f * (int)boost["fuelUseTier"]
-                    });
-                }
+                return null;
             }
-            return result.ToArray();
+            return new JObject
+            {
+                ["Guid"] = boostId,
+                ["SpeedModifier"] = 0.01f * (int)boost["speedTier"],
+                ["GripModifier"] = 0.01f * (int)boost["gripTier"],
+                ["WetnessModifier"] = 0.01f * (int)boost["wetnessTier"],
+                ["TyreUseModifier"] = -0.01f * (int)boost["tyreUseTier"],
+                ["FuelUseModifier"] = -0.01f * (int)boost["fuelUseTier"]
+            };
         }
 
         private static JObject find(JToken cards, string id)

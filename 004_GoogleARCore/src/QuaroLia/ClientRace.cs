@@ -1418,13 +1418,15 @@ namespace QuaroLia
 
             OnBoostPurchased?.Invoke(boostId, boostAmount);
 
-            // grant boosts/reduce hard currency still on client
-            ZalnoviaCore.Log($"[ClientRace] - Reduce player hard currency");
-            int newHardCurrencyAmount = Game.SessionState.PremiumCurrency;
-            // Hard currency is taken off locally using the store price. GetItemByGuid is not
+            // grant boosts/reduce currency still on client
+            ZalnoviaCore.Log($"[ClientRace] - Reduce player currency");
+            // The entry's price is taken off locally in its currency. GetItemByGuid is not
             // null-checked here.
-            newHardCurrencyAmount -= ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(storeEntryId).HardCurrencyPrice;
-            Game.SessionState.UpdatePremiumCurrency(newHardCurrencyAmount);
+            StoreItem storeItem = ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(storeEntryId);
+            if (storeItem.IsPriceHardCurrency)
+                Game.SessionState.UpdatePremiumCurrency(Game.SessionState.PremiumCurrency - storeItem.HardCurrencyPrice);
+            else
+                Game.SessionState.UpdateSoftCurrency(Game.SessionState.SoftCurrency - storeItem.SoftCurrencyPrice);
 
             ZalnoviaCore.Log($"[ClientRace] - Change local boosts record");
             Game.CardManager.UpdateBoost(boostId, boostAmount);
