@@ -197,8 +197,20 @@ namespace Host
             };
         }
 
+        // The race's overlays lie over the screen under them: the back key goes to that screen.
+        private static readonly string[] s_raceOverlays =
+        {
+            nameof(OverlayNames.TrackLoadingHeaderOverlay), nameof(OverlayNames.TrackOverviewOverlay), nameof(OverlayNames.CountdownOverlay),
+            nameof(OverlayNames.RaceHUDCommentaryOverlay), nameof(OverlayNames.RaceHUDSafetyCarOverlay), nameof(OverlayNames.RaceHUDWeatherOverlay),
+            nameof(OverlayNames.RaceHUDPlayerBarOverlay), nameof(OverlayNames.RaceHUDDriverIndicatorsOverlay)
+        };
+
         partial void DressRace(string name, GameObject prefab)
         {
+            if (s_raceOverlays.Contains(name))
+            {
+                Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_ignoreRaycastBack", true);
+            }
             switch (name)
             {
                 case nameof(ScreenNames.SeriesScreen):
@@ -206,6 +218,10 @@ namespace Host
                     F1ScrollRect series = Get<F1ScrollRect>(prefab, "m_seriesScrollRect");
                     Set(series, "m_contentItem", Item<SeriesItem>(series.gameObject));
                     PageDots(series);
+                    break;
+                case nameof(ScreenNames.MatchmakingScreen):
+                    // The screen's own animation: waiting, then the match found.
+                    Animated(prefab);
                     break;
                 case nameof(ScreenNames.TrackLoadingScreen):
                     // The world map's marker of the track's country, named by its code.
@@ -216,6 +232,13 @@ namespace Host
                     Indicator(Get<UIDriverIndicator>(prefab, "m_indicatorDriver0"));
                     Indicator(Get<UIDriverIndicator>(prefab, "m_indicatorDriver1"));
                     break;
+                case nameof(OverlayNames.CountdownOverlay):
+                    // The start lights, in pairs.
+                    Set(prefab.GetComponent<UICountdownScreen>(), "lights", Enumerable.Range(0, 10).Select(i => Child(prefab, "Light" + i, typeof(RectTransform), typeof(ZalnoviaImage)).GetComponent<ZalnoviaImage>()).ToArray());
+                    break;
+                case nameof(ScreenNames.RaceScreen):
+                    RaceScreen(prefab);
+                    break;
                 case nameof(OverlayNames.RaceHUDDriverIndicatorsOverlay):
                     foreach (UIDriverIndicator indicator in prefab.GetComponentsInChildren<UIDriverIndicator>(true))
                     {
@@ -223,51 +246,37 @@ namespace Host
                     }
                     break;
             }
-            switch (name)
+        }
+
+        /// <summary>
+        /// The race screen: the back key does not leave the race (the screen offers to forfeit it);
+        /// each driver's widgets, the second driver's on car 1.
+        /// </summary>
+        private void RaceScreen(GameObject prefab)
+        {
+            Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_backAction", new BackActionTypeClass(BackActionType.None));
+            for (int driver = 0; driver < 2; driver++)
             {
-                // The race's overlays lie over the screen under them: the back key goes to it.
-                case nameof(OverlayNames.TrackLoadingHeaderOverlay):
-                case nameof(OverlayNames.TrackOverviewOverlay):
-                case nameof(OverlayNames.CountdownOverlay):
-                case nameof(OverlayNames.RaceHUDCommentaryOverlay):
-                case nameof(OverlayNames.RaceHUDSafetyCarOverlay):
-                case nameof(OverlayNames.RaceHUDWeatherOverlay):
-                case nameof(OverlayNames.RaceHUDPlayerBarOverlay):
-                case nameof(OverlayNames.RaceHUDDriverIndicatorsOverlay):
-                    Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_ignoreRaycastBack", true);
-                    break;
-                case nameof(ScreenNames.RaceScreen):
-                    // The back key does not leave the race: the screen offers to forfeit it.
-                    Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_backAction", new BackActionTypeClass(BackActionType.None));
-                    // Each driver's widgets, the second driver's set to drive car 1.
-                    for (int driver = 0; driver < 2; driver++)
-                    {
-                        string prefix = "m_driver" + (driver + 1);
-                        var pit = Get<UIPitControls>(prefab, prefix + "PitControls");
-                        Animated(pit.gameObject);
-                        Set(pit, "m_driverIndex", driver);
-                        var style = Get<UIDrivingStyleControls>(prefab, prefix + "EngineMode");
-                        style.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
-                        Animated(style.gameObject);
-                        Set(style, "m_driverIndex", driver);
-                        var boost = Get<UIRaceBoost>(prefab, prefix + "Boost");
-                        Animated(boost.gameObject);
-                        Set(boost, "m_driverIndex", driver);
-                        Set(boost, "m_boostEffects", Enumerable.Range(0, 3).Select(i => BoostEffect(boost.gameObject, i)).ToArray());
-                        var feedback = Get<UIDriverFeedback>(prefab, prefix + "Feedback");
-                        feedback.DriverIndex = driver;
-                        foreach (string button in new[] { "m_cancelButton", "m_actionButton" })
-                        {
-                            var owner = (Component)typeof(UIDriverFeedback).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(feedback);
-                            Child(owner.gameObject, "Label", typeof(RectTransform), typeof(ZalnoviaText));
-                        }
-                    }
-                    break;
-                case nameof(ScreenNames.MatchmakingScreen):
-                    // The screen's own animation: waiting, then the match found.
-                    prefab.AddComponent<Animator>();
-                    prefab.AddComponent<ZalnoviaAnimatedUI>();
-                    break;
+                string prefix = "m_driver" + (driver + 1);
+                var pit = Get<UIPitControls>(prefab, prefix + "PitControls");
+                Animated(pit.gameObject);
+                Set(pit, "m_driverIndex", driver);
+                var style = Get<UIDrivingStyleControls>(prefab, prefix + "EngineMode");
+                style.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+                Animated(style.gameObject);
+                Set(style, "m_driverIndex", driver);
+                var boost = Get<UIRaceBoost>(prefab, prefix + "Boost");
+                Animated(boost.gameObject);
+                Set(boost, "m_driverIndex", driver);
+                Set(boost, "m_boostEffects", Enumerable.Range(0, 3).Select(i => BoostEffect(boost.gameObject, i)).ToArray());
+                var feedback = Get<UIDriverFeedback>(prefab, prefix + "Feedback");
+                feedback.DriverIndex = driver;
+                foreach (string button in new[] { "m_cancelButton", "m_actionButton" })
+                {
+                    // The button's label, which the message's answers are written on.
+                    var owner = (Component)typeof(UIDriverFeedback).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(feedback);
+                    Child(owner.gameObject, "Label", typeof(RectTransform), typeof(ZalnoviaText));
+                }
             }
         }
 

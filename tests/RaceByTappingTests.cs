@@ -105,7 +105,7 @@ public class RaceByTappingTests
     }
 
     /// <summary>
-    /// Each driver's tyres, then ready: the countdown and the race.
+    /// Each driver's tyres, then ready: the countdown's lights, and the race.
     /// </summary>
     private void ReadyUp(UIAutoQualifyingScreen qualifying, ETyreType tyres)
     {
@@ -114,6 +114,8 @@ public class RaceByTappingTests
         m_game.Tap(qualifying, "PlayerReady");
         Until(() => Current == ScreenNames.RaceScreen && Game.Race.RaceMode == RaceMode.Race);
         Assert.Equal(RaceMode.Race, Game.Race.RaceMode);
+        // The lights came on in pairs, four pairs by the count of one.
+        Assert.All(Field<ZalnoviaImage[]>(UnityEngine.Object.FindObjectOfType<UICountdownScreen>(), "lights").Take(8), light => Assert.True(light.gameObject.activeSelf));
     }
 
     /// <summary>
