@@ -10,7 +10,9 @@ using UnityEngineNetStandard;
 
 namespace Host
 {
-    // The race's scene data: the track and its prefab, the cars, the teams' loadouts, the series.
+    // The race's scene data: the track and its prefab, the cars, the teams' loadouts, the series, the
+    // drivers' radio messages; and the race's screens, from the series to the winnings, as their code
+    // looks them up.
     public partial class FirstScene
     {
         private F1TrackData m_track;
