@@ -41,7 +41,7 @@ public class RaceByTappingTests
     }
 
     /// <summary>
-    /// Frames of a twentieth of a second until the condition holds (for half a minute at most: the
+    /// Frames of a tenth of a second until the condition holds (for half a minute at most: the
     /// race server runs in real time).
     /// </summary>
     private static void Until(Func<bool> done)
@@ -49,7 +49,7 @@ public class RaceByTappingTests
         var clock = System.Diagnostics.Stopwatch.StartNew();
         while (clock.Elapsed.TotalSeconds < 30 && !done())
         {
-            EngineHost.RunFrame(1f / 20f);
+            EngineHost.RunFrame(1f / 10f);
             System.Threading.Thread.Sleep(1);
         }
     }
