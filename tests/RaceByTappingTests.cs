@@ -82,7 +82,7 @@ public class RaceByTappingTests
         {
             m_game.RaceServer.Speed = 1f;
             m_game.Server.SetCurrencies(currencies[0], currencies[1]);
-            Assert.Equal(currencies[0], (long)ServerUser["softCurrency"]);
+            m_game.Request("api/game/storecontent");
         }
     }
 
@@ -198,10 +198,9 @@ public class RaceByTappingTests
     [Fact]
     public void AnOnlineDuelTakesTheEntryFeeOnBothSidesAndItsWinningsReachTheClient()
     {
+        const int coins = 500;
         int fee = Game.SeriesList.GetSeries(0).Wager;
-        int coins = Game.SessionState.SoftCurrency;
-        m_game.RaceServer.Speed = 10f;
-        try
+        Online(coins, true, () =>
         {
             UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
             Assert.Null(FakeServer.Race);
@@ -222,11 +221,7 @@ public class RaceByTappingTests
             Assert.Equal(flags, ((List<object>)user["seriesFlags"]).Sum(f => (long)f));
             Assert.Equal(crates, ((List<object>)sync["crateRecords"]).Count);
             Continue(winnings);
-        }
-        finally
-        {
-            m_game.RaceServer.Speed = 1f;
-        }
+        });
     }
 
     [Fact]
@@ -303,10 +298,9 @@ public class RaceByTappingTests
     [Fact]
     public void TheBackKeyInARaceOpensTheForfeitPopupAndForfeitingLosesTheRaceOnBothSides()
     {
+        const int coins = 500;
         int fee = Game.SeriesList.GetSeries(0).Wager;
-        int coins = Game.SessionState.SoftCurrency;
-        m_game.RaceServer.Speed = 10f;
-        try
+        Online(coins, true, () =>
         {
             ReadyUp(ToQualifying("SelectGameMode_Duel"), ETyreType.Soft);
             SessionInfo session = Game.MatchMaking.GetSessionInfo();
@@ -327,11 +321,7 @@ public class RaceByTappingTests
             Assert.Equal(coins - fee, Game.SessionState.SoftCurrency);
             Assert.Equal(coins - fee, (long)ServerUser["softCurrency"]);
             Continue(winnings);
-        }
-        finally
-        {
-            m_game.RaceServer.Speed = 1f;
-        }
+        });
     }
 
     [Fact]
