@@ -202,6 +202,7 @@ public class RaceByTappingTests
         int fee = Game.SeriesList.GetSeries(0).Wager;
         Online(coins, true, () =>
         {
+            int cratesBefore = ZalnoviaSingleton<CrateManager>.Get.NumCrates;
             UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
             Assert.Null(FakeServer.Race);
             Assert.Equal(coins - fee, Game.SessionState.SoftCurrency);
@@ -209,12 +210,15 @@ public class RaceByTappingTests
             ReadyUp(qualifying, ETyreType.Soft);
             UIRaceWinningsScreen winnings = ToWinnings();
 
-            // The client's coins, flags and crates are the server's after the round-up.
+            // The screen shows what the round-up brought; the client's coins, flags and crates
+            // are the server's.
             bool won = Game.Race.RaceResult == RaceResult.Win;
             Assert.Equal(won, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+            Assert.Equal(won ? "+" + (2 * fee).ToString("N0") : "0", Field<ZalnoviaTextPro>(winnings, "m_coins").text);
             Assert.Equal(coins - fee + (won ? 2 * fee : 0), Game.SessionState.SoftCurrency);
             int flags = Game.SessionState.GetTotalFlags();
             int crates = ZalnoviaSingleton<CrateManager>.Get.NumCrates;
+            Assert.Equal(crates > cratesBefore, Field<GameObject>(winnings, "m_crateWon").activeSelf);
             IDictionary<string, object> sync = m_game.Request("api/game/sync");
             var user = (IDictionary<string, object>)sync["user"];
             Assert.Equal(coins - fee + (won ? 2 * fee : 0), (long)user["softCurrency"]);
