@@ -43,20 +43,24 @@ public class ZalnoviaAds : ZalnoviaSingleton<ZalnoviaAds>
     }
 
     /// <summary>
-    /// Shows an ad of the zone; with none to show it closes at once with nothing earned.
+    /// Shows an ad of the zone; the network answers on a later frame, and with none to show it
+    /// closes with nothing earned.
     /// </summary>
     public void ShowAd(int zoneId)
     {
-        IsShowingAd = Ads.AdNetwork.Show(zoneId);
-        if (IsShowingAd)
+        IsShowingAd = true;
+        Ads.AdNetwork.Show(zoneId, watched =>
         {
-            IncentivePerformed?.Invoke(string.Empty, 0);
-        }
-        else
-        {
-            ZalnoviaCore.Log("[ZalnoviaAds] - No ad to show for zone " + zoneId);
-        }
-        IsShowingAd = false;
-        AdClosed?.Invoke();
+            if (watched)
+            {
+                IncentivePerformed?.Invoke(string.Empty, 0);
+            }
+            else
+            {
+                ZalnoviaCore.Log("[ZalnoviaAds] - No ad to show for zone " + zoneId);
+            }
+            IsShowingAd = false;
+            AdClosed?.Invoke();
+        });
     }
 }

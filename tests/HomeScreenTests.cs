@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The home screen by tapping, in the booted game: the crate slots and their popup, the free and
+/// race crates, the crate reveal, watch-to-earn, the offer panel and the home popups.
+/// </summary>
+[Collection("Booted game")]
+public class HomeScreenTests
+{
+    private readonly BootedGame m_game;
+
+    private readonly Xunit.Abstractions.ITestOutputHelper m_out;
+    public HomeScreenTests(BootedGame game, Xunit.Abstractions.ITestOutputHelper output)
+    {
+        m_game = game;
+        m_out = output;
+        m_game.Exceptions.Clear();
+    }
+    private void Dump() { foreach (var e in m_game.Exceptions) m_out.WriteLine(e); }
+
+    private UIHomeScreen Home
+    {
+        get { return m_game.Open<UIHomeScreen>(); }
+    }
+
+    /// <summary>
+    /// The popup of this class if it is open (a closed one keeps its object, its canvas off).
+    /// </summary>
+    private T Popup<T>() where T : ZalnoviaScreenBase
+    {
+        T popup = m_game.Open<T>();
+        return popup != null && popup.IsOpen ? popup : null;
+    }
+
+    /// <summary>
+    /// Moves the server's clock on to the next free crate, if none waits, and the game's with it.
+    /// </summary>
+    private void WaitForFreeCrate()
+    {
+        if (!CrateManager.Get.IsFreeCrateAvailable)
+        {
+            m_game.Server.AdvanceClock(CrateManager.Get.NextFreeCrateDate - Game.ServerTime + TimeSpan.FromSeconds(1));
+            m_game.Request("api/user/timesync");
+        }
+    }
+
+    /// <summary>
+    /// The message popup open with this text, closed by its no button.
+    /// </summary>
+    private void AssertMessage(LocalisationKeys text)
+    {
+        UIYesNoPopup message = Popup<UIYesNoPopup>();
+        Assert.NotNull(message);
+        Assert.Equal(text.ToString(), message.GetComponentsInChildren<ZalnoviaTextPro>(true).Single(label => label.name == "m_textLabel").text);
+        m_game.Tap(message, "PressNo");
+        Assert.Null(Popup<UIYesNoPopup>());
+    }
+
+    /// <summary>
+    /// A race won or lost with this score, as the race server reports it, then rounded up as the race
+    /// winnings screen does; answers the crate it put in a slot, if any.
+    /// </summary>
+    private CrateRecord RaceResult(bool won, int score)
+    {
+        var payload = new Dictionary<string, object> { { "seriesIndex", 0 } };
+        var key = (string)m_game.Request("api/game/matchmake", payload, out int failure)["key"];
+        Assert.True(m_game.Server.ReportRaceResult(key, won, score, null));
+        CrateRecord[] crates = null;
+        Game.MatchMaking.GetWinnings(records => crates = records);
+        m_game.RunFramesUntil(() => crates != null);
+        return crates.SingleOrDefault();
+    }
+
+    /// <summary>
+    /// The player's records as the server holds them (a sync): crates by id, card amounts by id.
+    /// </summary>
+    private IDictionary<string, object> ServerState()
+    {
+        return m_game.Request("api/game/sync");
+    }
+
+    private int AdsWatched()
+    {
+        var progress = (IDictionary<string, object>)m_game.Request("api/user/adprogress")["adRewardProgress"];
+        return (int)(long)progress["numAdsWatched"];
+    }
+
+    private static Dictionary<string, object> ServerCrate(IDictionary<string, object> state, string id)
+    {
+        return ((List<object>)state["crateRecords"]).Cast<Dictionary<string, object>>().SingleOrDefault(crate => (string)crate["id"] == id);
+    }
+
+    private static int ServerCards(IDictionary<string, object> state, string id)
+    {
+        var deck = (IDictionary<string, object>)state["deck"];
+        var cards = ((List<object>)deck["carparts"]).Concat((List<object>)deck["drivers"]).Cast<Dictionary<string, object>>();
+        return cards.Where(card => (string)card["cardId"] == id).Sum(card => (int)(long)card["amount"]);
+    }
+
+    /// <summary>
+    /// Taps through the open crate reveal: each card reward shows as a card. Answers the rewards.
+    /// </summary>
+    private RewardData[] Reveal()
+    {
+        m_game.RunFramesUntil(() => Popup<UIOpenCratePopup>() != null);
+        UIOpenCratePopup reveal = Popup<UIOpenCratePopup>();
+        Assert.NotNull(reveal);
+        var data = (UIOpenCratePopup.Data)typeof(ZalnoviaScreenBase<UIOpenCratePopup.Data>)
+            .GetField("m_data", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reveal);
+        Assert.NotEmpty(data.Rewards);
+        foreach (RewardData reward in data.Rewards)
+        {
+            bool isCard = reward.RewardType == RewardData.Type.CarPart || reward.RewardType == RewardData.Type.Driver;
+            Assert.Equal(isCard, reveal.GetComponentsInChildren<UILootCard>().Any());
+            m_game.Tap(reveal, "ShowNextReward");
+        }
+        Assert.Null(Popup<UIOpenCratePopup>());
+        return data.Rewards;
+    }
+
+    /// <summary>
+    /// The cards the rewards gave are in the game's card manager, as the server holds them.
+    /// </summary>
+    private void AssertCardsArrived(RewardData[] rewards, Dictionary<string, int> before)
+    {
+        IDictionary<string, object> state = ServerState();
+        foreach (string id in rewards.Where(r => r.RewardType == RewardData.Type.CarPart || r.RewardType == RewardData.Type.Driver).Select(r => r.ItemGuid).Distinct())
+        {
+            int amount = rewards.Where(r => r.ItemGuid == id).Sum(r => r.Amount);
+            Assert.Equal(before[id] + amount, Game.CardManager.GetCardRecordAmount(id));
+            Assert.Equal(Game.CardManager.GetCardRecordAmount(id), ServerCards(state, id));
+        }
+    }
+
+    private static Dictionary<string, int> CardAmounts()
+    {
+        return Game.CardManager.GetUniqueComponents().Concat<Card>(Game.CardManager.GetUniqueDrivers())
+            .ToDictionary(card => card.GUID, card => Game.CardManager.GetCardRecordAmount(card.GUID));
+    }
+
+    [Fact]
+    public void TheFreeCrateOpensWhenItIsDueAndTheNextTapSaysItIsNotYet()
+    {
+        WaitForFreeCrate();
+        Dictionary<string, int> before = CardAmounts();
+        m_game.Tap(Home, "OpenFreeCrate");
+        AssertCardsArrived(Reveal(), before);
+        Assert.False(CrateManager.Get.IsFreeCrateAvailable);
+        Assert.True(DateTime.Parse((string)ServerState()["freeCrateClaimTime"]).ToUniversalTime() > Game.ServerTime);
+
+        m_game.Tap(Home, "OpenFreeCrate");
+        AssertMessage(LocalisationKeys.POPUP_FREE_CRATE_NOT_READY_TEXT);
+        Assert.Null(Popup<UIOpenCratePopup>());
+        WaitForFreeCrate();
+    }
+
+    [Fact]
+    public void TheRaceCrateOpensAtFullProgressAndBelowItsPopupSaysSo()
+    {
+        // A lost race scores too; this one fills the progress.
+        RaceResult(false, 100);
+        Assert.True(CrateManager.Get.IsRaceCrateAvailable);
+        Dictionary<string, int> before = CardAmounts();
+        m_game.Tap(Home, "OpenRaceCrate");
+        AssertCardsArrived(Reveal(), before);
+        Assert.Equal(0, CrateManager.Get.RaceCrateProgress);
+        Assert.Equal(0L, ServerState()["raceCrateProgress"]);
+
+        m_game.Tap(Home, "OpenRaceCrate");
+        AssertMessage(LocalisationKeys.POPUP_NO_RACE_CRATE_TEXT);
+        Assert.Null(Popup<UIOpenCratePopup>());
+    }
+
+    [Fact]
+    public void WatchToEarnEarnsNothingWithoutAnAdAndClaimsTheNextRewardForAWatchedAd()
+    {
+        RewardedAdsManager ads = RewardedAdsManager.Get;
+        int watched = ads.CurrentAdIndex;
+        int coins = Game.SessionState.SoftCurrency, cash = Game.SessionState.PremiumCurrency;
+
+        // Opened from the home screen, the popup asks for the next ad at once; the network has none.
+        m_game.Tap(Home, "OpenWTEPopup");
+        UIWTEPopup popup = Popup<UIWTEPopup>();
+        Assert.NotNull(popup);
+        m_game.RunFrames(5);
+        Assert.False(m_game.Scene.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+        Assert.Equal(watched, ads.CurrentAdIndex);
+        Assert.Equal(watched, AdsWatched());
+        Assert.Equal(coins, Game.SessionState.SoftCurrency);
+        Assert.Equal(cash, Game.SessionState.PremiumCurrency);
+
+        Ads.AdNetwork.StandInSetAdAvailable(true);
+        WTEPromotionAd ad = ads.CurrentAd;
+        m_game.Tap(popup, "WatchNextVideo");
+        m_game.RunFramesUntil(() => ads.CurrentAdIndex > watched && !m_game.Scene.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+        Assert.Equal(watched + 1, ads.CurrentAdIndex);
+        Assert.Equal(watched + 1, AdsWatched());
+        Assert.False(m_game.Scene.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+        var user = (IDictionary<string, object>)ServerState()["user"];
+        Assert.Equal(coins + (ad.IsSoftCurrency ? ad.Amount : 0), Game.SessionState.SoftCurrency);
+        Assert.Equal(cash + (ad.IsPremiumCurrency ? ad.Amount : 0), Game.SessionState.PremiumCurrency);
+        Assert.Equal((long)Game.SessionState.SoftCurrency, user["softCurrency"]);
+        Assert.Equal((long)Game.SessionState.PremiumCurrency, user["hardCurrency"]);
+        m_game.Tap(popup, "Close");
+    }
+
+    [Fact]
+    public void ACrateSlotShowsTheServersCrateAndItsPopupUnlocksThenOpensIt()
+    {
+        CrateRecord crate = RaceResult(true, 0);
+        m_game.RunFrames(40);
+        UICrateSlot[] slots = Home.GetComponentsInChildren<UICrateSlot>();
+        Assert.Equal(new[] { 0, 1, 2, 3 }, slots.Select(slot => slot.m_slotIndex).OrderBy(i => i));
+        IDictionary<string, object> state = ServerState();
+        foreach (UICrateSlot each in slots)
+        {
+            var record = ((List<object>)state["crateRecords"]).Cast<Dictionary<string, object>>().SingleOrDefault(c => (int)(long)c["slotIndex"] == each.m_slotIndex);
+            Assert.Equal(record != null ? (Crate.Type)(int)(long)record["type"] : (Crate.Type)(-1), each.CrateType);
+        }
+
+        // Unlocking starts on the server.
+        UICrateSlot slot = slots.Single(s => s.m_slotIndex == crate.SlotIndex);
+        m_game.Tap(slot, "OnClick");
+        m_game.Tap(Popup<UICrateInfoPopup>(), "ClickStartUnlockButton");
+        m_game.RunFramesUntil(() => CrateManager.Get.GetCrateRecord(crate.GUID).IsUnlocking && Popup<UICrateInfoPopup>() == null);
+        Dump();
+        Assert.Null(Popup<UICrateInfoPopup>());
+        Assert.NotNull(ServerCrate(ServerState(), crate.GUID)["expiryDate"]);
+        Assert.True(CrateManager.Get.GetCrateRecord(crate.GUID).IsUnlocking);
+
+        // Once its time is up, the popup's open button opens it.
+        m_game.Tap(slot, "OnClick");
+        UICrateInfoPopup popup = Popup<UICrateInfoPopup>();
+        m_game.Server.AdvanceClock(TimeSpan.FromHours(3));
+        m_game.Request("api/user/timesync");
+        Dictionary<string, int> before = CardAmounts();
+        m_game.Tap(popup, "ClickOpenButton");
+        AssertCardsArrived(Reveal(), before);
+        Assert.Null(ServerCrate(ServerState(), crate.GUID));
+        Assert.Null(CrateManager.Get.GetCrateRecord(crate.GUID));
+    }
+}
