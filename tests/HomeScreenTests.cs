@@ -14,14 +14,10 @@ public class HomeScreenTests
 {
     private readonly BootedGame m_game;
 
-    private readonly Xunit.Abstractions.ITestOutputHelper m_out;
-    public HomeScreenTests(BootedGame game, Xunit.Abstractions.ITestOutputHelper output)
+    public HomeScreenTests(BootedGame game)
     {
         m_game = game;
-        m_out = output;
-        m_game.Exceptions.Clear();
     }
-    private void Dump() { foreach (var e in m_game.Exceptions) m_out.WriteLine(e); }
 
     private UIHomeScreen Home
     {
@@ -84,6 +80,21 @@ public class HomeScreenTests
         return m_game.Request("api/game/sync");
     }
 
+    private UICrateSlot Slot(CrateRecord crate)
+    {
+        return Home.GetComponentsInChildren<UICrateSlot>().Single(slot => slot.m_slotIndex == crate.SlotIndex);
+    }
+
+    /// <summary>
+    /// Moves the player's hard currency by delta, as the game's debug tools do.
+    /// </summary>
+    private void ChangeHardCurrency(int delta)
+    {
+        int cash = Game.SessionState.PremiumCurrency;
+        BackendAPI.Debug_ChangeHardCurrency(delta);
+        m_game.RunFramesUntil(() => Game.SessionState.PremiumCurrency == cash + delta);
+    }
+
     private int AdsWatched()
     {
         var progress = (IDictionary<string, object>)m_game.Request("api/user/adprogress")["adRewardProgress"];
@@ -103,24 +114,33 @@ public class HomeScreenTests
     }
 
     /// <summary>
-    /// Taps through the open crate reveal: each card reward shows as a card. Answers the rewards.
+    /// Taps a handler that opens a crate, then through the crate reveal it opens: each card reward
+    /// shows as a card. Answers the rewards.
     /// </summary>
-    private RewardData[] Reveal()
+    private RewardData[] Reveal(object screen, string handler)
     {
-        m_game.RunFramesUntil(() => Popup<UIOpenCratePopup>() != null);
+        UIOpenCratePopup.Data shown = RevealData();
+        m_game.Tap(screen, handler);
+        m_game.RunFramesUntil(() => Popup<UIOpenCratePopup>() != null && RevealData() != shown);
         UIOpenCratePopup reveal = Popup<UIOpenCratePopup>();
         Assert.NotNull(reveal);
-        var data = (UIOpenCratePopup.Data)typeof(ZalnoviaScreenBase<UIOpenCratePopup.Data>)
-            .GetField("m_data", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reveal);
-        Assert.NotEmpty(data.Rewards);
-        foreach (RewardData reward in data.Rewards)
+        RewardData[] rewards = RevealData().Rewards;
+        Assert.NotEmpty(rewards);
+        foreach (RewardData reward in rewards)
         {
             bool isCard = reward.RewardType == RewardData.Type.CarPart || reward.RewardType == RewardData.Type.Driver;
             Assert.Equal(isCard, reveal.GetComponentsInChildren<UILootCard>().Any());
             m_game.Tap(reveal, "ShowNextReward");
         }
         Assert.Null(Popup<UIOpenCratePopup>());
-        return data.Rewards;
+        return rewards;
+    }
+
+    private UIOpenCratePopup.Data RevealData()
+    {
+        UIOpenCratePopup reveal = m_game.Open<UIOpenCratePopup>();
+        return reveal == null ? null : (UIOpenCratePopup.Data)typeof(ZalnoviaScreenBase<UIOpenCratePopup.Data>)
+            .GetField("m_data", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reveal);
     }
 
     /// <summary>
@@ -148,8 +168,7 @@ public class HomeScreenTests
     {
         WaitForFreeCrate();
         Dictionary<string, int> before = CardAmounts();
-        m_game.Tap(Home, "OpenFreeCrate");
-        AssertCardsArrived(Reveal(), before);
+        AssertCardsArrived(Reveal(Home, "OpenFreeCrate"), before);
         Assert.False(CrateManager.Get.IsFreeCrateAvailable);
         Assert.True(DateTime.Parse((string)ServerState()["freeCrateClaimTime"]).ToUniversalTime() > Game.ServerTime);
 
@@ -166,8 +185,7 @@ public class HomeScreenTests
         RaceResult(false, 100);
         Assert.True(CrateManager.Get.IsRaceCrateAvailable);
         Dictionary<string, int> before = CardAmounts();
-        m_game.Tap(Home, "OpenRaceCrate");
-        AssertCardsArrived(Reveal(), before);
+        AssertCardsArrived(Reveal(Home, "OpenRaceCrate"), before);
         Assert.Equal(0, CrateManager.Get.RaceCrateProgress);
         Assert.Equal(0L, ServerState()["raceCrateProgress"]);
 
@@ -210,6 +228,87 @@ public class HomeScreenTests
     }
 
     [Fact]
+    public void BackFromARaceTheHomeScreenEndsItAndItsOfferPanelShowsTheServersOffer()
+    {
+        m_game.Tap(Home, "ClickRaceButton");
+        m_game.RunFramesUntil(() => m_game.Scene.ScreenManager.CurrentScreen.ScreenName == ScreenNames.GameModeScreen);
+        bool? found = null;
+        Game.MatchMaking.LocalMatch = true;
+        Game.MatchMaking.FindMatch(ok => found = ok);
+        m_game.RunFramesUntil(() => found != null);
+        Assert.NotNull(Game.Race);
+
+        m_game.GoTo(ScreenNames.HomeScreen);
+        m_game.RunFramesUntil(() => Game.Race == null);
+        Assert.Null(Game.Race);
+        Assert.True(FakeServer.Race.IsRaceOver());
+
+        var receipt = ((List<object>)ServerState()["offerReceipts"]).Cast<IDictionary<string, object>>()
+            .Where(r => (long)r["numTimesClaimed"] < (long)((IDictionary<string, object>)r["offer"])["maxClaims"])
+            .Select(r => (IDictionary<string, object>)r["offer"]).OrderBy(offer => (long)offer["priority"]).First();
+        ZalnoviaAnimatedUI panel = Home.GetComponentsInChildren<ZalnoviaAnimatedUI>(true).Single(ui => ui.name == "m_offerPanelAnimator");
+        Assert.True(panel.GetBool("SwitchOn"));
+        Assert.Equal(Game.Localise((string)receipt["name"]), Home.GetComponentsInChildren<ZalnoviaTextPro>(true).Single(text => text.name == "m_offerTitle").text);
+    }
+
+    [Fact]
+    public void AtLaunchTheHomeScreenShowsTheNewsCarouselWithTheCurrentOffers()
+    {
+        UINewsCarouselPopup carousel = m_game.Open<UINewsCarouselPopup>();
+        Assert.NotNull(carousel);
+        List<StoreOfferItem> offers = StoreManager.Get.GetCurrentOffers();
+        UIStoreOfferItem[] pages = carousel.GetComponentsInChildren<UIStoreOfferItem>();
+        Assert.Equal(offers.Count + Game.NewsCampaignManager.CurrentCampaigns.Count, carousel.GetComponentInChildren<F1ScrollRect>().NumItemsInScroller);
+        Assert.Equal(offers.Select(offer => offer.DisplayName), pages.Select(page => page.GetComponentsInChildren<ZalnoviaTextPro>().Single(text => text.name == "m_largeTypeAboveTitleText").text));
+        m_game.Tap(carousel, "Close");
+    }
+
+    [Fact]
+    public void RatingTheGamePaysTheGoldItsPopupPromises()
+    {
+        int coins = Game.SessionState.SoftCurrency;
+        ZalnoviaScreenManager.OpenPopup(PopupNames.RateTheGamePopup);
+        m_game.RunFramesUntil(() => Popup<UIRateTheGamePopup>() != null);
+        m_game.Tap(Popup<UIRateTheGamePopup>(), "Dismiss");
+        m_game.RunFramesUntil(() => Game.SessionState.SoftCurrency != coins);
+
+        Assert.Null(Popup<UIRateTheGamePopup>());
+        Assert.Equal(coins + UIRateTheGamePopup.Gold, Game.SessionState.SoftCurrency);
+        Assert.Equal((long)Game.SessionState.SoftCurrency, ((IDictionary<string, object>)ServerState()["user"])["softCurrency"]);
+    }
+
+    [Fact]
+    public void RushingACrateSpendsHardCurrencyOnBothSidesAndWithoutEnoughOpensTheTopUpPopup()
+    {
+        CrateRecord crate = RaceResult(true, 0);
+        int cost = crate.RushCost;
+        int cash = Game.SessionState.PremiumCurrency;
+        ChangeHardCurrency(cost - 1 - cash);
+        m_game.Tap(Slot(crate), "OnClick");
+        UICrateInfoPopup popup = Popup<UICrateInfoPopup>();
+        m_game.Tap(popup, "ClickRushUnlockButton");
+        UINotEnoughCurrencyPopup topUp = Popup<UINotEnoughCurrencyPopup>();
+        Assert.NotNull(topUp);
+        IDictionary<string, object> state = ServerState();
+        Assert.Equal(cost - 1, Game.SessionState.PremiumCurrency);
+        Assert.Equal((long)(cost - 1), ((IDictionary<string, object>)state["user"])["hardCurrency"]);
+        Assert.NotNull(ServerCrate(state, crate.GUID));
+        Assert.NotNull(CrateManager.Get.GetCrateRecord(crate.GUID));
+        m_game.Tap(topUp, "Close");
+
+        // With what the player had, and the rush's cost, it opens.
+        ChangeHardCurrency(cash + 1);
+        Dictionary<string, int> before = CardAmounts();
+        RewardData[] rewards = Reveal(popup, "ClickRushUnlockButton");
+        AssertCardsArrived(rewards, before);
+        state = ServerState();
+        Assert.Equal(cash + rewards.Where(r => r.RewardType == RewardData.Type.HardCurrency).Sum(r => r.Amount), Game.SessionState.PremiumCurrency);
+        Assert.Equal((long)Game.SessionState.PremiumCurrency, ((IDictionary<string, object>)state["user"])["hardCurrency"]);
+        Assert.Null(ServerCrate(state, crate.GUID));
+        Assert.Null(CrateManager.Get.GetCrateRecord(crate.GUID));
+    }
+
+    [Fact]
     public void ACrateSlotShowsTheServersCrateAndItsPopupUnlocksThenOpensIt()
     {
         CrateRecord crate = RaceResult(true, 0);
@@ -228,7 +327,6 @@ public class HomeScreenTests
         m_game.Tap(slot, "OnClick");
         m_game.Tap(Popup<UICrateInfoPopup>(), "ClickStartUnlockButton");
         m_game.RunFramesUntil(() => CrateManager.Get.GetCrateRecord(crate.GUID).IsUnlocking && Popup<UICrateInfoPopup>() == null);
-        Dump();
         Assert.Null(Popup<UICrateInfoPopup>());
         Assert.NotNull(ServerCrate(ServerState(), crate.GUID)["expiryDate"]);
         Assert.True(CrateManager.Get.GetCrateRecord(crate.GUID).IsUnlocking);
@@ -239,8 +337,7 @@ public class HomeScreenTests
         m_game.Server.AdvanceClock(TimeSpan.FromHours(3));
         m_game.Request("api/user/timesync");
         Dictionary<string, int> before = CardAmounts();
-        m_game.Tap(popup, "ClickOpenButton");
-        AssertCardsArrived(Reveal(), before);
+        AssertCardsArrived(Reveal(popup, "ClickOpenButton"), before);
         Assert.Null(ServerCrate(ServerState(), crate.GUID));
         Assert.Null(CrateManager.Get.GetCrateRecord(crate.GUID));
     }
