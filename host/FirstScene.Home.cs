@@ -37,7 +37,8 @@ namespace Host
 
         /// <summary>
         /// The home screen: the first crate slot under the crates' parent (the screen copies it
-        /// for the other three), the offer panel with its tile.
+        /// for the other three), the offer panel with its tile, the timers' texts, the texts of
+        /// the popups that say a crate is not there yet.
         /// </summary>
         private void HomeScreen(UIHomeScreen home)
         {
@@ -92,9 +93,9 @@ namespace Host
         private void WtePopup(UIWTEPopup popup)
         {
             GameObject template = Part(popup, "m_adTemplate");
-            template.AddComponent<Animator>();
-            Fill(template.AddComponent<UIWTEAdListItem>(), template, 1);
-            Set(template.GetComponent<UIWTEAdListItem>(), "m_animator", template.GetComponent<Animator>());
+            var ad = template.AddComponent<UIWTEAdListItem>();
+            Set(ad, "m_animator", template.AddComponent<Animator>());
+            Fill(ad, template, 1);
             foreach (UICrateIcon icon in popup.GetComponentsInChildren<UICrateIcon>(true))
             {
                 CrateIcon(icon);
@@ -104,11 +105,13 @@ namespace Host
 
         /// <summary>
         /// The news carousel: its content item, copied per page, shows a page by copying the offer
-        /// or the news template into itself.
+        /// or the news template into itself; a dot per page.
         /// </summary>
         private void NewsCarousel(UINewsCarouselPopup popup)
         {
             F1ScrollRect carousel = popup.GetComponentInChildren<F1ScrollRect>(true);
+            GameObject dot = Part(carousel.GetComponentInChildren<F1ScrollRectPageIndicatorGroup>(true), "m_pageIndicatorTemplate");
+            Fill(dot.AddComponent<F1ScrollRectPageIndicator>(), dot, 1);
             GameObject item = Part(carousel, "m_contentItem");
             var page = item.AddComponent<UINewsCarouselItem>();
             Fill(page, item, 1);
@@ -135,12 +138,15 @@ namespace Host
             Fill(offer, offer.gameObject, 1);
             foreach (string title in new[] { "m_leftItemTitle", "m_centerItemTitle", "m_rightItemTitle" })
             {
-                GameObject parent = Child(offer.gameObject, title.Substring(2, title.Length - 7), typeof(RectTransform));
+                GameObject parent = Child(offer.gameObject, title.Replace("Title", string.Empty), typeof(RectTransform));
                 Part(offer, title).transform.SetParent(parent.transform, false);
             }
             Part(offer, "m_dealEndsTimer").AddComponent<ZalnoviaTextPro>();
         }
 
+        /// <summary>
+        /// A crate's picture: one (blank) sprite per crate type.
+        /// </summary>
         private void CrateIcon(UICrateIcon icon)
         {
             Set(icon, "m_sprites", ((Crate.Type[])Enum.GetValues(typeof(Crate.Type))).Where(type => type != Crate.Type.None)
