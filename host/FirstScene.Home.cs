@@ -52,28 +52,8 @@ namespace Host
             {
                 Part(home, timer).AddComponent<ZalnoviaTextPro>();
             }
-            Set(home, "m_noFreeCratePopup", PopupSettings(LocalisationKeys.POPUP_FREE_CRATE_NOT_READY_TITLE, LocalisationKeys.POPUP_FREE_CRATE_NOT_READY_TEXT));
-            Set(home, "m_noRaceCratePopup", PopupSettings(LocalisationKeys.POPUP_NO_RACE_CRATE_TITLE, LocalisationKeys.POPUP_NO_RACE_CRATE_TEXT));
-        }
-
-        /// <summary>
-        /// A message popup's settings: its localised title and text.
-        /// </summary>
-        private UIPopupSettings PopupSettings(LocalisationKeys title, LocalisationKeys content)
-        {
-            return Asset<UIPopupSettings>(settings =>
-            {
-                settings.Title = Localised(title);
-                settings.Content = Localised(content);
-            });
-        }
-
-        private static LocalisedString Localised(LocalisationKeys key)
-        {
-            var text = new LocalisedString();
-            Set(text, "m_isLocalised", true);
-            Set(text, "m_localisationKey", new LocalisationKeysClass(key));
-            return text;
+            Set(home, "m_noFreeCratePopup", Popup(LocalisationKeys.POPUP_FREE_CRATE_NOT_READY_TITLE, LocalisationKeys.POPUP_FREE_CRATE_NOT_READY_TEXT));
+            Set(home, "m_noRaceCratePopup", Popup(LocalisationKeys.POPUP_NO_RACE_CRATE_TITLE, LocalisationKeys.POPUP_NO_RACE_CRATE_TEXT));
         }
 
         /// <summary>
@@ -150,7 +130,7 @@ namespace Host
         private void CrateIcon(UICrateIcon icon)
         {
             Set(icon, "m_sprites", ((Crate.Type[])Enum.GetValues(typeof(Crate.Type))).Where(type => type != Crate.Type.None)
-                .Select(type => new UICrateIcon.CrateSprite { Type = type, Sprite = (Sprite)Blank(typeof(Sprite), type.ToString(), m_assets, 0) }).ToArray());
+                .Select(type => new UICrateIcon.CrateSprite { Type = type, Sprite = Art<Sprite>("Crates/" + type) }).ToArray());
         }
 
         /// <summary>

@@ -13,10 +13,20 @@ using Xunit;
 public class HomeScreenTests
 {
     private readonly BootedGame m_game;
+    private readonly int m_logged;
 
     public HomeScreenTests(BootedGame game)
     {
         m_game = game;
+        m_logged = game.Exceptions.Count;
+    }
+
+    /// <summary>
+    /// Nothing the game ran during the test threw.
+    /// </summary>
+    private void AssertNothingThrew()
+    {
+        Assert.True(m_game.Exceptions.Count == m_logged, string.Join("\n", m_game.Exceptions.Skip(m_logged)));
     }
 
     private UIHomeScreen Home
@@ -34,26 +44,31 @@ public class HomeScreenTests
     }
 
     /// <summary>
-    /// Moves the server's clock on to the next free crate, if none waits, and the game's with it.
+    /// Leaves one free crate waiting: moves the server's clock, and the game's with it, on to the
+    /// next if none waits; opens the first if two wait.
     /// </summary>
-    private void WaitForFreeCrate()
+    private void OneFreeCrateWaits()
     {
         if (!CrateManager.Get.IsFreeCrateAvailable)
         {
             m_game.Server.AdvanceClock(CrateManager.Get.NextFreeCrateDate - Game.ServerTime + TimeSpan.FromSeconds(1));
             m_game.Request("api/user/timesync");
         }
+        if (CrateManager.Get.AreTwoFreeCratesAvailable)
+        {
+            Reveal(Home, "OpenFreeCrate");
+        }
     }
 
     /// <summary>
-    /// The message popup open with this text, closed by its no button.
+    /// The message popup open with this text, closed by its button.
     /// </summary>
     private void AssertMessage(LocalisationKeys text)
     {
         UIYesNoPopup message = Popup<UIYesNoPopup>();
         Assert.NotNull(message);
         Assert.Equal(text.ToString(), message.GetComponentsInChildren<ZalnoviaTextPro>(true).Single(label => label.name == "m_textLabel").text);
-        m_game.Tap(message, "PressNo");
+        m_game.Tap(message, "PressYes");
         Assert.Null(Popup<UIYesNoPopup>());
     }
 
@@ -64,7 +79,7 @@ public class HomeScreenTests
     private CrateRecord RaceResult(bool won, int score)
     {
         var payload = new Dictionary<string, object> { { "seriesIndex", 0 } };
-        var key = (string)m_game.Request("api/game/matchmake", payload, out int failure)["key"];
+        var key = (string)m_game.Request("api/game/matchmake", payload, out _)["key"];
         Assert.True(m_game.Server.ReportRaceResult(key, won, score, null));
         CrateRecord[] crates = null;
         Game.MatchMaking.GetWinnings(records => crates = records);
@@ -73,7 +88,7 @@ public class HomeScreenTests
     }
 
     /// <summary>
-    /// The player's records as the server holds them (a sync): crates by id, card amounts by id.
+    /// The player's state as the server holds it (a sync): currencies, cards, crates, offers.
     /// </summary>
     private IDictionary<string, object> ServerState()
     {
@@ -166,7 +181,7 @@ public class HomeScreenTests
     [Fact]
     public void TheFreeCrateOpensWhenItIsDueAndTheNextTapSaysItIsNotYet()
     {
-        WaitForFreeCrate();
+        OneFreeCrateWaits();
         Dictionary<string, int> before = CardAmounts();
         AssertCardsArrived(Reveal(Home, "OpenFreeCrate"), before);
         Assert.False(CrateManager.Get.IsFreeCrateAvailable);
@@ -175,7 +190,8 @@ public class HomeScreenTests
         m_game.Tap(Home, "OpenFreeCrate");
         AssertMessage(LocalisationKeys.POPUP_FREE_CRATE_NOT_READY_TEXT);
         Assert.Null(Popup<UIOpenCratePopup>());
-        WaitForFreeCrate();
+        OneFreeCrateWaits();
+        AssertNothingThrew();
     }
 
     [Fact]
@@ -192,6 +208,7 @@ public class HomeScreenTests
         m_game.Tap(Home, "OpenRaceCrate");
         AssertMessage(LocalisationKeys.POPUP_NO_RACE_CRATE_TEXT);
         Assert.Null(Popup<UIOpenCratePopup>());
+        AssertNothingThrew();
     }
 
     [Fact]
@@ -225,6 +242,7 @@ public class HomeScreenTests
         Assert.Equal((long)Game.SessionState.SoftCurrency, user["softCurrency"]);
         Assert.Equal((long)Game.SessionState.PremiumCurrency, user["hardCurrency"]);
         m_game.Tap(popup, "Close");
+        AssertNothingThrew();
     }
 
     [Fact]
@@ -249,6 +267,7 @@ public class HomeScreenTests
         ZalnoviaAnimatedUI panel = Home.GetComponentsInChildren<ZalnoviaAnimatedUI>(true).Single(ui => ui.name == "m_offerPanelAnimator");
         Assert.True(panel.GetBool("SwitchOn"));
         Assert.Equal(Game.Localise((string)receipt["name"]), Home.GetComponentsInChildren<ZalnoviaTextPro>(true).Single(text => text.name == "m_offerTitle").text);
+        AssertNothingThrew();
     }
 
     [Fact]
@@ -261,6 +280,7 @@ public class HomeScreenTests
         Assert.Equal(offers.Count + Game.NewsCampaignManager.CurrentCampaigns.Count, carousel.GetComponentInChildren<F1ScrollRect>().NumItemsInScroller);
         Assert.Equal(offers.Select(offer => offer.DisplayName), pages.Select(page => page.GetComponentsInChildren<ZalnoviaTextPro>().Single(text => text.name == "m_largeTypeAboveTitleText").text));
         m_game.Tap(carousel, "Close");
+        AssertNothingThrew();
     }
 
     [Fact]
@@ -275,6 +295,7 @@ public class HomeScreenTests
         Assert.Null(Popup<UIRateTheGamePopup>());
         Assert.Equal(coins + UIRateTheGamePopup.Gold, Game.SessionState.SoftCurrency);
         Assert.Equal((long)Game.SessionState.SoftCurrency, ((IDictionary<string, object>)ServerState()["user"])["softCurrency"]);
+        AssertNothingThrew();
     }
 
     [Fact]
@@ -306,6 +327,7 @@ public class HomeScreenTests
         Assert.Equal((long)Game.SessionState.PremiumCurrency, ((IDictionary<string, object>)state["user"])["hardCurrency"]);
         Assert.Null(ServerCrate(state, crate.GUID));
         Assert.Null(CrateManager.Get.GetCrateRecord(crate.GUID));
+        AssertNothingThrew();
     }
 
     [Fact]
@@ -340,5 +362,6 @@ public class HomeScreenTests
         AssertCardsArrived(Reveal(popup, "ClickOpenButton"), before);
         Assert.Null(ServerCrate(ServerState(), crate.GUID));
         Assert.Null(CrateManager.Get.GetCrateRecord(crate.GUID));
+        AssertNothingThrew();
     }
 }
