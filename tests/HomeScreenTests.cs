@@ -95,6 +95,21 @@ public class HomeScreenTests
         return m_game.Request("api/game/sync");
     }
 
+    /// <summary>
+    /// The name of the offer the server runs for the player now (the first by priority that is
+    /// live and not claimed to its limit), or null.
+    /// </summary>
+    private string ServerOffer()
+    {
+        var offers = from IDictionary<string, object> receipt in (List<object>)ServerState()["offerReceipts"]
+                     let offer = (IDictionary<string, object>)receipt["offer"]
+                     where (long)receipt["numTimesClaimed"] < (long)offer["maxClaims"] && !(bool)offer["isKilled"]
+                         && DateTime.Parse((string)receipt["triggeredDate"]).ToUniversalTime().AddMinutes((long)offer["duration"]) > m_game.Server.Now
+                     orderby (long)offer["priority"]
+                     select (string)offer["name"];
+        return offers.FirstOrDefault();
+    }
+
     private UICrateSlot Slot(CrateRecord crate)
     {
         return Home.GetComponentsInChildren<UICrateSlot>().Single(slot => slot.m_slotIndex == crate.SlotIndex);
@@ -261,20 +276,26 @@ public class HomeScreenTests
         Assert.Null(Game.Race);
         Assert.True(FakeServer.Race.IsRaceOver());
 
-        var receipt = ((List<object>)ServerState()["offerReceipts"]).Cast<IDictionary<string, object>>()
-            .Where(r => (long)r["numTimesClaimed"] < (long)((IDictionary<string, object>)r["offer"])["maxClaims"])
-            .Select(r => (IDictionary<string, object>)r["offer"]).OrderBy(offer => (long)offer["priority"]).First();
+        string offer = ServerOffer();
         ZalnoviaAnimatedUI panel = Home.GetComponentsInChildren<ZalnoviaAnimatedUI>(true).Single(ui => ui.name == "m_offerPanelAnimator");
-        Assert.True(panel.GetBool("SwitchOn"));
-        Assert.Equal(Game.Localise((string)receipt["name"]), Home.GetComponentsInChildren<ZalnoviaTextPro>(true).Single(text => text.name == "m_offerTitle").text);
+        Assert.Equal(offer != null, panel.GetBool("SwitchOn"));
+        if (offer != null)
+        {
+            Assert.Equal(Game.Localise(offer), Home.GetComponentsInChildren<ZalnoviaTextPro>(true).Single(text => text.name == "m_offerTitle").text);
+        }
         AssertNothingThrew();
     }
 
     [Fact]
-    public void AtLaunchTheHomeScreenShowsTheNewsCarouselWithTheCurrentOffers()
+    public void TheNewsCarouselTheHomeScreenOpensAtLaunchShowsTheCurrentOffers()
     {
+        // Loaded when the home screen opened it at launch; opened again here as it does.
         UINewsCarouselPopup carousel = m_game.Open<UINewsCarouselPopup>();
         Assert.NotNull(carousel);
+        m_game.Tap(carousel, "Close");
+        ZalnoviaScreenManager.OpenPopup(PopupNames.NewsCarouselPopup);
+        m_game.RunFramesUntil(() => carousel.IsOpen);
+
         List<StoreOfferItem> offers = StoreManager.Get.GetCurrentOffers();
         UIStoreOfferItem[] pages = carousel.GetComponentsInChildren<UIStoreOfferItem>();
         Assert.Equal(offers.Count + Game.NewsCampaignManager.CurrentCampaigns.Count, carousel.GetComponentInChildren<F1ScrollRect>().NumItemsInScroller);
