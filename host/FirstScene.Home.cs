@@ -21,7 +21,6 @@ namespace Host
                     break;
                 case nameof(PopupNames.OpenCratePopup):
                     CrateIcon(prefab.GetComponentInChildren<UICrateIcon>(true));
-                    Set(prefab.GetComponent<UIOpenCratePopup>(), "m_cardPrefab", Prefab("LootCard", typeof(RectTransform), typeof(UILootCard)));
                     break;
                 case nameof(PopupNames.WTEPopup):
                     WtePopup(prefab.GetComponent<UIWTEPopup>());

@@ -116,13 +116,13 @@ public class HomeScreenTests
     }
 
     /// <summary>
-    /// Moves the player's hard currency by delta, as the game's debug tools do.
+    /// The player's hard currency set on the server; the game has it with the next answer.
     /// </summary>
-    private void ChangeHardCurrency(int delta)
+    private void SetHardCurrency(int cash)
     {
-        int cash = Game.SessionState.PremiumCurrency;
-        BackendAPI.Debug_ChangeHardCurrency(delta);
-        m_game.RunFramesUntil(() => Game.SessionState.PremiumCurrency == cash + delta);
+        m_game.Server.SetCurrencies(Game.SessionState.SoftCurrency, cash);
+        ServerState();
+        Assert.Equal(cash, Game.SessionState.PremiumCurrency);
     }
 
     private int AdsWatched()
@@ -325,7 +325,7 @@ public class HomeScreenTests
         CrateRecord crate = RaceResult(true, 0);
         int cost = crate.RushCost;
         int cash = Game.SessionState.PremiumCurrency;
-        ChangeHardCurrency(cost - 1 - cash);
+        SetHardCurrency(cost - 1);
         m_game.Tap(Slot(crate), "OnClick");
         UICrateInfoPopup popup = Popup<UICrateInfoPopup>();
         m_game.Tap(popup, "ClickRushUnlockButton");
@@ -339,7 +339,7 @@ public class HomeScreenTests
         m_game.Tap(topUp, "Close");
 
         // With what the player had, and the rush's cost, it opens.
-        ChangeHardCurrency(cash + 1);
+        SetHardCurrency(cash + cost);
         Dictionary<string, int> before = CardAmounts();
         RewardData[] rewards = Reveal(popup, "ClickRushUnlockButton");
         AssertCardsArrived(rewards, before);

@@ -1091,26 +1091,6 @@ namespace GameServer
             return reply;
         }
 
-        /// <summary>
-        /// The debug tools' change of the player's stats: each of stats moves by the delta at its
-        /// index (the currencies here).
-        /// </summary>
-        private JObject UpdateStats(ServerUser user, JObject body)
-        {
-            var stats = (JArray)body["stats"];
-            var deltas = (JArray)body["deltas"];
-            for (int i = 0; i < stats.Count; i++)
-            {
-                switch ((string)stats[i])
-                {
-                    case "softCurrency": user.SoftCurrency += (int)deltas[i]; break;
-                    case "hardCurrency": user.HardCurrency += (int)deltas[i]; break;
-                    default: throw new Refusal(400, "No such stat: " + stats[i]);
-                }
-            }
-            return Reply(user);
-        }
-
         /// <summary>The other Facebook-linked players, scored by their total flags.</summary>
         private JObject SocialLeaderboard(ServerUser user)
         {

@@ -298,7 +298,6 @@ namespace GameServer
                 case "api/league/weeklyleague/current": return CurrentLeague(user);
                 case "api/game/claimeventprize": return ClaimEventPrize(user, body);
                 case "api/social/flagleaderboard": return SocialLeaderboard(user);
-                case "debug/api/user/updatestats": return UpdateStats(user, body);
             }
             if (path.StartsWith("api/league/", StringComparison.Ordinal))
             {
