@@ -44,15 +44,26 @@ public class HomeScreenTests
     }
 
     /// <summary>
-    /// Leaves one free crate waiting: moves the server's clock, and the game's with it, on to the
-    /// next if none waits; opens the first if two wait.
+    /// Moves the server's clock on, and the game's with it; what the game fetches again once its
+    /// period is over (the store's content, the watch-to-earn ads) has come in before the test
+    /// goes on.
+    /// </summary>
+    private void AdvanceClock(TimeSpan time)
+    {
+        m_game.Server.AdvanceClock(time);
+        m_game.Request("api/user/timesync");
+        m_game.RunFramesUntil(() => StoreManager.Get.CardsRefreshTime > Game.ServerTime && !RewardedAdsManager.Get.Promotion.ShouldRefresh);
+    }
+
+    /// <summary>
+    /// Leaves one free crate waiting: moves the clock on to the next if none waits; opens the
+    /// first if two wait.
     /// </summary>
     private void OneFreeCrateWaits()
     {
         if (!CrateManager.Get.IsFreeCrateAvailable)
         {
-            m_game.Server.AdvanceClock(CrateManager.Get.NextFreeCrateDate - Game.ServerTime + TimeSpan.FromSeconds(1));
-            m_game.Request("api/user/timesync");
+            AdvanceClock(CrateManager.Get.NextFreeCrateDate - Game.ServerTime + TimeSpan.FromSeconds(1));
         }
         if (CrateManager.Get.AreTwoFreeCratesAvailable)
         {
@@ -377,8 +388,7 @@ public class HomeScreenTests
         // Once its time is up, the popup's open button opens it.
         m_game.Tap(slot, "OnClick");
         UICrateInfoPopup popup = Popup<UICrateInfoPopup>();
-        m_game.Server.AdvanceClock(TimeSpan.FromHours(3));
-        m_game.Request("api/user/timesync");
+        AdvanceClock(TimeSpan.FromHours(3));
         Dictionary<string, int> before = CardAmounts();
         AssertCardsArrived(Reveal(popup, "ClickOpenButton"), before);
         Assert.Null(ServerCrate(ServerState(), crate.GUID));
