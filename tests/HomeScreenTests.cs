@@ -18,6 +18,7 @@ public class HomeScreenTests
     public HomeScreenTests(BootedGame game)
     {
         m_game = game;
+        m_game.Home();
         m_logged = game.Exceptions.Count;
     }
 
@@ -298,14 +299,13 @@ public class HomeScreenTests
     }
 
     [Fact]
-    public void TheNewsCarouselTheHomeScreenOpensAtLaunchShowsTheCurrentOffers()
+    public void TheNewsCarouselShowsTheCurrentOffers()
     {
-        // Loaded when the home screen opened it at launch; opened again here as it does.
-        UINewsCarouselPopup carousel = m_game.Open<UINewsCarouselPopup>();
-        Assert.NotNull(carousel);
-        m_game.Tap(carousel, "Close");
+        // Opened as the home screen opens it at launch.
         ZalnoviaScreenManager.OpenPopup(PopupNames.NewsCarouselPopup);
-        m_game.RunFramesUntil(() => carousel.IsOpen);
+        m_game.RunFramesUntil(() => Popup<UINewsCarouselPopup>() != null);
+        m_game.RunFrames(5);
+        UINewsCarouselPopup carousel = Popup<UINewsCarouselPopup>();
 
         List<StoreOfferItem> offers = StoreManager.Get.GetCurrentOffers();
         UIStoreOfferItem[] pages = carousel.GetComponentsInChildren<UIStoreOfferItem>();
