@@ -26,9 +26,17 @@ public class FirstSceneTests
     }
 
     [Fact]
+    public void TheBootLogsNoException()
+    {
+        Assert.Null(m_game.BootFailure);
+        Assert.Empty(m_game.BootExceptions);
+    }
+
+    [Fact]
     public void TheBottomBarMovesBetweenHomeCardsAndStoreEachWithItsBars()
     {
         m_game.Home();
+        int logged = m_game.Exceptions.Count;
         ZalnoviaScreenManager screens = m_game.Scene.ScreenManager;
         foreach ((string button, ScreenNames screen) in new[]
         {
@@ -36,11 +44,12 @@ public class FirstSceneTests
         })
         {
             m_game.Click(BottomBarButton(button));
-            Assert.True(screen == screens.CurrentScreen.ScreenName, string.Join("\n", m_game.Exceptions));
+            Assert.Equal(screen, screens.CurrentScreen.ScreenName);
             Assert.True(screens.IsOverlayOpen(OverlayNames.TopBar));
             Assert.True(screens.IsOverlayOpen(OverlayNames.PlayerBar));
             Assert.True(screens.IsOverlayOpen(OverlayNames.BottomBar));
         }
+        Assert.Empty(m_game.Exceptions.Skip(logged));
     }
 
     [Fact]
@@ -84,6 +93,7 @@ public class FirstSceneTests
     public void ABannedAnswerShowsItsPopupWhoseOkRestartsIntoASecondBootWithTheSameAccount()
     {
         m_game.Home();
+        int logged = m_game.Exceptions.Count;
         string userId = ZalnoviaBackend.Get.UserId;
         Game before = m_game.Scene.Game;
         m_game.Server.FailPath("api/user/timesync", 403, 1);
@@ -102,5 +112,6 @@ public class FirstSceneTests
         Assert.Equal(ScreenNames.HomeScreen, m_game.Scene.ScreenManager.CurrentScreen.ScreenName);
         Assert.Equal(userId, ZalnoviaBackend.Get.UserId);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<ZalnoviaScreenManager>());
+        Assert.Empty(m_game.Exceptions.Skip(logged));
     }
 }
