@@ -241,6 +241,9 @@ namespace Host
                 case nameof(ScreenNames.RaceScreen):
                     RaceScreen(prefab);
                     break;
+                case nameof(ScreenNames.RaceWinningsScreen):
+                    CrateIcon(Get<UICrateIcon>(prefab, "m_crateIcon"));
+                    break;
                 case nameof(OverlayNames.RaceHUDDriverIndicatorsOverlay):
                     foreach (UIDriverIndicator indicator in prefab.GetComponentsInChildren<UIDriverIndicator>(true))
                     {
