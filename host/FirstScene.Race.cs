@@ -10,7 +10,9 @@ using UnityEngineNetStandard;
 
 namespace Host
 {
-    // The race's scene data: the track and its prefab, the cars, the teams' loadouts, the series.
+    // The race's scene data: the track and its prefab, the cars, the teams' loadouts, the series, the
+    // drivers' radio messages; and the race's screens, from the series to the winnings, as their code
+    // looks them up.
     public partial class FirstScene
     {
         private F1TrackData m_track;
@@ -24,6 +26,9 @@ namespace Host
                 track.TrackLayoutGUID = TrackLayoutGuid;
                 track.TrackDataGUID = TrackDataGuid;
                 track.NumberOfLaps = 3;
+                track.GrandPrixName = "Grand Prix";
+                track.CountryCode = "GB";
+                track.CountryDisplayName = "Great Britain";
                 track.Weather = new FixedWeather(WeatherType.Dry);
                 UnityEngine.Resources.Add("Tracks/Track", TrackPrefab());
             }));
@@ -51,7 +56,9 @@ namespace Host
         private CameraController Cameras(GameObject owner)
         {
             var cameras = owner.GetComponent<CameraController>();
-            Set(cameras, "m_raceCameraPrefab", Prefab("RaceCamera", typeof(Camera), typeof(CinemachineBrain)).GetComponent<CinemachineBrain>());
+            GameObject raceCamera = Prefab("RaceCamera", typeof(Camera), typeof(CinemachineBrain));
+            raceCamera.tag = "MainCamera";
+            Set(cameras, "m_raceCameraPrefab", raceCamera.GetComponent<CinemachineBrain>());
             Set(cameras, "m_aerialCameraPrefab", Prefab("AerialCamera", typeof(CinemachineVirtualCamera)).GetComponent<CinemachineVirtualCamera>());
             Set(cameras, "m_entireTrackCameraPrefab", Prefab("EntireTrackCamera", typeof(CinemachineVirtualCamera)).GetComponent<CinemachineVirtualCamera>());
             Set(cameras, "m_raceFinishCamerasPrefab", Prefab("RaceFinishCameras", typeof(TrackDistanceCameras)));
@@ -155,6 +162,210 @@ namespace Host
                 config.HasRival = true;
                 config.m_loadouts = Enumerable.Range(0, 12).Select(i => Loadout()).ToArray();
             });
+        }
+
+        partial void LoadRace(GameObject root)
+        {
+            // The UI's camera, which the driver tags are placed with.
+            Child(ScreenManager.gameObject, "UICamera", typeof(Camera), typeof(UICameraController));
+
+            // What the drivers say on the radio, and what a tap on their message's button does.
+            root.GetComponentInChildren<Commentary>(true).Feedback = new List<DriverFeedback>
+            {
+                Feedback(EFeedbackId.DriverFuelCriticallyLow, EFeedbackActionId.TrackLimitsFeedback, EFeedbackReappearanceType.MustAccept, LocalisationKeys.RACE_FEEDBACK_OUT_OF_FUEL, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.GENERAL_BUTTON_OK),
+                Feedback(EFeedbackId.DriverFuelTooLittle, EFeedbackActionId.Feedback_SlowDown, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_LOWFUEL, LocalisationKeys.RACE_FEEDBACK_LOWFUEL_CANCEL, LocalisationKeys.RACE_FEEDBACK_LOWFUEL_CONFIRM),
+                Feedback(EFeedbackId.DriverFuelTooMuch, EFeedbackActionId.Feedback_SpeedUp, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_EXTRA_FUEL, LocalisationKeys.RACE_FEEDBACK_EXTRA_FUEL_CANCEL, LocalisationKeys.RACE_FEEDBACK_EXTRA_FUEL_CONFIRM),
+                Feedback(EFeedbackId.DriverNeedsWetTyres, EFeedbackActionId.Feedback_Pit_InvalidTyre, EFeedbackReappearanceType.MustReject, LocalisationKeys.RACE_FEEDBACK_RAIN, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
+                Feedback(EFeedbackId.DriverTyresTooMuchWear, EFeedbackActionId.Feedback_OpenPitMenu, EFeedbackReappearanceType.MustReject, LocalisationKeys.RACE_FEEDBACK_TIRES_LOW, LocalisationKeys.RACE_FEEDBACK_TIRES_LOW_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
+                Feedback(EFeedbackId.EngineBreakdownRace, EFeedbackActionId.Feedback_OpenPitMenu, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_COMPONENT_BROKEN, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
+                Feedback(EFeedbackId.PitStopSafetyCar, EFeedbackActionId.Feedback_OpenPitMenu, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_SAFETY_CAR, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
+            };
+        }
+
+        /// <summary>
+        /// A radio message, shown for 5 s after the first lap and before the last.
+        /// </summary>
+        private static DriverFeedback Feedback(EFeedbackId id, EFeedbackActionId action, EFeedbackReappearanceType reappearance, LocalisationKeys message, LocalisationKeys cancel, LocalisationKeys confirm)
+        {
+            return new DriverFeedback
+            {
+                FeedbackId = id,
+                FeedbackAction = action,
+                Reappearance = reappearance,
+                Message = new LocalisationKeysClass(message),
+                CancelButtonText = new LocalisationKeysClass(cancel),
+                ConfirmButtonText = new LocalisationKeysClass(confirm),
+                Duration = 5f
+            };
+        }
+
+        // The race's overlays lie over the screen under them: the back key goes to that screen.
+        private static readonly string[] s_raceOverlays =
+        {
+            nameof(OverlayNames.TrackLoadingHeaderOverlay), nameof(OverlayNames.TrackOverviewOverlay), nameof(OverlayNames.CountdownOverlay),
+            nameof(OverlayNames.RaceHUDCommentaryOverlay), nameof(OverlayNames.RaceHUDSafetyCarOverlay), nameof(OverlayNames.RaceHUDWeatherOverlay),
+            nameof(OverlayNames.RaceHUDPlayerBarOverlay), nameof(OverlayNames.RaceHUDDriverIndicatorsOverlay)
+        };
+
+        partial void DressRace(string name, GameObject prefab)
+        {
+            if (s_raceOverlays.Contains(name))
+            {
+                Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_ignoreRaycastBack", true);
+            }
+            switch (name)
+            {
+                case nameof(ScreenNames.SeriesScreen):
+                    // The scroll rect's item: a series card, cloned once per series.
+                    F1ScrollRect series = Get<F1ScrollRect>(prefab, "m_seriesScrollRect");
+                    Set(series, "m_contentItem", Item<SeriesItem>(series.gameObject));
+                    PageDots(series);
+                    break;
+                case nameof(ScreenNames.MatchmakingScreen):
+                    // The screen's own animation: waiting, then the match found.
+                    Animated(prefab);
+                    break;
+                case nameof(ScreenNames.TrackLoadingScreen):
+                    // The world map's marker of the track's country, named by its code.
+                    Child(Get<Transform>(prefab, "m_countriesParent").gameObject, "GB Marker", typeof(Animator));
+                    break;
+                case nameof(ScreenNames.QualifyingScreen):
+                    QualifyingAnimation(Get<QualifyingCameraManager>(prefab, "m_cameraManager"));
+                    Indicator(Get<UIDriverIndicator>(prefab, "m_indicatorDriver0"));
+                    Indicator(Get<UIDriverIndicator>(prefab, "m_indicatorDriver1"));
+                    break;
+                case nameof(OverlayNames.CountdownOverlay):
+                    // The start lights, in pairs.
+                    Set(prefab.GetComponent<UICountdownScreen>(), "lights", Enumerable.Range(0, 10).Select(i => Child(prefab, "Light" + i, typeof(RectTransform), typeof(ZalnoviaImage)).GetComponent<ZalnoviaImage>()).ToArray());
+                    break;
+                case nameof(ScreenNames.RaceScreen):
+                    RaceScreen(prefab);
+                    break;
+                case nameof(ScreenNames.RaceWinningsScreen):
+                    CrateIcon(Get<UICrateIcon>(prefab, "m_crateIcon"));
+                    break;
+                case nameof(OverlayNames.RaceHUDDriverIndicatorsOverlay):
+                    foreach (UIDriverIndicator indicator in prefab.GetComponentsInChildren<UIDriverIndicator>(true))
+                    {
+                        Indicator(indicator);
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The race screen: the back key does not leave the race (the screen offers to forfeit it);
+        /// each driver's widgets, the second driver's on car 1.
+        /// </summary>
+        private void RaceScreen(GameObject prefab)
+        {
+            Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_backAction", new BackActionTypeClass(BackActionType.None));
+            for (int driver = 0; driver < 2; driver++)
+            {
+                string prefix = "m_driver" + (driver + 1);
+                var pit = Get<UIPitControls>(prefab, prefix + "PitControls");
+                Animated(pit.gameObject);
+                Set(pit, "m_driverIndex", driver);
+                var style = Get<UIDrivingStyleControls>(prefab, prefix + "EngineMode");
+                style.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+                Animated(style.gameObject);
+                Set(style, "m_driverIndex", driver);
+                var boost = Get<UIRaceBoost>(prefab, prefix + "Boost");
+                Animated(boost.gameObject);
+                Set(boost, "m_driverIndex", driver);
+                Set(boost, "m_boostEffects", Enumerable.Range(0, 3).Select(i => BoostEffect(boost.gameObject, i)).ToArray());
+                var feedback = Get<UIDriverFeedback>(prefab, prefix + "Feedback");
+                feedback.DriverIndex = driver;
+                foreach (string button in new[] { "m_cancelButton", "m_actionButton" })
+                {
+                    // The button's label, which the message's answers are written on.
+                    var owner = (Component)typeof(UIDriverFeedback).GetField(button, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(feedback);
+                    Child(owner.gameObject, "Label", typeof(RectTransform), typeof(ZalnoviaText));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The qualifying cameras' animator, on their object: its clip, entered on Start, takes the
+        /// cars round the track (QualifyingCarsProgress) in 6 s. It runs on past a lap, as each
+        /// car ends its flying lap 2 m a rank behind the line.
+        /// </summary>
+        private static void QualifyingAnimation(QualifyingCameraManager cameras)
+        {
+            var clip = new AnimationClip { name = "QualifyingLap" };
+            clip.SetCurve(string.Empty, typeof(QualifyingCameraManager), nameof(QualifyingCameraManager.QualifyingCarsProgress), AnimationCurve.Linear(0f, 0f, 6f, 1.1f));
+            var controller = new RuntimeAnimatorController { name = "Qualifying" };
+            controller.StandInAddTransition("Start", clip);
+            var animator = cameras.gameObject.AddComponent<Animator>();
+            animator.runtimeAnimatorController = controller;
+            Set(cameras, "m_mainAnimator", animator);
+        }
+
+        /// <summary>
+        /// An element its animator drives.
+        /// </summary>
+        private static void Animated(GameObject element)
+        {
+            element.AddComponent<Animator>();
+            element.AddComponent<ZalnoviaAnimatedUI>();
+        }
+
+        /// <summary>
+        /// One of a boost's effects, shown as it comes in and goes.
+        /// </summary>
+        private UIBoostEffect BoostEffect(GameObject owner, int index)
+        {
+            GameObject effect = Child(owner, "Effect" + index, typeof(RectTransform), typeof(UIBoostEffect));
+            Fill(effect.GetComponent<UIBoostEffect>(), effect, 3);
+            Animated(effect);
+            return effect.GetComponent<UIBoostEffect>();
+        }
+
+        /// <summary>
+        /// A driver's tag: the line that joins it to its car.
+        /// </summary>
+        private static void Indicator(UIDriverIndicator indicator)
+        {
+            indicator.gameObject.AddComponent<UnityEngine.UI.Extensions.UILineRenderer>().Points = new Vector2[2];
+        }
+
+        /// <summary>
+        /// A scroll rect's item: the template the rect clones, outside its layout group, its
+        /// references filled.
+        /// </summary>
+        private GameObject Item<T>(GameObject scrollRect) where T : MonoBehaviour
+        {
+            GameObject item = Child(scrollRect, typeof(T).Name, typeof(RectTransform), typeof(T));
+            Fill(item.GetComponent<T>(), item, 2);
+            return item;
+        }
+
+        /// <summary>
+        /// A scroll rect's page dots: the template of a dot.
+        /// </summary>
+        private void PageDots(F1ScrollRect scrollRect)
+        {
+            var dots = (F1ScrollRectPageIndicatorGroup)typeof(F1ScrollRect).GetField("m_pageIndicator", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scrollRect);
+            GameObject dot = Child(dots.gameObject, "PageDot", typeof(RectTransform), typeof(F1ScrollRectPageIndicator));
+            Fill(dot.GetComponent<F1ScrollRectPageIndicator>(), dot, 3);
+            Set(dots, "m_pageIndicatorTemplate", dot);
+        }
+
+        /// <summary>
+        /// A serialized reference of a prefab's screen.
+        /// </summary>
+        private static T Get<T>(GameObject prefab, string field) where T : class
+        {
+            object screen = prefab.GetComponent<ZalnoviaScreenBase>();
+            for (Type type = screen.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return (T)info.GetValue(screen);
+                }
+            }
+            throw new MissingFieldException(screen.GetType().Name, field);
         }
 
         private SeriesList SeriesList()

@@ -1,0 +1,399 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using QuaroLia;
+using QuaroLia.Messages;
+using UnityEngine;
+using Xunit;
+using Zalnovia.Core.UDP;
+
+/// <summary>
+/// A race as a player runs it, in the booted game: from the home screen's race button through the
+/// game mode, series, matchmaking, track loading and qualifying screens, the race and its
+/// controls, to the race-finished and winnings screens and back home; each step through the
+/// handlers the screens' buttons call.
+/// </summary>
+[Collection("Booted game")]
+public class RaceByTappingTests
+{
+    private const string k_overtake = "b0000000-0000-4000-8000-000000000001";
+    private const string k_oneOvertake = "5e000000-0000-4000-8000-000000000007";
+
+    private readonly BootedGame m_game;
+
+    public RaceByTappingTests(BootedGame game)
+    {
+        m_game = game;
+    }
+
+    private static T Field<T>(object owner, string name)
+    {
+        for (Type type = owner.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (field != null)
+            {
+                return (T)field.GetValue(owner);
+            }
+        }
+        throw new MissingFieldException(owner.GetType().Name, name);
+    }
+
+    /// <summary>
+    /// Frames of a tenth of a second until the condition holds (for half a minute at most: the
+    /// race server runs in real time).
+    /// </summary>
+    private static void Until(Func<bool> done)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (clock.Elapsed.TotalSeconds < 30 && !done())
+        {
+            EngineHost.RunFrame(1f / 10f);
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
+    private static ScreenNames Current => Game.ScreenManager.CurrentScreen.ScreenName;
+
+    private IDictionary<string, object> ServerUser => (IDictionary<string, object>)m_game.Request("api/game/sync")["user"];
+
+    private long ServerBoosts(string id)
+    {
+        var boosts = (List<object>)((IDictionary<string, object>)m_game.Request("api/game/sync")["deck"])["boosts"];
+        return boosts.Cast<IDictionary<string, object>>().Where(boost => (string)boost["cardId"] == id).Sum(boost => (long)boost["amount"]);
+    }
+
+    /// <summary>
+    /// An online race with the player's currencies set on the server (as support would) for what
+    /// the test buys, put back afterwards; the race server at ten times real time from the start,
+    /// or only from the race on (the qualifying countdown then lasts long enough to shop in).
+    /// </summary>
+    private void Online(int softCurrency, bool fastQualifying, Action race)
+    {
+        int[] currencies = { Game.SessionState.SoftCurrency, Game.SessionState.PremiumCurrency };
+        m_game.Server.SetCurrencies(softCurrency, 0);
+        m_game.RaceServer.Speed = fastQualifying ? 10f : 1f;
+        try
+        {
+            race();
+        }
+        finally
+        {
+            m_game.RaceServer.Speed = 1f;
+            m_game.Server.SetCurrencies(currencies[0], currencies[1]);
+            m_game.Request("api/game/storecontent");
+        }
+    }
+
+    /// <summary>
+    /// From the home screen's race button, the game mode, the first series, then matchmaking, the
+    /// track's loading and the qualifying laps, to the qualifying screen's tyre and ready panel.
+    /// </summary>
+    private UIAutoQualifyingScreen ToQualifying(string gameMode)
+    {
+        m_game.Home();
+        m_game.Tap(m_game.Open<UIHomeScreen>(), "ClickRaceButton");
+        m_game.Tap(m_game.Open<UIGameModeSelectScreen>(), gameMode);
+        Until(() => Game.MatchMaking.CanStartMatchmaking);
+        m_game.Tap(m_game.Open<UISeriesScreen>(), "SelectSeries", 0);
+        Assert.Equal(ScreenNames.MatchmakingScreen, Current);
+        Until(() => Current == ScreenNames.QualifyingScreen && Game.Race.RaceMode == RaceMode.PreRace);
+        var qualifying = m_game.Open<UIAutoQualifyingScreen>();
+        Assert.True(Field<GameObject>(qualifying, "m_startRaceScreen").activeInHierarchy);
+        return qualifying;
+    }
+
+    /// <summary>
+    /// Each driver's tyres, then ready: the countdown's lights, and the race.
+    /// </summary>
+    private void ReadyUp(UIAutoQualifyingScreen qualifying, ETyreType tyres)
+    {
+        m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "SetTyres", tyres);
+        m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver1"), "SetTyres", tyres);
+        m_game.Tap(qualifying, "PlayerReady");
+        Until(() => Current == ScreenNames.RaceScreen && Game.Race.RaceMode == RaceMode.Race);
+        Assert.Equal(RaceMode.Race, Game.Race.RaceMode);
+        // The lights came on in pairs, four pairs by the count of one.
+        Assert.All(Field<ZalnoviaImage[]>(UnityEngine.Object.FindObjectOfType<UICountdownScreen>(), "lights").Take(8), light => Assert.True(light.gameObject.activeSelf));
+    }
+
+    /// <summary>
+    /// The race to its end, the race-finished screen, and the winnings screen.
+    /// </summary>
+    private UIRaceWinningsScreen ToWinnings()
+    {
+        Until(() => Current == ScreenNames.RaceFinishedScreen);
+        Assert.Equal(ScreenNames.RaceFinishedScreen, Current);
+        ClientRace.SetSpeed(1f);
+        return Winnings();
+    }
+
+    /// <summary>
+    /// The winnings screen, with the round-up in.
+    /// </summary>
+    private UIRaceWinningsScreen Winnings()
+    {
+        Until(() => Current == ScreenNames.RaceWinningsScreen);
+        // The screen comes in, then the round-up.
+        m_game.RunFrames(5);
+        var winnings = m_game.Open<UIRaceWinningsScreen>();
+        Until(() => Field<GameObject>(winnings, "m_continueButton").activeSelf);
+        Assert.True(Field<GameObject>(winnings, "m_continueButton").activeSelf);
+        return winnings;
+    }
+
+    /// <summary>
+    /// Continue, through the league's standings where the player is in a league, to the home
+    /// screen, the race ended.
+    /// </summary>
+    private void Continue(UIRaceWinningsScreen winnings)
+    {
+        m_game.Tap(winnings, "ClickContinue");
+        Until(() => Current != ScreenNames.RaceWinningsScreen);
+        if (Current == ScreenNames.LeaderboardPositionUpdatedScreen)
+        {
+            m_game.Tap(m_game.Open<UILeaderboardPositionUpdatedScreen>(), "ClickContinue");
+        }
+        Until(() => Current == ScreenNames.HomeScreen);
+        Assert.Equal(ScreenNames.HomeScreen, Current);
+        Assert.Null(Game.Race);
+    }
+
+    [Fact]
+    public void ALocalRaceRunsByTappingFromTheRaceButtonToTheWinningsAndASecondLoadsTheTrackAgain()
+    {
+        for (int race = 0; race < 2; race++)
+        {
+            int racesFinished = SaveManager.Current.m_racesFinished;
+            ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Hard);
+            Assert.NotNull(FakeServer.Race);
+            Assert.Equal(1 + 2 * 12, Game.Race.Cars.NumCars);
+            Assert.All(FakeServer.Race.Cars.Where(car => car.TeamIndex == Game.Race.PlayerTeamIndex), car => Assert.Equal(ETyreType.Hard, car.CurrentTyres));
+            ClientRace.SetSpeed(10f);
+            UIRaceWinningsScreen winnings = ToWinnings();
+
+            Assert.Equal(racesFinished + 1, SaveManager.Current.m_racesFinished);
+            Assert.Equal(Game.Race.RaceResult == RaceResult.Win, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+            Continue(winnings);
+        }
+    }
+
+    [Fact]
+    public void AnEasyRaceRunsByTappingAgainstTheEasyRacesRivalToTheWinnings()
+    {
+        UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_EasyMatch");
+        Assert.True(FakeServer.Race.IsEasyRace);
+        // The rival the easy race made is the one the screens show.
+        Assert.Equal(Game.Get.RivalProfile.Current.UserName, Field<ZalnoviaTextPro>(UnityEngine.Object.FindObjectOfType<UIMatchmakingScreen>(), "m_opponentName").text);
+        ReadyUp(qualifying, ETyreType.Soft);
+        ClientRace.SetSpeed(10f);
+        UIRaceWinningsScreen winnings = ToWinnings();
+
+        Assert.True(Game.Race.Cars.GetLocalPlayerCar(0).FinishedRace);
+        Assert.Equal(Game.Race.RaceResult == RaceResult.Win, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+        Continue(winnings);
+    }
+
+    [Fact]
+    public void AnOnlineDuelTakesTheEntryFeeOnBothSidesAndItsWinningsReachTheClient()
+    {
+        const int coins = 500;
+        int fee = Game.SeriesList.GetSeries(0).Wager;
+        Online(coins, true, () =>
+        {
+            int cratesBefore = ZalnoviaSingleton<CrateManager>.Get.NumCrates;
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+            Assert.Null(FakeServer.Race);
+            Assert.Equal(coins - fee, Game.SessionState.SoftCurrency);
+            Assert.Equal(coins - fee, (long)ServerUser["softCurrency"]);
+            ReadyUp(qualifying, ETyreType.Soft);
+            UIRaceWinningsScreen winnings = ToWinnings();
+
+            // The screen shows what the round-up brought; the client's coins, flags and crates
+            // are the server's.
+            bool won = Game.Race.RaceResult == RaceResult.Win;
+            Assert.Equal(won, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+            Assert.Equal(won ? "+" + (2 * fee).ToString("N0") : "0", Field<ZalnoviaTextPro>(winnings, "m_coins").text);
+            Assert.Equal(coins - fee + (won ? 2 * fee : 0), Game.SessionState.SoftCurrency);
+            int flags = Game.SessionState.GetTotalFlags();
+            int crates = ZalnoviaSingleton<CrateManager>.Get.NumCrates;
+            Assert.Equal(crates > cratesBefore, Field<GameObject>(winnings, "m_crateWon").activeSelf);
+            IDictionary<string, object> sync = m_game.Request("api/game/sync");
+            var user = (IDictionary<string, object>)sync["user"];
+            Assert.Equal(coins - fee + (won ? 2 * fee : 0), (long)user["softCurrency"]);
+            Assert.Equal(flags, ((List<object>)user["seriesFlags"]).Sum(f => (long)f));
+            Assert.Equal(crates, ((List<object>)sync["crateRecords"]).Count);
+            Continue(winnings);
+        });
+    }
+
+    [Fact]
+    public void InTheRaceEachDriversStyleAndPitStopTapsChangeThatDriversCar()
+    {
+        ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Soft);
+        var screen = m_game.Open<UIRaceScreen>();
+        var ticks = new Dictionary<int, CarTickFast>();
+        Game.Race.OnServerTick += tick =>
+        {
+            foreach (CarTickFast car in tick.TickUpdates)
+            {
+                ticks[car.index] = car;
+            }
+        };
+
+        var choices = new[] { ("SetDrivingStyle_Attack", "SelectHard", EDrivingStyle.Push, ETyreType.Hard), ("SetDrivingStyle_Conserve", "SelectWet", EDrivingStyle.Eco, ETyreType.Wet) };
+        for (int driver = 0; driver < 2; driver++)
+        {
+            m_game.Tap(screen, "SelectDriver", driver);
+            Assert.Equal(driver, RaceManager.SelectedDriver);
+            m_game.Tap(Field<UIDrivingStyleControls>(screen, "m_driver" + (driver + 1) + "EngineMode"), choices[driver].Item1);
+            m_game.Tap(screen, "TogglePitOptions", driver);
+            var pit = Field<UIPitControls>(screen, "m_driver" + (driver + 1) + "PitControls");
+            Assert.True(pit.IsVisible);
+            m_game.Tap(pit, choices[driver].Item2);
+            Assert.False(pit.IsVisible);
+        }
+        ClientRace.SetSpeed(10f);
+        ClientCar[] cars = { Game.Race.Cars.GetLocalPlayerCar(0), Game.Race.Cars.GetLocalPlayerCar(1) };
+        Until(() => cars.All(car => car.NumPitStops > 0));
+
+        for (int driver = 0; driver < 2; driver++)
+        {
+            CarTickFast tick = ticks[cars[driver].CarIndex];
+            Assert.Equal(choices[driver].Item3, tick.DrivingStyle);
+            Assert.Equal(choices[driver].Item4, tick.CurrentTyres);
+            Assert.Equal(1, cars[driver].NumPitStops);
+        }
+        Continue(ToWinnings());
+    }
+
+    [Fact]
+    public void TheDriversRadioMessagesAreAcceptedAndIgnoredOnTheDriversOwnWidgets()
+    {
+        ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Soft);
+        var screen = m_game.Open<UIRaceScreen>();
+        UIDriverFeedback[] radios = { Field<UIDriverFeedback>(screen, "m_driver1Feedback"), Field<UIDriverFeedback>(screen, "m_driver2Feedback") };
+        ClientCar[] cars = { Game.Race.Cars.GetLocalPlayerCar(0), Game.Race.Cars.GetLocalPlayerCar(1) };
+        var styles = new Dictionary<int, EDrivingStyle>();
+        Game.Race.OnServerTick += tick =>
+        {
+            foreach (CarTickFast car in tick.TickUpdates)
+            {
+                styles[car.index] = car.DrivingStyle;
+            }
+        };
+        ClientRace.SetSpeed(10f);
+
+        // Both drivers call in about their fuel: the first is told to save it, the second not.
+        Until(() => radios.All(radio => radio.HasLine));
+        Assert.All(cars, car => Assert.Equal(EFeedbackId.DriverFuelTooLittle, Game.Commentary.CurrentFeedback(car.DriverIndex).FeedbackId));
+        m_game.Tap(radios[0], "Confirm");
+        m_game.Tap(radios[1], "Cancel");
+        m_game.RunFrames(10);
+
+        Assert.All(radios, radio => Assert.False(radio.HasLine));
+        Assert.All(cars, car => Assert.Null(Game.Commentary.CurrentFeedback(car.DriverIndex)));
+        Assert.Equal(EDrivingStyle.Eco, styles[cars[0].CarIndex]);
+        Assert.Equal(EDrivingStyle.Medium, styles[cars[1].CarIndex]);
+        Continue(ToWinnings());
+    }
+
+    [Fact]
+    public void TheBackKeyInARaceOpensTheForfeitPopupAndForfeitingLosesTheRaceOnBothSides()
+    {
+        const int coins = 500;
+        int fee = Game.SeriesList.GetSeries(0).Wager;
+        Online(coins, true, () =>
+        {
+            ReadyUp(ToQualifying("SelectGameMode_Duel"), ETyreType.Soft);
+            SessionInfo session = Game.MatchMaking.GetSessionInfo();
+            GameServer.MatchTicket match = m_game.Server.FindMatch(session.sessionID, session.playerId);
+
+            // The device's back key: the screen under the middle of the screen takes it.
+            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.RaycastAndBack);
+            m_game.RunFrames(5);
+            var forfeit = m_game.Open<UIRaceForfeitPopup>();
+            Assert.NotNull(forfeit);
+            Assert.Equal(ScreenNames.RaceScreen, Current);
+            m_game.Tap(forfeit, "ForfeitRace");
+
+            Assert.Equal(RaceResult.Loss, Game.Race.RaceResult);
+            UIRaceWinningsScreen winnings = Winnings();
+            Assert.True(Field<GameObject>(winnings, "m_lostTitle").activeSelf);
+            Assert.True(match.ResultReported);
+            Assert.Equal(coins - fee, Game.SessionState.SoftCurrency);
+            Assert.Equal(coins - fee, (long)ServerUser["softCurrency"]);
+            Continue(winnings);
+        });
+    }
+
+    [Fact]
+    public void BuyingBoostsInQualifyingAddsThemOnBothSidesAndWithoutEnoughCurrencyChargesNothing()
+    {
+        int fee = Game.SeriesList.GetSeries(0).Wager;
+        StoreItem one = ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(k_oneOvertake);
+        Online(fee + one.SoftCurrencyPrice, false, () =>
+        {
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+            int owned = Game.CardManager.GetCardRecordAmount(k_overtake);
+            m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
+            UIBoost overtake = m_game.Open<UIEquipBoostPopup>().GetComponentsInChildren<UIBoost>().Single(boost => Field<BoostCard>(boost, "m_boost").GUID == k_overtake);
+            m_game.Tap(overtake, "OpenBuyMore");
+            UIBuyBoostItem[] packs = Field<Transform>(m_game.Open<UIBuyBoostPopup>(), "m_storeItemsParent").GetComponentsInChildren<UIBuyBoostItem>();
+            Assert.Equal(k_oneOvertake, Field<StoreItem>(packs[0], "m_storeItem").Id);
+
+            m_game.Tap(packs[0], "OnClickPurchase");
+            Until(() => !Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+            Assert.Equal(owned + 1, Game.CardManager.GetCardRecordAmount(k_overtake));
+            Assert.Equal(0, Game.SessionState.SoftCurrency);
+            Assert.Equal(owned + 1, ServerBoosts(k_overtake));
+            Assert.Equal(0L, (long)ServerUser["softCurrency"]);
+
+            // The pack of three is more than is left: the race server buys nothing and does not
+            // answer; the race takes the waiting player on when its countdown ends.
+            m_game.Tap(packs[1], "OnClickPurchase");
+            m_game.RunFrames(50);
+            Assert.True(Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+            Assert.Equal(owned + 1, Game.CardManager.GetCardRecordAmount(k_overtake));
+            Assert.Equal(0, Game.SessionState.SoftCurrency);
+            Assert.Equal(owned + 1, ServerBoosts(k_overtake));
+            Assert.Equal(0L, (long)ServerUser["softCurrency"]);
+
+            m_game.RaceServer.Speed = 10f;
+            Continue(ToWinnings());
+        });
+    }
+
+    [Fact]
+    public void ABoostEquippedInQualifyingIsUsedInTheRaceAndSpentOnBothSides()
+    {
+        int fee = Game.SeriesList.GetSeries(0).Wager;
+        StoreItem one = ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(k_oneOvertake);
+        Online(fee + one.SoftCurrencyPrice, false, () =>
+        {
+            bool? bought = null;
+            BackendAPI.PurchaseStoreItem(one, () => bought = true, () => bought = false);
+            m_game.RunFramesUntil(() => bought != null);
+            int owned = Game.CardManager.GetCardRecordAmount(k_overtake);
+            Assert.True(owned > 0);
+
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+            m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
+            var equip = m_game.Open<UIEquipBoostPopup>();
+            m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => Field<BoostCard>(boost, "m_boost").GUID == k_overtake), "Select");
+            Assert.Equal(k_overtake, Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
+            m_game.Tap(equip, "Close");
+            m_game.RaceServer.Speed = 10f;
+            ReadyUp(qualifying, ETyreType.Soft);
+
+            // The race's boost widget of the first driver shows it.
+            Until(() => Game.Race.Cars.GetLocalPlayerCar(0).DoesHaveBoost);
+            m_game.RunFrames(5);
+            Assert.True(Field<UIRaceBoost>(m_game.Open<UIRaceScreen>(), "m_driver1Boost").GetComponent<ZalnoviaAnimatedUI>().GetBool("HasBoost"));
+            Continue(ToWinnings());
+            Assert.Equal(owned - 1, Game.CardManager.GetCardRecordAmount(k_overtake));
+            Assert.Equal(owned - 1, ServerBoosts(k_overtake));
+        });
+    }
+}
