@@ -153,14 +153,6 @@ namespace Host
                     Set(viewer, "m_teamOrder", new List<QuaroLia.Team> { QuaroLia.Team.Player, QuaroLia.Team.Rookie, QuaroLia.Team.Ravenhill, QuaroLia.Team.Ferrari });
                     Set(viewer, "m_userLivery", m_playerLivery);
                     break;
-                case nameof(ScreenNames.TrackLoadingScreen):
-                    // The world map's marker of the track's country, which the map turns to before
-                    // the tutorial's training race starts.
-                    var loading = prefab.GetComponent<UI.Screens.UITrackLoadingScreen>();
-                    var countries = (Transform)typeof(UI.Screens.UITrackLoadingScreen).GetField("m_countriesParent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(loading);
-                    Child(countries.gameObject, "GB", typeof(Animator));
-                    Track().CountryCode = "GB";
-                    break;
                 case nameof(PopupNames.RaceWeekendRulesPopup):
                     // Two pages: the rounds, then the prizes.
                     Set(prefab.GetComponent<UIRaceWeekendRulesPopup>(), "m_pages", new[] { Child(prefab, "Rounds"), Child(prefab, "Prizes") });
