@@ -29,12 +29,11 @@ public class LeagueAndTutorialTests
     }
 
     /// <summary>
-    /// No exception logged since the given count from the given part of the game.
+    /// No exception logged since the given count.
     /// </summary>
-    private void NoExceptionsSince(int count, string part)
+    private void NoExceptionsSince(int count)
     {
-        List<string> thrown = m_game.Exceptions.Skip(count).Where(exception => exception.Contains(part)).ToList();
-        Assert.True(thrown.Count == 0, string.Join("\n", thrown));
+        Assert.True(m_game.Exceptions.Count == count, string.Join("\n", m_game.Exceptions.Skip(count)));
     }
 
     /// <summary>
@@ -109,7 +108,7 @@ public class LeagueAndTutorialTests
         // Joining costs nothing on either side; the fee is paid race by race.
         Assert.Equal(coins, ServerCurrency("softCurrency"));
         Assert.Equal(coins, Game.SessionState.SoftCurrency);
-        NoExceptionsSince(exceptions, "RaceWeekend");
+        NoExceptionsSince(exceptions);
         Game.SessionState.DidEnterRaceWeekend = false;
         m_game.Home();
     }
@@ -159,7 +158,7 @@ public class LeagueAndTutorialTests
         }
         m_game.RunFramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.HomeScreen);
         Assert.Equal(ScreenNames.HomeScreen, Game.ScreenManager.CurrentScreen.ScreenName);
-        NoExceptionsSince(exceptions, "League");
+        NoExceptionsSince(exceptions);
         m_game.Home();
     }
 
@@ -217,7 +216,7 @@ public class LeagueAndTutorialTests
         Assert.Equal(free, (string)user["liveryId"]);
         Assert.Equal(Game.Get.PlayerLivery.ColourPrimary.Id, (string)user["liveryColourId"]);
         Assert.Equal("12000000-0000-4000-8000-000000000006", Game.Get.PlayerLivery.ColourPrimary.Id);
-        NoExceptionsSince(exceptions, "Livery");
+        NoExceptionsSince(exceptions);
         m_game.Home();
     }
 
@@ -251,7 +250,7 @@ public class LeagueAndTutorialTests
         m_game.Tap(viewer, "OnScreenshot");
         Assert.NotNull(m_game.Open<UIConfirmPopup>());
         m_game.Tap(m_game.Open<UIConfirmPopup>(), "Cancel", (GameObject)null);
-        NoExceptionsSince(exceptions, "ARVehicleViewer");
+        NoExceptionsSince(exceptions);
         m_game.Home();
     }
 
@@ -392,7 +391,7 @@ public class LeagueAndTutorialTests
             Assert.Equal(2L, flags[FTUEManager.kStarterCardsRewardedFlag]);
             TapDialog();
             Step("FrontEnd Open Cards Screen");
-            NoExceptionsSince(exceptions, "FTUE");
+            NoExceptionsSince(exceptions);
 
             // A second boot resumes where the player left: the crate opened, the starter cards had.
             Input.StandInTouch(3);

@@ -354,7 +354,8 @@ public class ServerRace
         {
             case RaceMode.None:
             case RaceMode.Ignore:
-                if (allPlayers(m_loaded))
+                // The tutorial's race has no qualifying: the client sets its grid and starts it.
+                if (allPlayers(m_loaded) && !IsFtue)
                 {
                     ChangeMode(RaceMode.Qualifying);
                 }
