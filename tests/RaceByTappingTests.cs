@@ -311,7 +311,7 @@ public class RaceByTappingTests
             GameServer.MatchTicket match = m_game.Server.FindMatch(session.sessionID, session.playerId);
 
             // The device's back key: the screen under the middle of the screen takes it.
-            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.RaycastAndBack);
+            Input.StandInPressKey(KeyCode.Escape);
             m_game.RunFrames(5);
             var forfeit = m_game.Open<UIRaceForfeitPopup>();
             Assert.NotNull(forfeit);

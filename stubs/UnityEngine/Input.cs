@@ -1,13 +1,24 @@
 // Stand-in for Unity's engine (UnityEngine.Input, Touch, TouchPhase, KeyCode): there is no
-// screen to touch, no keyboard and no mouse: no touches but those a host or test makes for the
-// next frame (StandInTouch), no keys or buttons down, the mouse at the origin, axes and the
-// accelerometer at rest.
+// screen to touch, no keyboard and no mouse: no touches or keys but those a host or test makes
+// for the next frame (StandInTouch, StandInPressKey), no buttons down, the mouse at the origin,
+// axes and the accelerometer at rest.
 namespace UnityEngine
 {
     public static partial class Input
     {
         static Touch[] s_touches = new Touch[0];
         static int s_touchFrame = -1;
+        static KeyCode s_key;
+        static int s_keyFrame = -1;
+
+        /// <summary>
+        /// Stand-in only: a key pressed in the next frame (down in that frame).
+        /// </summary>
+        public static void StandInPressKey(KeyCode key)
+        {
+            s_key = key;
+            s_keyFrame = Time.frameCount + 1;
+        }
 
         /// <summary>
         /// Stand-in only: fingers that touch the middle of the screen in the next frame.
@@ -67,12 +78,12 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key)
         {
-            return false;
+            return GetKeyDown(key);
         }
 
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
+            return key == s_key && Time.frameCount == s_keyFrame;
         }
 
         public static bool GetMouseButton(int button)
