@@ -111,6 +111,8 @@ public class FirstSceneTests
         Assert.Same(m_game.Scene.Game, ZalnoviaSingleton<Game>.Get);
         Assert.Equal(ScreenNames.HomeScreen, m_game.Scene.ScreenManager.CurrentScreen.ScreenName);
         Assert.Equal(userId, ZalnoviaBackend.Get.UserId);
+        // The second boot syncs once: the content's three divisions, not twice over.
+        Assert.Equal(3, Game.LeaderboardManager.NumberOfDivisions);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<ZalnoviaScreenManager>());
         Assert.Empty(m_game.Exceptions.Skip(logged));
     }

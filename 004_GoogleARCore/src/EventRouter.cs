@@ -18,6 +18,13 @@ public class EventRouter
 
     public static EventRouter Global { get; } = new EventRouter();
 
+    public EventRouter()
+    {
+        // The boot codes kept are those of the loaded scene's boot: a scene unloaded (Game.Restart)
+        // takes them with it, and the next boot routes them again.
+        UnityEngine.SceneManagement.SceneManager.sceneUnloaded += scene => m_persistentEvents.Clear();
+    }
+
     private readonly List<Handler> m_handlers = new List<Handler>();
     private readonly Dictionary<Enum, object> m_persistentEvents = new Dictionary<Enum, object>();
 

@@ -1,9 +1,11 @@
 // Stand-in for Unity's engine (UnityEngine.SceneManagement): there are no scene files, so loading
 // a scene loads nothing and is done at once; the scene then counts as loaded. A single-mode load
 // destroys, at the end of the frame, the objects not kept with DontDestroyOnLoad, as Unity does.
-// A scene the host has given a builder (StandInSetScene) is built again at the start of the next
-// frame, as Unity loads a scene's objects.
+// The scenes a single-mode load replaces are unloaded (sceneUnloaded) at the start of the next
+// frame, and a scene the host has given a builder (StandInSetScene) is then built again, as Unity
+// loads a scene's objects.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
@@ -41,8 +43,11 @@ namespace UnityEngine.SceneManagement
     public static partial class SceneManager
     {
         internal static readonly List<string> s_loaded = new List<string>();
+
+        public static event Events.UnityAction<Scene> sceneUnloaded;
         static readonly Dictionary<string, System.Action> s_builders = new Dictionary<string, System.Action>();
         static readonly List<System.Action> s_pendingBuilds = new List<System.Action>();
+        static readonly List<Scene> s_pendingUnloads = new List<Scene>();
 
         /// <summary>
         /// Stand-in only: what builds the scene of the given build index when it is loaded.
@@ -57,6 +62,12 @@ namespace UnityEngine.SceneManagement
         /// </summary>
         internal static void CompletePendingBuilds()
         {
+            Scene[] unloaded = s_pendingUnloads.ToArray();
+            s_pendingUnloads.Clear();
+            foreach (Scene scene in unloaded)
+            {
+                sceneUnloaded?.Invoke(scene);
+            }
             System.Action[] builds = s_pendingBuilds.ToArray();
             s_pendingBuilds.Clear();
             foreach (System.Action build in builds)
@@ -112,6 +123,7 @@ namespace UnityEngine.SceneManagement
                         Object.Destroy(go);
                     }
                 }
+                s_pendingUnloads.AddRange(s_loaded.Select(loaded => new Scene(loaded)));
                 s_loaded.Clear();
             }
             if (!s_loaded.Contains(name))
