@@ -22,9 +22,12 @@ public class RaceByTappingTests
 
     private readonly BootedGame m_game;
 
+    private readonly int m_logged;
+
     public RaceByTappingTests(BootedGame game)
     {
         m_game = game;
+        m_logged = game.Exceptions.Count;
     }
 
     private static T Field<T>(object owner, string name)
@@ -158,6 +161,8 @@ public class RaceByTappingTests
         Until(() => Current == ScreenNames.HomeScreen);
         Assert.Equal(ScreenNames.HomeScreen, Current);
         Assert.Null(Game.Race);
+        // No screen of the race logged an exception on the way.
+        Assert.Empty(m_game.Exceptions.Skip(m_logged));
     }
 
     [Fact]

@@ -115,18 +115,6 @@ public class UICarCustomisationScreen : ZalnoviaScreenBase
     {
         base.Start();
 
-        // The livery items update the ownership buttons as they are set up, so those buttons'
-        // handlers come first.
-        if (m_ownedButtonHandler == null)
-        {
-            m_ownedButtonHandler = new TransisitionHandler(m_whenOwned);
-        }
-
-        if (m_notOwnedButtonHandler == null)
-        {
-            m_notOwnedButtonHandler = new TransisitionHandler(m_whenNotOwned);
-        }
-
         // These run in Start, so the lists exist before the first OnWillTransitionIn reads
         // m_uiColourItems and m_uiLiveryItems.
         CreateColours();
@@ -319,6 +307,16 @@ public class UICarCustomisationScreen : ZalnoviaScreenBase
 
         // Handlers are created lazily on first entry and kept afterwards, so their remembered
         // state carries over between visits.
+        if (m_ownedButtonHandler == null)
+        {
+            m_ownedButtonHandler = new TransisitionHandler(m_whenOwned);
+        }
+
+        if (m_notOwnedButtonHandler == null)
+        {
+            m_notOwnedButtonHandler = new TransisitionHandler(m_whenNotOwned);
+        }
+
         if (m_coloursHandler == null)
         {
             m_coloursHandler = new TransisitionHandler(m_coloursContent);

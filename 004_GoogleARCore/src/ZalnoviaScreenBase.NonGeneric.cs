@@ -183,7 +183,7 @@ public class ZalnoviaScreenBase : MonoBehaviour
     private void ScheduleTransition()
     {
         CancelInvoke(nameof(ProgressTransition));
-        if (m_isImmediate && m_isStarted)
+        if (m_isImmediate)
         {
             ProgressTransition();
         }
@@ -194,16 +194,11 @@ public class ZalnoviaScreenBase : MonoBehaviour
     }
 
     /// <summary>
-    /// One step of the transition a frame (both at once when immediate), never before Start.
+    /// One step of the transition a frame (both at once when immediate); a screen opened as it is
+    /// made comes in before its Start.
     /// </summary>
     private void ProgressTransition()
     {
-        if (m_isStarted == false)
-        {
-            Invoke(nameof(ProgressTransition), 0f);
-            return;
-        }
-
         if (m_isOpen != m_isShown)
         {
             m_isShown = m_isOpen;
