@@ -38,11 +38,11 @@ public class LeagueAndTutorialTests
 
     /// <summary>
     /// A rival: a player signed up through the REST stand-in's own API, registered in the
-    /// current league event.
+    /// current league event and linked to a Facebook account; answers the rival's own calls.
     /// </summary>
-    private void Rival()
+    private Func<string, object, Newtonsoft.Json.Linq.JObject> Rival()
     {
-        using var http = new System.Net.Http.HttpClient { BaseAddress = new Uri(m_game.Server.BaseUrl) };
+        var http = new System.Net.Http.HttpClient { BaseAddress = new Uri(m_game.Server.BaseUrl) };
         string token = null;
         Newtonsoft.Json.Linq.JObject Post(string path, object body)
         {
@@ -63,6 +63,9 @@ public class LeagueAndTutorialTests
         token = (string)Post("api/game/login_v2", null)["accessToken"];
         string eventId = (string)Post("api/league/weeklyleague/current", null)["weeklyEvent"]["id"];
         Post("api/league/register", new { eventId });
+        Post("api/game/associate", new { socialType = "facebook", socialAccessToken = Guid.NewGuid().ToString() });
+        token = (string)Post("api/game/login_v2", null)["accessToken"];
+        return Post;
     }
 
     private long ServerCurrency(string currency)
@@ -158,6 +161,46 @@ public class LeagueAndTutorialTests
         }
         m_game.RunFramesUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.HomeScreen);
         Assert.Equal(ScreenNames.HomeScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+        NoExceptionsSince(exceptions);
+        m_game.Home();
+    }
+
+    [Fact]
+    public void TheFriendsTabConnectsThePlayerToFacebookAndListsTheLinkedRivals()
+    {
+        m_game.Home();
+        int exceptions = m_game.Exceptions.Count;
+        var rival = Rival();
+        Rival();
+        m_game.Click(m_game.Open<UIHomeScreen>().transform.Find("LeagueButton").GetComponent<ZalnoviaButton>());
+        var screen = m_game.Open<UILeaderboardScreen>();
+        m_game.Tap(screen, "ShowFriendsLeaderboard");
+
+        // The player signs in to Facebook through the tab's Connect; the server links the account,
+        // the link's crate opens and a rival's friends are the player.
+        Facebook.Unity.FB.StandInSignIn("fb-player", Guid.NewGuid().ToString());
+        m_game.Tap(screen, "ConnectToFacebook");
+        m_game.Tap(m_game.Open<UISocialLoginPopup>(), "ConnectToFacebook");
+        m_game.RunFramesUntil(() => !Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+        m_game.Tap(m_game.Open<UISocialLoginPopup>(), "CollectLoginCrate");
+        var crate = m_game.Open<UIOpenCratePopup>();
+        Assert.NotNull(crate);
+        for (; crate != null; crate = m_game.Open<UIOpenCratePopup>())
+        {
+            m_game.Tap(crate, "ShowNextReward");
+        }
+        Assert.True(ZalnoviaBackend.Get.CheckAssociation(ZalnoviaSocial.ESocialProvider.k_eFacebook));
+        Assert.Contains(rival("api/social/flagleaderboard", null)["leaderboard"], entry => (string)entry["zalnoviaId"] == Game.LoginManager.UserId);
+
+        // The friends tab lists the player and the server's linked players, rivals among them.
+        var linked = ((List<object>)m_game.Request("api/social/flagleaderboard")["leaderboard"]).Select(entry => (string)((IDictionary<string, object>)entry)["zalnoviaId"]).ToList();
+        Assert.True(linked.Count >= 2);
+        var tab = (F1ScrollRect)typeof(UILeaderboardScreen).GetField("m_friendLeaderboardScrollRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(screen);
+        m_game.Tap(screen, "ShowFriendsLeaderboard");
+        m_game.RunFramesUntil(() => Game.LeaderboardManager.GetLeaderboardNumEntries(ELeaderboardType.Friends) > 1);
+        Assert.Equal(linked.Count + 1, tab.NumItemsInScroller);
+        var rows = Enumerable.Range(0, linked.Count + 1).Select(i => Game.LeaderboardManager.GetLeaderboardEntry(ELeaderboardType.Friends, i)).ToList();
+        Assert.Equal(linked.OrderBy(id => id), rows.Where(row => !row.IsPlayer).Select(row => row.ZalnoviaID).OrderBy(id => id));
         NoExceptionsSince(exceptions);
         m_game.Home();
     }

@@ -1,7 +1,8 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity: FB, AccessToken, the result interfaces
 // and delegates). The sign-in service is not here: Init completes at once; a login answers as
-// cancelled (not signed in) unless a test has called FB.StandInSignIn; Graph API calls, feed
-// shares and app requests answer with an error.
+// cancelled (not signed in) unless a test has called FB.StandInSignIn; the Graph API answers "me"
+// with the signed-in user's id; other Graph API calls, feed shares and app requests answer with an
+// error.
 using System;
 using System.Collections.Generic;
 
@@ -43,13 +44,14 @@ namespace Facebook.Unity
 
     internal class StandInResult : ILoginResult, IGraphResult, IShareResult, IAppRequestResult
     {
-        public StandInResult(string error)
+        public StandInResult(string error, string rawResult = null)
         {
             Error = error;
+            RawResult = rawResult;
         }
 
         public string Error { get; private set; }
-        public string RawResult { get { return null; } }
+        public string RawResult { get; private set; }
     }
 
     public class AccessToken
@@ -70,6 +72,9 @@ namespace Facebook.Unity
     public static class FB
     {
         private const string k_graphError = "Facebook Graph API is not available";
+
+        private static string s_standInUserId;
+        private static string s_standInToken;
 
         public static bool IsInitialized { get; private set; }
 
@@ -107,7 +112,8 @@ namespace Facebook.Unity
         {
             if (callback != null)
             {
-                callback(new StandInResult(k_graphError));
+                bool me = IsLoggedIn && query.StartsWith("me?", StringComparison.Ordinal);
+                callback(me ? new StandInResult(null, "{\"id\":\"" + s_standInUserId + "\"}") : new StandInResult(k_graphError));
             }
         }
 
@@ -128,15 +134,20 @@ namespace Facebook.Unity
         }
 
         /// <summary>
-        /// Stand-in only: a test signs a user in with this access token; later logins succeed.
+        /// Stand-in only: a test signs this user in, with this access token; later logins succeed.
         /// </summary>
-        public static void StandInSignIn(string tokenString)
+        public static void StandInSignIn(string userId, string tokenString)
         {
-            AccessToken.CurrentAccessToken = new AccessToken(tokenString);
+            s_standInUserId = userId;
+            s_standInToken = tokenString;
         }
 
         private static void LogIn(FacebookDelegate<ILoginResult> callback)
         {
+            if (s_standInToken != null)
+            {
+                AccessToken.CurrentAccessToken = new AccessToken(s_standInToken);
+            }
             if (callback != null)
             {
                 callback(new StandInResult(IsLoggedIn ? null : "Login cancelled"));

@@ -1096,7 +1096,10 @@ namespace GameServer
             return reply;
         }
 
-        /// <summary>The other Facebook-linked players, scored by their total flags.</summary>
+        /// <summary>
+        /// The other Facebook-linked players, scored by their total flags. No user block: the
+        /// friends tab asks again on each profile update.
+        /// </summary>
         private JObject SocialLeaderboard(ServerUser user)
         {
             var entries = new JArray();
@@ -1112,9 +1115,7 @@ namespace GameServer
                     entries.Add(new JObject { ["zalnoviaId"] = other.Id, ["socialName"] = other.SocialName, ["socialId"] = string.Empty, ["eventScore"] = flags });
                 }
             }
-            var reply = Reply(user);
-            reply["leaderboard"] = entries;
-            return reply;
+            return new JObject { ["serverTime"] = Iso(NowUnlocked), ["leaderboard"] = entries };
         }
 
         #endregion

@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine (UnityEngine.WWW, WWWForm): real requests, handed on to .NET's
 // HttpClient (a GET, or a POST when there is data), or read from disk for a file:// URL or a
-// path. A WWW is waited on until the response has come; then it has the body as bytes and text,
+// path. This machine reaches no host but itself: a request to another host fails as unreachable,
+// unsent. A WWW is waited on until the response has come; then it has the body as bytes and text,
 // the response headers (with the status line under "STATUS") and, for a failure, an error.
 // The body is kept as sent: a gzip body is not unpacked.
 using System;
@@ -43,6 +44,11 @@ namespace UnityEngine
                 if (IsFile(m_url, out string path))
                 {
                     m_bytes = await File.ReadAllBytesAsync(path, m_cancel.Token);
+                    return;
+                }
+                if (!new Uri(m_url).IsLoopback)
+                {
+                    m_error = "Cannot resolve destination host";
                     return;
                 }
                 var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, m_url);
