@@ -32,22 +32,9 @@ public class CardsAndStoreTests
         m_game.Home();
     }
 
-    private static T Get<T>(object target, string name)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null)
-            {
-                return (T)field.GetValue(target);
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
-    }
-
     private static string Text(object target, string name)
     {
-        return Get<ZalnoviaText>(target, name).text;
+        return BootedGame.Field<ZalnoviaText>(target, name).text;
     }
 
     /// <summary>
@@ -79,7 +66,7 @@ public class CardsAndStoreTests
 
     private static string CardId(UILootCard card)
     {
-        Card shown = (Card)Get<DriverCard>(card, "m_driver") ?? Get<ComponentCard>(card, "m_component");
+        Card shown = (Card)BootedGame.Field<DriverCard>(card, "m_driver") ?? BootedGame.Field<ComponentCard>(card, "m_component");
         return shown != null ? shown.GUID : null;
     }
 
@@ -89,7 +76,7 @@ public class CardsAndStoreTests
     private T Shown<T>() where T : ZalnoviaScreenBase
     {
         Func<T> open = () => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(screen => screen.IsOpen);
-        m_game.RunFramesUntil(() => open() != null && Get<bool>(open(), "m_isShown") && !Get<bool>(open(), "m_hasTransitionPending"));
+        m_game.RunFramesUntil(() => open() != null && BootedGame.Field<bool>(open(), "m_isShown") && !BootedGame.Field<bool>(open(), "m_hasTransitionPending"));
         return open();
     }
 
@@ -100,7 +87,7 @@ public class CardsAndStoreTests
     {
         if (m_game.Scene.ScreenManager.CurrentScreen.ScreenName != screen)
         {
-            m_game.Click(Get<ZalnoviaButton>(m_game.Open<UIBottomBar>(), button));
+            m_game.Click(BootedGame.Field<ZalnoviaButton>(m_game.Open<UIBottomBar>(), button));
         }
         Assert.Equal(screen, m_game.Scene.ScreenManager.CurrentScreen.ScreenName);
     }
@@ -115,7 +102,7 @@ public class CardsAndStoreTests
     {
         BottomBar("m_buttonStore", ScreenNames.StoreScreen);
         return Shown<UIStoreScreen>().GetComponentsInChildren<UIStoreItem>()
-            .Single(tile => Get<StoreItem>(tile, "item").Id == entryId);
+            .Single(tile => BootedGame.Field<StoreItem>(tile, "item").Id == entryId);
     }
 
     /// <summary>
@@ -177,7 +164,7 @@ public class CardsAndStoreTests
 
         m_game.Tap(screen, "ShowBoosts");
         var boosts = Shown<UICardsScreenBoostsOverlay>().GetComponentsInChildren<UIBoost>();
-        Assert.Equal(cards.OrderedBoosts.Select(boost => boost.GUID), boosts.Select(boost => Get<BoostCard>(boost, "m_boost").GUID));
+        Assert.Equal(cards.OrderedBoosts.Select(boost => boost.GUID), boosts.Select(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID));
 
         // A driver bought in the store shows in the drivers' list with its new count.
         BuyCardInStore(k_harcourtEntry, k_harcourt);
@@ -208,7 +195,7 @@ public class CardsAndStoreTests
         {
             m_game.Tap(card, "TapInventoryItem");
             UICardStatsPopup popup = Shown<UICardStatsPopup>();
-            Assert.Equal(CardId(card), Get<UICardStatsPopup.Data>(popup, "m_data").Card.GUID);
+            Assert.Equal(CardId(card), BootedGame.Field<UICardStatsPopup.Data>(popup, "m_data").Card.GUID);
             m_game.Tap(popup, "AssignToSlot", slot);
             Assert.False(popup.IsOpen);
         };
@@ -222,7 +209,7 @@ public class CardsAndStoreTests
         assign(ListedCard<UICardsScreenComponentsOverlay>(k_rapidEngine), 0);
         Assert.Equal(k_rapidEngine, loadout.GetEquippedItem(ComponentCard.CarpartType.Engine).GUID);
         Assert.Equal(k_rapidEngine, save.m_engine1Guid);
-        Assert.Equal(k_rapidEngine, CardId(Get<UILootCard>(Shown<UICardsScreenComponentsOverlay>(), "m_equippedEngine")));
+        Assert.Equal(k_rapidEngine, CardId(BootedGame.Field<UILootCard>(Shown<UICardsScreenComponentsOverlay>(), "m_equippedEngine")));
 
         // Back as it was.
         assign(ListedCard<UICardsScreenComponentsOverlay>(k_stockEngine), 0);
@@ -252,7 +239,7 @@ public class CardsAndStoreTests
         m_game.RunFramesUntil(() => cards.GetCardRecordLevel(k_harcourt) > harcourt.Level);
 
         Assert.NotNull(Shown<UILevelUpPopup>());
-        m_game.RunFramesUntil(() => Get<UICardStatsPopup.Data>(popup, "m_data").Card.Level > harcourt.Level);
+        m_game.RunFramesUntil(() => BootedGame.Field<UICardStatsPopup.Data>(popup, "m_data").Card.Level > harcourt.Level);
         Assert.Equal(harcourt.Level + 1, cards.GetCardRecordLevel(k_harcourt));
         Assert.Equal(amount - harcourt.CardsToUpgrade, cards.GetCardRecordAmount(k_harcourt));
         Assert.Equal(1000 - harcourt.CoinsToUpgrade, Game.SessionState.SoftCurrency);
@@ -274,7 +261,7 @@ public class CardsAndStoreTests
         m_game.Tap(ListedCard<UICardsScreenDriversOverlay>(driver), "TapInventoryItem");
         m_game.Tap(Shown<UICardStatsPopup>(), "UpgradeSelected");
         UINotEnoughCurrencyPopup notEnough = Shown<UINotEnoughCurrencyPopup>();
-        Assert.False(Get<UINotEnoughCurrencyPopup.Data>(notEnough, "m_data").IsPremiumCurrency);
+        Assert.False(BootedGame.Field<UINotEnoughCurrencyPopup.Data>(notEnough, "m_data").IsPremiumCurrency);
         Assert.Equal(before["level"], ServerCard(driver)["level"]);
         Assert.Equal(Game.CardManager.GetCardRecordLevel(driver), (long)before["level"] + 1);
 
@@ -313,8 +300,8 @@ public class CardsAndStoreTests
         var entries = ((List<object>)m_game.Request("api/game/storecontent")["entries"]).Cast<IDictionary<string, object>>().ToList();
         BottomBar("m_buttonStore", ScreenNames.StoreScreen);
         UIStoreScreen store = Shown<UIStoreScreen>();
-        Func<string, IEnumerable<string>> shown = parent => Get<Transform>(store, parent).GetComponentsInChildren<UIStoreItem>()
-            .Select(tile => Get<StoreItem>(tile, "item").Id).OrderBy(id => id);
+        Func<string, IEnumerable<string>> shown = parent => BootedGame.Field<Transform>(store, parent).GetComponentsInChildren<UIStoreItem>()
+            .Select(tile => BootedGame.Field<StoreItem>(tile, "item").Id).OrderBy(id => id);
         Func<long[], IEnumerable<string>> served = types => entries.Where(entry => types.Contains((long)entry["type"]))
             .GroupBy(entry => entry["type"] as long? == 2 ? entry["itemId"] : entry["id"]).Select(group => (string)group.First()["id"]).OrderBy(id => id);
 
@@ -324,7 +311,7 @@ public class CardsAndStoreTests
         Assert.Equal(served(new long[] { 0 }), shown("m_goldItemsParent"));
         Assert.Equal(served(new long[] { 1 }), shown("m_cashItemsParent"));
         Assert.Equal(ZalnoviaSingleton<StoreManager>.Get.GetCurrentOffers().Count,
-            Get<Transform>(store, "m_offerItemsParent").GetComponentsInChildren<UIStoreOfferItem>().Length);
+            BootedGame.Field<Transform>(store, "m_offerItemsParent").GetComponentsInChildren<UIStoreOfferItem>().Length);
         Home();
     }
 
@@ -355,7 +342,7 @@ public class CardsAndStoreTests
         m_game.Tap(StoreTile(k_goldCrateEntry), "ClickPurchase");
         m_game.Tap(Shown<UICrateInfoPopup>(), "ClickPurchaseButton");
 
-        Assert.True(Get<UINotEnoughCurrencyPopup.Data>(Shown<UINotEnoughCurrencyPopup>(), "m_data").IsPremiumCurrency);
+        Assert.True(BootedGame.Field<UINotEnoughCurrencyPopup.Data>(Shown<UINotEnoughCurrencyPopup>(), "m_data").IsPremiumCurrency);
         Assert.Equal(10, Game.SessionState.PremiumCurrency);
         Assert.Equal(10L, (long)ServerUser()["hardCurrency"]);
         Home();
@@ -366,8 +353,8 @@ public class CardsAndStoreTests
     {
         SetCurrencies(0, 10);
         UIStoreItem cashPack = StoreTile(k_cashPackEntry);
-        Assert.True(Get<GameObject>(cashPack, "m_buyButton").activeSelf);
-        Assert.Equal("0.99", Get<ZalnoviaTextPro>(cashPack, "m_price").text);
+        Assert.True(BootedGame.Field<GameObject>(cashPack, "m_buyButton").activeSelf);
+        Assert.Equal("0.99", BootedGame.Field<ZalnoviaTextPro>(cashPack, "m_price").text);
 
         m_game.Tap(cashPack, "ClickPurchase");
         m_game.RunFramesUntil(() => !LoadingPopupOpen());
@@ -387,7 +374,7 @@ public class CardsAndStoreTests
         m_game.Tap(Shown<UICrateInfoPopup>(), "ClickPurchaseButton");
         UIOpenCratePopup reveal = Shown<UIOpenCratePopup>();
 
-        RewardData[] rewards = Get<UIOpenCratePopup.Data>(reveal, "m_data").Rewards;
+        RewardData[] rewards = BootedGame.Field<UIOpenCratePopup.Data>(reveal, "m_data").Rewards;
         Assert.NotEmpty(rewards);
         // 40 spent, and what the crate gave.
         int cash = rewards.Where(reward => reward.RewardType == RewardData.Type.HardCurrency).Sum(reward => reward.Amount);
@@ -408,11 +395,11 @@ public class CardsAndStoreTests
         int owned = Game.CardManager.GetCardRecordAmount(k_overtake);
 
         m_game.Tap(OpenCardsScreen(), "ShowBoosts");
-        UIBoost overtake = Shown<UICardsScreenBoostsOverlay>().GetComponentsInChildren<UIBoost>().Single(boost => Get<BoostCard>(boost, "m_boost").GUID == k_overtake);
+        UIBoost overtake = Shown<UICardsScreenBoostsOverlay>().GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_overtake);
         m_game.Tap(overtake, "OpenBuyMore");
         UIBuyBoostPopup popup = Shown<UIBuyBoostPopup>();
-        UIBuyBoostItem[] tiers = Get<Transform>(popup, "m_storeItemsParent").GetComponentsInChildren<UIBuyBoostItem>();
-        Assert.Equal(new[] { 1, 3, 10 }, tiers.Select(tier => Get<StoreItem>(tier, "m_storeItem").Amount));
+        UIBuyBoostItem[] tiers = BootedGame.Field<Transform>(popup, "m_storeItemsParent").GetComponentsInChildren<UIBuyBoostItem>();
+        Assert.Equal(new[] { 1, 3, 10 }, tiers.Select(tier => BootedGame.Field<StoreItem>(tier, "m_storeItem").Amount));
 
         m_game.Tap(tiers[1], "OnClickPurchase");
         m_game.RunFramesUntil(() => Game.CardManager.GetCardRecordAmount(k_overtake) == owned + 3);

@@ -22,7 +22,7 @@ public class FirstSceneTests
     {
         UIBottomBar bar = m_game.Open<UIBottomBar>();
         Assert.NotNull(bar);
-        return (ZalnoviaButton)typeof(UIBottomBar).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(bar);
+        return BootedGame.Field<ZalnoviaButton>(bar, name);
     }
 
     [Fact]
@@ -86,7 +86,7 @@ public class FirstSceneTests
 
     private static string Label(UIYesNoPopup popup, string label)
     {
-        return ((ZalnoviaTextPro)typeof(UIYesNoPopup).GetField(label, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(popup)).text;
+        return BootedGame.Field<ZalnoviaTextPro>(popup, label).text;
     }
 
     [Fact]

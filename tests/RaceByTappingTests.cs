@@ -30,19 +30,6 @@ public class RaceByTappingTests
         m_logged = game.Exceptions.Count;
     }
 
-    private static T Field<T>(object owner, string name)
-    {
-        for (Type type = owner.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null)
-            {
-                return (T)field.GetValue(owner);
-            }
-        }
-        throw new MissingFieldException(owner.GetType().Name, name);
-    }
-
     /// <summary>
     /// Frames of a tenth of a second until the condition holds (for half a minute at most: the
     /// race server runs in real time).
@@ -103,7 +90,7 @@ public class RaceByTappingTests
         Assert.Equal(ScreenNames.MatchmakingScreen, Current);
         Until(() => Current == ScreenNames.QualifyingScreen && Game.Race.RaceMode == RaceMode.PreRace);
         var qualifying = m_game.Open<UIAutoQualifyingScreen>();
-        Assert.True(Field<GameObject>(qualifying, "m_startRaceScreen").activeInHierarchy);
+        Assert.True(BootedGame.Field<GameObject>(qualifying, "m_startRaceScreen").activeInHierarchy);
         return qualifying;
     }
 
@@ -112,13 +99,13 @@ public class RaceByTappingTests
     /// </summary>
     private void ReadyUp(UIAutoQualifyingScreen qualifying, ETyreType tyres)
     {
-        m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "SetTyres", tyres);
-        m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver1"), "SetTyres", tyres);
+        m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "SetTyres", tyres);
+        m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver1"), "SetTyres", tyres);
         m_game.Tap(qualifying, "PlayerReady");
         Until(() => Current == ScreenNames.RaceScreen && Game.Race.RaceMode == RaceMode.Race);
         Assert.Equal(RaceMode.Race, Game.Race.RaceMode);
         // The lights came on in pairs, four pairs by the count of one.
-        Assert.All(Field<ZalnoviaImage[]>(UnityEngine.Object.FindObjectOfType<UICountdownScreen>(), "lights").Take(8), light => Assert.True(light.gameObject.activeSelf));
+        Assert.All(BootedGame.Field<ZalnoviaImage[]>(UnityEngine.Object.FindObjectOfType<UICountdownScreen>(), "lights").Take(8), light => Assert.True(light.gameObject.activeSelf));
     }
 
     /// <summary>
@@ -141,8 +128,8 @@ public class RaceByTappingTests
         // The screen comes in, then the round-up.
         m_game.RunFrames(5);
         var winnings = m_game.Open<UIRaceWinningsScreen>();
-        Until(() => Field<GameObject>(winnings, "m_continueButton").activeSelf);
-        Assert.True(Field<GameObject>(winnings, "m_continueButton").activeSelf);
+        Until(() => BootedGame.Field<GameObject>(winnings, "m_continueButton").activeSelf);
+        Assert.True(BootedGame.Field<GameObject>(winnings, "m_continueButton").activeSelf);
         return winnings;
     }
 
@@ -179,7 +166,7 @@ public class RaceByTappingTests
             UIRaceWinningsScreen winnings = ToWinnings();
 
             Assert.Equal(racesFinished + 1, SaveManager.Current.m_racesFinished);
-            Assert.Equal(Game.Race.RaceResult == RaceResult.Win, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+            Assert.Equal(Game.Race.RaceResult == RaceResult.Win, BootedGame.Field<GameObject>(winnings, "m_wonTitle").activeSelf);
             Continue(winnings);
         }
     }
@@ -190,13 +177,13 @@ public class RaceByTappingTests
         UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_EasyMatch");
         Assert.True(FakeServer.Race.IsEasyRace);
         // The rival the easy race made is the one the screens show.
-        Assert.Equal(Game.Get.RivalProfile.Current.UserName, Field<ZalnoviaTextPro>(UnityEngine.Object.FindObjectOfType<UIMatchmakingScreen>(), "m_opponentName").text);
+        Assert.Equal(Game.Get.RivalProfile.Current.UserName, BootedGame.Field<ZalnoviaTextPro>(UnityEngine.Object.FindObjectOfType<UIMatchmakingScreen>(), "m_opponentName").text);
         ReadyUp(qualifying, ETyreType.Soft);
         ClientRace.SetSpeed(10f);
         UIRaceWinningsScreen winnings = ToWinnings();
 
         Assert.True(Game.Race.Cars.GetLocalPlayerCar(0).FinishedRace);
-        Assert.Equal(Game.Race.RaceResult == RaceResult.Win, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+        Assert.Equal(Game.Race.RaceResult == RaceResult.Win, BootedGame.Field<GameObject>(winnings, "m_wonTitle").activeSelf);
         Continue(winnings);
     }
 
@@ -218,12 +205,12 @@ public class RaceByTappingTests
             // The screen shows what the round-up brought; the client's coins, flags and crates
             // are the server's.
             bool won = Game.Race.RaceResult == RaceResult.Win;
-            Assert.Equal(won, Field<GameObject>(winnings, "m_wonTitle").activeSelf);
-            Assert.Equal(won ? "+" + (2 * fee).ToString("N0") : "0", Field<ZalnoviaTextPro>(winnings, "m_coins").text);
+            Assert.Equal(won, BootedGame.Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+            Assert.Equal(won ? "+" + (2 * fee).ToString("N0") : "0", BootedGame.Field<ZalnoviaTextPro>(winnings, "m_coins").text);
             Assert.Equal(coins - fee + (won ? 2 * fee : 0), Game.SessionState.SoftCurrency);
             int flags = Game.SessionState.GetTotalFlags();
             int crates = ZalnoviaSingleton<CrateManager>.Get.NumCrates;
-            Assert.Equal(crates > cratesBefore, Field<GameObject>(winnings, "m_crateWon").activeSelf);
+            Assert.Equal(crates > cratesBefore, BootedGame.Field<GameObject>(winnings, "m_crateWon").activeSelf);
             IDictionary<string, object> sync = m_game.Request("api/game/sync");
             var user = (IDictionary<string, object>)sync["user"];
             Assert.Equal(coins - fee + (won ? 2 * fee : 0), (long)user["softCurrency"]);
@@ -252,9 +239,9 @@ public class RaceByTappingTests
         {
             m_game.Tap(screen, "SelectDriver", driver);
             Assert.Equal(driver, RaceManager.SelectedDriver);
-            m_game.Tap(Field<UIDrivingStyleControls>(screen, "m_driver" + (driver + 1) + "EngineMode"), choices[driver].Item1);
+            m_game.Tap(BootedGame.Field<UIDrivingStyleControls>(screen, "m_driver" + (driver + 1) + "EngineMode"), choices[driver].Item1);
             m_game.Tap(screen, "TogglePitOptions", driver);
-            var pit = Field<UIPitControls>(screen, "m_driver" + (driver + 1) + "PitControls");
+            var pit = BootedGame.Field<UIPitControls>(screen, "m_driver" + (driver + 1) + "PitControls");
             Assert.True(pit.IsVisible);
             m_game.Tap(pit, choices[driver].Item2);
             Assert.False(pit.IsVisible);
@@ -278,7 +265,7 @@ public class RaceByTappingTests
     {
         ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Soft);
         var screen = m_game.Open<UIRaceScreen>();
-        UIDriverFeedback[] radios = { Field<UIDriverFeedback>(screen, "m_driver1Feedback"), Field<UIDriverFeedback>(screen, "m_driver2Feedback") };
+        UIDriverFeedback[] radios = { BootedGame.Field<UIDriverFeedback>(screen, "m_driver1Feedback"), BootedGame.Field<UIDriverFeedback>(screen, "m_driver2Feedback") };
         ClientCar[] cars = { Game.Race.Cars.GetLocalPlayerCar(0), Game.Race.Cars.GetLocalPlayerCar(1) };
         var styles = new Dictionary<int, EDrivingStyle>();
         Game.Race.OnServerTick += tick =>
@@ -325,7 +312,7 @@ public class RaceByTappingTests
 
             Assert.Equal(RaceResult.Loss, Game.Race.RaceResult);
             UIRaceWinningsScreen winnings = Winnings();
-            Assert.True(Field<GameObject>(winnings, "m_lostTitle").activeSelf);
+            Assert.True(BootedGame.Field<GameObject>(winnings, "m_lostTitle").activeSelf);
             Assert.True(match.ResultReported);
             Assert.Equal(coins - fee, Game.SessionState.SoftCurrency);
             Assert.Equal(coins - fee, (long)ServerUser["softCurrency"]);
@@ -342,11 +329,11 @@ public class RaceByTappingTests
         {
             UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
             int owned = Game.CardManager.GetCardRecordAmount(k_overtake);
-            m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
-            UIBoost overtake = m_game.Open<UIEquipBoostPopup>().GetComponentsInChildren<UIBoost>().Single(boost => Field<BoostCard>(boost, "m_boost").GUID == k_overtake);
+            m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
+            UIBoost overtake = m_game.Open<UIEquipBoostPopup>().GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_overtake);
             m_game.Tap(overtake, "OpenBuyMore");
-            UIBuyBoostItem[] packs = Field<Transform>(m_game.Open<UIBuyBoostPopup>(), "m_storeItemsParent").GetComponentsInChildren<UIBuyBoostItem>();
-            Assert.Equal(k_oneOvertake, Field<StoreItem>(packs[0], "m_storeItem").Id);
+            UIBuyBoostItem[] packs = BootedGame.Field<Transform>(m_game.Open<UIBuyBoostPopup>(), "m_storeItemsParent").GetComponentsInChildren<UIBuyBoostItem>();
+            Assert.Equal(k_oneOvertake, BootedGame.Field<StoreItem>(packs[0], "m_storeItem").Id);
 
             m_game.Tap(packs[0], "OnClickPurchase");
             Until(() => !Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
@@ -384,9 +371,9 @@ public class RaceByTappingTests
             Assert.True(owned > 0);
 
             UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
-            m_game.Tap(Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
+            m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
             var equip = m_game.Open<UIEquipBoostPopup>();
-            m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => Field<BoostCard>(boost, "m_boost").GUID == k_overtake), "Select");
+            m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_overtake), "Select");
             Assert.Equal(k_overtake, Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
             m_game.Tap(equip, "Close");
             m_game.RaceServer.Speed = 10f;
@@ -395,7 +382,7 @@ public class RaceByTappingTests
             // The race's boost widget of the first driver shows it.
             Until(() => Game.Race.Cars.GetLocalPlayerCar(0).DoesHaveBoost);
             m_game.RunFrames(5);
-            Assert.True(Field<UIRaceBoost>(m_game.Open<UIRaceScreen>(), "m_driver1Boost").GetComponent<ZalnoviaAnimatedUI>().GetBool("HasBoost"));
+            Assert.True(BootedGame.Field<UIRaceBoost>(m_game.Open<UIRaceScreen>(), "m_driver1Boost").GetComponent<ZalnoviaAnimatedUI>().GetBool("HasBoost"));
             Continue(ToWinnings());
             Assert.Equal(owned - 1, Game.CardManager.GetCardRecordAmount(k_overtake));
             Assert.Equal(owned - 1, ServerBoosts(k_overtake));
