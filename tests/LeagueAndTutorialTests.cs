@@ -195,7 +195,7 @@ public class LeagueAndTutorialTests
         // The friends tab lists the player and the server's linked players, rivals among them.
         var linked = ((List<object>)m_game.Request("api/social/flagleaderboard")["leaderboard"]).Select(entry => (string)((IDictionary<string, object>)entry)["zalnoviaId"]).ToList();
         Assert.True(linked.Count >= 2);
-        var tab = (F1ScrollRect)typeof(UILeaderboardScreen).GetField("m_friendLeaderboardScrollRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(screen);
+        var tab = BootedGame.Field<F1ScrollRect>(screen, "m_friendLeaderboardScrollRect");
         m_game.Tap(screen, "ShowFriendsLeaderboard");
         m_game.RunFramesUntil(() => Game.LeaderboardManager.GetLeaderboardNumEntries(ELeaderboardType.Friends) > 1);
         Assert.Equal(linked.Count + 1, tab.NumItemsInScroller);
