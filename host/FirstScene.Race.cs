@@ -128,14 +128,6 @@ namespace Host
         }
 
         /// <summary>
-        /// A livery of the given catalogue.
-        /// </summary>
-        private CarLivery Livery(LiveriesDatabase liveries)
-        {
-            return Asset<CarLivery>(livery => Set(livery, "m_database", liveries));
-        }
-
-        /// <summary>
         /// A team's loadout: the starter cards at level 1.
         /// </summary>
         private TeamLoadout Loadout()

@@ -126,7 +126,7 @@ public class LeagueAndTutorialTests
         ZalnoviaButton button = m_game.Open<UIHomeScreen>().transform.Find("LeagueButton").GetComponent<ZalnoviaButton>();
         m_game.Click(button);
         var screen = m_game.Open<UILeaderboardScreen>();
-        F1ScrollRect Tab(string name) => (F1ScrollRect)typeof(UILeaderboardScreen).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(screen);
+        F1ScrollRect Tab(string name) => BootedGame.Field<F1ScrollRect>(screen, name);
 
         // The screen registers the player in the league, whose bucket holds the rivals.
         m_game.RunFramesUntil(() => Game.LeaderboardManager.IsPlayerRegistered() && Tab("m_myLeagueScrollRect").NumItemsInScroller >= 3);
@@ -226,7 +226,7 @@ public class LeagueAndTutorialTests
         m_game.RunFramesUntil(() => m_game.Open<UICarCustomisationScreen>() != null && !GestureController.WaitingForScreens);
         var screen = m_game.Open<UICarCustomisationScreen>();
         Dictionary<string, UILiveryItem> liveries = screen.GetComponentsInChildren<UILiveryItem>()
-            .ToDictionary(item => ((LiverySettings)typeof(UILiveryItem).GetField("m_settings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(item)).Id);
+            .ToDictionary(item => (BootedGame.Field<LiverySettings>(item, "m_settings")).Id);
         Assert.Equal(new[] { free, bought, dear }, liveries.Keys.OrderBy(id => id));
         Assert.Equal(6, screen.GetComponentsInChildren<UILiveryColourItem>().Length);
 
@@ -273,8 +273,8 @@ public class LeagueAndTutorialTests
         m_game.RunFramesUntil(() => m_game.Open<UICarCustomisationScreen>() != null && !GestureController.WaitingForScreens);
         m_game.Click(m_game.Open<UICarCustomisationScreen>().transform.Find("ArButton").GetComponent<ZalnoviaButton>());
         var viewer = m_game.Open<UIARVehicleViewer>();
-        GameObject Part(string name) => (GameObject)typeof(UIARVehicleViewer).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(viewer);
-        var body = (MeshRenderer)typeof(UIARVehicleViewer).GetField("m_bodyMesh", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(viewer);
+        GameObject Part(string name) => BootedGame.Field<GameObject>(viewer, name);
+        var body = BootedGame.Field<MeshRenderer>(viewer, "m_bodyMesh");
 
         // No AR here: no plane is found, so the viewer stays scanning.
         m_game.RunFrames(30);
@@ -333,7 +333,7 @@ public class LeagueAndTutorialTests
 
     private static T RaceScreenPart<T>(UIRaceScreen race, string name)
     {
-        return (T)typeof(UIRaceScreen).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(race);
+        return BootedGame.Field<T>(race, name);
     }
 
     [Fact]

@@ -23,7 +23,7 @@ public class ScreenManagerTests
         // The scene's Game, kept inactive so it does not boot: the manager only reads its FTUE.
         var game = new GameObject("Game");
         game.SetActive(false);
-        SetField(game.AddComponent<Game>(), "m_ftue", game.AddComponent<FTUEManager>());
+        Host.FirstScene.Set(game.AddComponent<Game>(), "m_ftue", game.AddComponent<FTUEManager>());
         typeof(ZalnoviaSingleton<Game>).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game.GetComponent<Game>());
 
         new GameObject("EventSystem", typeof(EventSystem));
@@ -34,23 +34,23 @@ public class ScreenManagerTests
         UIFTUEIntroScreen intro = Prefab<UIFTUEIntroScreen>(prefabs, "UI/Screens/FTUEIntro", 0);
         var skipButton = new GameObject("Skip");
         skipButton.transform.SetParent(intro.transform, false);
-        SetField(intro, "m_skipButton", skipButton);
+        Host.FirstScene.Set(intro, "m_skipButton", skipButton);
         Prefab<UIFootageCaptureScreen>(prefabs, "UI/Screens/FootageCapture", 10);
         Prefab<UIConfirmPopup>(prefabs, "UI/Popups/Confirm", 0);
 
         var ui = new GameObject("ZalnoviaUI");
         ui.SetActive(false);
         m_manager = ui.AddComponent<ZalnoviaScreenManager>();
-        SetField(m_manager, "m_screens", new[]
+        Host.FirstScene.Set(m_manager, "m_screens", new[]
         {
             Resource(ScreenNames.FTUEIntroScreenFacebook, "UI/Screens/FTUEIntro", ZalnoviaScreenManager.EnumToResourceIndex(ScreenNames.FTUEIntroScreenFacebook)),
             Resource(ScreenNames.FootageCaptureScreen, "UI/Screens/FootageCapture", ZalnoviaScreenManager.EnumToResourceIndex(ScreenNames.FootageCaptureScreen)),
         });
-        SetField(m_manager, "m_popups", new[]
+        Host.FirstScene.Set(m_manager, "m_popups", new[]
         {
             Resource(PopupNames.ConfirmPopup, "UI/Popups/Confirm", ZalnoviaScreenManager.EnumToResourceIndex(PopupNames.ConfirmPopup)),
         });
-        SetField(m_manager, "m_overlays", new ScreenResource[0]);
+        Host.FirstScene.Set(m_manager, "m_overlays", new ScreenResource[0]);
         ui.SetActive(true);
         RunFrames();
     }
@@ -143,23 +143,9 @@ public class ScreenManagerTests
     private static ScreenResource Resource(Enum id, string path, int resourceIndex)
     {
         var resource = new ScreenResource();
-        SetField(resource, "m_id", id.ToString());
-        SetField(resource, "m_prefabPath", path);
-        SetField(resource, "m_resourceIndex", resourceIndex);
+        Host.FirstScene.Set(resource, "m_id", id.ToString());
+        Host.FirstScene.Set(resource, "m_prefabPath", path);
+        Host.FirstScene.Set(resource, "m_resourceIndex", resourceIndex);
         return resource;
-    }
-
-    private static void SetField(object target, string name, object value)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null)
-            {
-                field.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
     }
 }

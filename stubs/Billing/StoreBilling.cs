@@ -1,7 +1,6 @@
 // Stand-in for the device's app-store billing (the platform store that charges real money), which
 // is not here: it knows the game's products and their prices, and every purchase answers
-// cancelled, unpaid. Only a test's own call (StandInPayNextPurchase) makes the next purchase
-// answer paid.
+// cancelled, unpaid.
 using System;
 using System.Collections.Generic;
 
@@ -9,21 +8,11 @@ namespace Billing
 {
     public static class StoreBilling
     {
-        static bool s_payNextPurchase;
-
         // The products the store sells, with their prices, as set up in the store's console.
         static readonly Dictionary<string, string> s_prices = new Dictionary<string, string>
         {
             { "cash_small", "0.99" },
         };
-
-        /// <summary>
-        /// Stand-in only, for tests: the next purchase answers paid.
-        /// </summary>
-        public static void StandInPayNextPurchase()
-        {
-            s_payNextPurchase = true;
-        }
 
         /// <summary>
         /// The price the store shows for a product; null for a product it does not sell.
@@ -39,9 +28,7 @@ namespace Billing
         /// </summary>
         public static void Purchase(string productId, Action<bool> onResult)
         {
-            bool paid = s_payNextPurchase;
-            s_payNextPurchase = false;
-            onResult(paid);
+            onResult(false);
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Firebase (Firebase.FirebaseApp, DependencyStatus and Firebase.Messaging with its
-// token and message events). The dependencies answer as available; no token or message arrives
-// unless a test raises one (FirebaseMessaging.StandInRaiseToken / StandInRaiseMessage).
+// token and message events). The dependencies answer as available; no token or message arrives.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -30,21 +29,11 @@ namespace Firebase.Messaging
 
     public sealed class TokenReceivedEventArgs : EventArgs
     {
-        public TokenReceivedEventArgs(string token)
-        {
-            Token = token;
-        }
-
         public string Token { get; private set; }
     }
 
     public sealed class MessageReceivedEventArgs : EventArgs
     {
-        public MessageReceivedEventArgs(FirebaseMessage message)
-        {
-            Message = message;
-        }
-
         public FirebaseMessage Message { get; private set; }
     }
 
@@ -55,29 +44,5 @@ namespace Firebase.Messaging
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived;
 
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
-
-        /// <summary>
-        /// Stand-in only: a test delivers a registration token.
-        /// </summary>
-        public static void StandInRaiseToken(string token)
-        {
-            EventHandler<TokenReceivedEventArgs> handler = TokenReceived;
-            if (handler != null)
-            {
-                handler(null, new TokenReceivedEventArgs(token));
-            }
-        }
-
-        /// <summary>
-        /// Stand-in only: a test delivers a push message.
-        /// </summary>
-        public static void StandInRaiseMessage(FirebaseMessage message)
-        {
-            EventHandler<MessageReceivedEventArgs> handler = MessageReceived;
-            if (handler != null)
-            {
-                handler(null, new MessageReceivedEventArgs(message));
-            }
-        }
     }
 }
