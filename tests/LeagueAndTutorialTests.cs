@@ -337,7 +337,7 @@ public class LeagueAndTutorialTests
     }
 
     [Fact]
-    public void ANewPlayerIsTaughtFromTheTermsThroughTheTrainingRaceAndTheCrateToHome()
+    public void ANewPlayerIsTaughtFromTheTermsThroughTheTrainingRaceTheCrateAndTheCardsToTheFirstDuel()
     {
         m_game.Home();
         int exceptions = m_game.Exceptions.Count;
@@ -437,12 +437,37 @@ public class LeagueAndTutorialTests
             NoExceptionsSince(exceptions);
 
             // A second boot resumes where the player left: the crate opened, the starter cards had.
-            Input.StandInTouch(3);
-            m_game.RunFrames(1);
-            GUILayout.StandInPress("Restart Game");
-            m_game.RunFrames(1);
-            Assert.Null(m_game.Scene.RunUntilBooted(36000));
+            Restart();
             Step("FTUE_POST_OPEN_CRATE");
+
+            // The cards screen: the player assigns two drivers, then the outro leads to a duel,
+            // whose qualifying ends the tutorial.
+            TapDialog();
+            Step("FrontEnd Open Cards Screen");
+            m_game.Click(BootedGame.Field<ZalnoviaButton>(m_game.Open<UIBottomBar>(), "m_buttonCards"));
+            Step("FrontEnd Assign Driver");
+            UILootCard[] drivers = m_game.Open<UICardsScreenDriversOverlay>().GetComponentsInChildren<UILootCard>();
+            m_game.Tap(drivers[2], "TapInventoryItem");
+            m_game.Tap(m_game.Open<UICardStatsPopup>(), "AssignToSlot", 0);
+            Step("FrontEnd Driver Assigned");
+            m_game.Tap(drivers[3], "TapInventoryItem");
+            m_game.Tap(m_game.Open<UICardStatsPopup>(), "AssignToSlot", 1);
+            Step("FTUE Outro");
+            m_game.RunFramesUntil(() => !GestureController.WaitingForScreens);
+            TapDialog();
+            Step("FTUE_SERIES");
+            m_game.RunFramesUntil(() => m_game.Open<UIHomeScreen>() != null);
+            m_game.Tap(m_game.Open<UIHomeScreen>(), "ClickRaceButton");
+            Step("FrontEnd Duels");
+            m_game.Tap(m_game.Open<UIGameModeSelectScreen>(), "SelectGameMode_Duel");
+            m_game.Tap(m_game.Open<UISeriesScreen>(), "SelectSeries", 0);
+            Step("FrontEnd Qualifying");
+            TapDialog();
+            Assert.False(Game.FTUE.IsFTUEInProgress);
+            Assert.Equal("FTUE_END", ZalnoviaSaveManager<Save>.Current.m_currentFTUEStep);
+            TeamLoadout loadout = Game.SeriesList.GetPlayerLoadout();
+            Assert.Equal(new[] { "d0000000-0000-4000-8000-000000000003", "d0000000-0000-4000-8000-000000000004" }, new[] { loadout.Driver1.GUID, loadout.Driver2.GUID });
+            NoExceptionsSince(exceptions);
         }
         finally
         {
@@ -451,5 +476,17 @@ public class LeagueAndTutorialTests
             Game.FTUE.Skip();
             m_game.Home();
         }
+    }
+
+    /// <summary>
+    /// The debug panel's Restart Game, to the end of the boot.
+    /// </summary>
+    private void Restart()
+    {
+        Input.StandInTouch(3);
+        m_game.RunFrames(1);
+        GUILayout.StandInPress("Restart Game");
+        m_game.RunFrames(1);
+        Assert.Null(m_game.Scene.RunUntilBooted(36000));
     }
 }

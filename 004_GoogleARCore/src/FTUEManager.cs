@@ -699,11 +699,11 @@ public class FTUEManager : MonoBehaviour {
            VerifyPlayerProfileAfterOpeningCrate();
         }
         
+        m_shouldControlAudio = m_currentStep.ShouldControlAudio;
+        
         if (m_currentStep.IsReadyToShow(m_stepTimer)) {
             ShowCurrentStep();
         }
-        
-        m_shouldControlAudio = m_currentStep.ShouldControlAudio;
     }
     
     private void ShowCurrentStep() {
