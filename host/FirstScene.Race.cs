@@ -205,6 +205,11 @@ namespace Host
             {
                 Set(prefab.GetComponent<ZalnoviaScreenBase>(), "m_ignoreRaycastBack", true);
             }
+            if (s_raceOverlays.Contains(name) || name == nameof(ScreenNames.RaceScreen))
+            {
+                // The race's HUD leaves the track under it to the touches of the race's camera.
+                prefab.GetComponent<UnityEngine.UI.Image>().raycastTarget = false;
+            }
             switch (name)
             {
                 case nameof(ScreenNames.SeriesScreen):

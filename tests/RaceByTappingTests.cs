@@ -225,6 +225,16 @@ public class RaceByTappingTests
     {
         ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Soft);
         var screen = m_game.Open<UIRaceScreen>();
+
+        // A tap on the track switches between the whole track's camera and the aerial one.
+        CameraController cameras = RaceManager.CameraController;
+        foreach (bool entireTrack in new[] { !cameras.IsEntireTrackCameraActive, cameras.IsEntireTrackCameraActive })
+        {
+            Input.StandInTouch(1);
+            m_game.RunFrames(3);
+            Assert.Equal(entireTrack, cameras.IsEntireTrackCameraActive);
+            Assert.Equal(!entireTrack, cameras.IsAerialCameraActive);
+        }
         var ticks = new Dictionary<int, CarTickFast>();
         Game.Race.OnServerTick += tick =>
         {
