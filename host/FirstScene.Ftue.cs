@@ -28,13 +28,14 @@ namespace Host
             }));
             Set(ftue, "m_UIPrefab", FtueUI());
             // Among the track's cameras: the shot of the player's two cars the training race
-            // starts on, and the touch control of the race camera, whose turn and zoom the camera
-            // steps measure.
+            // starts on, and the touch control of the race camera orbiting the car, whose turn and
+            // zoom the camera steps measure.
             Track();
             var cameras = UnityEngine.Resources.Load<GameObject>("Tracks/Track").GetComponentInChildren<CameraController>(true);
             Set(cameras, "m_startingFTUEFocusShotPrefab", Prefab("FTUEFocusShot", typeof(FTUECarFocusShot)).GetComponent<FTUECarFocusShot>());
-            ((Component)typeof(CameraController).GetField("m_aerialCameraPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cameras))
-                .gameObject.AddComponent<CameraTouch>();
+            GameObject aerial = ((Component)typeof(CameraController).GetField("m_aerialCameraPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cameras)).gameObject;
+            aerial.AddComponent<Cinemachine.CinemachineOrbitalTransposer>();
+            aerial.AddComponent<CameraTouch>();
             Set(ftue, "m_ftueTeamLoadout", Loadout());
             Fill(ftue, child, 1);
             return ftue;
@@ -87,9 +88,12 @@ namespace Host
                 Step("Race Setup", race, EFTUELocalFlag.RaceSetup, on: ScreenNames.RaceScreen, overlay: OverlayNames.FTUEStartOfRaceOverlay,
                     unblock: MultiplayerEventCode.FTUEStartRace, texts: new[] { LocalisationKeys.FTUE_START_RACE }),
                 Step("Race Start", race, EFTUELocalFlag.RaceStarted),
-                Step("Race Camera Toggle", race, EFTUELocalFlag.AllowCameraToggle, delay: 6f, pause: true, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_TOGGLE }),
-                Step("Race Camera Rotate", race, EFTUELocalFlag.AllowCameraRotate, pause: true, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_ROTATE }),
-                Step("Race Camera Zoom", race, EFTUELocalFlag.AllowCameraZoom, pause: true, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_ZOOM }),
+                Step("Race Camera Toggle", race, EFTUELocalFlag.AllowCameraToggle, delay: 6f, pause: true,
+                    unblock: MultiplayerEventCode.PlayerToggledCamera, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_TOGGLE }),
+                Step("Race Camera Rotate", race, EFTUELocalFlag.AllowCameraRotate, pause: true,
+                    unblock: MultiplayerEventCode.PlayerRotatedCamera, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_ROTATE }),
+                Step("Race Camera Zoom", race, EFTUELocalFlag.AllowCameraZoom, pause: true,
+                    unblock: MultiplayerEventCode.PlayerZoomedCamera, texts: new[] { LocalisationKeys.FTUE_V2_HUD_CAMERA_ZOOM }),
                 Step("Race Drivers", race, EFTUELocalFlag.AllowChangingDrivers, pause: true, widget: UIRaceScreen.EWidgetType.DriversWidgets,
                     unblock: MultiplayerEventCode.SwitchDriver, texts: new[] { LocalisationKeys.FTUE_V2_HUD_DRIVERS_1 }),
                 Step("Race Drivers Info", race, pause: true, texts: new[] { LocalisationKeys.FTUE_V2_HUD_DRIVERS_3 }),

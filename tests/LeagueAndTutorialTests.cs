@@ -331,6 +331,22 @@ public class LeagueAndTutorialTests
         Assert.True(Game.FTUE.CurrentStepId == id && Game.FTUE.IsStepVisible, id + " is not shown: " + Game.FTUE.CurrentStepId);
     }
 
+    /// <summary>
+    /// Once the tutorial's message has come in, fingers on the screen for ten frames, at the
+    /// points given for each frame.
+    /// </summary>
+    private void Touch(Func<int, Vector2[]> fingers)
+    {
+        Game.FTUE.FTUEUIInstance.MessageFinished();
+        m_game.RunFrames(2);
+        for (int frame = 0; frame < 10; frame++)
+        {
+            Input.StandInTouch(fingers(frame));
+            m_game.RunFrames(1);
+        }
+        m_game.RunFrames(3);
+    }
+
     private static T RaceScreenPart<T>(UIRaceScreen race, string name)
     {
         return BootedGame.Field<T>(race, name);
@@ -367,12 +383,14 @@ public class LeagueAndTutorialTests
             // their speed, the tyres and the pit stop.
             m_game.RunFrames(80);
             m_game.Tap(m_game.Open<UIFTUEStartOfRaceOverlay>(), "StartRace");
+            // A tap on the track toggles the camera, a drag turns it, a pinch zooms it out.
             Step("Race Camera Toggle");
-            TapDialog();
+            Touch(frame => frame == 0 ? new[] { new Vector2(Screen.width / 2f, Screen.height / 2f) } : new Vector2[0]);
             Step("Race Camera Rotate");
-            TapDialog();
+            var middle = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            Touch(frame => new[] { middle + Vector2.right * 10f * frame });
             Step("Race Camera Zoom");
-            TapDialog();
+            Touch(frame => new[] { middle - Vector2.right * (200f - 10f * frame), middle + Vector2.right * (200f - 10f * frame) });
             Step("Race Drivers");
             var race = m_game.Open<UIRaceScreen>();
             m_game.Tap(race, "SelectDriver", 1);

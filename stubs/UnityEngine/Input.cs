@@ -33,6 +33,20 @@ namespace UnityEngine
             s_touchFrame = Time.frameCount + 1;
         }
 
+        /// <summary>
+        /// Stand-in only: fingers on the screen at the given points in the next frame (called
+        /// frame after frame, a drag or a pinch).
+        /// </summary>
+        public static void StandInTouch(params Vector2[] positions)
+        {
+            s_touches = new Touch[positions.Length];
+            for (int i = 0; i < positions.Length; i++)
+            {
+                s_touches[i] = new Touch { fingerId = i, position = positions[i], phase = TouchPhase.Moved };
+            }
+            s_touchFrame = Time.frameCount + 1;
+        }
+
         public static int touchCount
         {
             get { return touches.Length; }
