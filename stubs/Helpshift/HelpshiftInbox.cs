@@ -1,6 +1,6 @@
 // Stand-in for the Helpshift SDK's inbox (Helpshift.HelpshiftInbox, HelpshiftInboxMessage and
-// HelpshiftInboxMessageActionType). The support service is not here: the inbox holds only the
-// messages a test puts in it (StandInAddMessage).
+// HelpshiftInboxMessageActionType). The support service is not here, so no message reaches the
+// inbox.
 using System.Collections.Generic;
 
 namespace Helpshift
@@ -26,14 +26,6 @@ namespace Helpshift
                 s_instance = new HelpshiftInbox();
             }
             return s_instance;
-        }
-
-        /// <summary>
-        /// Stand-in only: a test puts a message in the inbox.
-        /// </summary>
-        public void StandInAddMessage(HelpshiftInboxMessage message)
-        {
-            m_messages.Add(message);
         }
 
         public List<HelpshiftInboxMessage> GetAllInboxMessages()
@@ -76,7 +68,7 @@ namespace Helpshift
     }
 
     /// <summary>
-    /// A test fills the properties; the game reads the message through the Get methods.
+    /// The game reads a message through the Get methods.
     /// </summary>
     public class HelpshiftInboxMessage
     {
