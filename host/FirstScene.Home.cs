@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Host
 {
     // The home screen and its popups: the crate slots, the offer panel, the crate info and reveal
-    // popups, watch-to-earn, the news carousel.
+    // popups, watch-to-earn, the news carousel, the opt-in form.
     public partial class FirstScene
     {
         partial void DressHome(string name, GameObject prefab)
@@ -24,6 +24,11 @@ namespace Host
                     break;
                 case nameof(PopupNames.WTEPopup):
                     WtePopup(prefab.GetComponent<UIWTEPopup>());
+                    break;
+                case nameof(PopupNames.OptInPopup):
+                    // The form alone: the popup shows its success layout and its error when they apply.
+                    prefab.GetComponent<UIOptInPopup>().m_successLayout.SetActive(false);
+                    prefab.GetComponent<UIOptInPopup>().m_error.SetActive(false);
                     break;
                 case nameof(PopupNames.NewsCarouselPopup):
                     NewsCarousel(prefab.GetComponent<UINewsCarouselPopup>());
@@ -67,7 +72,8 @@ namespace Host
 
         /// <summary>
         /// The watch-to-earn popup: the template of an advert of the list (the popup copies it
-        /// into the list's parent, which it empties first), the last advert, the timer's text.
+        /// into the list's parent, which it empties first), the last advert, the timer's text, the
+        /// format of the next advert's reward.
         /// </summary>
         private void WtePopup(UIWTEPopup popup)
         {
@@ -80,6 +86,7 @@ namespace Host
                 CrateIcon(icon);
             }
             Part(popup, "m_wteTimer").AddComponent<ZalnoviaTextPro>();
+            ((ZalnoviaText)Field(popup, "m_earnReward")).text = "{0}";
         }
 
         /// <summary>

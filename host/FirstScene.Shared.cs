@@ -2,14 +2,15 @@ using System;
 using System.Linq;
 using QuaroLia;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Playables;
 using UnityEngine.UI;
 
 namespace Host
 {
     // What every screen shares: the buttons the spawners load, the palette, the player's and the
-    // rival's profiles, the bars each screen shows, the showroom, the error popups' settings and
-    // the local notifications.
+    // rival's profiles, the bars each screen shows, the top bar's settings button and the settings
+    // popup's volume sliders, the showroom, the error popups' settings and the local notifications.
     public partial class FirstScene
     {
         // The bars of the main screens; the bottom bar moves between Home, Cards and Store, the
@@ -63,6 +64,16 @@ namespace Host
                 case nameof(ScreenNames.CarCustomisationScreen):
                     bars = new[] { OverlayNames.TopBar };
                     break;
+                case nameof(OverlayNames.TopBar):
+                    // The settings button, on the bar of the main screens.
+                    var settingsButton = Child(prefab, "SettingsButton", typeof(RectTransform), typeof(Image), typeof(ZalnoviaButton));
+                    Set(settingsButton.GetComponent<ZalnoviaButton>(), "m_targetPopup", new PopupNamesClass { Value = PopupNames.SettingsPopup });
+                    break;
+                case nameof(PopupNames.SettingsPopup):
+                    var settings = prefab.GetComponent<UISettingsPopup>();
+                    Volume((ZalnoviaSlider)Field(settings, "m_musicSlider"), settings.SetMusicVolume);
+                    Volume((ZalnoviaSlider)Field(settings, "m_sfxSlider"), settings.SetSFXVolume);
+                    break;
                 case nameof(OverlayNames.BottomBar):
                     var bottomBar = prefab.GetComponent<UIBottomBar>();
                     Target(bottomBar, "m_buttonHome", ScreenNames.HomeScreen);
@@ -74,6 +85,17 @@ namespace Host
             {
                 AddOverlays(prefab.GetComponent<ZalnoviaScreenBase>(), bars);
             }
+        }
+
+        /// <summary>
+        /// A volume slider: the range of the volumes the audio manager keeps, from the mixer's floor
+        /// to the level they start at, its moves wired to the popup's handler as the prefab wires them.
+        /// </summary>
+        private static void Volume(ZalnoviaSlider slider, UnityAction<float> handler)
+        {
+            Set(slider, "m_MinValue", -80f);
+            Set(slider, "m_MaxValue", 1f);
+            slider.onValueChanged.StandInAddPersistentListener(handler);
         }
 
         /// <summary>

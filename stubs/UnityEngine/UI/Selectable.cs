@@ -1,6 +1,6 @@
 // Stand-in for Unity's UI (UnityEngine.UI: Selectable, Button, Slider): the controls. A click is
 // OnPointerClick: a host or a test calls it, and the button invokes onClick when it is active and
-// interactable.
+// interactable. A slider's value set to a new one (as a drag does) calls onValueChanged.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -44,9 +44,20 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] float m_Value;
+        [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+
+        public SliderEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+        }
 
         public float maxValue
         {
@@ -59,12 +70,21 @@ namespace UnityEngine.UI
         }
 
         /// <summary>
-        /// Kept between the slider's minimum and maximum.
+        /// Kept between the slider's minimum and maximum; a change calls onValueChanged.
         /// </summary>
         public float value
         {
             get { return m_Value; }
-            set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); }
+            set
+            {
+                float clamped = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+                if (m_Value == clamped)
+                {
+                    return;
+                }
+                m_Value = clamped;
+                m_OnValueChanged.Invoke(clamped);
+            }
         }
     }
 }
