@@ -298,17 +298,6 @@ public class LeagueAndTutorialTests
     }
 
     /// <summary>
-    /// The debug panel's Clear Save: the game restarts as a new player.
-    /// </summary>
-    private void ClearSave()
-    {
-        Input.StandInTouch(3);
-        m_game.RunFrames(1);
-        GUILayout.StandInPress("Clear Save");
-        m_game.RunFrames(3);
-    }
-
-    /// <summary>
     /// A tap on the tutorial's dialog once its message has come in (the end of the message's
     /// animation, which the engine would signal).
     /// </summary>
@@ -363,7 +352,7 @@ public class LeagueAndTutorialTests
             bool booted = false;
             Application.LogCallback boot = (message, stackTrace, type) => booted |= message == "[Boot] Complete...";
             Application.logMessageReceived += boot;
-            ClearSave();
+            m_game.ClearSave();
             for (int i = 0; i < 10 && !booted; i++)
             {
                 m_game.RunFramesUntil(() => booted);

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -54,22 +53,7 @@ public class StartTests
         string data = Path.Combine(Path.GetTempPath(), "game-reset-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
         File.WriteAllText(Path.Combine(data, "save.dat"), "{\"m_leagueRaceCount\":7}");
-
-        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-        {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        };
-        start.ArgumentList.Add(typeof(Host.Program).Assembly.Location);
-        start.ArgumentList.Add("-reset");
-        start.Environment[Application.PersistentDataPathVariable] = data;
-        using (Process host = Process.Start(start))
-        {
-            host.StandardError.ReadToEndAsync();
-            string output = host.StandardOutput.ReadToEnd();
-            host.WaitForExit();
-            Assert.True(host.ExitCode == 0, output);
-        }
+        BootedGame.RunHost(data, "-reset");
 
         Assert.Equal(0, (int)JObject.Parse(File.ReadAllText(Path.Combine(data, "save.dat")))["m_leagueRaceCount"]);
     }

@@ -1,23 +1,23 @@
 // Stand-in for the game's REST server (the backend itself is not here): an HttpListener on
-// 127.0.0.1 that answers the paths the client calls with the keys it reads (shared gaps doc
-// servers.md), computed from the request and from the state it keeps in memory. This file holds
-// the transport, the tokens, the routing and the switches a test uses; the endpoints are in the
-// other RestServer.*.cs files.
+// 127.0.0.1 (LoopbackServer) that answers the paths the client calls with the keys it reads
+// (shared gaps doc servers.md), computed from the request and from the state it keeps in memory.
+// A server given a state file (KeepStateIn) keeps its players, their tokens and social links there
+// too: read when it starts, written as they change (after each request, and at Stop). This file
+// holds the requests' handling, the tokens, the state file, the routing and the switches a test
+// uses; the endpoints are in the other RestServer.*.cs files.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-    public partial class RestServer
+    public partial class RestServer : LoopbackServer
     {
         private enum TokenKind
         {
@@ -53,6 +53,21 @@ namespace GameServer
             public int Times;
         }
 
+        /// <summary>What the state file holds.</summary>
+        private class KeptState
+        {
+            public Dictionary<string, ServerUser> Users;
+            public Dictionary<string, TokenInfo> Tokens;
+            public Dictionary<string, string> SocialMappings;
+        }
+
+        private static readonly JsonSerializerSettings s_stateSettings = new JsonSerializerSettings
+        {
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+            DateParseHandling = DateParseHandling.None,
+            DateTimeZoneHandling = DateTimeZoneHandling.Utc
+        };
+
         private readonly object m_lock = new object();
         private readonly Dictionary<string, TokenInfo> m_tokens = new Dictionary<string, TokenInfo>();
         private readonly Dictionary<string, ServerUser> m_users = new Dictionary<string, ServerUser>();
@@ -60,8 +75,8 @@ namespace GameServer
         private readonly byte[] m_signingKey = new byte[32];
         private readonly Random m_random;
         private TimeSpan m_clockOffset = TimeSpan.Zero;
-        private HttpListener m_listener;
-        private Thread m_acceptThread;
+        private string m_stateFile;
+        private string m_keptState;
 
         /// <summary>
         /// contentJson is the whole content document (content.json's shape); null loads the
@@ -80,14 +95,6 @@ namespace GameServer
             LoadContent(contentJson ?? ReadEmbeddedContent());
         }
 
-        public int Port { get; private set; }
-
-        /// <summary>Host string for the client: ends with '/'.</summary>
-        public string BaseUrl
-        {
-            get { return string.Format(CultureInfo.InvariantCulture, "http://127.0.0.1:{0}/", Port); }
-        }
-
         /// <summary>The race server id (8 ASCII characters) handed out by matchmaking.</summary>
         public string ServiceId { get; private set; }
 
@@ -102,34 +109,60 @@ namespace GameServer
             get { return DateTime.UtcNow + m_clockOffset; }
         }
 
-        /// <summary>Starts listening; port 0 picks a free port (see Port and BaseUrl).</summary>
-        public void Start(int port)
+        /// <summary>
+        /// Keeps the players, their tokens and social links in the given file: read now where it
+        /// exists (before Start), then written whenever they change.
+        /// </summary>
+        public void KeepStateIn(string path)
         {
-            if (port == 0)
+            lock (m_lock)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                m_stateFile = path;
+                if (!File.Exists(path))
+                {
+                    return;
+                }
+                m_keptState = File.ReadAllText(path);
+                var state = JsonConvert.DeserializeObject<KeptState>(m_keptState, s_stateSettings);
+                foreach (var user in state.Users)
+                {
+                    m_users[user.Key] = user.Value;
+                }
+                foreach (var token in state.Tokens)
+                {
+                    m_tokens[token.Key] = token.Value;
+                }
+                foreach (var mapping in state.SocialMappings)
+                {
+                    m_socialMappings[mapping.Key] = mapping.Value;
+                }
             }
-            Port = port;
-            m_listener = new HttpListener();
-            m_listener.Prefixes.Add(BaseUrl);
-            m_listener.Start();
-            m_acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "GameServer.RestServer" };
-            m_acceptThread.Start();
         }
 
-        public void Stop()
+        /// <summary>Writes the state file when there is one and the state has changed; under m_lock.</summary>
+        private void WriteState()
         {
-            if (m_listener == null)
+            if (m_stateFile == null)
             {
                 return;
             }
-            m_listener.Close();
-            m_acceptThread.Join();
-            m_listener = null;
-            m_acceptThread = null;
+            var state = new KeptState { Users = m_users, Tokens = m_tokens, SocialMappings = m_socialMappings };
+            string text = JsonConvert.SerializeObject(state, Formatting.Indented, s_stateSettings);
+            if (text != m_keptState)
+            {
+                File.WriteAllText(m_stateFile + ".new", text);
+                File.Move(m_stateFile + ".new", m_stateFile, true);
+                m_keptState = text;
+            }
+        }
+
+        public override void Stop()
+        {
+            base.Stop();
+            lock (m_lock)
+            {
+                WriteState();
+            }
         }
 
         /// <summary>The next `times` requests to `path` (no leading '/') are answered with `status`.</summary>
@@ -168,24 +201,7 @@ namespace GameServer
             }
         }
 
-        private void AcceptLoop()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = m_listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return; // listener closed
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             int status = 200;
             string reason = null;
@@ -232,28 +248,11 @@ namespace GameServer
                 status = 500;
                 reply = new JObject { ["errorCode"] = status, ["message"] = e.ToString() };
             }
-
-            try
+            lock (m_lock)
             {
-                var bytes = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
-                context.Response.StatusCode = status;
-                if (reason != null)
-                {
-                    context.Response.StatusDescription = reason;
-                }
-                else if (string.IsNullOrEmpty(context.Response.StatusDescription))
-                {
-                    context.Response.StatusDescription = "Status";
-                }
-                context.Response.ContentType = "application/json";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                WriteState();
             }
-            catch (Exception)
-            {
-                // the client went away
-            }
+            Answer(context, status, reply, reason);
         }
 
         private JObject Route(string path, JObject body, string token, string hashHeader)

@@ -1,5 +1,6 @@
 // Stand-in for the game's REST server (the backend itself is not here): the state it keeps per
-// user, per league entry and per matchmade race, in memory only.
+// user, per league entry and per matchmade race, in memory (the users also in the server's state
+// file, where it keeps one).
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;

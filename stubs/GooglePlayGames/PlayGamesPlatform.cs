@@ -1,14 +1,16 @@
 // Stand-in for the Google Play Games plugin (GooglePlayGames: PlayGamesPlatform,
 // PlayGamesLocalUser, PlayGamesUserProfile). The sign-in service is not here: the platform
-// initialises and activates, and an Authenticate call answers false (not signed in) unless a test
-// has called PlayGamesPlatform.StandInSignIn.
+// initialises and activates (it becomes Unity's active social platform, so Social.localUser is its
+// local user), and an Authenticate call answers false (not signed in) unless a test has called
+// PlayGamesPlatform.StandInSignIn; the signed-in user's name is its id.
 using System;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 using GooglePlayGames.BasicApi;
 
 namespace GooglePlayGames
 {
-    public class PlayGamesPlatform
+    public class PlayGamesPlatform : ISocialPlatform
     {
         private static PlayGamesPlatform s_instance;
         private static string s_standInUserId;
@@ -43,6 +45,7 @@ namespace GooglePlayGames
 
         public static PlayGamesPlatform Activate()
         {
+            Social.Active = Instance;
             return Instance;
         }
 
@@ -55,7 +58,7 @@ namespace GooglePlayGames
             s_standInServerAuthCode = serverAuthCode;
         }
 
-        public PlayGamesLocalUser localUser
+        public ILocalUser localUser
         {
             get { return m_localUser; }
         }
@@ -63,6 +66,11 @@ namespace GooglePlayGames
         public string GetUserId()
         {
             return m_authenticated ? s_standInUserId : null;
+        }
+
+        internal bool IsAuthenticated()
+        {
+            return m_authenticated;
         }
 
         public string GetServerAuthCode()
@@ -96,13 +104,28 @@ namespace GooglePlayGames
         public Texture2D image { get; set; }
     }
 
-    public class PlayGamesLocalUser : PlayGamesUserProfile
+    public class PlayGamesLocalUser : PlayGamesUserProfile, ILocalUser
     {
         private readonly PlayGamesPlatform m_platform;
 
         internal PlayGamesLocalUser(PlayGamesPlatform platform)
         {
             m_platform = platform;
+        }
+
+        public bool authenticated
+        {
+            get { return m_platform.IsAuthenticated(); }
+        }
+
+        public string id
+        {
+            get { return m_platform.GetUserId() ?? "0"; }
+        }
+
+        public string userName
+        {
+            get { return m_platform.GetUserId() ?? string.Empty; }
         }
 
         public void Authenticate(Action<bool> callback, bool silent)

@@ -1,6 +1,7 @@
-// Stand-in for Unity's engine (UnityEngine.Social): the platform's social services, and there is
-// no platform here. The local user is not signed in; reports answer failure, no users are found,
-// and the platform's screens do not open.
+// Stand-in for Unity's engine (UnityEngine.Social): the platform's social services. The local user
+// is the active platform's (a plugin such as Google Play Games makes itself active); with none
+// activated there is no platform here, and the local user is not signed in. Reports answer
+// failure, no users are found, and the platform's screens do not open.
 using System;
 using UnityEngine.SocialPlatforms;
 
@@ -8,7 +9,13 @@ namespace UnityEngine
 {
     public static partial class Social
     {
-        public static ILocalUser localUser { get; } = new LocalUser();
+        /// <summary>The active social platform: none until a plugin activates its own.</summary>
+        public static ISocialPlatform Active { get; set; } = new NoPlatform();
+
+        public static ILocalUser localUser
+        {
+            get { return Active.localUser; }
+        }
 
         public static ILeaderboard CreateLeaderboard()
         {
@@ -36,6 +43,11 @@ namespace UnityEngine
 
         public static void ShowLeaderboardUI()
         {
+        }
+
+        sealed class NoPlatform : ISocialPlatform
+        {
+            public ILocalUser localUser { get; } = new LocalUser();
         }
 
         sealed class LocalUser : ILocalUser

@@ -3,7 +3,9 @@
 // background task; a hidden behaviour completes it on the main thread in the frame loop (Update)
 // once the response has arrived, so a coroutine that yields SendWebRequest() resumes in a later
 // frame. A status of 400 or more is an HTTP error whose body is still downloaded; a failure to
-// get any response is a network error.
+// get any response is a network error. This machine reaches no host but itself: a request to
+// another host fails at once, unsent, unless a setting (StandInRedirect, set by the host) points
+// its address at a stand-in on this machine.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -15,6 +17,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequest
     {
         static readonly HttpClient s_client = new HttpClient();
+        static readonly Dictionary<string, string> s_redirects = new Dictionary<string, string>();
 
         readonly Dictionary<string, string> m_headers = new Dictionary<string, string>();
         UnityWebRequestAsyncOperation m_operation;
@@ -52,6 +55,18 @@ namespace UnityEngine.Networking
             get { return m_operation != null && m_operation.isDone; }
         }
 
+        /// <summary>
+        /// Stand-in only: requests whose URL starts with address go to the same path under to
+        /// (e.g. "https://service.example/" to "http://127.0.0.1:5000/").
+        /// </summary>
+        public static void StandInRedirect(string address, string to)
+        {
+            lock (s_redirects)
+            {
+                s_redirects[address] = to;
+            }
+        }
+
         public void SetRequestHeader(string name, string value)
         {
             m_headers[name] = value;
@@ -68,6 +83,17 @@ namespace UnityEngine.Networking
             byte[] body = uploadHandler != null ? uploadHandler.data : null;
             string requestMethod = method;
             string requestUrl = url;
+            lock (s_redirects)
+            {
+                foreach (KeyValuePair<string, string> redirect in s_redirects)
+                {
+                    if (requestUrl.StartsWith(redirect.Key, StringComparison.OrdinalIgnoreCase))
+                    {
+                        requestUrl = redirect.Value + requestUrl.Substring(redirect.Key.Length);
+                        break;
+                    }
+                }
+            }
             m_task = Task.Run(() => Send(requestMethod, requestUrl, headers, body));
             WebRequestRunner.Add(this);
             return m_operation;
@@ -78,6 +104,11 @@ namespace UnityEngine.Networking
             var response = new Response();
             try
             {
+                if (!new Uri(url).IsLoopback)
+                {
+                    response.Error = "Cannot resolve destination host";
+                    return response;
+                }
                 using (var request = new HttpRequestMessage(new HttpMethod(method), url))
                 {
                     if (body != null)

@@ -1,5 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine.SocialPlatforms): the shapes a social platform's users,
-// scores and leaderboards take (ILocalUser is what Social.localUser answers).
+// scores and leaderboards take (ILocalUser is what Social.localUser answers, the local user of
+// Social.Active, an ISocialPlatform).
 namespace UnityEngine.SocialPlatforms
 {
     public interface IUserProfile
@@ -12,6 +13,11 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser : IUserProfile
     {
         bool authenticated { get; }
+    }
+
+    public interface ISocialPlatform
+    {
+        ILocalUser localUser { get; }
     }
 
     public interface IScore
