@@ -250,13 +250,13 @@ public class Game : ZalnoviaSingleton<Game>
         IAPManager.Create();
         StoreManager.Create();
         RewardedAdsManager.Create();
-        Diagnostics.Create();
         ShaderLods.Create();
         HapticsManager.Create();
         if (Debug.isDebugBuild)
         {
             DebugPanel.Create();
         }
+        Diagnostics.Create();
 
         // A runtime copy of the series list is used so changes made while playing do not modify
         // the asset.
@@ -298,6 +298,13 @@ public class Game : ZalnoviaSingleton<Game>
 
         StopAllCoroutines();
         StartCoroutine(BootSequence());
+    }
+
+    private void OnDestroy()
+    {
+        foreach (var sub in m_subscriptions)
+            sub.Dispose();
+        m_subscriptions.Clear();
     }
 
     private void OnBootSyncFailed()
