@@ -973,6 +973,15 @@ namespace GameServer
             return reply;
         }
 
+        /// <summary>Debug: sets the ads watched today to adRewardProgress.numAdsWatched; answers as api/user/adprogress.</summary>
+        private JObject DebugAdProgress(ServerUser user, JObject body)
+        {
+            var progress = body["adRewardProgress"] as JObject ?? throw new Refusal(400, "Missing adRewardProgress");
+            AdState(user);
+            user.AdsWatched = Int(progress, "numAdsWatched");
+            return AdProgress(user);
+        }
+
         private JObject ClaimAd(ServerUser user)
         {
             AdState(user);

@@ -288,6 +288,7 @@ namespace GameServer
                 case "api/game/startftuematch": return StartFtueMatch(user, body);
                 case "api/game/endftuematch": return EndFtueMatch(user, body);
                 case "api/user/adprogress": return AdProgress(user);
+                case "debug/api/user/adprogress": return DebugAdProgress(user, body);
                 case "api/game/claimad": return ClaimAd(user);
                 case "api/game/claimsocialloginreward": return ClaimSocialLoginReward(user);
                 case "api/game/claimratingreward": return ClaimRatingReward(user);
