@@ -370,6 +370,12 @@ namespace Host
             return Asset<SeriesList>(list =>
             {
                 var series = new Series { m_seriesTitle = "Series", m_showInList = true, m_trackDatas = new[] { Track() } };
+                // The values of the server's series (stubs/GameServer/content.json), which the export writes.
+                Set(series, "m_wager", 50);
+                Set(series, "m_trophiesGainedOnWin", 3);
+                Set(series, "m_trophiesLostOnLoss", 1);
+                Set(series, "m_maxFlags", 30);
+                Set(series, "m_flagRequirement", 0);
                 foreach (FieldInfo team in typeof(Series).GetFields().Where(field => field.FieldType == typeof(TeamLoadout)))
                 {
                     team.SetValue(series, Loadout());
