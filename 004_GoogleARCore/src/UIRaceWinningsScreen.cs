@@ -32,6 +32,14 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
     private int m_softCurrency;
     private int m_totalFlags;
 
+    /// <summary>
+    /// The round-up is in, and Continue shows.
+    /// </summary>
+    public bool IsContinueShown
+    {
+        get { return m_continueButton.activeSelf; }
+    }
+
     public override void OnWillTransitionIn()
     {
         base.OnWillTransitionIn();
