@@ -24,12 +24,16 @@ public class DebugPanelButtonTests
     private static ScreenNames Current => Game.ScreenManager.CurrentScreen.ScreenName;
 
     /// <summary>
-    /// A tap with three fingers, then a press of the panel's button of this label.
+    /// A tap with three fingers unless the panel is open, a press of its button of this label, and
+    /// the panel closed.
     /// </summary>
     private void Press(string label)
     {
-        Input.StandInTouch(3);
-        m_game.RunFrames(1);
+        if (!DebugPanel.IsOpen)
+        {
+            Input.StandInTouch(3);
+            m_game.RunFrames(1);
+        }
         Assert.True(DebugPanel.IsOpen);
         GUILayout.StandInPress(label);
         m_game.RunFrames(1);
