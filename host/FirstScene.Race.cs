@@ -144,7 +144,8 @@ namespace Host
         }
 
         /// <summary>
-        /// An easy race: the track, the player's and the rival's teams and ten more.
+        /// An easy race: the track, the player's and the rival's teams and ten more, the rival and
+        /// the others at half the player's stats.
         /// </summary>
         private LocalRaceConfig RaceConfig()
         {
@@ -152,6 +153,10 @@ namespace Host
             {
                 config.Tracks = new[] { Track() };
                 config.HasRival = true;
+                config.m_rivalDriverStatsModifier = 0.5f;
+                config.m_rivalComponentsStatsModifier = 0.5f;
+                config.m_aiDriverStatsModifier = 0.5f;
+                config.m_aiComponentsStatsModifier = 0.5f;
                 config.m_loadouts = Enumerable.Range(0, 12).Select(i => Loadout()).ToArray();
             });
         }

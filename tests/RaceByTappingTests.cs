@@ -183,8 +183,123 @@ public class RaceByTappingTests
         UIRaceWinningsScreen winnings = ToWinnings();
 
         Assert.True(Game.Race.Cars.GetLocalPlayerCar(0).FinishedRace);
-        Assert.Equal(Game.Race.RaceResult == RaceResult.Win, BootedGame.Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+        // Against the easy race's weaker rival, the player's own choices win it.
+        Assert.Equal(RaceResult.Win, Game.Race.RaceResult);
+        Assert.True(BootedGame.Field<GameObject>(winnings, "m_wonTitle").activeSelf);
         Continue(winnings);
+    }
+
+    [Fact]
+    public void ANewPlayerPastTheTutorialRacesTwoEasyRacesThatEndOnTheServerThenDuelsOnTheRaceServer()
+    {
+        // The player's easy races are started but not completed, as for one who left the
+        // tutorial at its first duel.
+        foreach (string flag in new[] { "EasyRace1Reward", "EasyRace2Reward" })
+        {
+            m_game.Server.SetFtueFlags(flag, 1);
+        }
+        Game.FTUE.SetFlagsFromServer(m_game.Request("api/game/sync"));
+        Assert.Equal(0, Game.FTUE.EasyRaceIndex);
+        foreach (string flag in new[] { "EasyRace1Reward", "EasyRace2Reward" })
+        {
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+            Assert.True(FakeServer.Race.IsEasyRace);
+            int flags = Game.SessionState.GetTotalFlags();
+            ReadyUp(qualifying, ETyreType.Soft);
+            ClientRace.SetSpeed(10f);
+            UIRaceWinningsScreen winnings = ToWinnings();
+
+            // The server completed the race's flag and paid it; the screen shows what it brought.
+            IDictionary<string, object> sync = m_game.Request("api/game/sync");
+            Assert.Equal(2L, ((IDictionary<string, object>)((IDictionary<string, object>)sync["ftueProgress"])["ftueFlags"])[flag]);
+            int won = Game.SessionState.GetTotalFlags() - flags;
+            Assert.True(won > 0);
+            Assert.Equal("+" + won, BootedGame.Field<ZalnoviaTextPro>(winnings, "m_flags").text);
+            Assert.Equal(Game.SessionState.GetTotalFlags(), ((List<object>)((IDictionary<string, object>)sync["user"])["seriesFlags"]).Sum(f => (long)f));
+            Continue(winnings);
+        }
+        Assert.False(Game.FTUE.IsOnEasyRace);
+
+        // The next duel is the race server's.
+        Online(500, true, () =>
+        {
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+            Assert.Null(FakeServer.Race);
+            Assert.NotNull(Game.MatchMaking.GetSessionInfo());
+            ReadyUp(qualifying, ETyreType.Soft);
+            Continue(ToWinnings());
+        });
+    }
+
+    [Fact]
+    public void ADuelAtSpeedOneNeverTakesALapBackAndTheCarsDrivenAtMediumKeepItToTheEnd()
+    {
+        var drops = new List<string>();
+        Application.LogCallback log = (message, stackTrace, type) =>
+        {
+            if (message.Contains("just went down"))
+            {
+                drops.Add(message);
+            }
+        };
+        Online(500, true, () =>
+        {
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+            m_game.RaceServer.Speed = 1f;
+            ReadyUp(qualifying, ETyreType.Soft);
+            ClientCar[] cars = { Game.Race.Cars.GetLocalPlayerCar(0), Game.Race.Cars.GetLocalPlayerCar(1) };
+            var styles = new HashSet<EDrivingStyle>();
+            Application.logMessageReceived += log;
+            try
+            {
+                // Frames of a tenth of a second, the race at the race server's own pace.
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (clock.Elapsed.TotalSeconds < 240 && Current == ScreenNames.RaceScreen)
+                {
+                    EngineHost.RunFrame(1f / 10f);
+                    styles.UnionWith(cars.Where(car => !car.FinishedRace).Select(car => car.DrivingStyle));
+                    System.Threading.Thread.Sleep(1);
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+            Assert.All(cars, car => Assert.True(car.FinishedRace));
+            Assert.Empty(drops);
+            Assert.Equal(new[] { EDrivingStyle.Medium }, styles);
+            Continue(ToWinnings());
+        });
+    }
+
+    [Fact]
+    public void BuyingABoostPackBeforeALocalRaceChargesItOnBothSidesAndClosesTheLoadingPopup()
+    {
+        StoreItem one = ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(k_oneOvertake);
+        Online(one.SoftCurrencyPrice, false, () =>
+        {
+            m_game.Request("api/game/sync");
+            long serverOwned = ServerBoosts(k_overtake);
+            UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_LocalMatch");
+            int owned = Game.CardManager.GetCardRecordAmount(k_overtake);
+            m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
+            UIBoost overtake = m_game.Open<UIEquipBoostPopup>().GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_overtake);
+            m_game.Tap(overtake, "OpenBuyMore");
+            UIBuyBoostItem pack = BootedGame.Field<Transform>(m_game.Open<UIBuyBoostPopup>(), "m_storeItemsParent").GetComponentsInChildren<UIBuyBoostItem>()[0];
+            Assert.Equal(k_oneOvertake, BootedGame.Field<StoreItem>(pack, "m_storeItem").Id);
+
+            m_game.Tap(pack, "OnClickPurchase");
+            Until(() => !Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+            Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+            Assert.Equal(owned + 1, Game.CardManager.GetCardRecordAmount(k_overtake));
+            Assert.Equal(0, Game.SessionState.SoftCurrency);
+            Assert.Equal(serverOwned + 1, ServerBoosts(k_overtake));
+            Assert.Equal(0L, (long)ServerUser["softCurrency"]);
+
+            ReadyUp(qualifying, ETyreType.Soft);
+            ClientRace.SetSpeed(10f);
+            Continue(ToWinnings());
+        });
     }
 
     [Fact]
@@ -294,8 +409,8 @@ public class RaceByTappingTests
         m_game.Tap(radios[1], "Cancel");
         m_game.RunFrames(10);
 
-        Assert.All(radios, radio => Assert.False(radio.HasLine));
-        Assert.All(cars, car => Assert.Null(Game.Commentary.CurrentFeedback(car.DriverIndex)));
+        // The lines answered are gone (a driver may call in about something else next).
+        Assert.All(cars, car => Assert.NotEqual(EFeedbackId.DriverFuelTooLittle, Game.Commentary.CurrentFeedback(car.DriverIndex)?.FeedbackId));
         Assert.Equal(EDrivingStyle.Eco, styles[cars[0].CarIndex]);
         Assert.Equal(EDrivingStyle.Medium, styles[cars[1].CarIndex]);
         Continue(ToWinnings());
@@ -389,10 +504,20 @@ public class RaceByTappingTests
             m_game.RaceServer.Speed = 10f;
             ReadyUp(qualifying, ETyreType.Soft);
 
-            // The race's boost widget of the first driver shows it.
-            Until(() => Game.Race.Cars.GetLocalPlayerCar(0).DoesHaveBoost);
+            // The race's boost widget of the first driver shows it, not yet used; its pit stop
+            // uses one, on the widget and in the race server's simulation alike.
+            ClientCar car = Game.Race.Cars.GetLocalPlayerCar(0);
+            Until(() => car.DoesHaveBoost);
+            var screen = m_game.Open<UIRaceScreen>();
+            UIRaceBoost widget = BootedGame.Field<UIRaceBoost>(screen, "m_driver1Boost");
             m_game.RunFrames(5);
-            Assert.True(BootedGame.Field<UIRaceBoost>(m_game.Open<UIRaceScreen>(), "m_driver1Boost").GetComponent<ZalnoviaAnimatedUI>().GetBool("HasBoost"));
+            Assert.True(widget.GetComponent<ZalnoviaAnimatedUI>().GetBool("HasBoost"));
+            Assert.Equal(owned.ToString("N0"), BootedGame.Field<ZalnoviaText>(widget, "m_boostAmount").text);
+            m_game.Tap(screen, "TogglePitOptions", 0);
+            m_game.Tap(BootedGame.Field<UIPitControls>(screen, "m_driver1PitControls"), "SelectHard");
+            Until(() => car.NumPitStops > 0);
+            m_game.RunFrames(5);
+            Assert.Equal((owned - 1).ToString("N0"), BootedGame.Field<ZalnoviaText>(widget, "m_boostAmount").text);
             Continue(ToWinnings());
             Assert.Equal(owned - 1, Game.CardManager.GetCardRecordAmount(k_overtake));
             Assert.Equal(owned - 1, ServerBoosts(k_overtake));

@@ -1,8 +1,10 @@
+using System.Linq;
+using QuaroLia;
 using UnityEngine;
 
 /// <summary>
-/// After a race or a forfeit: asks the server for the race's winnings (the round-up) and shows
-/// what they brought, the coins and flags won or lost and the crate won; Continue goes on to the
+/// After a race or a forfeit: asks the server for the race's winnings (the round-up), after ending
+/// a tutorial's easy race there, and shows what they brought, the coins and flags won or lost and the crate won; Continue goes on to the
 /// league's standings where the player is in a league, else home.
 /// </summary>
 public class UIRaceWinningsScreen : ZalnoviaScreenBase
@@ -57,7 +59,22 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
         // What the round-up changes is what the race brought.
         m_softCurrency = Game.SessionState.SoftCurrency;
         m_totalFlags = Game.SessionState.GetTotalFlags();
-        Game.MatchMaking.GetWinnings(ShowWinnings);
+
+        // An easy race of the tutorial's, which the server started (StartEasyRace), is ended there
+        // first: the server completes its flag and pays it, with the boosts the race used.
+        if (FakeServer.Race != null && FakeServer.Race.IsEasyRace && !Game.MatchMaking.ForceEasy)
+        {
+            ServerCar[] cars = FakeServer.Race.Cars.Where(car => car.TeamIndex == Game.Race.PlayerTeamIndex).OrderBy(car => car.DriverIndex).ToArray();
+            BackendAPI.EndEasyRace(won, Game.Race.PlayerTeam.Score,
+                cars.Select(car => car.Boost != null ? car.Boost.Guid : string.Empty).ToArray(),
+                cars.Select(car => car.Boost != null ? car.Boost.Used : 0).ToArray(),
+                response => Game.MatchMaking.GetWinnings(ShowWinnings),
+                () => Game.MatchMaking.GetWinnings(ShowWinnings));
+        }
+        else
+        {
+            Game.MatchMaking.GetWinnings(ShowWinnings);
+        }
     }
 
     private void ShowWinnings(CrateRecord[] crates)

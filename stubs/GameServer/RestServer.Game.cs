@@ -848,6 +848,18 @@ namespace GameServer
 
         #region FTUE
 
+        /// <summary>Sets a tutorial flag of every player (1 started, 2 completed), as the game's support tools would.</summary>
+        public void SetFtueFlags(string flag, int state)
+        {
+            lock (m_lock)
+            {
+                foreach (var user in m_users.Values)
+                {
+                    user.FtueFlags[flag] = state;
+                }
+            }
+        }
+
         private static void SetFtueFlag(ServerUser user, string flag, int state)
         {
             int current;

@@ -283,9 +283,14 @@ namespace GameServer
             }
             match.Purchases[entryId] = bought + 1;
             object[] held = match.Init.boosts[c_PlayerTeam];
-            if (!held.Any(boost => (string)((JObject)boost)["Guid"] == boostId))
+            JObject kept = held.Cast<JObject>().FirstOrDefault(boost => (string)boost["Guid"] == boostId);
+            if (kept != null)
             {
-                match.Init.boosts[c_PlayerTeam] = held.Concat(new[] { boostData(boostId, m_rest.Content) }).ToArray();
+                kept["Owned"] = (int)kept["Owned"] + amount;
+            }
+            else
+            {
+                match.Init.boosts[c_PlayerTeam] = held.Concat(new[] { boostData(boostId, amount, m_rest.Content) }).ToArray();
             }
             match.Handler.QueueSendMessage(new BoostPurchased(entryId, boostId, amount, balance));
         }
@@ -522,10 +527,10 @@ namespace GameServer
         /// </summary>
         private static object[] boosts(MatchTicket ticket, JObject content)
         {
-            return ticket.Boosts.Where(b => b.Value > 0).Select(b => boostData(b.Key, content)).Where(b => b != null).ToArray();
+            return ticket.Boosts.Where(b => b.Value > 0).Select(b => boostData(b.Key, b.Value, content)).Where(b => b != null).ToArray();
         }
 
-        private static object boostData(string boostId, JObject content)
+        private static object boostData(string boostId, int owned, JObject content)
         {
             JObject boost = find(content["boosts"], boostId);
             if (boost == null)
@@ -539,7 +544,8 @@ namespace GameServer
                 ["GripModifier"] = 0.01f * (int)boost["gripTier"],
                 ["WetnessModifier"] = 0.01f * (int)boost["wetnessTier"],
                 ["TyreUseModifier"] = -0.01f * (int)boost["tyreUseTier"],
-                ["FuelUseModifier"] = -0.01f * (int)boost["fuelUseTier"]
+                ["FuelUseModifier"] = -0.01f * (int)boost["fuelUseTier"],
+                ["Owned"] = owned
             };
         }
 

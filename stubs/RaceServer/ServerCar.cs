@@ -10,7 +10,8 @@ namespace QuaroLia
     {
         /// <summary>
         /// A boost fitted to a car: the game's BoostRaceData, read by its member names, and how many
-        /// of it the race has used.
+        /// of it the race has used. As on the client, each pit stop uses the next one the team
+        /// holds, and its modifiers apply while a use is running.
         /// </summary>
         public class ServerBoost
         {
@@ -21,6 +22,9 @@ namespace QuaroLia
             public readonly float TyreUseModifier;
             public readonly float FuelUseModifier;
             public int Used;
+            public int Owned;
+
+            public bool IsActive { get; private set; }
 
             public ServerBoost(object boostRaceData)
             {
@@ -31,6 +35,19 @@ namespace QuaroLia
                 WetnessModifier = read(data, "WetnessModifier");
                 TyreUseModifier = read(data, "TyreUseModifier");
                 FuelUseModifier = read(data, "FuelUseModifier");
+                Owned = (int)read(data, "Owned");
+            }
+
+            /// <summary>
+            /// Uses one more boost if any is left; with none left the boost stops applying.
+            /// </summary>
+            public void TryUse()
+            {
+                IsActive = Used < Owned;
+                if (IsActive)
+                {
+                    Used++;
+                }
             }
 
             private static float read(JObject data, string name)
@@ -114,6 +131,14 @@ namespace QuaroLia
         public float FinishTime { get; set; }
         public float GapTime { get; set; }
         public ServerBoost Boost { get; set; }
+
+        /// <summary>
+        /// The boost whose use is running, or null.
+        /// </summary>
+        public ServerBoost ActiveBoost
+        {
+            get { return Boost != null && Boost.IsActive ? Boost : null; }
+        }
 
         /// <summary>
         /// What the race debug overlay shows of a car: whether it is still on the straight it

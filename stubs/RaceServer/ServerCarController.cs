@@ -33,14 +33,14 @@ public static class ServerCarController
         float skill = CarStats.Normalise((driver.Overtaking + driver.Blocking + driver.Smoothness) / 3f);
         speed *= 0.98f + 0.04f * skill;
 
-        float wetSkill = CarStats.Normalise(driver.WetnessAbility) + (car.Boost != null ? car.Boost.WetnessModifier : 0f);
-        speed *= GetTyreGrip(tyres, wetness, wetSkill) + (car.Boost != null ? car.Boost.GripModifier : 0f);
+        float wetSkill = CarStats.Normalise(driver.WetnessAbility) + (car.ActiveBoost != null ? car.ActiveBoost.WetnessModifier : 0f);
+        speed *= GetTyreGrip(tyres, wetness, wetSkill) + (car.ActiveBoost != null ? car.ActiveBoost.GripModifier : 0f);
         speed *= 0.9f + 0.1f * tyreCondition;
         speed *= GetStyleFactor(style);
 
-        if (car.Boost != null)
+        if (car.ActiveBoost != null)
         {
-            speed *= 1f + car.Boost.SpeedModifier;
+            speed *= 1f + car.ActiveBoost.SpeedModifier;
         }
         if (car.Breakdown)
         {

@@ -304,7 +304,6 @@ public class ServerRace
                     placeOnGrid();
                 }
                 m_raceTime = 0f;
-                fitBoosts();
                 sendToPlayers(new RaceStarted());
                 break;
 
@@ -454,7 +453,7 @@ public class ServerRace
     /// <summary>
     /// A command from the client playing a team.
     /// </summary>
-    public void HandleClientMessage(int teamIndex, UDPMessageBase message)
+    public virtual void HandleClientMessage(int teamIndex, UDPMessageBase message)
     {
         if (!IsPlayerTeam(teamIndex))
         {
@@ -554,7 +553,7 @@ public class ServerRace
         return tyres == ETyreType.Soft || tyres == ETyreType.Hard || tyres == ETyreType.Inter;
     }
 
-    private ServerCar.ServerBoost findBoost(int teamIndex, Guid boostId)
+    protected virtual ServerCar.ServerBoost findBoost(int teamIndex, Guid boostId)
     {
         if (boostId == Guid.Empty || m_init.boosts == null || teamIndex >= m_init.boosts.Length || m_init.boosts[teamIndex] == null)
         {
@@ -574,17 +573,6 @@ public class ServerRace
             }
         }
         return null;
-    }
-
-    /// <summary>
-    /// A boost fitted at the start is used once for the race.
-    /// </summary>
-    private void fitBoosts()
-    {
-        foreach (ServerCar car in Cars.Where(c => c.Boost != null))
-        {
-            car.Boost.Used = 1;
-        }
     }
 
     #endregion
@@ -771,6 +759,7 @@ public class ServerRace
                 car.PittingThisLap = false;
                 car.TyreCondition = 1f;
                 car.Breakdown = false;
+                car.Boost?.TryUse();
                 car.PitState = EPitState.Exiting;
             }
             car.Speed = 0f;
@@ -837,7 +826,7 @@ public class ServerRace
         }
 
         float driverScale = 1f + m_rules.DriverTyreWearScale.Get(car.Driver.TyreUse);
-        float boostScale = 1f + (car.Boost != null ? car.Boost.TyreUseModifier : 0f);
+        float boostScale = 1f + (car.ActiveBoost != null ? car.ActiveBoost.TyreUseModifier : 0f);
         float range = m_rules.GetTyreRangeMeters(car.CurrentTyres, car.DrivingStyle, driverScale, boostScale);
         car.TyreCondition = range > 0f ? Math.Max(0f, car.TyreCondition - moved / range) : 0f;
 
@@ -851,13 +840,13 @@ public class ServerRace
     private float getFuelLoad(ServerCar car)
     {
         float driverScale = 1f + m_rules.DriverFuelUseScale.Get(car.Driver.FuelUse);
-        float boostScale = 1f + (car.Boost != null ? car.Boost.FuelUseModifier : 0f);
+        float boostScale = 1f + (car.ActiveBoost != null ? car.ActiveBoost.FuelUseModifier : 0f);
         return LapCount + m_rules.GetExtraDriverFuel(driverScale, boostScale);
     }
 
     private void countSectors(ServerCar car)
     {
-        byte elapsed = elapsedSectors(car.Distance);
+        byte elapsed = elapsedSectors(seenDistance(car));
         while (car.ElapsedSectors < elapsed)
         {
             int sector = car.ElapsedSectors % m_layout.NumSectors;
@@ -875,6 +864,31 @@ public class ServerRace
                 m_winnerFinishTime = m_raceTime;
             }
         }
+    }
+
+    /// <summary>
+    /// The distance a client reads from the car's tick: where its position lies between the spans,
+    /// on the lap the simulation has it on. Right by the line the two can fall either side of it,
+    /// and the sectors are counted as the client sees the car.
+    /// </summary>
+    private float seenDistance(ServerCar car)
+    {
+        if (car.IsSafetyCar)
+        {
+            return car.Distance;
+        }
+        CarTickFast tick = CreateCarTick(car);
+        float lapDistance = wrap(car.Distance);
+        float seen = m_layout.GetTrackDistanceFromPosition(m_layout.GetPrevSpan(tick.NextSpan, false), tick.NextSpan, new HVector2(tick.WorldPosX, tick.WorldPosY));
+        if (seen - lapDistance > m_layout.TrackDistance / 2f)
+        {
+            seen -= m_layout.TrackDistance;
+        }
+        else if (lapDistance - seen > m_layout.TrackDistance / 2f)
+        {
+            seen += m_layout.TrackDistance;
+        }
+        return car.Distance - lapDistance + seen;
     }
 
     /// <summary>
@@ -942,12 +956,12 @@ public class ServerRace
     }
 
     /// <summary>
-    /// The easy race and the tutorial slow the simulation's own cars down.
+    /// The easy race and the tutorial slow the simulation's own cars down, the rival too.
     /// </summary>
     private float aiFactor(ServerCar car)
     {
         bool easy = IsEasyRace || IsFtue;
-        return easy && car.Type == ECarType.Opponent ? 0.95f : 1f;
+        return easy && !IsPlayerTeam(car.TeamIndex) ? 0.95f : 1f;
     }
 
     #endregion
@@ -1044,7 +1058,7 @@ public class ServerRace
         }
     }
 
-    private void send(int team, UDPMessageBase message)
+    protected void send(int team, UDPMessageBase message)
     {
         if (m_networking != null)
         {

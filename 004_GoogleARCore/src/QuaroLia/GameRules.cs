@@ -46,9 +46,11 @@ namespace QuaroLia
         public float MaxPitStopTime = ComponentData.c_SlowestPitStopTime;
 
         /// <summary>
-        /// Laps of spare fuel a car starts with beyond the race distance, for a driver of average use.
+        /// Laps of spare fuel a car starts with beyond the race distance, for a driver of average use:
+        /// enough that the thirstiest driver at Medium keeps the half lap's margin at Eco that the
+        /// critical fuel check asks for.
         /// </summary>
-        public float ExtraFuelLaps = 0.5f;
+        public float ExtraFuelLaps = 0.6f;
 
         /// <summary>
         /// Laps of fuel a lap takes in each driving style (Eco, Medium, Push).

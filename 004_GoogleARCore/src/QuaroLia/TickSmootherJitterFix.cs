@@ -36,6 +36,7 @@ namespace QuaroLia
         private float m_shownTime;
         private float m_predictedTime;
         private int m_predictions;
+        private readonly Dictionary<byte, byte> m_sectorsShown = new Dictionary<byte, byte>();
 
         public TickSmootherJitterFix(LocalPredictionRace race)
         {
@@ -86,17 +87,18 @@ namespace QuaroLia
             }
 
             // The clock shown runs with the frames and is drawn towards Delay behind the newest
-            // tick; far off, it jumps there.
+            // tick; far off, it jumps there. It never goes back: ahead of the ticks, it waits.
             float target = latest.RaceTime - Delay;
-            m_shownTime += deltaTime;
-            if (Math.Abs(m_shownTime - target) > k_maxLag)
+            float time = m_shownTime + deltaTime;
+            if (Math.Abs(time - target) > k_maxLag)
             {
-                m_shownTime = target;
+                time = target;
             }
             else
             {
-                m_shownTime += (target - m_shownTime) * k_catchUp;
+                time += (target - time) * k_catchUp;
             }
+            m_shownTime = Math.Max(m_shownTime, time);
 
             if (m_shownTime > latest.RaceTime)
             {
@@ -104,14 +106,20 @@ namespace QuaroLia
                 m_predictions++;
                 RaceTickFast predicted = m_race.Predict(m_shownTime - m_predictedTime);
                 m_predictedTime = m_shownTime;
-                return latest.WithPredictionDataFrom(predicted);
+                RaceTickFast guess = latest.WithPredictionDataFrom(predicted);
+                // A guessed car past the line is on the next lap.
+                for (int i = 0; i < guess.TickUpdates.Length; i++)
+                {
+                    guess.TickUpdates[i].ElapsedSectors = predicted.TickUpdates[i].ElapsedSectors;
+                }
+                return shown(guess);
             }
 
             int next = m_ticks.FindIndex(t => t.RaceTime >= m_shownTime);
             RaceTickFast after = m_ticks[next];
             if (next == 0 || after.TickUpdates.Length != m_ticks[next - 1].TickUpdates.Length)
             {
-                return after;
+                return shown(after.WithAdjustments());
             }
 
             RaceTickFast before = m_ticks[next - 1];
@@ -130,7 +138,26 @@ namespace QuaroLia
 
             RaceTickFast blended = before.WithAdjustments(positions, yaws);
             blended.RaceTime = m_shownTime;
-            return blended;
+            return shown(blended);
+        }
+
+        /// <summary>
+        /// A tick of the smoother's own, with no car's sector count below one shown before: a
+        /// guess may have passed the line a little before the server did, and the lap shown is
+        /// not taken back.
+        /// </summary>
+        private RaceTickFast shown(RaceTickFast tick)
+        {
+            for (int i = 0; i < tick.TickUpdates.Length; i++)
+            {
+                byte before;
+                if (m_sectorsShown.TryGetValue(tick.TickUpdates[i].index, out before) && tick.TickUpdates[i].ElapsedSectors < before)
+                {
+                    tick.TickUpdates[i].ElapsedSectors = before;
+                }
+                m_sectorsShown[tick.TickUpdates[i].index] = tick.TickUpdates[i].ElapsedSectors;
+            }
+            return tick;
         }
 
         /// <summary>
