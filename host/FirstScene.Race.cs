@@ -163,8 +163,8 @@ namespace Host
 
         partial void LoadRace(GameObject root)
         {
-            // The UI's camera, which the driver tags are placed with.
-            Child(ScreenManager.gameObject, "UICamera", typeof(Camera), typeof(UICameraController));
+            // The UI's camera, which the driver tags are placed with and the debug panel turns off.
+            Child(ScreenManager.gameObject, "ScreenSpaceCamera", typeof(Camera), typeof(UICameraController));
 
             // What the drivers say on the radio, and what a tap on their message's button does.
             root.GetComponentInChildren<Commentary>(true).Feedback = new List<DriverFeedback>

@@ -45,7 +45,7 @@ public class DebugPanelButtonTests
     }
 
     [Fact]
-    public void ThePanelDrawsItsDiagnosticsWhoseToggleFpsShowsTheCounter()
+    public void ThePanelDrawsItsDiagnosticsWhoseTogglesShowTheFpsCounterAndTurnTheUiCameraOffAndOn()
     {
         var sections = ((IEnumerable)BootedGame.Field<object>(DebugPanel.Get, "m_sections")).Cast<object>().Select(section => BootedGame.Field<string>(section, "Name"));
         Assert.Equal(new[] { "Game", "Diagnostics", "Network Manager", "Social Manager" }, sections);
@@ -55,6 +55,12 @@ public class DebugPanelButtonTests
         Assert.True(counter.IsShowing);
         Press("Toggle FPS");
         Assert.False(counter.IsShowing);
+
+        Assert.True(UICameraController.Camera.enabled);
+        Press("Toggle UI Rendering");
+        Assert.False(UICameraController.Camera.enabled);
+        Press("Toggle UI Rendering");
+        Assert.True(UICameraController.Camera.enabled);
     }
 
     [Fact]
@@ -76,7 +82,7 @@ public class DebugPanelButtonTests
     }
 
     [Fact]
-    public void AutoplayPlaysADuelToItsEndBackHomeAndStartsTheNext()
+    public void AutoplayPlaysTwoDuelsEachToItsWinningsScreenBackHomeAndStartsTheNext()
     {
         int racesFinished = SaveManager.Current.m_racesFinished;
         m_game.RaceServer.Speed = 10f;
@@ -85,21 +91,39 @@ public class DebugPanelButtonTests
             Press("Toggle Logs & Autoplay");
             var clock = System.Diagnostics.Stopwatch.StartNew();
             var seen = new List<ScreenNames> { Current };
-            while (clock.Elapsed.TotalSeconds < 90 && !(SaveManager.Current.m_racesFinished > racesFinished && Current == ScreenNames.GameModeScreen))
+            // What each visit of the winnings screen showed when it was left, and what the coins changed by.
+            var shown = new List<(string coins, string flags, int change)>();
+            int coinsBefore = 0;
+            UIRaceWinningsScreen winnings = null;
+            while (clock.Elapsed.TotalSeconds < 180 && !(SaveManager.Current.m_racesFinished > racesFinished + 1 && Current == ScreenNames.GameModeScreen))
             {
                 EngineHost.RunFrame(1f / 10f);
                 if (seen.Last() != Current)
                 {
+                    if (Current == ScreenNames.RaceWinningsScreen)
+                    {
+                        coinsBefore = Game.SessionState.SoftCurrency;
+                        winnings = (UIRaceWinningsScreen)Game.ScreenManager.CurrentScreen;
+                    }
+                    else if (seen.Last() == ScreenNames.RaceWinningsScreen)
+                    {
+                        shown.Add((BootedGame.Field<ZalnoviaTextPro>(winnings, "m_coins").text, BootedGame.Field<ZalnoviaTextPro>(winnings, "m_flags").text, Game.SessionState.SoftCurrency - coinsBefore));
+                    }
                     seen.Add(Current);
                 }
             }
-            // One duel played through qualifying and its end, ended, back home, and the next begun.
-            Assert.Equal(racesFinished + 1, SaveManager.Current.m_racesFinished);
+            // Two duels played through qualifying and their ends, each round-up shown, back home, and the next begun.
+            Assert.Equal(racesFinished + 2, SaveManager.Current.m_racesFinished);
             Assert.Equal(ScreenNames.GameModeScreen, Current);
             Assert.Null(Game.Race);
-            Assert.Equal(new[] { ScreenNames.HomeScreen, ScreenNames.QualifyingScreen, ScreenNames.RaceScreen, ScreenNames.RaceFinishedScreen },
-                seen.Intersect(new[] { ScreenNames.HomeScreen, ScreenNames.QualifyingScreen, ScreenNames.RaceScreen, ScreenNames.RaceFinishedScreen }));
-            Assert.True(seen.LastIndexOf(ScreenNames.HomeScreen) > seen.IndexOf(ScreenNames.RaceFinishedScreen));
+            Assert.Equal(2, shown.Count);
+            Assert.All(shown, visit =>
+            {
+                Assert.Equal((visit.change > 0 ? "+" : string.Empty) + visit.change.ToString("N0"), visit.coins);
+                Assert.NotEmpty(visit.flags);
+            });
+            var steps = new[] { ScreenNames.HomeScreen, ScreenNames.QualifyingScreen, ScreenNames.RaceScreen, ScreenNames.RaceFinishedScreen, ScreenNames.RaceWinningsScreen };
+            Assert.Equal(steps.Concat(steps).Append(ScreenNames.HomeScreen), seen.Where(steps.Contains));
         }
         finally
         {

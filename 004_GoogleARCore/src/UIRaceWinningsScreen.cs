@@ -33,13 +33,14 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
 
     private int m_softCurrency;
     private int m_totalFlags;
+    private bool m_roundUpIn;
 
     /// <summary>
     /// The round-up is in, and Continue shows.
     /// </summary>
     public bool IsContinueShown
     {
-        get { return m_continueButton.activeSelf; }
+        get { return m_roundUpIn; }
     }
 
     public override void OnWillTransitionIn()
@@ -89,6 +90,7 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
         }
 
         m_continueButton.SetActive(true);
+        m_roundUpIn = true;
     }
 
     private void ShowChange(ZalnoviaTextPro label, int change)
@@ -99,6 +101,7 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
 
     public void ClickContinue()
     {
+        m_roundUpIn = false;
         Game.MatchMaking.EndMatch();
 
         if (Game.LeaderboardManager.IsPlayerRegistered())
