@@ -232,7 +232,7 @@ public class RaceByTappingTests
     }
 
     [Fact]
-    public void ADuelAtSpeedOneNeverTakesALapBackAndTheCarsDrivenAtMediumKeepItToTheEnd()
+    public void ADuelAtADevicesFramePaceNeverTakesALapBackAndTheCarsDrivenAtMediumKeepItWithNoFuelCallBeforeTheLastLap()
     {
         var drops = new List<string>();
         Application.LogCallback log = (message, stackTrace, type) =>
@@ -248,17 +248,41 @@ public class RaceByTappingTests
             m_game.RaceServer.Speed = 1f;
             ReadyUp(qualifying, ETyreType.Soft);
             ClientCar[] cars = { Game.Race.Cars.GetLocalPlayerCar(0), Game.Race.Cars.GetLocalPlayerCar(1) };
+            float halfLap = BootedGame.Field<TrackLayout>(cars[0], "m_layout").TrackDistance / 2f;
+            float[] distances = cars.Select(car => car.TrackDistance).ToArray();
+            var falls = new List<float>();
             var styles = new HashSet<EDrivingStyle>();
+            // Each driver's calls as they come, and whether the driver was on the last lap.
+            var calls = new List<(int driver, EFeedbackId id, bool lastLap)>();
+            var current = new EFeedbackId?[2];
             Application.logMessageReceived += log;
             try
             {
-                // Frames of a tenth of a second, the race at the race server's own pace.
+                // Frames of a sixtieth of a second at the wall clock's pace, as a phone plays it.
                 var clock = System.Diagnostics.Stopwatch.StartNew();
-                while (clock.Elapsed.TotalSeconds < 240 && Current == ScreenNames.RaceScreen)
+                for (int frame = 1; clock.Elapsed.TotalSeconds < 240 && Current == ScreenNames.RaceScreen; frame++)
                 {
-                    EngineHost.RunFrame(1f / 10f);
+                    EngineHost.RunFrame(1f / 60f);
+                    for (int driver = 0; driver < 2; driver++)
+                    {
+                        if (!cars[driver].FinishedRace && distances[driver] - cars[driver].TrackDistance >= halfLap)
+                        {
+                            falls.Add(distances[driver] - cars[driver].TrackDistance);
+                        }
+                        distances[driver] = cars[driver].TrackDistance;
+                        EFeedbackId? id = Game.Commentary.CurrentFeedback(driver)?.FeedbackId;
+                        if (id != null && id != current[driver])
+                        {
+                            calls.Add((driver, id.Value, cars[driver].IsOnLastLap));
+                        }
+                        current[driver] = id;
+                    }
                     styles.UnionWith(cars.Where(car => !car.FinishedRace).Select(car => car.DrivingStyle));
-                    System.Threading.Thread.Sleep(1);
+                    TimeSpan wait = TimeSpan.FromSeconds(frame / 60.0) - clock.Elapsed;
+                    if (wait > TimeSpan.Zero)
+                    {
+                        System.Threading.Thread.Sleep(wait);
+                    }
                 }
             }
             finally
@@ -267,7 +291,12 @@ public class RaceByTappingTests
             }
             Assert.All(cars, car => Assert.True(car.FinishedRace));
             Assert.Empty(drops);
+            Assert.Empty(falls);
             Assert.Equal(new[] { EDrivingStyle.Medium }, styles);
+            var fuel = new[] { EFeedbackId.DriverFuelCriticallyLow, EFeedbackId.DriverFuelTooLittle, EFeedbackId.DriverFuelTooMuch };
+            Assert.DoesNotContain(calls, call => call.id == EFeedbackId.DriverFuelCriticallyLow);
+            Assert.DoesNotContain(calls, call => fuel.Contains(call.id) && !call.lastLap);
+            Assert.All(new[] { 0, 1 }, driver => Assert.True(calls.Where(call => call.driver == driver && fuel.Contains(call.id)).Select(call => call.id).Distinct().Count() <= 1));
             Continue(ToWinnings());
         });
     }
@@ -400,19 +429,23 @@ public class RaceByTappingTests
                 styles[car.index] = car.DrivingStyle;
             }
         };
+        // Both drivers saving fuel: once they have driven so a while, they call in that they have
+        // too much; the first is told to speed up, the second not.
+        for (int driver = 0; driver < 2; driver++)
+        {
+            m_game.Tap(BootedGame.Field<UIDrivingStyleControls>(screen, "m_driver" + (driver + 1) + "EngineMode"), "SetDrivingStyle_Conserve");
+        }
         ClientRace.SetSpeed(10f);
-
-        // Both drivers call in about their fuel: the first is told to save it, the second not.
         Until(() => radios.All(radio => radio.HasLine));
-        Assert.All(cars, car => Assert.Equal(EFeedbackId.DriverFuelTooLittle, Game.Commentary.CurrentFeedback(car.DriverIndex).FeedbackId));
+        Assert.All(cars, car => Assert.Equal(EFeedbackId.DriverFuelTooMuch, Game.Commentary.CurrentFeedback(car.DriverIndex).FeedbackId));
         m_game.Tap(radios[0], "Confirm");
         m_game.Tap(radios[1], "Cancel");
         m_game.RunFrames(10);
 
         // The lines answered are gone (a driver may call in about something else next).
-        Assert.All(cars, car => Assert.NotEqual(EFeedbackId.DriverFuelTooLittle, Game.Commentary.CurrentFeedback(car.DriverIndex)?.FeedbackId));
-        Assert.Equal(EDrivingStyle.Eco, styles[cars[0].CarIndex]);
-        Assert.Equal(EDrivingStyle.Medium, styles[cars[1].CarIndex]);
+        Assert.All(cars, car => Assert.NotEqual(EFeedbackId.DriverFuelTooMuch, Game.Commentary.CurrentFeedback(car.DriverIndex)?.FeedbackId));
+        Assert.Equal(EDrivingStyle.Medium, styles[cars[0].CarIndex]);
+        Assert.Equal(EDrivingStyle.Eco, styles[cars[1].CarIndex]);
         Continue(ToWinnings());
     }
 
@@ -443,6 +476,36 @@ public class RaceByTappingTests
             Assert.Equal(coins - fee, (long)ServerUser["softCurrency"]);
             Continue(winnings);
         });
+    }
+
+    [Fact]
+    public void AForfeitedEasyRaceEndsOnTheServerWithNoRacePointsOnEitherSide()
+    {
+        // The player's first easy race is not done, the second is.
+        m_game.Server.SetFtueFlags("EasyRace1Reward", 1);
+        m_game.Server.SetFtueFlags("EasyRace2Reward", 2);
+        Game.FTUE.SetFlagsFromServer(m_game.Request("api/game/sync"));
+        UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
+        Assert.True(FakeServer.Race.IsEasyRace);
+        int points = Game.SessionState.RacePoints;
+        long serverPoints = (long)ServerUser["racePoints"];
+        ReadyUp(qualifying, ETyreType.Soft);
+        ClientRace.SetSpeed(10f);
+        Until(() => Game.Race.PlayerTeam.Score > 0);
+        Assert.True(Game.Race.PlayerTeam.Score > 0);
+
+        Input.StandInPressKey(KeyCode.Escape);
+        m_game.RunFrames(5);
+        m_game.Tap(m_game.Open<UIRaceForfeitPopup>(), "ForfeitRace");
+        UIRaceWinningsScreen winnings = Winnings();
+
+        // The server completed the race's flag, and the forfeit earned no race points.
+        IDictionary<string, object> sync = m_game.Request("api/game/sync");
+        Assert.Equal(2L, ((IDictionary<string, object>)((IDictionary<string, object>)sync["ftueProgress"])["ftueFlags"])["EasyRace1Reward"]);
+        Assert.True(BootedGame.Field<GameObject>(winnings, "m_lostTitle").activeSelf);
+        Assert.Equal(serverPoints, (long)((IDictionary<string, object>)sync["user"])["racePoints"]);
+        Assert.Equal(points, Game.SessionState.RacePoints);
+        Continue(winnings);
     }
 
     [Fact]

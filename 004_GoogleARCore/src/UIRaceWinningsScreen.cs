@@ -62,11 +62,13 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
         m_totalFlags = Game.SessionState.GetTotalFlags();
 
         // An easy race of the tutorial's, which the server started (StartEasyRace), is ended there
-        // first: the server completes its flag and pays it, with the boosts the race used.
+        // first: the server completes its flag and pays it, with the boosts the race used and the
+        // points the simulation settled, as the race server reports a duel's (a forfeit's retired
+        // cars score none).
         if (FakeServer.Race != null && FakeServer.Race.IsEasyRace && !Game.MatchMaking.ForceEasy)
         {
             ServerCar[] cars = FakeServer.Race.Cars.Where(car => car.TeamIndex == Game.Race.PlayerTeamIndex).OrderBy(car => car.DriverIndex).ToArray();
-            BackendAPI.EndEasyRace(won, Game.Race.PlayerTeam.Score,
+            BackendAPI.EndEasyRace(won, cars.Sum(car => car.Score),
                 cars.Select(car => car.Boost != null ? car.Boost.Guid : string.Empty).ToArray(),
                 cars.Select(car => car.Boost != null ? car.Boost.Used : 0).ToArray(),
                 response => Game.MatchMaking.GetWinnings(ShowWinnings),

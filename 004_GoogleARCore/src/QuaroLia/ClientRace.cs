@@ -434,8 +434,8 @@ namespace QuaroLia
 
         public void Dispose()
         {
-            // Clearing the list drops the stored subscriptions. Whether the router still holds
-            // these handlers depends on RouterSubscription, which is not shown here.
+            // The subscriptions are ended, so a finished race no longer answers the drivers' radio.
+            m_eventSubscriptions.ForEach(subscription => subscription.Dispose());
             m_eventSubscriptions.Clear();
 
             m_networking.Stop();

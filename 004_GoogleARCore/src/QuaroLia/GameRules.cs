@@ -46,16 +46,17 @@ namespace QuaroLia
         public float MaxPitStopTime = ComponentData.c_SlowestPitStopTime;
 
         /// <summary>
-        /// Laps of spare fuel a car starts with beyond the race distance, for a driver of average use:
-        /// enough that the thirstiest driver at Medium keeps the half lap's margin at Eco that the
-        /// critical fuel check asks for.
+        /// Laps of spare fuel a car starts with beyond the race distance, for a driver of average use.
+        /// With the styles' use below, a car driven at Medium all race, of any driver, is never told
+        /// it has too little fuel (the lap of margin at Eco) and is told it has too much (a fifth of
+        /// a lap to spare at Push) only on its last lap.
         /// </summary>
-        public float ExtraFuelLaps = 0.6f;
+        public float ExtraFuelLaps = 0.66f;
 
         /// <summary>
         /// Laps of fuel a lap takes in each driving style (Eco, Medium, Push).
         /// </summary>
-        public float[] FuelUsedPerLap = { 0.9f, 1f, 1.1f };
+        public float[] FuelUsedPerLap = { 0.5f, 1f, 1.6f };
 
         /// <summary>
         /// Metres a new tyre lasts driving at Medium (None, Soft, Hard, Inter, Medium).

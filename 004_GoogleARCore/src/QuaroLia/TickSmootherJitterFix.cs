@@ -138,6 +138,19 @@ namespace QuaroLia
 
             RaceTickFast blended = before.WithAdjustments(positions, yaws);
             blended.RaceTime = m_shownTime;
+
+            // A car blended past the line is on the lap it is drawn on, as the copy of the race
+            // reconciles a position by the line with its sector count.
+            TrackLayout layout = m_race.TrackLayout;
+            for (int i = 0; i < positions.Length; i++)
+            {
+                CarTickFast car = blended.TickUpdates[i];
+                if (car.ElapsedSectors % layout.NumSectors == layout.NumSectors - 1 && after.TickUpdates[i].ElapsedSectors > car.ElapsedSectors
+                    && layout.GetTrackDistanceFromPosition(layout.GetPrevSpan(car.NextSpan, false), car.NextSpan, new HVector2(car.WorldPosX, car.WorldPosY)) < layout.TrackDistance * 0.5f)
+                {
+                    blended.TickUpdates[i].ElapsedSectors++;
+                }
+            }
             return shown(blended);
         }
 
