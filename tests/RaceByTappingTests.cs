@@ -429,7 +429,7 @@ public class RaceByTappingTests
                 styles[car.index] = car.DrivingStyle;
             }
         };
-        // Both drivers saving fuel: once they have driven so a while, they call in that they have
+        // Both drivers saving fuel: once they have driven so for a while, they call in that they have
         // too much; the first is told to speed up, the second not.
         for (int driver = 0; driver < 2; driver++)
         {
