@@ -177,6 +177,63 @@ namespace Host
                 Feedback(EFeedbackId.EngineBreakdownRace, EFeedbackActionId.Feedback_OpenPitMenu, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_COMPONENT_BROKEN, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
                 Feedback(EFeedbackId.PitStopSafetyCar, EFeedbackActionId.Feedback_OpenPitMenu, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_SAFETY_CAR, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
             };
+
+            // The live commentary: a line per moment the race calls out, the race's own moments
+            // before a car's.
+            root.GetComponentInChildren<Commentary>(true).Comments = new List<CommentaryComment>
+            {
+                Comment(ECommentId.LightsOut, LocalisationKeys.RACE_COMMENTARY_NEW_RACE_LEADER_TITLE, LocalisationKeys.RACE_COMMENTARY_NEW_RACE_LEADER_TEXT, CommentaryWidgetStyle.Neutral, true, false, 192),
+                Comment(ECommentId.LapCommentary, LocalisationKeys.RACE_COMMENTARY_NEW_LAP_TITLE, LocalisationKeys.RACE_COMMENTARY_NEW_LAP_TEXT, CommentaryWidgetStyle.Neutral, false, false, 192),
+                Comment(ECommentId.FinalLap, LocalisationKeys.RACE_COMMENTARY_FINAL_LAP_TITLE, LocalisationKeys.RACE_COMMENTARY_FINAL_LAP_TEXT, CommentaryWidgetStyle.FinalLap, false, true, 192),
+                Comment(ECommentId.SafetyCarIn, LocalisationKeys.SAFETY_CAR_NAME, LocalisationKeys.RACE_COMMENTARY_SAFETY_CAR_IN_TEXT, CommentaryWidgetStyle.SafetyIn, true, true, 192),
+                Comment(ECommentId.FastSector, LocalisationKeys.RACE_COMMENTARY_SECTOR_PB_TITLE, LocalisationKeys.RACE_COMMENTARY_SECTOR_PB_TEXT, CommentaryWidgetStyle.PBSector, false, true, 128),
+                Comment(ECommentId.YourBestLapTime, LocalisationKeys.RACE_COMMENTARY_NEW_BEST_LAP_TITLE, LocalisationKeys.RACE_COMMENTARY_NEW_BEST_LAP_TEXT, CommentaryWidgetStyle.Positive, false, true, 128),
+                Comment(ECommentId.GreatOvertake, LocalisationKeys.RACE_COMMENTARY_OVERTAKING_TITLE, LocalisationKeys.RACE_COMMENTARY_OVERTAKING_TEXT, CommentaryWidgetStyle.Positive, true, true, 128),
+                Comment(ECommentId.Crash, LocalisationKeys.RACE_COMMENTARY_CAR_CRASH_TITLE, LocalisationKeys.RACE_COMMENTARY_CAR_CRASH_TEXT, CommentaryWidgetStyle.Negative, true, true, 128),
+                Comment(ECommentId.CarOutOfFuelPlayerCar, LocalisationKeys.RACE_COMMENTARY_CAR_CRASH_TITLE, LocalisationKeys.RACE_COMMENTARY_CAR_CRASH_TEXT, CommentaryWidgetStyle.Negative, false, true, 128),
+                Comment(ECommentId.PitStopPlayer, LocalisationKeys.RACE_COMMENTARY_FALLING_BEHIND_TITLE, LocalisationKeys.RACE_COMMENTARY_FALLING_BEHIND_TEXT, CommentaryWidgetStyle.Neutral, true, false, 128),
+                Comment(ECommentId.PitStopTyresPlayer, LocalisationKeys.RACE_COMMENTARY_FALLING_BEHIND_TITLE, LocalisationKeys.RACE_COMMENTARY_FALLING_BEHIND_TEXT, CommentaryWidgetStyle.Neutral, true, false, 128),
+            };
+
+            // Each boost effect's strength by tier: a hundredth a tier, as the race server applies it.
+            var cards = (CardManager)Blank(typeof(CardManager), "m_cardManager", root, 0);
+            foreach (string effect in new[] { "m_overtake", "m_block", "m_grip", "m_speed", "m_corners", "m_wetness", "m_tyreUse", "m_fuelUse" })
+            {
+                var tiers = new CardManager.BoostTierEffects();
+                for (int tier = 1; tier <= 5; tier++)
+                {
+                    Set(tiers, "m_tier" + tier, tier);
+                }
+                Set(cards, effect, tiers);
+            }
+            Set(Game, "m_cardManager", cards);
+        }
+
+        /// <summary>
+        /// A commentator's line: its title and text, its banner's style, the laps it may play on,
+        /// and its priority over the line on screen.
+        /// </summary>
+        private static CommentaryComment Comment(ECommentId id, LocalisationKeys title, LocalisationKeys text, CommentaryWidgetStyle style, bool firstLap, bool finalLap, byte priority)
+        {
+            return new CommentaryComment
+            {
+                CommentId = id,
+                Title = new LocalisationKeysClass(title),
+                Style = style,
+                CanAppearOnFirstLap = firstLap,
+                CanAppearOnFinalLap = finalLap,
+                Priority = priority,
+                Messages = new List<LocalisationKeysClass> { new LocalisationKeysClass(text) }
+            };
+        }
+
+        /// <summary>
+        /// A weather's icon: a sprite for each kind of weather.
+        /// </summary>
+        private static UIWeatherIndicator WeatherIndicator(UIWeatherIndicator indicator)
+        {
+            Set(indicator, "m_sprites", Sprites("Weather", Enum.GetValues(typeof(WeatherType)).Cast<int>().Max() + 1));
+            return indicator;
         }
 
         /// <summary>
@@ -245,6 +302,35 @@ namespace Host
                     break;
                 case nameof(ScreenNames.RaceWinningsScreen):
                     CrateIcon(Get<UICrateIcon>(prefab, "m_crateIcon"));
+                    break;
+                case nameof(OverlayNames.RaceHUDCommentaryOverlay):
+                    // The commentary's banner, tinted by the line's style.
+                    var banner = Get<UICommentary>(prefab, "m_uiCommentary");
+                    Set(banner, "m_neutralColor", Color.grey);
+                    Set(banner, "m_positiveColor", Color.green);
+                    Set(banner, "m_negativeColor", Color.red);
+                    Set(banner, "m_pbSectorColor", Color.magenta);
+                    Set(banner, "m_safetyInColor", new Color(1f, 0.9f, 0f));
+                    Set(banner, "m_safetyOutColor", new Color(0f, 0.8f, 0.8f));
+                    Set(banner, "m_finalLapColor", Color.white);
+                    break;
+                case nameof(OverlayNames.RaceHUDWeatherOverlay):
+                    // The current weather and the forecast, as many as the race reports.
+                    Set(prefab.GetComponent<UIRaceHUDWeatherOverlay>(), "m_forecastIcons", Enumerable.Range(0, 3)
+                        .Select(i => WeatherIndicator((UIWeatherIndicator)Blank(typeof(UIWeatherIndicator), "Weather" + i, prefab, 2))).ToArray());
+                    break;
+                case nameof(OverlayNames.TrackLoadingHeaderOverlay):
+                    // A weather and its temperature per weather of the race.
+                    Type weather = typeof(UITrackLoadingHeaderOverlay).GetNestedType("UIWeather", BindingFlags.NonPublic);
+                    Array weathers = Array.CreateInstance(weather, 3);
+                    for (int i = 0; i < weathers.Length; i++)
+                    {
+                        object entry = Activator.CreateInstance(weather);
+                        Fill(entry, Child(prefab, "Weather" + i, typeof(RectTransform)), 2);
+                        WeatherIndicator((UIWeatherIndicator)weather.GetField("m_weatherIndicator", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(entry));
+                        weathers.SetValue(entry, i);
+                    }
+                    Set(prefab.GetComponent<UITrackLoadingHeaderOverlay>(), "m_weatherRace", weathers);
                     break;
                 case nameof(OverlayNames.RaceHUDDriverIndicatorsOverlay):
                     foreach (UIDriverIndicator indicator in prefab.GetComponentsInChildren<UIDriverIndicator>(true))
@@ -374,7 +460,7 @@ namespace Host
         {
             return Asset<SeriesList>(list =>
             {
-                var series = new Series { m_seriesTitle = "Series", m_showInList = true, m_trackDatas = new[] { Track() } };
+                var series = new Series { m_seriesTitle = "Series", m_seriesDifficulty = nameof(LocalisationKeys.RACE_WEEKEND_DIFFICULTY_1), m_showInList = true, m_trackDatas = new[] { Track() } };
                 // The values of the server's series (stubs/GameServer/content.json), which the export writes.
                 Set(series, "m_wager", 50);
                 Set(series, "m_trophiesGainedOnWin", 3);

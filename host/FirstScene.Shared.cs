@@ -197,6 +197,11 @@ namespace Host
                 palette.LoseResourceColor = Color.red;
                 palette.CompareDeltaPositive = Color.green;
                 palette.CompareDeltaNegative = Color.red;
+                palette.ColorSunny = new Color(1f, 0.9f, 0f);
+                palette.ColorPartlyCloudy = new Color(1f, 0.9f, 0.6f);
+                palette.ColorCloudy = Color.grey;
+                palette.ColorLightRain = new Color(0.5f, 0.7f, 1f);
+                palette.ColorHeavyRain = new Color(0f, 0.3f, 1f);
                 palette.FrontWingImages = Sprites("FrontWing", series);
                 palette.RearWingImages = Sprites("RearWing", series);
                 palette.SuspensionImages = Sprites("Suspension", series);

@@ -19,6 +19,8 @@ public class RaceByTappingTests
 {
     private const string k_overtake = "b0000000-0000-4000-8000-000000000001";
     private const string k_oneOvertake = "5e000000-0000-4000-8000-000000000007";
+    private const string k_grip = "b0000000-0000-4000-8000-000000000002";
+    private const string k_oneGrip = "5e000000-0000-4000-8000-000000000009";
 
     private readonly BootedGame m_game;
 
@@ -172,21 +174,64 @@ public class RaceByTappingTests
     }
 
     [Fact]
-    public void AnEasyRaceRunsByTappingAgainstTheEasyRacesRivalToTheWinnings()
+    public void AnEasyRaceRunsByTappingAgainstTheEasyRacesRivalToTheWinningsWithItsQualifyingTimesAndAnOvertakeBoostsStrength()
     {
-        UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_EasyMatch");
-        Assert.True(FakeServer.Race.IsEasyRace);
-        // The rival the easy race made is the one the screens show.
-        Assert.Equal(Game.Get.RivalProfile.Current.UserName, BootedGame.Field<ZalnoviaTextPro>(UnityEngine.Object.FindObjectOfType<UIMatchmakingScreen>(), "m_opponentName").text);
-        ReadyUp(qualifying, ETyreType.Soft);
-        ClientRace.SetSpeed(10f);
-        UIRaceWinningsScreen winnings = ToWinnings();
+        StoreItem one = ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(k_oneOvertake);
+        var missing = new List<string>();
+        Application.LogCallback log = (message, stackTrace, type) =>
+        {
+            if (message.Contains("Possible missing qualifying result"))
+            {
+                missing.Add(message);
+            }
+        };
+        Online(one.SoftCurrencyPrice, false, () =>
+        {
+            bool? bought = null;
+            BackendAPI.PurchaseStoreItem(one, () => bought = true, () => bought = false);
+            m_game.RunFramesUntil(() => bought != null);
+            Application.logMessageReceived += log;
+            UIAutoQualifyingScreen qualifying;
+            try
+            {
+                qualifying = ToQualifying("SelectGameMode_EasyMatch");
+                m_game.RunFrames(5);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+            Assert.True(FakeServer.Race.IsEasyRace);
+            // The rival the easy race made is the one the screens show.
+            Assert.Equal(Game.Get.RivalProfile.Current.UserName, BootedGame.Field<ZalnoviaTextPro>(UnityEngine.Object.FindObjectOfType<UIMatchmakingScreen>(), "m_opponentName").text);
+            // Each driver's qualifying lap on each tyre, the best on the tyres the car qualified on.
+            Assert.Empty(missing);
+            Assert.All(new[] { "m_playerDriver0", "m_playerDriver1" }, driver => Assert.All(new[] { "m_softTyres", "m_hardTyres", "m_wetTyres" }, tyres =>
+                Assert.Matches(@"^\d\d:\d\d\.\d\d\d$", BootedGame.Field<ZalnoviaText>(BootedGame.Field<object>(BootedGame.Field<UIQualifyingDriver>(qualifying, driver), tyres), "m_lapTime").text)));
 
-        Assert.True(Game.Race.Cars.GetLocalPlayerCar(0).FinishedRace);
-        // Against the easy race's weaker rival, the player's own choices win it.
-        Assert.Equal(RaceResult.Win, Game.Race.RaceResult);
-        Assert.True(BootedGame.Field<GameObject>(winnings, "m_wonTitle").activeSelf);
-        Continue(winnings);
+            m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
+            var equip = m_game.Open<UIEquipBoostPopup>();
+            m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_overtake), "Select");
+            m_game.Tap(equip, "Close");
+            ReadyUp(qualifying, ETyreType.Soft);
+            ClientCar car = Game.Race.Cars.GetLocalPlayerCar(0);
+            var screen = m_game.Open<UIRaceScreen>();
+            m_game.Tap(screen, "TogglePitOptions", 0);
+            m_game.Tap(BootedGame.Field<UIPitControls>(screen, "m_driver1PitControls"), "SelectHard");
+            Until(() => car.NumPitStops > 0);
+            // The pit stop used the boost: the race the game runs applies its overtake strength.
+            BoostCard overtake = Game.CardManager.GetBoostCard(k_overtake);
+            Assert.NotEqual(0f, overtake.OvertakeModifier());
+            Assert.Equal(overtake.OvertakeModifier(), FakeServer.Race.Cars.GetCar(car.CarIndex).ActiveBoost.OvertakeModifier);
+            ClientRace.SetSpeed(10f);
+            UIRaceWinningsScreen winnings = ToWinnings();
+
+            Assert.True(car.FinishedRace);
+            // Against the easy race's weaker rival, the player's own choices win it.
+            Assert.Equal(RaceResult.Win, Game.Race.RaceResult);
+            Assert.True(BootedGame.Field<GameObject>(winnings, "m_wonTitle").activeSelf);
+            Continue(winnings);
+        });
     }
 
     [Fact]
@@ -231,8 +276,23 @@ public class RaceByTappingTests
         });
     }
 
+    /// <summary>
+    /// The line the commentary's banner shows, if it is up: the comment, its title and text, its
+    /// tint, the highest lap and whether the leader has finished.
+    /// </summary>
+    private static (CommentaryComment comment, string title, string text, Color colour, int highestLap, bool leaderFinished)? Commentary()
+    {
+        var banner = BootedGame.Field<UICommentary>(UnityEngine.Object.FindObjectOfType<UIRaceHUDCommentaryOverlay>(), "m_uiCommentary");
+        if (!BootedGame.Field<UIAnimatorToggle>(banner, "m_animatorToggle").IsVisible)
+        {
+            return null;
+        }
+        return (Game.Commentary.CurrentComment, BootedGame.Field<ZalnoviaTextPro>(banner, "m_title").text, BootedGame.Field<ZalnoviaTextPro>(banner, "m_bodyText").text,
+            BootedGame.Field<ZalnoviaImage>(banner, "m_background").color, Game.Race.HighestLap, Game.Race.HighestLap > Game.Race.LapCount);
+    }
+
     [Fact]
-    public void ADuelAtADevicesFramePaceNeverTakesALapBackAndTheCarsDrivenAtMediumKeepItWithNoFuelCallBeforeTheLastLap()
+    public void ADuelAtADevicesFramePaceNeverTakesALapBackAndTheCarsDrivenAtMediumKeepItWithNoFuelCallBeforeTheLastLapWhileTheCommentaryCallsTheRace()
     {
         var drops = new List<string>();
         Application.LogCallback log = (message, stackTrace, type) =>
@@ -252,8 +312,10 @@ public class RaceByTappingTests
             float[] distances = cars.Select(car => car.TrackDistance).ToArray();
             var falls = new List<float>();
             var styles = new HashSet<EDrivingStyle>();
-            // Each driver's calls as they come, and whether the driver was on the last lap.
-            var calls = new List<(int driver, EFeedbackId id, bool lastLap)>();
+            // Each driver's calls as they come, whether the driver was on the last lap and whether
+            // the leader had finished; and the commentary's lines as they come.
+            var calls = new List<(int driver, EFeedbackId id, bool lastLap, bool leaderFinished)>();
+            var lines = new List<(CommentaryComment comment, string title, string text, Color colour, int highestLap, bool leaderFinished)>();
             var current = new EFeedbackId?[2];
             Application.logMessageReceived += log;
             try
@@ -273,9 +335,14 @@ public class RaceByTappingTests
                         EFeedbackId? id = Game.Commentary.CurrentFeedback(driver)?.FeedbackId;
                         if (id != null && id != current[driver])
                         {
-                            calls.Add((driver, id.Value, cars[driver].IsOnLastLap));
+                            calls.Add((driver, id.Value, cars[driver].IsOnLastLap, Game.Race.HighestLap > Game.Race.LapCount));
                         }
                         current[driver] = id;
+                    }
+                    var line = Commentary();
+                    if (line != null && (lines.Count == 0 || lines[lines.Count - 1].text != line.Value.text))
+                    {
+                        lines.Add(line.Value);
                     }
                     styles.UnionWith(cars.Where(car => !car.FinishedRace).Select(car => car.DrivingStyle));
                     TimeSpan wait = TimeSpan.FromSeconds(frame / 60.0) - clock.Elapsed;
@@ -297,6 +364,25 @@ public class RaceByTappingTests
             Assert.DoesNotContain(calls, call => call.id == EFeedbackId.DriverFuelCriticallyLow);
             Assert.DoesNotContain(calls, call => fuel.Contains(call.id) && !call.lastLap);
             Assert.All(new[] { 0, 1 }, driver => Assert.True(calls.Where(call => call.driver == driver && fuel.Contains(call.id)).Select(call => call.id).Distinct().Count() <= 1));
+            // The radio's calls are barred from the last lap, after the leader finishes too.
+            Assert.DoesNotContain(calls, call => call.leaderFinished);
+
+            // The commentary called the start, the second lap and the final lap, each line with
+            // its title and text, tinted by its style; none where its lap bars it.
+            var banner = BootedGame.Field<UICommentary>(UnityEngine.Object.FindObjectOfType<UIRaceHUDCommentaryOverlay>(), "m_uiCommentary");
+            var race = new[] { ECommentId.LightsOut, ECommentId.LapCommentary, ECommentId.FinalLap };
+            Assert.Equal(race, lines.Select(l => l.comment.CommentId).Where(race.Contains));
+            Assert.Equal(1, lines.Single(l => l.comment.CommentId == ECommentId.LightsOut).highestLap);
+            Assert.Equal(2, lines.Single(l => l.comment.CommentId == ECommentId.LapCommentary).highestLap);
+            Assert.Equal(BootedGame.Field<Color>(banner, "m_finalLapColor"), lines.Single(l => l.comment.CommentId == ECommentId.FinalLap).colour);
+            Assert.All(lines, l =>
+            {
+                Assert.Equal(Game.Localise(l.comment.Title.Value), l.title);
+                Assert.Equal(Game.Localise(l.comment.Messages[0].Value), l.text);
+                Assert.Equal(1f, l.colour.a);
+                Assert.False(!l.comment.CanAppearOnFirstLap && l.highestLap == 1);
+                Assert.False(!l.comment.CanAppearOnFinalLap && l.highestLap >= Game.Race.LapCount);
+            });
             Continue(ToWinnings());
         });
     }
@@ -546,23 +632,23 @@ public class RaceByTappingTests
     }
 
     [Fact]
-    public void ABoostEquippedInQualifyingIsUsedInTheRaceAndSpentOnBothSides()
+    public void AGripBoostEquippedInQualifyingShowsItsStrengthsOnTheRacesBoostPanelAndIsUsedInTheRaceAndSpentOnBothSides()
     {
         int fee = Game.SeriesList.GetSeries(0).Wager;
-        StoreItem one = ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(k_oneOvertake);
+        StoreItem one = ZalnoviaSingleton<StoreManager>.Get.GetItemByGuid(k_oneGrip);
         Online(fee + one.SoftCurrencyPrice, false, () =>
         {
             bool? bought = null;
             BackendAPI.PurchaseStoreItem(one, () => bought = true, () => bought = false);
             m_game.RunFramesUntil(() => bought != null);
-            int owned = Game.CardManager.GetCardRecordAmount(k_overtake);
+            int owned = Game.CardManager.GetCardRecordAmount(k_grip);
             Assert.True(owned > 0);
 
             UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
             m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
             var equip = m_game.Open<UIEquipBoostPopup>();
-            m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_overtake), "Select");
-            Assert.Equal(k_overtake, Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
+            m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_grip), "Select");
+            Assert.Equal(k_grip, Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
             m_game.Tap(equip, "Close");
             m_game.RaceServer.Speed = 10f;
             ReadyUp(qualifying, ETyreType.Soft);
@@ -576,14 +662,19 @@ public class RaceByTappingTests
             m_game.RunFrames(5);
             Assert.True(widget.GetComponent<ZalnoviaAnimatedUI>().GetBool("HasBoost"));
             Assert.Equal(owned.ToString("N0"), BootedGame.Field<ZalnoviaText>(widget, "m_boostAmount").text);
+            // Its effects, corners and grip, at the strengths the race server applies: a
+            // hundredth a tier.
+            BoostCard grip = Game.CardManager.GetBoostCard(k_grip);
+            Assert.Equal(new[] { grip.CornersTier + "%", grip.GripTier + "%" },
+                BootedGame.Field<UIBoostEffect[]>(widget, "m_boostEffects").Take(2).Select(effect => BootedGame.Field<ZalnoviaText>(effect, "m_effectName").text));
             m_game.Tap(screen, "TogglePitOptions", 0);
             m_game.Tap(BootedGame.Field<UIPitControls>(screen, "m_driver1PitControls"), "SelectHard");
             Until(() => car.NumPitStops > 0);
             m_game.RunFrames(5);
             Assert.Equal((owned - 1).ToString("N0"), BootedGame.Field<ZalnoviaText>(widget, "m_boostAmount").text);
             Continue(ToWinnings());
-            Assert.Equal(owned - 1, Game.CardManager.GetCardRecordAmount(k_overtake));
-            Assert.Equal(owned - 1, ServerBoosts(k_overtake));
+            Assert.Equal(owned - 1, Game.CardManager.GetCardRecordAmount(k_grip));
+            Assert.Equal(owned - 1, ServerBoosts(k_grip));
         });
     }
 }

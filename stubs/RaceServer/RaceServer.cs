@@ -545,6 +545,7 @@ namespace GameServer
                 ["WetnessModifier"] = 0.01f * (int)boost["wetnessTier"],
                 ["TyreUseModifier"] = -0.01f * (int)boost["tyreUseTier"],
                 ["FuelUseModifier"] = -0.01f * (int)boost["fuelUseTier"],
+                ["OvertakeModifier"] = 0.01f * (int)boost["overtakeTier"],
                 ["Owned"] = owned
             };
         }

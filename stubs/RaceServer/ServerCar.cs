@@ -21,6 +21,7 @@ namespace QuaroLia
             public readonly float WetnessModifier;
             public readonly float TyreUseModifier;
             public readonly float FuelUseModifier;
+            public readonly float OvertakeModifier;
             public int Used;
             public int Owned;
 
@@ -35,6 +36,7 @@ namespace QuaroLia
                 WetnessModifier = read(data, "WetnessModifier");
                 TyreUseModifier = read(data, "TyreUseModifier");
                 FuelUseModifier = read(data, "FuelUseModifier");
+                OvertakeModifier = read(data, "OvertakeModifier");
                 Owned = (int)read(data, "Owned");
             }
 

@@ -41,6 +41,11 @@ public static class ServerCarController
         if (car.ActiveBoost != null)
         {
             speed *= 1f + car.ActiveBoost.SpeedModifier;
+            // An overtake boost takes the car past one close ahead.
+            if (car.m_carToOvertake != null)
+            {
+                speed *= 1f + car.ActiveBoost.OvertakeModifier;
+            }
         }
         if (car.Breakdown)
         {

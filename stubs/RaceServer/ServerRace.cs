@@ -283,6 +283,7 @@ public class ServerRace
             case RaceMode.Qualifying:
                 runQualifying();
                 sendWeather(0);
+                sendTicks(0f);
                 for (int team = 0; team < m_numPlayerTeams; team++)
                 {
                     send(team, createQualifyingResults(team));

@@ -97,7 +97,7 @@ namespace QuaroLia
 
         public bool IsFinalLap
         {
-            get { return HighestLap == LapCount; }
+            get { return HighestLap >= LapCount; }
         }
 
         public float TimeInCurrentWeather
