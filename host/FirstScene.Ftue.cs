@@ -41,6 +41,15 @@ namespace Host
             return ftue;
         }
 
+        partial void DressFtue(string name, GameObject prefab)
+        {
+            if (name == nameof(OverlayNames.FTUEIntroOverlay))
+            {
+                // What a sign-in on the intro that finds no account says.
+                Set(prefab.GetComponent<UIFTUEIntroOverlay>(), "m_noAccountPopup", Popup(LocalisationKeys.FACEBOOK_LOGIN_TITLE, LocalisationKeys.FACEBOOK_LOGIN_FTUE_ERROR));
+            }
+        }
+
         /// <summary>
         /// The training race: an easy race of six teams (the other teams are numbered after the
         /// player's, below the safety car's) whose soft tyres are worn half way within the first

@@ -29,6 +29,11 @@ namespace Host
                     // The form alone: the popup shows its success layout and its error when they apply.
                     prefab.GetComponent<UIOptInPopup>().m_successLayout.SetActive(false);
                     prefab.GetComponent<UIOptInPopup>().m_error.SetActive(false);
+                    // The fields' headers and inputs, in red where they are wrong.
+                    prefab.GetComponent<UIOptInPopup>().m_headerColor = Color.white;
+                    prefab.GetComponent<UIOptInPopup>().m_headerErrorColor = Color.red;
+                    prefab.GetComponent<UIOptInPopup>().m_inputBackgroundColor = Color.white;
+                    prefab.GetComponent<UIOptInPopup>().m_inputBackgroundErrorColor = new Color(1f, 0.8f, 0.8f);
                     break;
                 case nameof(PopupNames.NewsCarouselPopup):
                     NewsCarousel(prefab.GetComponent<UINewsCarouselPopup>());

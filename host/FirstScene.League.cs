@@ -160,6 +160,11 @@ namespace Host
                 case nameof(PopupNames.RaceWeekendJoinPopup):
                     Set(prefab.GetComponent<UIRaceWeekendJoinPopup>(), "m_qualifyingRounds", QualifyingRounds(prefab));
                     break;
+                case nameof(PopupNames.RaceWeekendScoreboardPopup):
+                    // A race's points, and the dash of a race not yet run.
+                    Set(prefab.GetComponent<UIRaceWeekendScoreboardPopup>(), "m_hasPoints", Color.white);
+                    Set(prefab.GetComponent<UIRaceWeekendScoreboardPopup>(), "m_doesntHavePoints", Color.grey);
+                    break;
             }
         }
 

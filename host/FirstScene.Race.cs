@@ -385,7 +385,12 @@ namespace Host
                 {
                     team.SetValue(series, Loadout());
                 }
+                // The series card's tints and its tracks' country names.
+                series.m_colour = new Color(0.9f, 0.1f, 0.1f);
+                series.m_secondaryColour = new Color(0.15f, 0.15f, 0.2f);
                 Set(list, "m_series", new[] { series });
+                // The player's loadout where no series is selected (the race weekend).
+                Set(list, "DefaultLoadout", Loadout());
             });
         }
     }

@@ -215,6 +215,20 @@ namespace Host
                         Helmet1Material = Art<Material>("Helmets/" + team + "1"),
                         Helmet2Material = Art<Material>("Helmets/" + team + "2")
                     }).ToArray();
+                palette.SafetyCarBranding.Color = new Color(1f, 0.9f, 0f);
+                palette.CompareDeltaSame = Color.white;
+                palette.UpgradeCardComparison = new Color(0f, 0.9f, 1f);
+                palette.ColourBoosts = new Color(1f, 0.5f, 0f);
+                palette.RaceWeekendRoundQualifying = new Color(0f, 0.3f, 1f);
+                palette.RaceWeekendRoundOpening = new Color(1f, 0.85f, 0f);
+                palette.RaceWeekendRoundAllOut = Color.red;
+                palette.LowRating = Color.red;
+                palette.MedRating = new Color(1f, 0.85f, 0f);
+                palette.HighRating = Color.green;
+                palette.CardUpgradeReady = Color.green;
+                palette.CardUpgradeReadyText = Color.white;
+                palette.CardUpgradeNotReady = Color.grey;
+                palette.CardUpgradeNotReadyText = Color.white;
             });
         }
 

@@ -238,7 +238,8 @@ public class CardsAndStoreTests
         m_game.Tap(popup, "UpgradeSelected");
         m_game.RunFramesUntil(() => cards.GetCardRecordLevel(k_harcourt) > harcourt.Level);
 
-        Assert.NotNull(Shown<UILevelUpPopup>());
+        // The level-up popup names the card.
+        Assert.Equal("Jules Harcourt", Text(Shown<UILevelUpPopup>(), "m_name"));
         m_game.RunFramesUntil(() => BootedGame.Field<UICardStatsPopup.Data>(popup, "m_data").Card.Level > harcourt.Level);
         Assert.Equal(harcourt.Level + 1, cards.GetCardRecordLevel(k_harcourt));
         Assert.Equal(amount - harcourt.CardsToUpgrade, cards.GetCardRecordAmount(k_harcourt));

@@ -359,6 +359,18 @@ public class LeagueAndTutorialTests
             }
             Application.logMessageReceived -= boot;
             Assert.NotNull(m_game.Open<UIFTUEIntroScreen>());
+            // A sign-in to a Facebook account the server has no player for (not one an earlier test
+            // signed in to) says so.
+            ZalnoviaSocial.Get.LogOut(ZalnoviaSocial.ESocialProvider.k_eFacebook);
+            Facebook.Unity.FB.StandInSignIn("fb-newcomer", Guid.NewGuid().ToString());
+            m_game.Tap(m_game.Open<UIFTUEIntroOverlay>(), "SignInToFacebook");
+            m_game.RunFramesUntil(() => m_game.Open<UIYesNoPopup>() != null);
+            UIYesNoPopup noAccount = m_game.Open<UIYesNoPopup>();
+            Assert.Equal(new[] { nameof(LocalisationKeys.FACEBOOK_LOGIN_TITLE), nameof(LocalisationKeys.FACEBOOK_LOGIN_FTUE_ERROR) },
+                new[] { "m_headerLabel", "m_textLabel" }.Select(label => BootedGame.Field<ZalnoviaTextPro>(noAccount, label).text));
+            m_game.Tap(noAccount, "PressYes");
+            Facebook.Unity.FB.StandInSignIn(null, null);
+            ZalnoviaSocial.Get.LogOut(ZalnoviaSocial.ESocialProvider.k_eFacebook);
             m_game.Tap(m_game.Open<UIFTUEIntroScreen>(), "AcceptTerms");
             Step("Intro");
             TapDialog();
