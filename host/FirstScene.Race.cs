@@ -178,8 +178,8 @@ namespace Host
                 Feedback(EFeedbackId.PitStopSafetyCar, EFeedbackActionId.Feedback_OpenPitMenu, EFeedbackReappearanceType.CanAppear, LocalisationKeys.RACE_FEEDBACK_SAFETY_CAR, LocalisationKeys.GENERAL_BUTTON_CANCEL, LocalisationKeys.RACE_PIT_STOP_BUTTON),
             };
 
-            // The live commentary: a line per moment the race calls out, the race's own moments
-            // before a car's.
+            // The live commentary: a line per moment the race calls out; the race's own moments
+            // (the start, the laps, the safety car) play over a car's line.
             root.GetComponentInChildren<Commentary>(true).Comments = new List<CommentaryComment>
             {
                 Comment(ECommentId.LightsOut, LocalisationKeys.RACE_COMMENTARY_NEW_RACE_LEADER_TITLE, LocalisationKeys.RACE_COMMENTARY_NEW_RACE_LEADER_TEXT, CommentaryWidgetStyle.Neutral, true, false, 192),
