@@ -287,8 +287,11 @@ namespace Host
                 case nameof(ScreenNames.TrackLoadingScreen):
                     // The world map's marker of the track's country, named by its code.
                     Child(Get<Transform>(prefab, "m_countriesParent").gameObject, "GB Marker", typeof(Animator));
+                    // The loading header stays over the loading and qualifying screens; the qualifying screen closes it as it leaves.
+                    AddOverlays(prefab.GetComponent<ZalnoviaScreenBase>(), OverlayNames.TrackLoadingHeaderOverlay);
                     break;
                 case nameof(ScreenNames.QualifyingScreen):
+                    AddOverlays(prefab.GetComponent<ZalnoviaScreenBase>(), OverlayNames.TrackLoadingHeaderOverlay);
                     QualifyingAnimation(Get<QualifyingCameraManager>(prefab, "m_cameraManager"));
                     Indicator(Get<UIDriverIndicator>(prefab, "m_indicatorDriver0"));
                     Indicator(Get<UIDriverIndicator>(prefab, "m_indicatorDriver1"));

@@ -90,9 +90,17 @@ public class RaceByTappingTests
         Until(() => Game.MatchMaking.CanStartMatchmaking);
         m_game.Tap(m_game.Open<UISeriesScreen>(), "SelectSeries", 0);
         Assert.Equal(ScreenNames.MatchmakingScreen, Current);
+        // From the rival found on, the loading header lies over the track's loading and qualifying.
+        Until(() => Current == ScreenNames.TrackLoadingScreen);
+        Assert.NotNull(m_game.Open<UITrackLoadingHeaderOverlay>());
         Until(() => Current == ScreenNames.QualifyingScreen && Game.Race.RaceMode == RaceMode.PreRace);
         var qualifying = m_game.Open<UIAutoQualifyingScreen>();
         Assert.True(BootedGame.Field<GameObject>(qualifying, "m_startRaceScreen").activeInHierarchy);
+        // It shows the track's laps, each weather with its temperature, and the series.
+        var header = m_game.Open<UITrackLoadingHeaderOverlay>();
+        Assert.Equal(Game.Race.LapCount.ToString("N0"), BootedGame.Field<ZalnoviaTextPro>(header, "m_lapCount").text);
+        Assert.All(BootedGame.Field<Array>(header, "m_weatherRace").Cast<object>(), weather => Assert.Matches(@"^\d+$", BootedGame.Field<ZalnoviaTextPro>(weather, "m_temperature").text));
+        Assert.Equal(Game.SeriesList.CurrentSeries.m_seriesDifficulty, BootedGame.Field<ZalnoviaTextPro>(header, "m_seriesName").text);
         return qualifying;
     }
 
@@ -106,6 +114,7 @@ public class RaceByTappingTests
         m_game.Tap(qualifying, "PlayerReady");
         Until(() => Current == ScreenNames.RaceScreen && Game.Race.RaceMode == RaceMode.Race);
         Assert.Equal(RaceMode.Race, Game.Race.RaceMode);
+        Assert.Null(m_game.Open<UITrackLoadingHeaderOverlay>());
         // The lights came on in pairs, four pairs by the count of one.
         Assert.All(BootedGame.Field<ZalnoviaImage[]>(UnityEngine.Object.FindObjectOfType<UICountdownScreen>(), "lights").Take(8), light => Assert.True(light.gameObject.activeSelf));
     }
@@ -317,6 +326,9 @@ public class RaceByTappingTests
             var calls = new List<(int driver, EFeedbackId id, bool lastLap, bool leaderFinished)>();
             var lines = new List<(CommentaryComment comment, string title, string text, Color colour, int highestLap, bool leaderFinished)>();
             var current = new EFeedbackId?[2];
+            // The weather overlay's time to the next change, as it reads.
+            var weather = BootedGame.Field<ZalnoviaText>(UnityEngine.Object.FindObjectOfType<UIRaceHUDWeatherOverlay>(), "m_weatherProgressBar");
+            var nextChanges = new List<string>();
             Application.logMessageReceived += log;
             try
             {
@@ -345,6 +357,10 @@ public class RaceByTappingTests
                         lines.Add(line.Value);
                     }
                     styles.UnionWith(cars.Where(car => !car.FinishedRace).Select(car => car.DrivingStyle));
+                    if (nextChanges.LastOrDefault() != weather.text)
+                    {
+                        nextChanges.Add(weather.text);
+                    }
                     TimeSpan wait = TimeSpan.FromSeconds(frame / 60.0) - clock.Elapsed;
                     if (wait > TimeSpan.Zero)
                     {
@@ -360,6 +376,12 @@ public class RaceByTappingTests
             Assert.Empty(drops);
             Assert.Empty(falls);
             Assert.Equal(new[] { EDrivingStyle.Medium }, styles);
+            // The dry race's one weather holds on: its next change counts down from the period's
+            // length, a time in the race.
+            Assert.All(nextChanges, text => Assert.Matches(@"^\d:\d\d$", text));
+            int[] seconds = nextChanges.Select(text => int.Parse(text.Split(':')[0]) * 60 + int.Parse(text.Split(':')[1])).ToArray();
+            Assert.InRange(seconds[0], 170, 180);
+            Assert.Equal(seconds.OrderByDescending(second => second), seconds);
             var fuel = new[] { EFeedbackId.DriverFuelCriticallyLow, EFeedbackId.DriverFuelTooLittle, EFeedbackId.DriverFuelTooMuch };
             Assert.DoesNotContain(calls, call => call.id == EFeedbackId.DriverFuelCriticallyLow);
             Assert.DoesNotContain(calls, call => fuel.Contains(call.id) && !call.lastLap);

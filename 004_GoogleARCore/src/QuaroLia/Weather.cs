@@ -37,11 +37,12 @@ namespace QuaroLia
         }
 
         /// <summary>
-        /// The race time the period ends at; the last period never ends.
+        /// The race time the period ends at, one period length after its start; the last weather
+        /// holds on past its end.
         /// </summary>
         public float GetPeriodEnd(int period)
         {
-            return period >= m_periods.Length - 1 ? float.MaxValue : (period + 1) * m_periodLength;
+            return (period + 1) * m_periodLength;
         }
 
         /// <summary>
