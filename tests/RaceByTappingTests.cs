@@ -172,6 +172,9 @@ public class RaceByTappingTests
             ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Hard);
             Assert.NotNull(FakeServer.Race);
             Assert.Equal(1 + 2 * 12, Game.Race.Cars.NumCars);
+            // The other teams' cars race in view too.
+            m_game.RunFrames(2);
+            Assert.Contains(Game.Race.Cars, car => !car.IsPlayerOrRival && !car.IsSafetyCar && BootedGame.Field<GameObject>(car.Effects, "m_model").activeSelf);
             Assert.All(FakeServer.Race.Cars.Where(car => car.TeamIndex == Game.Race.PlayerTeamIndex), car => Assert.Equal(ETyreType.Hard, car.CurrentTyres));
             ClientRace.SetSpeed(10f);
             UIRaceWinningsScreen winnings = ToWinnings();

@@ -173,9 +173,9 @@ public class CarEffects : MonoBehaviour
         if (Game.RaceMode == RaceMode.SPECTATE || Game.RaceMode == RaceMode.FLYAROUND)
             return;
 
-        // In all race modes except qualifying and replay, the attack trail is cleared, and every
-        // car except the player and rival is hidden before any other effect runs.
-        if (Game.RaceMode != RaceMode.QUALIFYING && Game.RaceMode != RaceMode.REPLAY)
+        // In qualifying, or with no race, the attack trail is cleared, and every car except the
+        // player and rival is hidden; no other effect runs.
+        if (Game.RaceMode == RaceMode.QUALIFYING || Game.RaceMode == RaceMode.Invalid)
         {
             if (m_attackTrail)
             {
