@@ -133,9 +133,10 @@ public partial class CardManager {
                 driverData.Name = name;
                 // The tag is the three characters after the first space, upper-cased, so a name
                 // with a single space followed by "abcd" gives "ABC"; a name with no space starts
-                // at index 0, and fewer than three characters after that point makes Substring
-                // throw.
-                driverData.Tagname = name.Substring(name.IndexOf(' ') + 1, 3).ToUpper();
+                // at index 0, and fewer than three characters after that point give a shorter
+                // tag.
+                var tagStart = name.IndexOf(' ') + 1;
+                driverData.Tagname = name.Substring(tagStart, Math.Min(3, name.Length - tagStart)).ToUpper();
                 driverData.Level = j + 1;
                 driverData.RARITY = rarity;
                 driverData.Series = series;
