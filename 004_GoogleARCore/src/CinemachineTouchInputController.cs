@@ -55,6 +55,7 @@ public class CinemachineTouchInputController : MonoBehaviour {
         // Pause rotational input if FTUE script says so.
         if (Game.FTUE.BlockLiveryCameraMovement)
         {
+            m_cameraMoveValue = 0;
             return;
         }
         if (Input.touchCount > 0)
@@ -80,7 +81,7 @@ public class CinemachineTouchInputController : MonoBehaviour {
                     var touchDistance = (newTouch2.position - newTouch1.position).magnitude;
                     // Fingers moving apart lowers the zoom toward m_zOffsetMin; pinching together
                     // raises it. The result is clamped to 0..1.
-                    m_normalisedZoom = Mathf.Clamp(m_normalisedZoom + ((oldTouchDistance - touchDistance) * ZoomScale)/Time.deltaTime, 0f, 1f);
+                    m_normalisedZoom = Mathf.Clamp(m_normalisedZoom + ((oldTouchDistance - touchDistance) * ZoomScale), 0f, 1f);
                     UpdateZoom();
                 }
                 // While two fingers are down, the camera does not orbit.
