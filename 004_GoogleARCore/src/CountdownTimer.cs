@@ -121,7 +121,7 @@ public class CountdownTimer : MonoBehaviour
         }
         else if (m_showAfter)
         {
-            str = string.Format(afterFormat, Math.Abs(span.Days), Math.Abs(span.Hours), Math.Abs(span.Minutes), Math.Abs(span.Seconds));
+            str = string.Format(afterFormat ?? format, Math.Abs(span.Days), Math.Abs(span.Hours), Math.Abs(span.Minutes), Math.Abs(span.Seconds));
         }
         else
         {
