@@ -206,6 +206,7 @@ public class CrowdGenerator : MonoBehaviour
                 }
             }
             m_meshRenderers = null;
+            m_active = false;
         }
         if(m_lightmappingRenderer!=null) {
             if(Application.isPlaying) {
