@@ -127,6 +127,8 @@ public class EngineAudio : MonoBehaviour
     {
         PopulateAudioList(m_onRoot, m_onSources);
         m_clipCount = m_onSources.Count;
+        m_hasOffload = false;
+        m_hasAmbient = false;
 
         if (m_offRoot != null && m_offRoot.gameObject.activeSelf)
         {
@@ -166,7 +168,7 @@ public class EngineAudio : MonoBehaviour
         {
             // The floor of 1/30 keeps the divisor used in CalculateAmbRpm away from zero and
             // negative values.
-            m_sampleDelta = Mathf.Max((float)k_bufferSize / m_ambientModule.m_ambDelay, (1f / 30f));
+            m_sampleDelta = Mathf.Max(m_ambientModule.m_ambDelay / (float)k_bufferSize, (1f / 30f));
         }
 
         m_isSetup = true;
