@@ -15,8 +15,7 @@ namespace ExtensionMethods
         /// <param name="padding"></param>
         public static void SetParentAndStretch(this Selectable child, Selectable parent, float padding = 0f)
         {
-            // The padding argument is not forwarded here, so a padding of 0 is always used.
-            SetParentAndStretch(child.GetComponent<RectTransform>(), parent.GetComponent<RectTransform>(), 0);
+            SetParentAndStretch(child.GetComponent<RectTransform>(), parent.GetComponent<RectTransform>(), padding);
         }
 
         /// <summary>
@@ -27,7 +26,7 @@ namespace ExtensionMethods
         /// <param name="padding"></param>
         public static void SetParentAndStretch(this Selectable child, Graphic parent, float padding = 0f)
         {
-            SetParentAndStretch(child.GetComponent<RectTransform>(), parent.rectTransform, 0);
+            SetParentAndStretch(child.GetComponent<RectTransform>(), parent.rectTransform, padding);
         }
 
         /// <summary>
@@ -38,7 +37,7 @@ namespace ExtensionMethods
         /// <param name="padding"></param>
         public static void SetParentAndStretch(this Selectable child, RectTransform parent = null, float padding = 0f)
         {
-            SetParentAndStretch(child.GetComponent<RectTransform>(), parent, 0);
+            SetParentAndStretch(child.GetComponent<RectTransform>(), parent, padding);
         }
 
         /// <summary>
@@ -49,7 +48,7 @@ namespace ExtensionMethods
         /// <param name="padding"></param>
         public static void SetParentAndStretch(this Graphic child, Selectable parent, float padding = 0f)
         {
-            SetParentAndStretch(child.rectTransform, parent.GetComponent<RectTransform>(), 0);
+            SetParentAndStretch(child.rectTransform, parent.GetComponent<RectTransform>(), padding);
         }
 
         /// <summary>
