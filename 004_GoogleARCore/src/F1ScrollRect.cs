@@ -106,7 +106,7 @@ public class F1ScrollRect : UIBehaviour, IBeginDragHandler, IEndDragHandler
             for (int i = 0; i < count; i++)
             {
                 Transform child = m_layoutGroup.transform.GetChild(i);
-                if ((child == null) || (child.gameObject.activeSelf))
+                if ((child == null) || (!child.gameObject.activeSelf))
                 {
                     continue;
                 }
@@ -277,8 +277,8 @@ public class F1ScrollRect : UIBehaviour, IBeginDragHandler, IEndDragHandler
         Vector3 validatedPosition = m_scrollRect.content.transform.localPosition;
         float spacing = m_alignment == ScrollRectAlignment.Horizontal ? (m_layoutGroup as HorizontalLayoutGroup).spacing : (m_layoutGroup as VerticalLayoutGroup).spacing;
         float counteredSpacing = m_contentItemSize + spacing;
-        // Viewport height is used for both alignments, including horizontal.
-        float screenHeight = m_scrollRect.viewport.rect.height;
+        // Viewport size along the scroll axis: width for horizontal, height for vertical.
+        float screenHeight = m_alignment == ScrollRectAlignment.Horizontal ? m_scrollRect.viewport.rect.width : m_scrollRect.viewport.rect.height;
 
         m_scrollRect.velocity = Vector2.zero;
         if (snapAlignment == ScrollSnapAlignment.SnapToTop)
