@@ -55,11 +55,11 @@ public partial class FTUECarFocusShot : MonoBehaviour
 			return;
 		}
 
-		// The rig sits halfway between the two cars. Lerping yaw in degrees does not wrap:
-		// headings of 350 and 10 give 180, not 0.
+		// The rig sits halfway between the two cars. Yaw is lerped the short way round:
+		// headings of 350 and 10 give 0, not 180.
 		Vector3 position = Vector3.Lerp(car1.transform.position, car2.transform.position, 0.5f) + m_offset;
 		float angle;
-		angle = Mathf.Lerp(car1.transform.eulerAngles.y, car2.transform.eulerAngles.y, 0.5f);
+		angle = Mathf.LerpAngle(car1.transform.eulerAngles.y, car2.transform.eulerAngles.y, 0.5f);
 
 		transform.position = position;
 		transform.eulerAngles = new Vector3(0f, angle, 0f);
