@@ -847,6 +847,7 @@ public class FTUEManager : MonoBehaviour {
       SetFlagsForStep(lastStepId);
       
       m_isFtueRunning = false;
+      ClearEventSubscription();
       m_currentStep = null;
       SaveManager.Current.m_currentFTUEStep = lastStepId;
       SaveManager.Save();
