@@ -915,11 +915,16 @@ public class Game : ZalnoviaSingleton<Game>
     }
 
     /// <summary>
-    /// A caller that arrives while the fetch is still pending waits one frame and then gets no
-    /// callback.
+    /// A caller that arrives while the fetch is still pending waits until it finishes and then gets
+    /// the callback.
     /// </summary>
     private IEnumerator WaitForFacebookProfilePic(string fbid, Action<Texture2D> facebookProfilePicAction)
     {
+        while (m_facebookProfilePics.ContainsKey(fbid) && m_facebookProfilePics[fbid] == null)
+        {
+            yield return null;
+        }
+
         if (m_facebookProfilePics.ContainsKey(fbid))
         {
             if (m_facebookProfilePics[fbid] != null)
