@@ -201,6 +201,12 @@ public class LeagueAndTutorialTests
         Assert.Equal(linked.Count + 1, tab.NumItemsInScroller);
         var rows = Enumerable.Range(0, linked.Count + 1).Select(i => Game.LeaderboardManager.GetLeaderboardEntry(ELeaderboardType.Friends, i)).ToList();
         Assert.Equal(linked.OrderBy(id => id), rows.Where(row => !row.IsPlayer).Select(row => row.ZalnoviaID).OrderBy(id => id));
+
+        // Connecting again, the account already linked, ends with the loading popup closed.
+        m_game.Tap(screen, "ConnectToFacebook");
+        m_game.Tap(m_game.Open<UISocialLoginPopup>(), "ConnectToFacebook");
+        m_game.RunFramesUntil(() => !Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
+        Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
         NoExceptionsSince(exceptions);
         m_game.Home();
     }

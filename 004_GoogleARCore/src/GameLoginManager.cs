@@ -78,7 +78,7 @@ public class GameLoginManager : LoginManager
         {
             contentManager.SetStateFromCache();
             m_isSyncing = true;
-            // The retry count is never reset, so it covers every sync made during the session.
+            // The retry count is reset when a sync completes, so it covers one sync and its retries.
             ++m_syncRetries;
             SyncPlayerInfo(OnSyncSuccess, OnSyncFailure);
         }
@@ -97,6 +97,7 @@ public class GameLoginManager : LoginManager
         
         // Cleared before the managers are updated so a handler can start a new sync.
         m_isSyncing = false;
+        m_syncRetries = 0;
         HasSynced = true;
 
         // Update the collected cards and card inventory.
@@ -131,6 +132,7 @@ public class GameLoginManager : LoginManager
         else
         {
             Debug.Log($"[GameLoginManager] OnSyncFailure. Status={status}, Retries={m_syncRetries}, stopping boot...");
+            m_syncRetries = 0;
             EventRouter.Global.RouteEvent(GameEventCode.Network_BootSyncFailed);
         }
     }
@@ -192,6 +194,10 @@ public class GameLoginManager : LoginManager
         {
             Game.LoginManager.Associate(provider);
         }
+        else
+        {
+            ZalnoviaScreenManager.ClosePopup(PopupNames.LoadingPopup);
+        }
     }
 
     private void ZalnoviaSocial_NetworkLogInFail(ZalnoviaSocial.ESocialProvider provider)
@@ -211,10 +217,17 @@ public class GameLoginManager : LoginManager
             // claimed for the wrong account.
             if (ShouldClaimSocialReward)
             {
-                // The loading popup is closed only in OnGotAssociateRewards, so it stays open when
-                // the provider is not Facebook or the claim is skipped.
+                // The loading popup is closed in OnGotAssociateRewards once the claim completes.
                 ClaimAssociationReward(OnGotAssociateRewards);
             }
+            else
+            {
+                ZalnoviaScreenManager.ClosePopup(PopupNames.LoadingPopup);
+            }
+        }
+        else
+        {
+            ZalnoviaScreenManager.ClosePopup(PopupNames.LoadingPopup);
         }
     }
 
