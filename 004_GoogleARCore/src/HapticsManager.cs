@@ -8,9 +8,13 @@ public class HapticsManager : ZalnoviaSingleton<HapticsManager>
     /// Resolved once when the class is first touched; this chain goes through the Android Java
     /// bridge and only has a player activity to return on an Android device.
     /// </summary>
+#if UNITY_ANDROID && !UNITY_EDITOR
     static readonly AndroidJavaObject vibrator = new AndroidJavaClass("com.unity3d.player.UnityPlayer")
         .GetStatic<AndroidJavaObject>("currentActivity")
         .Call<AndroidJavaObject>("getSystemService", "vibrator");
+#else
+    static readonly AndroidJavaObject vibrator = null;
+#endif
 
     private float m_timer = 0.0f;
 
