@@ -468,7 +468,8 @@ public class LeaderboardManager : MonoBehaviour
             var eventHelper = new ResponseHelper(eventDictionary);
             var weeklyEvent = new WeeklyEvent(eventHelper);
             // A new event ID makes any registration for the old event invalid.
-            if (WeeklyEvent != null && WeeklyEvent.EventID != weeklyEvent.EventID)
+            if (WeeklyEvent != null && WeeklyEvent.EventID != weeklyEvent.EventID &&
+                m_weeklyEventPlayerData != null && m_weeklyEventPlayerData.EventID != weeklyEvent.EventID)
             {
                 m_weeklyEventPlayerData = null;
             }
