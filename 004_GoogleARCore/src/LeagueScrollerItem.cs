@@ -51,9 +51,9 @@ public class LeagueScrollerItem : F1ScrollRectItem
                 int relegationSlots = currentDivisionData.RelegationSlots;
                 if (relegationSlots > 0)
                 {
-                    // The relegation divider sits at list position BucketSize - RelegationSlots;
-                    // every row after it moves back one entry.
-                    int index2 = (Game.LeaderboardManager.WeeklyEvent.BucketSize - currentDivisionData.RelegationSlots);
+                    // The relegation divider sits at list position BucketSize - RelegationSlots, one
+                    // later when a promotion divider precedes it; every row after it moves back one entry.
+                    int index2 = (Game.LeaderboardManager.WeeklyEvent.BucketSize - currentDivisionData.RelegationSlots) + (currentDivisionData.PromotionSlots > 0 ? 1 : 0);
                     if (index > index2)
                     {
                         --newIndex;
