@@ -73,6 +73,8 @@ public class MeshLod : MonoBehaviour
         GameObject l = Instantiate(m, transform.position, transform.rotation, transform);
         m.name = name + "_Medium";
         l.name = name + "_Low";
+        m.transform.localScale = Vector3.one;
+        l.transform.localScale = Vector3.one;
         m.GetComponent<MeshFilter>().sharedMesh = m_meshMedium;
         l.GetComponent<MeshFilter>().sharedMesh = m_meshLow;
         m_mediumRenderer = m.GetComponent<MeshRenderer>();
