@@ -160,10 +160,12 @@ public partial class MeshTrack : MonoBehaviour
 		Vector3[] verticesTrack = meshTrack.vertices;
 		Color32[] colorsTrack = meshTrack.colors32;
 		List<List<int>> vertTriangles = GetVerticesTriangles(verticesTrack, meshTrack.triangles);
-		// Merges vertices at the same position and folds their triangle lists together, so
-		// vertTriangles is rebuilt to line up with the order of uniqueIndexes rather than with the
-		// raw vertex indices.
+		// Merges vertices at the same position and folds their triangle lists together. The
+		// merged lists are then placed back at the raw vertex index of each kept vertex.
 		List<int> uniqueIndexes = GetUniques(verticesTrack, ref vertTriangles);
+		List<List<int>> uniqueTriangles = vertTriangles;
+		vertTriangles = new List<List<int>>(new List<int>[verticesTrack.Length]);
+		for (int u = 0; u < uniqueIndexes.Count; u++) vertTriangles[uniqueIndexes[u]] = uniqueTriangles[u];
 		List<int> leftIndexes = new List<int>();
 		List<int> rightIndexes = new List<int>();
 		Dictionary<Vector3, ECustomType> pointTypes = new Dictionary<Vector3, ECustomType>();
@@ -235,19 +237,23 @@ public partial class MeshTrack : MonoBehaviour
 			return;
 		}
 		// The later Select pairs left[i] with right[i], so the two sides need equal counts.
-		// GetPath can still return paths of different lengths, and a shorter right path then
-		// throws inside the Select.
+		// GetPath can still return paths of different lengths, which is checked once the paths
+		// are built.
 		if (leftIndexes.Count != rightIndexes.Count)
 		{
 			Debug.LogErrorFormat("Not the same number of Left and Right points! Left: {0}, Right: {1}", leftIndexes.Count, rightIndexes.Count);
 			return;
 		}
 
-		// GetPath indexes vertTriangles with raw vertex indices, while GetUniques has rebuilt that
-		// list in unique order. Both orders match only while no duplicate vertex comes before a
-		// kept one.
+		// GetPath indexes vertTriangles with raw vertex indices, which is how the list is keyed
+		// above.
 		List<Vector3> left = GetPath(verticesTrack, leftIndexes, vertTriangles, pointTypes, ECustomType.StartLineLeft);
 		List<Vector3> right = GetPath(verticesTrack, rightIndexes, vertTriangles, pointTypes, ECustomType.StartLineRight);
+		if (right.Count < left.Count)
+		{
+			Debug.LogErrorFormat("Right path is shorter than Left path! Left: {0}, Right: {1}", left.Count, right.Count);
+			return;
+		}
 		// Potential fix
 		if (FixSidesDirections) SortByIndex(ref right, 0, -1);
 		
