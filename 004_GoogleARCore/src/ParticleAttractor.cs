@@ -45,6 +45,8 @@ public partial class ParticleAttractor : MonoBehaviour
             // Self space treats m_offset as local to the target, so it turns and scales with it;
             // otherwise it is a world offset.
             Vector3 targetPosition = m_space == Space.Self ? m_target.TransformPoint(m_offset) : m_target.position + m_offset;
+            if (m_particleSystem.main.simulationSpace == ParticleSystemSimulationSpace.Local)
+                targetPosition = m_particleSystem.transform.InverseTransformPoint(targetPosition);
             // The curve value is the lerp weight, so at 1 the particle sits on the target point.
             m_particles[i].position = Vector3.Lerp(m_particles[i].position, targetPosition, m_blendOverLifetime.Evaluate(lifetimePercentage));
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine.ParticleSystem): nothing is emitted or simulated. A
-// system is playing from Play until Stop, keeps its maximum particle count and the particles set
-// on it; with children, a call acts on the particle systems below it too.
+// system is playing from Play until Stop, keeps its maximum particle count, simulation space and
+// the particles set on it; with children, a call acts on the particle systems below it too.
 using System;
 
 namespace UnityEngine
@@ -8,6 +8,7 @@ namespace UnityEngine
     public partial class ParticleSystem : Component
     {
         int m_maxParticles = 1000;
+        ParticleSystemSimulationSpace m_simulationSpace = ParticleSystemSimulationSpace.Local;
         [NonSerialized] bool m_playing;
         [NonSerialized] Particle[] m_particles = new Particle[0];
 
@@ -35,6 +36,12 @@ namespace UnityEngine
             {
                 get { return m_system.m_maxParticles; }
                 set { m_system.m_maxParticles = value; }
+            }
+
+            public ParticleSystemSimulationSpace simulationSpace
+            {
+                get { return m_system.m_simulationSpace; }
+                set { m_system.m_simulationSpace = value; }
             }
         }
 
@@ -96,6 +103,13 @@ namespace UnityEngine
         {
             return withChildren ? gameObject.GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
         }
+    }
+
+    public enum ParticleSystemSimulationSpace
+    {
+        Local = 0,
+        World = 1,
+        Custom = 2
     }
 
     public enum ParticleSystemStopBehavior
