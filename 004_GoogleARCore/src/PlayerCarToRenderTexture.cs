@@ -26,6 +26,10 @@ public class PlayerCarToRenderTexture : MonoBehaviour
 
     private void OnDestroy()
 	{
+		if (m_carLivery != null)
+		{
+			m_carLivery.OnChange.RemoveListener(TakeCarScreenshot);
+		}
 		if (m_screenshotSubscriber == null)
 		{
 			return;
