@@ -15,6 +15,7 @@ public class PlayerProfile : ScriptableObject
 
     private Sprite m_profilePic;
     private UserData m_current = new UserData();
+    private int m_picRequest;
 
     public bool IsGettingProfilePic { get; private set; }
 
@@ -63,6 +64,7 @@ public class PlayerProfile : ScriptableObject
         // one loads.
         m_profilePic = null;
         IsGettingProfilePic = false;
+        var requestId = ++m_picRequest;
         m_current.UserName = username;
         m_current.FlagCount = flagCount;
 
@@ -74,6 +76,9 @@ public class PlayerProfile : ScriptableObject
             // Grab the picture from facebook
             Action<Texture2D> successTexture = texture =>
             {
+                if (requestId != m_picRequest)
+                    return;
+
                 if (texture == null)
                 {
                     Debug.LogWarning("No Facebook profile picture found...");
