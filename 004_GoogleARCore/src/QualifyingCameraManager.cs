@@ -236,8 +236,8 @@ public class QualifyingCameraManager : MonoBehaviour
 	{
 		List<int> sectorPoints = trackLayout.GetSectorPoints();
 		m_startFinishLine.transform.position = trackLayout.GetPointPosition(sectorPoints[0]).Convert();
-		// LookAt is given the line position plus the next point's position, not that point itself.
-		m_startFinishLine.transform.LookAt(m_startFinishLine.transform.position + trackLayout.GetPointPosition(sectorPoints[0] + 1).Convert());
+		// LookAt is given the next point's position itself.
+		m_startFinishLine.transform.LookAt(trackLayout.GetPointPosition(sectorPoints[0] + 1).Convert());
 
 		AlignEntireTrack(trackLayout);
 	}
