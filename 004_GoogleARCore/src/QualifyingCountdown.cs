@@ -21,9 +21,11 @@ public class QualifyingCountdown : MonoBehaviour
 
 	private bool m_isRaceRunning;
 
+	private object m_finishedRace;
+
 	private void Update()
 	{
-		if (!m_isRaceRunning && Game.Race != null)
+		if (!m_isRaceRunning && Game.Race != null && !ReferenceEquals(Game.Race, m_finishedRace))
 		{
 			SetupRace();
 		}
@@ -73,6 +75,7 @@ public class QualifyingCountdown : MonoBehaviour
 
 	private void OnQualifyingFinished()
 	{
+		m_finishedRace = Game.Race;
 		DisposeRace();
 	}
 
