@@ -961,8 +961,8 @@ namespace QuaroLia
                 // we didn't send a ready/unready message yet, but the server will tell us about it
                 if (msg.RivalReady != rival.m_qualifyingReadiedUp)
                 {
-                    rival.m_qualifyingReadiedUp = true;
-                    OnQualifyingPlayerReadyUp?.Invoke(RivalTeamIndex, true);
+                    rival.m_qualifyingReadiedUp = msg.RivalReady;
+                    OnQualifyingPlayerReadyUp?.Invoke(RivalTeamIndex, msg.RivalReady);
                 }
             }
 
@@ -1056,6 +1056,14 @@ namespace QuaroLia
             // tick's value.
             float deltaTime = msg.RaceTime - RaceTime;
 
+            // Commentary about driver position changes
+            m_oldRaceRanks.Clear();
+            for (int carIdx = 0; carIdx < Cars.NumCars; carIdx++)
+            {
+                ClientCar car = Cars.GetCar(carIdx);
+                m_oldRaceRanks.Add(car.RaceRank);
+            }
+
             if (Cars.NumCars > 0)
             {
                 // Tick updates are matched to cars by array position, so the server's order has to
@@ -1076,14 +1084,6 @@ namespace QuaroLia
 
                     clientCar.AnimateWheels(deltaTime);
                 }
-            }
-
-            // Commentary about driver position changes
-            m_oldRaceRanks.Clear();
-            for (int carIdx = 0; carIdx < Cars.NumCars; carIdx++)
-            {
-                ClientCar car = Cars.GetCar(carIdx);
-                m_oldRaceRanks.Add(car.RaceRank);
             }
 
             if (RaceMode == RaceMode.Qualifying)
