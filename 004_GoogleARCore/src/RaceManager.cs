@@ -121,6 +121,10 @@ public class RaceManager : MonoBehaviour
 
 	private void OnDisable()
 	{
+		foreach (RouterSubscription subscription in m_eventSubscriptions)
+		{
+			subscription.Dispose();
+		}
 		m_eventSubscriptions.Clear();
 		if (Game.Race != null)
 		{

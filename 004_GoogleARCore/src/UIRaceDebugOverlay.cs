@@ -61,8 +61,12 @@ public class UIRaceDebugOverlay : ZalnoviaScreenBase
 
     private void OnDisable()
     {
-        // Clearing the list drops the subscription handles, so OnEnable can add a fresh one
-        // without piling up entries.
+        // Each subscription is ended before the list is cleared, so OnEnable can add a fresh one
+        // without piling up handlers.
+        foreach (RouterSubscription subscription in m_eventSubscriptions)
+        {
+            subscription.Dispose();
+        }
         m_eventSubscriptions.Clear();
     }
 
