@@ -97,9 +97,9 @@ public class RaceWeekendData
                 return ERaceWeekendRound.AllOut;
             }
 
-            // When no round window contains the server time, this still reports Qualifying1, so
-            // callers can't tell "outside every round" from "in qualifying 1".
-            return ERaceWeekendRound.Qualifying1;
+            // When no round window contains the server time, this reports None, so callers can
+            // tell "outside every round" from "in qualifying 1".
+            return ERaceWeekendRound.None;
         }
     }
 
@@ -162,7 +162,7 @@ public class RaceWeekendData
                     return LocalisationKeys.RACE_WEEKEND_ALL_OUT_ROUND;
             }
 
-            // Only reached for values outside the five rounds, which CurrentRound never returns.
+            // Only reached for values outside the five rounds, such as None outside every round.
             return LocalisationKeys.None;
         }
     }

@@ -43,7 +43,10 @@ public class RaceWeekendGameModeItem : MonoBehaviour
         m_qualifyingRounds.Show(raceWeekend);
 
         m_roundEndCountdownParent.SetActive(started);
-        // This countdown target is set even before the weekend starts, when its parent is hidden.
-        m_endCountdown.TargetDate = raceWeekend.CurrentRoundData.EndDate;
+        // Before the weekend starts there is no round, and the countdown's parent is hidden.
+        if (started)
+        {
+            m_endCountdown.TargetDate = raceWeekend.CurrentRoundData.EndDate;
+        }
     }
 }
