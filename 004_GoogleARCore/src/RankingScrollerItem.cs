@@ -108,9 +108,9 @@ public class RankingScrollerItem : ZalnoviaScrollerItem
         }
         else
         {
-            // This lookup uses index, not rank, so it reads a different rank base than the client
+            // This lookup uses rank, so it reads the same rank base as the client
             // lookup above.
-            ServerCar serverCar = FakeServer.Race.Cars.GetCarAtRaceRank(index);
+            ServerCar serverCar = FakeServer.Race.Cars.GetCarAtRaceRank(rank);
             gapTime = serverCar.GapTime.ToString("0.000");
         }
 
