@@ -94,10 +94,11 @@ public class RewardedAdsManager : ZalnoviaSingleton<RewardedAdsManager>
 
     public void OnGotServerAds(IDictionary<string, object> response)
     {
-        // IsLoading stays true on a null response, so Update never asks again.
+        // IsLoading is cleared on a null response, so Update can ask again.
         if (response == null)
         {
             Debug.LogError("Got NULL response for Rewarded Ads Manager");
+            IsLoading = false;
             return;
         }
 
