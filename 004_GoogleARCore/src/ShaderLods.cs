@@ -76,7 +76,7 @@ public static class ShaderLods
 	{
 		Lod = lod;
 
-		for (int i = LowLod; i <= LowLod; ++i)
+		for (int i = LowLod; i <= HighLod; ++i)
 		{
 			string keyword = GetLodKeyword(i);
 			if (i == lod)
