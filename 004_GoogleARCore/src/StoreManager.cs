@@ -143,8 +143,8 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 	}
 	
 	/// <summary>
-	/// Category lists are rebuilt, but m_allItems is only appended to, so lookups by id or IAP id
-	/// return the first, oldest copy after a refresh.
+	/// Category lists and m_allItems are rebuilt from each response, so lookups by id or IAP id
+	/// return the latest copy after a refresh.
 	/// </summary>
 	public void StoreItemsReceived(IDictionary<string, object> response) {
 		ResponseHelper responseHelper = new ResponseHelper(response);
@@ -156,6 +156,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 		Boosts.Clear();
 		Cards.Clear();
 		Crates.Clear();
+		m_allItems.Clear();
 
 		if(entries != null) {
 			foreach(System.Object entry in entries) {
