@@ -299,6 +299,8 @@ public class LeagueAndTutorialTests
         m_game.Tap(viewer, "OnScreenshot");
         Assert.NotNull(m_game.Open<UIConfirmPopup>());
         m_game.Tap(m_game.Open<UIConfirmPopup>(), "Cancel", (GameObject)null);
+        // The way out of the viewer is back.
+        Assert.True(Part("m_exitARMode").activeSelf);
         NoExceptionsSince(exceptions);
         m_game.Home();
     }

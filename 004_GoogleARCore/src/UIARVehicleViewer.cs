@@ -237,6 +237,8 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 		data2.SetOneButton(isOneButton: true);
 		ZalnoviaScreenManager.OpenPopup(PopupNames.ConfirmPopup, data2);
 		m_photoWatermark.SetActive(false);
+		m_exitARMode.SetActive(value: true);
+		m_buttonCallouts.SetActive(value: true);
 	}
 
 	private void PreviewScreenshot()
@@ -256,6 +258,7 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 		string path = ZalnoviaCore.GetPictureStorageDirectory() + "/" + screenshotFilename;
 		Prime31.EtceteraAndroid.shareImageWithNativeShareIntent(path, ZalnoviaCore.Localise("AR_SCREENSHOT_SHARE"));
 		m_screenshotPreview.SetActive(value: false);
+		m_exitARMode.SetActive(value: true);
 		ShowButtonCallouts();
 	}
 
