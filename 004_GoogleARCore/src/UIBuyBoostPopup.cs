@@ -116,6 +116,12 @@ public class UIBuyBoostPopup : ZalnoviaScreenBase<UIBuyBoostPopup.Data>
         // Smallest bundle first.
         storeItems = storeItems.OrderBy(storeItem => storeItem.Amount).ToArray();
 
+        if (boostItems != null)
+        {
+            foreach (UIBuyBoostItem oldItem in boostItems)
+                EventRouter.Global.RemoveHandlerForAll(oldItem.Refresh);
+        }
+
         boostItems = new List<UIBuyBoostItem>(storeItems.Length);
 
         foreach (StoreItem storeItem in storeItems)
