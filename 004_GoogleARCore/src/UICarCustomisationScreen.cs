@@ -328,6 +328,7 @@ public class UICarCustomisationScreen : ZalnoviaScreenBase
         }
 
         m_lockedLiveriesSeen.Clear();
+        m_currentLiverySettings = null;
 
         // The hash taken here is compared on exit to decide whether a customisation is reported.
         m_previousHash = m_playerLivery.Hash;
