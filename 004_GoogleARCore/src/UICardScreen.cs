@@ -63,6 +63,10 @@ public class UICardScreen : ZalnoviaScreenBase
         // to drivers on first entry.
         if (Game.FTUE.ShouldScrollToNewDrivers == true)
         {
+            if (m_currentScreen == m_drivers)
+            {
+                m_drivers.Show();
+            }
             ShowDrivers();
         }
         else if (m_currentScreen == null)
