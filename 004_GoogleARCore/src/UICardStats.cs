@@ -259,7 +259,7 @@ public class UICardStats : MonoBehaviour
 			// maximum fills 0.6.
 			m_pitStopCurrent.value = 1f - pitStopTime / maxPitStopTime;
 			m_pitStopCurrentTime.text = pitStopTime.ToString("#.##s");
-			if (m_pitStopStat != null)
+			if (m_pitStopStat != null && comparisonValue.HasValue)
 			{
 				m_pitStopStat.SideBySide(equippedValue, comparisonValue.Value);
 			}
