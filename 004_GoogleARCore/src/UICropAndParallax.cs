@@ -72,6 +72,8 @@ public class UICropAndParallax : UIBehaviour
 
 	private Sprite m_sprite;
 
+	private Sprite m_croppedSprite;
+
 	private bool m_isRaw;
 
 	private bool m_isSetup;
@@ -126,7 +128,25 @@ public class UICropAndParallax : UIBehaviour
 			// Clears the generated sprite so the image goes back to its own sprite.
 			m_image.overrideSprite = null;
 		}
+		DestroySprite(m_croppedSprite);
+		m_croppedSprite = null;
 		base.OnDestroy();
+	}
+
+	private static void DestroySprite(Sprite sprite)
+	{
+		if (sprite == null)
+		{
+			return;
+		}
+		if (Application.isPlaying)
+		{
+			Object.Destroy(sprite);
+		}
+		else
+		{
+			Object.DestroyImmediate(sprite);
+		}
 	}
 
 	private void LateUpdate()
@@ -156,7 +176,10 @@ public class UICropAndParallax : UIBehaviour
 				{
 					// A new sprite is made from the sprite's texture for each update that gets
 					// this far.
-					m_image.overrideSprite = Sprite.Create(m_sprite.texture, ModifyImageRect(pos, m_sprite.textureRect), m_sprite.pivot, m_sprite.pixelsPerUnit, 0u, SpriteMeshType.FullRect, Vector4.zero);
+					Sprite previous = m_croppedSprite;
+					m_croppedSprite = Sprite.Create(m_sprite.texture, ModifyImageRect(pos, m_sprite.textureRect), m_sprite.pivot, m_sprite.pixelsPerUnit, 0u, SpriteMeshType.FullRect, Vector4.zero);
+					m_image.overrideSprite = m_croppedSprite;
+					DestroySprite(previous);
 				}
 			}
 		}
