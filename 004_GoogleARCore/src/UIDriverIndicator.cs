@@ -155,6 +155,7 @@ public class UIDriverIndicator : MonoBehaviour
         {
             m_lineRenderer.enabled = false;
             m_driverInfo.gameObject.SetActive(false);
+            positions.Remove(this);
             return;
         }
         // Fixes the depth so the viewport point maps onto a plane at a steady distance in front of
