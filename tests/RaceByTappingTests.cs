@@ -670,11 +670,21 @@ public class RaceByTappingTests
             Assert.True(owned > 0);
 
             UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
-            m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
-            var equip = m_game.Open<UIEquipBoostPopup>();
-            m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_grip), "Select");
+            UIEquipBoostPopup Equip(int driver)
+            {
+                m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver" + driver), "ShowBoostsPopup");
+                var equip = m_game.Open<UIEquipBoostPopup>();
+                m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_grip), "Select");
+                return equip;
+            }
+            m_game.Tap(Equip(0), "Close");
             Assert.Equal(k_grip, Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
-            m_game.Tap(equip, "Close");
+            // Tapped in the second driver's popup, the first driver's grip comes off the first.
+            m_game.Tap(Equip(1), "Close");
+            Assert.Empty(Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
+            Assert.Empty(Game.Race.Cars.GetLocalPlayerCar(1).BoostGuid);
+            m_game.Tap(Equip(0), "Close");
+            Assert.Equal(k_grip, Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
             m_game.RaceServer.Speed = 10f;
             ReadyUp(qualifying, ETyreType.Soft);
 

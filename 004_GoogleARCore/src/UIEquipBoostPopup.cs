@@ -94,11 +94,15 @@ public class UIEquipBoostPopup : ZalnoviaScreenBase
         string currentBoost = Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid;
         string currentPartnerBoost = Game.Race.Cars.GetLocalPlayerCar(1).BoostGuid;
 
-        // Tapping a boost already equipped on either car unequips it, but the clear is sent for
-        // m_driverIndex, not necessarily the car that holds it.
-        if (guid == currentBoost || guid == currentPartnerBoost)
+        // Tapping a boost already equipped on either car unequips it from the car that holds it.
+        if (guid == (m_driverIndex == 0 ? currentBoost : currentPartnerBoost))
         {
             UnequipBoost();
+        }
+        else if (guid == currentBoost || guid == currentPartnerBoost)
+        {
+            Game.Race.CmdSetBoost(m_driverIndex == 0 ? 1 : 0, string.Empty);
+            RefreshBoosts();
         }
         else
         {
