@@ -104,6 +104,7 @@ public class UIFTUEDialog : MonoBehaviour
                 m_OnFinished.Invoke();
 
             }
+            m_didFireFinalEvent = true;
             if(this.m_OnFinishedShowing != null)
             {
                 m_OnFinishedShowing.Invoke();
