@@ -141,12 +141,15 @@ public class UIHomeScreen:ZalnoviaScreenBase
 	
 	public void RefreshOfferDisplay()
 	{
-		// Rotation restarts from the first offer whenever the offer list changes, which keeps the
-		// index within the new list's bounds.
-		m_currentOffer = 0;
+		// Rotation restarts from the first offer when the index falls outside the current list,
+		// which keeps the index within the list's bounds.
 		m_offerPanelAnimator.ResetTrigger("StartRefresh");
 
 		List<StoreOfferItem> currentOffers = ZalnoviaSingleton<StoreManager>.Get.GetCurrentOffers();
+		if ( m_currentOffer >= currentOffers.Count )
+		{
+			m_currentOffer = 0;
+		}
 		if ( currentOffers.Count > 0)
 		{
 			m_offerPanelTimer.TargetDate = currentOffers[m_currentOffer].OfferEnd;
