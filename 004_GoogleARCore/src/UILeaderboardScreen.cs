@@ -307,8 +307,11 @@ public class UILeaderboardScreen : ZalnoviaScreenBase
 			numGlobalLeaderboardItems = numGlobalLeaderboardItems + 1;
 		}
 		
-		LeagueScrollerItem item = m_friendLeaderboardScrollRect.ContentItem.GetComponent<LeagueScrollerItem>();
+		LeagueScrollerItem item = m_globalLeaderboardScrollRect.ContentItem.GetComponent<LeagueScrollerItem>();
 		item.LeaderboardType = ELeaderboardType.Global;
+
+		m_globalLeaderboardScrollRect.SpawnItems(numGlobalLeaderboardItems);
+		m_globalLeaderboardScrollRect.SnapToIndex(_playerPosition, ScrollSnapAlignment.SnapToCenter);
 
 		m_leagueTab.SetBool("On", false);
 		m_friendsTab.SetBool("On", false);
