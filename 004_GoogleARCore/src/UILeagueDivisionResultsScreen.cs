@@ -51,12 +51,12 @@ public class UILeagueDivisionResultsScreen : ZalnoviaScreenBase
 		}
 		// A positive change means promotion and lowers the division index. The scroller centres on
 		// the larger of the old and new indices, so with 5 divisions, old 2 and change +1, it
-		// shows index 2 at item 3.
+		// shows index 2 at item 2.
 		int divisionPromotionCount = m_prizeDetails.GetDivisionChangeInRewards();
 		int oldDivisionIndex = (int)Game.LeaderboardManager.CurrentDivision;
 		int newDivisionIndex = oldDivisionIndex - divisionPromotionCount;
 		int displayIndex = System.Math.Max(newDivisionIndex, oldDivisionIndex);
-		int itemIndex = Game.LeaderboardManager.NumberOfDivisions - displayIndex;
+		int itemIndex = Game.LeaderboardManager.NumberOfDivisions - 1 - displayIndex;
 
 		m_leagueScrollRect.SpawnItems(Game.LeaderboardManager.NumberOfDivisions);
 		m_leagueScrollRect.SnapToIndex(itemIndex, ScrollSnapAlignment.SnapToCenter);
