@@ -183,12 +183,18 @@ public class LeagueScrollerItem : F1ScrollRectItem
         if (m_playerPic && !string.IsNullOrEmpty(m_leaderboardEntry.SocialID))
         {              
             // The profile picture is loaded through a callback; a null texture keeps the current
-            // sprite.
-            ZalnoviaSingleton<Game>.Get.GetFacebookProfilePic(m_leaderboardEntry.SocialID, delegate(Texture2D texture)
+            // sprite, and so does a row reused for another player meanwhile.
+            string socialId = m_leaderboardEntry.SocialID;
+            ZalnoviaSingleton<Game>.Get.GetFacebookProfilePic(socialId, delegate(Texture2D texture)
             {
                 if (texture == null)
                 {
                     Debug.LogWarning("No Facebook profile picture found...");
+                    return;
+                }
+
+                if (m_leaderboardEntry == null || m_leaderboardEntry.SocialID != socialId)
+                {
                     return;
                 }
 

@@ -58,7 +58,7 @@ public class UILeagueResultsPlayerScrollerItem : F1ScrollRectItem
         {            
             Game.Get.GetFacebookProfilePic(zalnoviaUser.FacebookID, (texture)=>
             {
-                GotPlayerPicture(m_currentUserId, texture);
+                GotPlayerPicture(userId, texture);
             });
         }
     }
