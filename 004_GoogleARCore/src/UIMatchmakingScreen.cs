@@ -244,6 +244,8 @@ public class UIMatchmakingScreen : ZalnoviaScreenBase
 		if (Game.SeriesList.IsRaceWeekend)
 		{
 			m_opponentFlags.text = Game.RaceWeekend.GetPlayerScore(m_rival.Current).ToString("N0");
+			m_opponentImage.sprite = m_rival.ProfilePic;
+			m_hasOpponentProfilePic = !m_rival.IsGettingProfilePic;
 		}
 		else
 		{
