@@ -702,6 +702,8 @@ public class RaceByTappingTests
             BoostCard grip = Game.CardManager.GetBoostCard(k_grip);
             Assert.Equal(new[] { grip.CornersTier + "%", grip.GripTier + "%" },
                 BootedGame.Field<UIBoostEffect[]>(widget, "m_boostEffects").Take(2).Select(effect => BootedGame.Field<ZalnoviaText>(effect, "m_effectName").text));
+            // They come in for the race.
+            Assert.All(BootedGame.Field<UIBoostEffect[]>(widget, "m_boostEffects").Take(2), effect => Assert.True(effect.GetComponent<ZalnoviaAnimatedUI>().GetBool("BoostEntry")));
             m_game.Tap(screen, "TogglePitOptions", 0);
             m_game.Tap(BootedGame.Field<UIPitControls>(screen, "m_driver1PitControls"), "SelectHard");
             Until(() => car.NumPitStops > 0);

@@ -133,6 +133,7 @@ public class UIRaceBoost : MonoBehaviour
 		{
 			// Effects are shown as percentages here, unlike the inventory card, which shows names.
 			m_boostEffects[i].SetEffect(modifiers[i], true);
+			BoostEffectStart(m_boostEffects[i]);
 		}
 
 		m_didSetupBoost = true;
