@@ -311,6 +311,9 @@ public class HomeScreenTests
         UIStoreOfferItem[] pages = carousel.GetComponentsInChildren<UIStoreOfferItem>();
         Assert.Equal(offers.Count + Game.NewsCampaignManager.CurrentCampaigns.Count, carousel.GetComponentInChildren<F1ScrollRect>().NumItemsInScroller);
         Assert.Equal(offers.Select(offer => offer.DisplayName), pages.Select(page => page.GetComponentsInChildren<ZalnoviaTextPro>().Single(text => text.name == "m_largeTypeAboveTitleText").text));
+        // The two rewards' titles both show, the second on the right.
+        Assert.Equal(2, offers[0].Contents.Count);
+        Assert.True(BootedGame.Field<ZalnoviaText>(pages[0], "m_rightItemTitle").transform.parent.gameObject.activeSelf);
         m_game.Tap(carousel, "Close");
         AssertNothingThrew();
     }

@@ -226,6 +226,7 @@ public class UIStoreOfferItem : F1ScrollRectItem
 			{
 				imageFront = m_centerItemIcon;
 				imageAdditive = m_centerItemIconAdditive;
+				title = m_centerItemTitle;
 			}
 		}
 
