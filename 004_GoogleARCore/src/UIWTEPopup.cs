@@ -56,9 +56,9 @@ public class UIWTEPopup : ZalnoviaScreenBase
         var ads = promotion.Ads;
         m_wteTimer.TargetDate = Game.ServerTime.AddSeconds(promotion.TimeRemaining);
 
-        // Items are built only on the first refresh, so a later refresh with more ads than the
-        // first one would index past the array.
-        if(m_adUIItems == null)
+        // Items are built on the first refresh, and rebuilt when a later refresh has more ads
+        // than the array can hold.
+        if(m_adUIItems == null || m_adUIItems.Length < ads.Count - 1)
         {
             InstantiateUIItems(ads);
         }
@@ -136,6 +136,8 @@ public class UIWTEPopup : ZalnoviaScreenBase
         else
         {
             Debug.LogWarning("No ads available to watch!");
+            ZalnoviaScreenManager.ClosePopup(PopupNames.LoadingPopup);
+            IsWatchingAd = false;
         }
     }
 
