@@ -52,6 +52,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
     private IDictionary<string, object> tokenProperties;
     private Prefs tokenPrefs;
     private RESTAPIRequest activeRequest;
+    private RESTAPIRequest pendingLoginFlowRequest;
     private LinkedList<RESTAPIRequest> requests;
     private bool restrictMaxRequestRequeue = false;
     private int m_overrideRetryAttempts = 3;
@@ -680,8 +681,9 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 
                 // The sign-in state machine runs on every loop pass while connected. Factory and
                 // Login (and Register, unless an upgrade is required) push a new sign-in request
-                // to the front of the queue. So the same step can be queued more than once before
-                // its response arrives and changes the state.
+                // to the front of the queue. A step that is still waiting in the queue is not
+                // pushed again.
+                if (this.pendingLoginFlowRequest == null || !this.requests.Contains(this.pendingLoginFlowRequest))
                 switch (this.state)
                 {
                     case RESTAPIConnectionState.Factory:
@@ -1233,6 +1235,14 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
         {
             // writeToken is false because WriteToken below runs only after tokenType has been
             // updated. Writing here would check the old type and skip saving an Access token.
+            // A response with no token fails the step as an error status does.
+            if (!response.ContainsKey(tokenKey))
+            {
+                this.IncrementBackoffIndex();
+                if (this.LogInFailure != null)
+                    this.LogInFailure(ZalnoviaBackend.AuthenticationError.Unknown, null, null);
+                return;
+            }
             this.SetToken(response[tokenKey] as string, false);
             this.tokenType = nextState;
             this.state = nextState;
@@ -1297,6 +1307,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
             
             EventRouter.Global.RouteEvent(GameEventCode.Network_RequestFailed, statusCode, errorMessage);
         });
+        this.pendingLoginFlowRequest = request;
         this.requests.AddFirst(request);
     }
 
@@ -1314,6 +1325,13 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 
         var request = new RESTAPIRequest(this.hostPath + "api/game/associate", payload != null ? MiniJSON.Encode(payload) : null, headers, (response) =>
         {
+            // A response with no token fails the association as an error status does.
+            if (!response.ContainsKey("accessToken"))
+            {
+                if (this.AssociateFailure != null)
+                    this.AssociateFailure(provider, ZalnoviaBackend.AssociationError.Unknown);
+                return;
+            }
             var accessToken = response["accessToken"] as string;
             var tokenProps = this.GetTokenProperties(accessToken);
             // The comparison is by userId claim. Reading the token's properties fails if the
@@ -1586,8 +1604,8 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
                 parts[i] += '=';
         }
 
-        // Plain base64 is used here, so a part holding '-' or '_' makes FromBase64String throw.
-        var decodedBytes = Convert.FromBase64String(parts[1]);
+        // URL-safe characters '-' and '_' are mapped to '+' and '/' before decoding.
+        var decodedBytes = Convert.FromBase64String(parts[1].Replace('-', '+').Replace('_', '/'));
         var decoded = System.Text.Encoding.UTF8.GetString(decodedBytes);
         var decodedDict = MiniJSON.Decode(decoded) as IDictionary<string, object>;
         propsDictionary = new Dictionary<string, object>(decodedDict.Count);
