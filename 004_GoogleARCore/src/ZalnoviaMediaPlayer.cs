@@ -39,7 +39,7 @@ public class ZalnoviaMediaPlayer : MonoBehaviour, IPointerClickHandler
     /// </summary>
     public void Play(string path, bool loop = false, bool muteAudio = false)
     {
-        if (renderTarget != null)
+        if (renderTarget != null && mediaPlayer != null)
         {
             var img = renderTarget.GetComponent<RawImage>();
 
