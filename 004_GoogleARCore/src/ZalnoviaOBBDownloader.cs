@@ -275,7 +275,7 @@ public class ZalnoviaOBBDownloader : MonoBehaviour {
         yield return www;
 
         // A file that fails to read is only logged. The remaining files are still extracted.
-        if (www.bytes != null) {
+        if (String.IsNullOrEmpty(www.error) && www.bytes != null) {
             // Save the file to persistent data
             //
             string sFilePath = Application.persistentDataPath + "/StreamingAssets/" + sFile;
