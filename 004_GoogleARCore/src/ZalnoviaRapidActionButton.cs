@@ -299,6 +299,7 @@ public class ZalnoviaRapidActionButton : ZalnoviaEventTrigger, ICloneAndDeprecat
         {
             m_parentScreen = null;
             FindParentScreen();
+            m_hasParentScreen = m_parentScreen != null;
         }
     }
     
@@ -336,7 +337,7 @@ public class ZalnoviaRapidActionButton : ZalnoviaEventTrigger, ICloneAndDeprecat
     {
         // Dragging onto the button with the mouse or touch held presses it if the gesture
         // controller allows dragging.
-        if( Input.GetMouseButton( 0 ) &&
+        if( m_interactable && Input.GetMouseButton( 0 ) &&
             GestureController.CanDrag)
         {
             SetPressed( true );
@@ -574,8 +575,9 @@ public class ZalnoviaRapidActionButton : ZalnoviaEventTrigger, ICloneAndDeprecat
 
     private void SetPressed(bool isPressed)
     {
-        // The pressed flag is set before anything else, even when not interactable, so Update can
-        // clear a stale press.
+        // The pressed flag is set first, after noting its previous value, even when not
+        // interactable, so Update can clear a stale press.
+        bool wasPressed = m_isPressed;
         m_isPressed = isPressed;
 
         string custom = m_actionType.Value == RapidActionType.Custom ? m_customActionString : null;
@@ -622,7 +624,7 @@ public class ZalnoviaRapidActionButton : ZalnoviaEventTrigger, ICloneAndDeprecat
                     break;
             }
         }
-        else if (m_interactable)
+        else if (m_interactable && wasPressed)
         {
             PlaySound(m_buttonUpSound.Value);
             if (m_hasParentScreen)
