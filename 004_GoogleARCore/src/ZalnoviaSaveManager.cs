@@ -930,9 +930,16 @@ public class ZalnoviaSaveManager<T> : MonoBehaviour
 		}
 		catch (Exception e)
 		{
-			// A failed write leaves no temp file, or an empty one, so the main save is not
-			// replaced.
+			// A failed write leaves no temp file, so the main save is not replaced.
 			ZalnoviaCore.Log("ZalnoviaSave: ERROR unable to open/create JSON file " + path + " message=" + e.Message);
+			try
+			{
+				File.Delete(path);
+			}
+			catch (Exception deleteException)
+			{
+				ZalnoviaCore.Log("ZalnoviaSave: ERROR unable to delete JSON file " + path + " message=" + deleteException.Message);
+			}
 		}
 	}
 
