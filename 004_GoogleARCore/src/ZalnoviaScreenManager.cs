@@ -1069,7 +1069,20 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 			// prevent duplicate loading
 			if (m_dict[request.m_resourceIndex].LoadRequested)
 			{
-				return;
+				if(request.m_openOnLoad == false)
+				{
+					return;
+				}
+
+				// an open request replaces a load already in flight so the asset opens when ready
+				int loadingIndex = m_loadingQueue.FindIndex(r => r.m_resourceIndex == request.m_resourceIndex);
+				if(loadingIndex >= 0)
+				{
+					request.SetAsyncType(Resources.LoadAsync(request.m_path));
+					m_loadingQueue[loadingIndex] = request;
+					GestureController.WaitingForScreens = true;
+					return;
+				}
 			}
 			else
 			{
