@@ -1291,13 +1291,13 @@ public class ZalnoviaSocial: ZalnoviaSingleton<ZalnoviaSocial>
 		{
 			case EScoreFormatType.k_eInteger:						sScore = nScore.ToString("n0");														break;
 			case EScoreFormatType.k_eFixedPoint1DP:					sScore = string.Format("{0}.{1}", nScore/10, nScore%10);							break;
-			case EScoreFormatType.k_eFixedPoint2DP:					sScore = string.Format("{0}.{1}", nScore/100, nScore%100);							break;
-			case EScoreFormatType.k_eFixedPoint3DP:					sScore = string.Format("{0}.{1}", nScore/1000, nScore%1000);						break;
+			case EScoreFormatType.k_eFixedPoint2DP:					sScore = string.Format("{0}.{1:00}", nScore/100, nScore%100);							break;
+			case EScoreFormatType.k_eFixedPoint3DP:					sScore = string.Format("{0}.{1:000}", nScore/1000, nScore%1000);						break;
 			case EScoreFormatType.k_eElapsedTimeMin:				sScore = string.Format("{0}.{1}", nScore/60, nScore%60);							break;
 			case EScoreFormatType.k_eElapsedTimeSec:				sScore = string.Format("{0}.{1}.{2}", nScore/3600, (nScore%3600)/60, (nScore%3600)%60);			break;
 			case EScoreFormatType.k_eElapsedTimeHun:				sScore = string.Format("{0}.{1}.{2}.{3}", nScore/360000, (nScore%360000)/6000, ((nScore%360000)%6000)/100, ((nScore%360000)%6000)%100);	break;
 			case EScoreFormatType.k_eMoneyWhole:					sScore = string.Format("{0}", nScore);												break;
-			case EScoreFormatType.k_eMoney2DP:						sScore = string.Format("{0}.{1}", nScore/100, nScore%100);							break;
+			case EScoreFormatType.k_eMoney2DP:						sScore = string.Format("{0}.{1:00}", nScore/100, nScore%100);							break;
 			default:												sScore = string.Format("{0}", nScore);												break;
 		}
 		return sScore;
