@@ -34,12 +34,12 @@ public class iPhoneXScreenPadding : MonoBehaviour
 		Vector2 offsetMax = Vector2.zero;
 		
 		// calculate the safezone size
-		offsetMax.x = -safeArea.x * m_canvasReferenceScale;
-		offsetMax.y = -safeArea.y * m_canvasReferenceScale;
+		offsetMin.x = safeArea.x * m_canvasReferenceScale;
+		offsetMin.y = safeArea.y * m_canvasReferenceScale;
 		// Offsets are the safe-area insets in canvas units; the max side is negated, which pulls
 		// the edge inwards.
-		offsetMin.x = (Screen.width - safeArea.width + safeArea.x) * m_canvasReferenceScale;
-		offsetMin.y = (Screen.height - safeArea.height - safeArea.y) * m_canvasReferenceScale;
+		offsetMax.x = -(Screen.width - safeArea.width - safeArea.x) * m_canvasReferenceScale;
+		offsetMax.y = -(Screen.height - safeArea.height - safeArea.y) * m_canvasReferenceScale;
 
 		// update safezone offsets
 		rt.offsetMin = offsetMin;
