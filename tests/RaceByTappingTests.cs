@@ -172,6 +172,9 @@ public class RaceByTappingTests
             ReadyUp(ToQualifying("SelectGameMode_LocalMatch"), ETyreType.Hard);
             Assert.NotNull(FakeServer.Race);
             Assert.Equal(1 + 2 * 12, Game.Race.Cars.NumCars);
+            // The other teams' cars race in view too.
+            m_game.RunFrames(2);
+            Assert.Contains(Game.Race.Cars, car => !car.IsPlayerOrRival && !car.IsSafetyCar && BootedGame.Field<GameObject>(car.Effects, "m_model").activeSelf);
             Assert.All(FakeServer.Race.Cars.Where(car => car.TeamIndex == Game.Race.PlayerTeamIndex), car => Assert.Equal(ETyreType.Hard, car.CurrentTyres));
             ClientRace.SetSpeed(10f);
             UIRaceWinningsScreen winnings = ToWinnings();
@@ -667,11 +670,21 @@ public class RaceByTappingTests
             Assert.True(owned > 0);
 
             UIAutoQualifyingScreen qualifying = ToQualifying("SelectGameMode_Duel");
-            m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver0"), "ShowBoostsPopup");
-            var equip = m_game.Open<UIEquipBoostPopup>();
-            m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_grip), "Select");
+            UIEquipBoostPopup Equip(int driver)
+            {
+                m_game.Tap(BootedGame.Field<UIQualifyingDriver>(qualifying, "m_playerDriver" + driver), "ShowBoostsPopup");
+                var equip = m_game.Open<UIEquipBoostPopup>();
+                m_game.Tap(equip.GetComponentsInChildren<UIBoost>().Single(boost => BootedGame.Field<BoostCard>(boost, "m_boost").GUID == k_grip), "Select");
+                return equip;
+            }
+            m_game.Tap(Equip(0), "Close");
             Assert.Equal(k_grip, Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
-            m_game.Tap(equip, "Close");
+            // Tapped in the second driver's popup, the first driver's grip comes off the first.
+            m_game.Tap(Equip(1), "Close");
+            Assert.Empty(Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
+            Assert.Empty(Game.Race.Cars.GetLocalPlayerCar(1).BoostGuid);
+            m_game.Tap(Equip(0), "Close");
+            Assert.Equal(k_grip, Game.Race.Cars.GetLocalPlayerCar(0).BoostGuid);
             m_game.RaceServer.Speed = 10f;
             ReadyUp(qualifying, ETyreType.Soft);
 
@@ -689,6 +702,8 @@ public class RaceByTappingTests
             BoostCard grip = Game.CardManager.GetBoostCard(k_grip);
             Assert.Equal(new[] { grip.CornersTier + "%", grip.GripTier + "%" },
                 BootedGame.Field<UIBoostEffect[]>(widget, "m_boostEffects").Take(2).Select(effect => BootedGame.Field<ZalnoviaText>(effect, "m_effectName").text));
+            // They come in for the race.
+            Assert.All(BootedGame.Field<UIBoostEffect[]>(widget, "m_boostEffects").Take(2), effect => Assert.True(effect.GetComponent<ZalnoviaAnimatedUI>().GetBool("BoostEntry")));
             m_game.Tap(screen, "TogglePitOptions", 0);
             m_game.Tap(BootedGame.Field<UIPitControls>(screen, "m_driver1PitControls"), "SelectHard");
             Until(() => car.NumPitStops > 0);

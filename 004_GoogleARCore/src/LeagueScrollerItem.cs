@@ -51,9 +51,9 @@ public class LeagueScrollerItem : F1ScrollRectItem
                 int relegationSlots = currentDivisionData.RelegationSlots;
                 if (relegationSlots > 0)
                 {
-                    // The relegation divider sits at list position BucketSize - RelegationSlots;
-                    // every row after it moves back one entry.
-                    int index2 = (Game.LeaderboardManager.WeeklyEvent.BucketSize - currentDivisionData.RelegationSlots);
+                    // The relegation divider sits at list position BucketSize - RelegationSlots, one
+                    // later when a promotion divider precedes it; every row after it moves back one entry.
+                    int index2 = (Game.LeaderboardManager.WeeklyEvent.BucketSize - currentDivisionData.RelegationSlots) + (currentDivisionData.PromotionSlots > 0 ? 1 : 0);
                     if (index > index2)
                     {
                         --newIndex;
@@ -183,12 +183,18 @@ public class LeagueScrollerItem : F1ScrollRectItem
         if (m_playerPic && !string.IsNullOrEmpty(m_leaderboardEntry.SocialID))
         {              
             // The profile picture is loaded through a callback; a null texture keeps the current
-            // sprite.
-            ZalnoviaSingleton<Game>.Get.GetFacebookProfilePic(m_leaderboardEntry.SocialID, delegate(Texture2D texture)
+            // sprite, and so does a row reused for another player meanwhile.
+            string socialId = m_leaderboardEntry.SocialID;
+            ZalnoviaSingleton<Game>.Get.GetFacebookProfilePic(socialId, delegate(Texture2D texture)
             {
                 if (texture == null)
                 {
                     Debug.LogWarning("No Facebook profile picture found...");
+                    return;
+                }
+
+                if (m_leaderboardEntry == null || m_leaderboardEntry.SocialID != socialId)
+                {
                     return;
                 }
 
