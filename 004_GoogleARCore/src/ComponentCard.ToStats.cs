@@ -1,5 +1,5 @@
 /// <summary>
-/// The car part card's stats as the race takes them (QuaroLia.CarStats: issue 10's ComponentData).
+/// The car part card's stats as the race takes them (QuaroLia.CarStats' ComponentData).
 /// </summary>
 public partial class ComponentCard
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// The driver card's stats as the race takes them (QuaroLia.CarStats: issue 10's DriverData).
+/// The driver card's stats as the race takes them (QuaroLia.CarStats' DriverData).
 /// </summary>
 public partial class DriverCard
 {
