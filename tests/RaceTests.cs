@@ -16,9 +16,9 @@ using Xunit;
 using Zalnovia.Core.UDP;
 
 /// <summary>
-/// The online race's handshake as a client sees it: ClientToServerNetworking (the 003 UDP session
-/// with the 001 messages) against the race server on 127.0.0.1, a recorder in the client's part
-/// (RaceFlowTests run the race through the game's own ClientRace).
+/// The online race's handshake as a client sees it: ClientToServerNetworking (the Zalnovia.Core.UDP
+/// session with the QuaroLia.Messages race messages) against the race server on 127.0.0.1, a
+/// recorder in the client's part (RaceFlowTests run the race through the game's own ClientRace).
 /// </summary>
 public class RaceTests
 {

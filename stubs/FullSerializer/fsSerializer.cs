@@ -4,7 +4,7 @@
 // object come back as Dictionary<string, object>, List<object>, string, long, double, bool or null;
 // a value written with its type ({"$type": name, "$content": value}, or the type's members beside
 // "$type") comes back as that type. fsIAotConverter and fsMemberSerialization stay in
-// 004_GoogleARCore/src/FullSerializer.
+// Game/FullSerializer.
 using System;
 using System.Collections.Generic;
 using System.IO;

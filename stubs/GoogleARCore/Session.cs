@@ -2,7 +2,7 @@
 // ARCoreSession, SessionStatus, DetectedPlane, ApkAvailabilityStatus, AsyncTask, AndroidPermissionsManager and its
 // result; GoogleARCore.CrossPlatform.XPAnchor; GoogleARCoreInternal.NativeSession). The AR device is
 // not here: AR is not supported, no plane is ever detected, and permission requests answer refused.
-// The SDK's enums stay in 004_GoogleARCore/src/GoogleARCore*.
+// The SDK's enums stay in Game/GoogleARCore*.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

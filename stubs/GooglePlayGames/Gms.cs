@@ -1,5 +1,5 @@
 // Stand-in for the Google Play Games plugin's Android bindings (Com.Google.Android.Gms: the types
-// the bindings in 004 name but do not declare). Only names: nothing on this device talks to Google
+// the bindings in the game name but do not declare). Only names: nothing on this device talks to Google
 // Play services.
 namespace Com.Google.Android.Gms.Common.Api
 {

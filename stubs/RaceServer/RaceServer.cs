@@ -1,5 +1,5 @@
 // Stand-in for the game's online race server (the server is not here): the same simulation
-// (ServerRace) behind a UDP endpoint, the 003 library's ZalnoviaUDPClient with a
+// (ServerRace) behind a UDP endpoint, the Zalnovia.Core.UDP library's ZalnoviaUDPClient with a
 // ServerSessionMessageHandler per match. A packet is taken only for a race the REST server
 // (RestServer) matchmade, with the proof of identity made from that match's key; the player
 // races the simulation's cars and a bot rival, boosts the player buys before the race are bought
