@@ -166,8 +166,7 @@ public class UICropAndParallax : UIBehaviour
 				float height = m_rawImage.mainTexture.height;
 				Rect rect = new Rect(0f, 0f, width, height);
 				rect = ModifyImageRect(pos, rect);
-				Rect uvRect = new Rect(rect.x / width, rect.y / height, rect.width / width, rect.height / height);
-				m_rawImage.uvRect = uvRect;
+				m_rawImage.uvRect = new Rect(rect.x / width, rect.y / height, rect.width / width, rect.height / height);
 			}
 			else
 			{
@@ -253,115 +252,111 @@ public class UICropAndParallax : UIBehaviour
 
 	private Vector2 CalculatePosition()
 	{
-		float num;
+		float posX;
 		if (m_horizontal && m_mode == CroppingMode.Parallax)
 		{
 			// Boost shrinks the travel distance: boost 1 leaves 5% of the half width, so full
 			// offset is reached 20 times sooner.
 			float canvasHalfWidth = m_canvasHalfWidth * (1f - 0.95f * m_parallaxBoost);
-			Vector3 position = m_rect.position;
 			// Gives -1 to 1 from the rect's distance to the canvas centre plus the offset.
-			num = Mathf.Clamp((position.x - m_canvasHalfWidth) / canvasHalfWidth + m_xOffset, -1f, 1f);
+			posX = Mathf.Clamp((m_rect.position.x - m_canvasHalfWidth) / canvasHalfWidth + m_xOffset, -1f, 1f);
 		}
 		else
 		{
-			num = Mathf.Clamp(m_xOffset, -1f, 1f);
+			posX = Mathf.Clamp(m_xOffset, -1f, 1f);
 		}
-		float num2;
+		float posY;
 		if (m_vertical && m_mode == CroppingMode.Parallax)
 		{
 			float canvasHalfHeight = m_canvasHalfHeight * (1f - 0.95f * m_parallaxBoost);
-			num2 = Mathf.Clamp((m_rect.position.y - m_canvasHalfHeight) / canvasHalfHeight + m_yOffset, -1f, 1f);
+			posY = Mathf.Clamp((m_rect.position.y - m_canvasHalfHeight) / canvasHalfHeight + m_yOffset, -1f, 1f);
 		}
 		else
 		{
-			num2 = Mathf.Clamp(m_yOffset, -1f, 1f);
+			posY = Mathf.Clamp(m_yOffset, -1f, 1f);
 		}
 		if (m_useGyroscope)
 		{
-			Vector3 vector = Input.acceleration;
+			Vector3 tilt = Input.acceleration;
 			// Guards normalizing a zero vector.
-			if (vector.sqrMagnitude == 0f)
+			if (tilt.sqrMagnitude == 0f)
 			{
-				vector = Vector3.zero;
+				tilt = Vector3.zero;
 			}
 			else
 			{
-				vector = vector.normalized;
+				tilt = tilt.normalized;
 			}
 			// Smaller damping follows the tilt faster; above about one damping interval per frame
 			// it jumps straight there.
-			m_acceleration = Vector3.Lerp(m_acceleration, vector, Time.unscaledDeltaTime / m_damping);
+			m_acceleration = Vector3.Lerp(m_acceleration, tilt, Time.unscaledDeltaTime / m_damping);
 			// The sign of the amount flips the tilt direction.
-			num = Mathf.Clamp(num + m_acceleration.x * m_xSensitivity * Mathf.Sign(m_amount), -1f, 1f);
-			num2 = Mathf.Clamp(num2 + m_acceleration.y * m_ySensitivity * Mathf.Sign(m_amount), -1f, 1f);
+			posX = Mathf.Clamp(posX + m_acceleration.x * m_xSensitivity * Mathf.Sign(m_amount), -1f, 1f);
+			posY = Mathf.Clamp(posY + m_acceleration.y * m_ySensitivity * Mathf.Sign(m_amount), -1f, 1f);
 		}
-		return new Vector2(num, num2);
+		return new Vector2(posX, posY);
 	}
 
 	private Rect ModifyImageRect(Vector2 pos, Rect rect)
 	{
-		float num = 1f;
-		float num2 = 1f;
-		float num3 = Mathf.Abs(m_amount);
+		float scaleX = 1f;
+		float scaleY = 1f;
+		float trim = Mathf.Abs(m_amount);
 		// A negative amount crops nothing in Crop mode.
 		if (m_mode == CroppingMode.Crop && m_amount < 0f)
 		{
-			num3 = 0f;
+			trim = 0f;
 		}
 		// Trim is limited to the texture width, or else its height; the vertical trim follows the
 		// texture aspect.
-		if (Mathf.Abs(num3) > rect.width)
+		if (Mathf.Abs(trim) > rect.width)
 		{
-			num3 = rect.width * Mathf.Sign(m_amount);
+			trim = rect.width * Mathf.Sign(m_amount);
 		}
-		else if (Mathf.Abs(num3) > rect.height)
+		else if (Mathf.Abs(trim) > rect.height)
 		{
-			num3 = rect.height * Mathf.Sign(m_amount);
+			trim = rect.height * Mathf.Sign(m_amount);
 		}
-		float num4 = num3;
-		float num5 = num3 * rect.height / rect.width;
+		float trimX = trim;
+		float trimY = trim * rect.height / rect.width;
 		if (m_preserveAspect || m_mode == CroppingMode.Crop)
 		{
-			float num6 = m_rect.rect.height / m_rect.rect.width;
-			float num7 = rect.height / rect.width;
+			float rectAspect = m_rect.rect.height / m_rect.rect.width;
+			float textureAspect = rect.height / rect.width;
 			// Scales down the axis with spare room so the shown area matches the rect's aspect; a
 			// 1:1 rect on a 2:1-tall texture keeps half the height.
-			if (num6 < num7)
+			if (rectAspect < textureAspect)
 			{
-				float num8 = num6 / num7;
-				num2 = num8;
+				scaleY = rectAspect / textureAspect;
 			}
-			else if (1f / num6 < 1f / num7)
+			else if (1f / rectAspect < 1f / textureAspect)
 			{
-				float num9 = 1f / num6 / (1f / num7);
-				num = num9;
+				scaleX = 1f / rectAspect / (1f / textureAspect);
 			}
 		}
 		// pos -1..1 moves the window across the trimmed margin: at -1 it sits at the left edge, at
 		// 1 it shifts by the full trim.
-		float num10 = rect.x + num4 / 2f + pos.x * num4 / 2f;
-		float num11 = rect.y + num5 / 2f + pos.y * num5 / 2f;
-		float num12 = rect.width - num4;
-		float num13 = rect.height - num5;
-		if (num2 < 1f)
+		float cropX = rect.x + trimX / 2f + pos.x * trimX / 2f;
+		float cropY = rect.y + trimY / 2f + pos.y * trimY / 2f;
+		float cropWidth = rect.width - trimX;
+		float cropHeight = rect.height - trimY;
+		if (scaleY < 1f)
 		{
-			num11 += num13 * (1f - num2) * pos.y * 0.5f;
+			cropY += cropHeight * (1f - scaleY) * pos.y * 0.5f;
 		}
-		if (num < 1f)
+		if (scaleX < 1f)
 		{
-			num10 += num12 * (1f - num) * pos.x * 0.5f;
+			cropX += cropWidth * (1f - scaleX) * pos.x * 0.5f;
 		}
 		// Keeps the region at least one pixel in each direction.
-		if (num12 < 1f)
+		if (cropWidth < 1f)
 		{
-			num12 = 1f;
+			cropWidth = 1f;
 		}
-		if (num13 < 1f)
+		if (cropHeight < 1f)
 		{
-			num13 = 1f;
+			cropHeight = 1f;
 		}
-		rect = new Rect(num10 + num12 * (1f - num) * 0.5f, num11 + num13 * (1f - num2) * 0.5f, num12 * num, num13 * num2);
-		return rect;
+		return new Rect(cropX + cropWidth * (1f - scaleX) * 0.5f, cropY + cropHeight * (1f - scaleY) * 0.5f, cropWidth * scaleX, cropHeight * scaleY);
 	}
 }
