@@ -62,8 +62,8 @@ public class UICardStats : MonoBehaviour
 			{
 				// Labels run from the maximum time down to zero, for example four labels with a
 				// maximum of 6 give 6.0s, 4.0s, 2.0s and 0.0s. A single label divides by zero.
-				float num = 1f - (float)i * (1f / (float)(m_timestamps.Length - 1));
-				m_timestamps[i].text = (num * maxPitStopTime).ToString("0.0s");
+				float fraction = 1f - (float)i * (1f / (float)(m_timestamps.Length - 1));
+				m_timestamps[i].text = (fraction * maxPitStopTime).ToString("0.0s");
 			}
 		}
 	}
@@ -91,68 +91,68 @@ public class UICardStats : MonoBehaviour
 	public void ShowOwned<T>(T equipped, T comparison = null, bool showComparisonValues = false) where T : Card
 	{
 		m_showComparisonValues = showComparisonValues;
-		Card card = equipped;
+		Card equippedCard = equipped;
 		if (equipped != null)
 		{
 			// ShowOwned replaces each card with the version at the player's recorded level before
 			// showing it.
-			int cardRecordLevel = Game.CardManager.GetCardRecordLevel(equipped.GUID);
-			card = Game.CardManager.GetCard(equipped.GUID, cardRecordLevel);
+			int equippedLevel = Game.CardManager.GetCardRecordLevel(equipped.GUID);
+			equippedCard = Game.CardManager.GetCard(equipped.GUID, equippedLevel);
 		}
-		Card card2 = comparison;
+		Card comparisonCard = comparison;
 		if (comparison != null)
 		{
-			int cardRecordLevel2 = Game.CardManager.GetCardRecordLevel(comparison.GUID);
-			card2 = Game.CardManager.GetCard(comparison.GUID, cardRecordLevel2);
+			int comparisonLevel = Game.CardManager.GetCardRecordLevel(comparison.GUID);
+			comparisonCard = Game.CardManager.GetCard(comparison.GUID, comparisonLevel);
 		}
 		if (typeof(T) == typeof(DriverCard))
 		{
-			ShowDriver(card as DriverCard, card2 as DriverCard);
+			ShowDriver(equippedCard as DriverCard, comparisonCard as DriverCard);
 		}
 		else if (typeof(T) == typeof(ComponentCard))
 		{
-			ShowComponent(card as ComponentCard, card2 as ComponentCard);
+			ShowComponent(equippedCard as ComponentCard, comparisonCard as ComponentCard);
 		}
 	}
 
 	private void ShowDriver(DriverCard equippedDriver, DriverCard comparisonDriver)
 	{
-		DriverCard obj = comparisonDriver ?? equippedDriver;
+		DriverCard comparisonOrEquipped = comparisonDriver ?? equippedDriver;
 		Restart();
 		// Missing or test drivers contribute zeros instead of their stats.
-		int? num = ((equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.Overtaking) : 0);
-		int? num2 = ((equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.Blocking) : 0);
-		int? num3 = ((equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.Smoothness) : 0);
-		int? num4 = ((equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.FuelUse) : 0);
-		int? num5 = ((equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.TyreUse) : 0);
-		int? num6 = ((equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.WetnessAbility) : 0);
-		// Comparison stats are read from obj, which is the comparison driver whenever these
-		// conditions hold.
-		int? num7 = ((comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(obj.Overtaking) : 0);
-		int? num8 = ((comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(obj.Blocking) : 0);
-		int? num9 = ((comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(obj.Smoothness) : 0);
-		int? num10 = ((comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(obj.FuelUse) : 0);
-		int? num11 = ((comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(obj.TyreUse) : 0);
-		int? num12 = ((comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(obj.WetnessAbility) : 0);
+		int? equippedOvertaking = (equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.Overtaking) : 0;
+		int? equippedBlocking = (equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.Blocking) : 0;
+		int? equippedSmoothness = (equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.Smoothness) : 0;
+		int? equippedFuelUse = (equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.FuelUse) : 0;
+		int? equippedTyreUse = (equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.TyreUse) : 0;
+		int? equippedWetnessAbility = (equippedDriver != null && !equippedDriver.IsTestDriver) ? new int?(equippedDriver.WetnessAbility) : 0;
+		// Comparison stats are read from comparisonOrEquipped, which is the comparison driver
+		// whenever these conditions hold.
+		int? comparisonOvertaking = (comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(comparisonOrEquipped.Overtaking) : 0;
+		int? comparisonBlocking = (comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(comparisonOrEquipped.Blocking) : 0;
+		int? comparisonSmoothness = (comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(comparisonOrEquipped.Smoothness) : 0;
+		int? comparisonFuelUse = (comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(comparisonOrEquipped.FuelUse) : 0;
+		int? comparisonTyreUse = (comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(comparisonOrEquipped.TyreUse) : 0;
+		int? comparisonWetnessAbility = (comparisonDriver != null && !comparisonDriver.IsTestDriver) ? new int?(comparisonOrEquipped.WetnessAbility) : 0;
 		if (equippedDriver != null)
 		{
 			if (comparisonDriver != null)
 			{
-				ShowStat(LocalisationKeys.CARD_STAT_OVERTAKING, num.Value, num7);
-				ShowStat(LocalisationKeys.CARD_STAT_BLOCKING, num2.Value, num8);
-				ShowStat(LocalisationKeys.CARD_STAT_SMOOTHNESS, num3.Value, num9);
-				ShowStat(LocalisationKeys.CARD_STAT_FUEL_USE, num4.Value, num10);
-				ShowStat(LocalisationKeys.CARD_STAT_TYRE_USE, num5.Value, num11);
-				ShowStat(LocalisationKeys.CARD_STAT_WET_WEATHER, num6.Value, num12);
+				ShowStat(LocalisationKeys.CARD_STAT_OVERTAKING, equippedOvertaking.Value, comparisonOvertaking);
+				ShowStat(LocalisationKeys.CARD_STAT_BLOCKING, equippedBlocking.Value, comparisonBlocking);
+				ShowStat(LocalisationKeys.CARD_STAT_SMOOTHNESS, equippedSmoothness.Value, comparisonSmoothness);
+				ShowStat(LocalisationKeys.CARD_STAT_FUEL_USE, equippedFuelUse.Value, comparisonFuelUse);
+				ShowStat(LocalisationKeys.CARD_STAT_TYRE_USE, equippedTyreUse.Value, comparisonTyreUse);
+				ShowStat(LocalisationKeys.CARD_STAT_WET_WEATHER, equippedWetnessAbility.Value, comparisonWetnessAbility);
 			}
 			else
 			{
-				ShowStat(LocalisationKeys.CARD_STAT_OVERTAKING, num.Value);
-				ShowStat(LocalisationKeys.CARD_STAT_BLOCKING, num2.Value);
-				ShowStat(LocalisationKeys.CARD_STAT_SMOOTHNESS, num3.Value);
-				ShowStat(LocalisationKeys.CARD_STAT_FUEL_USE, num4.Value);
-				ShowStat(LocalisationKeys.CARD_STAT_TYRE_USE, num5.Value);
-				ShowStat(LocalisationKeys.CARD_STAT_WET_WEATHER, num6.Value);
+				ShowStat(LocalisationKeys.CARD_STAT_OVERTAKING, equippedOvertaking.Value);
+				ShowStat(LocalisationKeys.CARD_STAT_BLOCKING, equippedBlocking.Value);
+				ShowStat(LocalisationKeys.CARD_STAT_SMOOTHNESS, equippedSmoothness.Value);
+				ShowStat(LocalisationKeys.CARD_STAT_FUEL_USE, equippedFuelUse.Value);
+				ShowStat(LocalisationKeys.CARD_STAT_TYRE_USE, equippedTyreUse.Value);
+				ShowStat(LocalisationKeys.CARD_STAT_WET_WEATHER, equippedWetnessAbility.Value);
 			}
 		}
 		else
@@ -168,13 +168,13 @@ public class UICardStats : MonoBehaviour
 
 	private void ShowComponent(ComponentCard equippedComponent, ComponentCard comparisonComponent)
 	{
-		ComponentCard obj = comparisonComponent ?? equippedComponent;
+		ComponentCard comparisonOrEquipped = comparisonComponent ?? equippedComponent;
 		Restart();
 		if (equippedComponent != null)
 		{
 			if (comparisonComponent != null)
 			{
-				CompareComponentStats(equippedComponent.Power, obj.Power, equippedComponent.Aero, obj.Aero, equippedComponent.Grip, obj.Grip, equippedComponent.Reliability, obj.Reliability, equippedComponent.PitStopTime, obj.PitStopTime);
+				CompareComponentStats(equippedComponent.Power, comparisonOrEquipped.Power, equippedComponent.Aero, comparisonOrEquipped.Aero, equippedComponent.Grip, comparisonOrEquipped.Grip, equippedComponent.Reliability, comparisonOrEquipped.Reliability, equippedComponent.PitStopTime, comparisonOrEquipped.PitStopTime);
 				return;
 			}
 			ShowStat(LocalisationKeys.CARD_STAT_POWER, equippedComponent.Power);
@@ -252,8 +252,8 @@ public class UICardStats : MonoBehaviour
 			float maxPitStopTime = F1GameRules.Rules.MaxPitStopTime;
 			// The delta is equipped minus comparison; for times a negative delta means a faster
 			// stop.
-			float num = ((!comparisonValue.HasValue) ? 0f : (equippedValue - comparisonValue.Value));
-			bool flag = !Mathf.Approximately(num, 0f);
+			float delta = (!comparisonValue.HasValue) ? 0f : (equippedValue - comparisonValue.Value);
+			bool hasDelta = !Mathf.Approximately(delta, 0f);
 			m_pitStop.SetActive(value: true);
 			// Fill is inverted so a shorter stop gives a fuller bar, for example 2s of a 5s
 			// maximum fills 0.6.
@@ -263,7 +263,7 @@ public class UICardStats : MonoBehaviour
 			{
 				m_pitStopStat.SideBySide(equippedValue, comparisonValue.Value);
 			}
-			if (comparisonValue.HasValue && flag)
+			if (comparisonValue.HasValue && hasDelta)
 			{
 				Color color = Game.Palette.GetComparisonColor(comparisonValue.Value, equippedValue, Color.grey);
 				if (m_useUpgradeColour)
@@ -274,9 +274,9 @@ public class UICardStats : MonoBehaviour
 				m_pitStopDeltaTime.gameObject.SetActive(value: true);
 				// The delta bar adds the delta to the current loadout time, not to the card's own
 				// time.
-				m_pitStopDelta.value = 1f - (pitStopTime + num) / maxPitStopTime;
+				m_pitStopDelta.value = 1f - (pitStopTime + delta) / maxPitStopTime;
 				m_pitStopDeltaImage.color = color;
-				m_pitStopDeltaTime.text = num.ToString("+0.##s;-0.##s");
+				m_pitStopDeltaTime.text = delta.ToString("+0.##s;-0.##s");
 				m_pitStopDeltaTime.color = color;
 			}
 			else
