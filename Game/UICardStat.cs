@@ -90,20 +90,20 @@ public class UICardStat : MonoBehaviour
 		m_statbar.ShowDelta(0f, 100f, 0f, showComparisonValues ? equipped : selected);
 		m_statLabel.text = ((!showComparisonValues) ? selected.ToString() : equipped.ToString());
 		m_deltaLabel.gameObject.SetActive(value: true);
-		float num = selected - equipped;
+		float delta = selected - equipped;
 		Color color = Color.white;
 		// Approximately is used so float noise does not mark a stat as changed.
-		DidChange = !Mathf.Approximately(num, 0f);
-		if (num > 0f)
+		DidChange = !Mathf.Approximately(delta, 0f);
+		if (delta > 0f)
 		{
 			m_deltabar.ShowDelta(0f, 100f, equipped, selected);
-			m_deltaLabel.text = "<mspace=2.8em>+" + num;
+			m_deltaLabel.text = "<mspace=2.8em>+" + delta;
 			color = Game.Palette.CompareDeltaPositive;
 		}
-		else if (num < 0f)
+		else if (delta < 0f)
 		{
 			m_deltabar.ShowDelta(0f, 100f, selected, equipped);
-			m_deltaLabel.text = num.ToString();
+			m_deltaLabel.text = delta.ToString();
 			color = Game.Palette.CompareDeltaNegative;
 		}
 		else
@@ -114,7 +114,7 @@ public class UICardStat : MonoBehaviour
 		}
 		if (m_animatedNumber != null)
 		{
-			m_animatedNumber.SetStartEnd(num, num);
+			m_animatedNumber.SetStartEnd(delta, delta);
 		}
 		// The upgrade colour overrides the positive, negative and same colours whenever it is
 		// enabled.
@@ -143,10 +143,10 @@ public class UICardStat : MonoBehaviour
 		{
 			m_animatedNumber.SetStartEnd(right, left);
 		}
-		float num = left - right;
+		float delta = left - right;
 		Color color = Game.Palette.CompareDeltaSame;
-		DidChange = !Mathf.Approximately(num, 0f);
-		if (num > 0f)
+		DidChange = !Mathf.Approximately(delta, 0f);
+		if (delta > 0f)
 		{
 			if (m_deltabar != null)
 			{
@@ -154,7 +154,7 @@ public class UICardStat : MonoBehaviour
 			}
 			color = Game.Palette.CompareDeltaPositive;
 		}
-		else if (num < 0f)
+		else if (delta < 0f)
 		{
 			if (m_deltabar != null)
 			{
