@@ -3,7 +3,7 @@ using UnityEngine;
 public class UICardStat : MonoBehaviour
 {
 	/// <summary>
-	/// Stats are drawn on a fixed 0 to 100 scale; the literal 100f below repeats this value.
+	/// Stats are drawn on a fixed 0 to 100 scale.
 	/// </summary>
 	private const float kMakAttrValue = 100f;
 
@@ -61,7 +61,7 @@ public class UICardStat : MonoBehaviour
 	{
 		if (m_statbar != null)
 		{
-			m_statbar.ShowDelta(0f, 100f, 0f, currentTotal);
+			m_statbar.ShowDelta(0f, kMakAttrValue, 0f, currentTotal);
 		}
 		if (m_statLabel != null)
 		{
@@ -71,7 +71,7 @@ public class UICardStat : MonoBehaviour
 		{
 			// The delta bar spans from the total to itself, so it has no visible width but takes
 			// the equipped colour.
-			m_deltabar.ShowDelta(0f, 100f, currentTotal, currentTotal);
+			m_deltabar.ShowDelta(0f, kMakAttrValue, currentTotal, currentTotal);
 			m_deltabar.Color = m_equippedColor;
 		}
 		if (m_deltaLabel != null)
@@ -87,7 +87,7 @@ public class UICardStat : MonoBehaviour
 	/// </summary>
 	public void Compare(float selected, float equipped, bool showComparisonValues = false)
 	{
-		m_statbar.ShowDelta(0f, 100f, 0f, showComparisonValues ? equipped : selected);
+		m_statbar.ShowDelta(0f, kMakAttrValue, 0f, showComparisonValues ? equipped : selected);
 		m_statLabel.text = ((!showComparisonValues) ? selected.ToString() : equipped.ToString());
 		m_deltaLabel.gameObject.SetActive(value: true);
 		float delta = selected - equipped;
@@ -96,13 +96,13 @@ public class UICardStat : MonoBehaviour
 		DidChange = !Mathf.Approximately(delta, 0f);
 		if (delta > 0f)
 		{
-			m_deltabar.ShowDelta(0f, 100f, equipped, selected);
+			m_deltabar.ShowDelta(0f, kMakAttrValue, equipped, selected);
 			m_deltaLabel.text = "<mspace=2.8em>+" + delta;
 			color = Game.Palette.CompareDeltaPositive;
 		}
 		else if (delta < 0f)
 		{
-			m_deltabar.ShowDelta(0f, 100f, selected, equipped);
+			m_deltabar.ShowDelta(0f, kMakAttrValue, selected, equipped);
 			m_deltaLabel.text = delta.ToString();
 			color = Game.Palette.CompareDeltaNegative;
 		}
@@ -134,7 +134,7 @@ public class UICardStat : MonoBehaviour
 	{
 		if (m_statbar != null)
 		{
-			m_statbar.ShowDelta(0f, 100f, 0f, right);
+			m_statbar.ShowDelta(0f, kMakAttrValue, 0f, right);
 		}
 		m_statLabel.text = right.ToString();
 		m_deltaLabel.text = left.ToString();
@@ -150,7 +150,7 @@ public class UICardStat : MonoBehaviour
 		{
 			if (m_deltabar != null)
 			{
-				m_deltabar.ShowDelta(0f, 100f, right, left);
+				m_deltabar.ShowDelta(0f, kMakAttrValue, right, left);
 			}
 			color = Game.Palette.CompareDeltaPositive;
 		}
@@ -158,13 +158,13 @@ public class UICardStat : MonoBehaviour
 		{
 			if (m_deltabar != null)
 			{
-				m_deltabar.ShowDelta(0f, 100f, left, right);
+				m_deltabar.ShowDelta(0f, kMakAttrValue, left, right);
 			}
 			color = Game.Palette.CompareDeltaNegative;
 		}
 		else if (m_deltabar != null)
 		{
-			m_deltabar.ShowDelta(0f, 100f, right, right);
+			m_deltabar.ShowDelta(0f, kMakAttrValue, right, right);
 		}
 		if (m_useCardUpgradeColour)
 		{
