@@ -20,8 +20,8 @@ public class UICardList : MonoBehaviour
 	{
 		CardManager cardManager = Game.CardManager;
 		ComponentCard[] uniqueComponents = cardManager.GetUniqueComponents(m_componentType);
-		int num = uniqueComponents.Length;
-		int num2 = 0;
+		int uniqueCount = uniqueComponents.Length;
+		int ownedCount = 0;
 		uniqueComponents = (from card in uniqueComponents
 			orderby card.Series
 			select card).ToArray();
@@ -34,15 +34,15 @@ public class UICardList : MonoBehaviour
 			lootCards.Clear();
 			for (int i = 0; i < uniqueComponents.Length; i++)
 			{
-				UILootCard uILootCard = Object.Instantiate(cardPrefab, Vector3.zero, Quaternion.identity, base.transform);
-				uILootCard.gameObject.name = $"{base.gameObject.name} - Card {i}";
-				uILootCard.transform.localPosition = Vector3.zero;
-				lootCards.Add(uILootCard);
+				UILootCard newLootCard = Object.Instantiate(cardPrefab, Vector3.zero, Quaternion.identity, base.transform);
+				newLootCard.gameObject.name = $"{base.gameObject.name} - Card {i}";
+				newLootCard.transform.localPosition = Vector3.zero;
+				lootCards.Add(newLootCard);
 			}
 		}
 		for (int j = 0; j < uniqueComponents.Length; j++)
 		{
-			UILootCard uILootCard2 = lootCards[j];
+			UILootCard lootCard = lootCards[j];
 			ComponentCard componentCard = uniqueComponents[j];
 			int cardRecordAmount = cardManager.GetCardRecordAmount(componentCard.GUID);
 			int cardRecordLevel = cardManager.GetCardRecordLevel(componentCard.GUID);
@@ -51,18 +51,18 @@ public class UICardList : MonoBehaviour
 			ComponentCard playerCard = cardManager.GetPlayerCard<ComponentCard>(componentCard.GUID);
 			TeamLoadout playerLoadout = Game.SeriesList.GetPlayerLoadout();
 			bool equipped = playerLoadout.IsEquipped(componentCard);
-			uILootCard2.SetItem(playerCard, cardRecordAmount, cardRecordLevel, isStoreItem: false);
-			uILootCard2.SetEquipped(equipped);
-			uILootCard2.SetCardName(CardExtensions.FirstLastNames(componentCard));
+			lootCard.SetItem(playerCard, cardRecordAmount, cardRecordLevel, isStoreItem: false);
+			lootCard.SetEquipped(equipped);
+			lootCard.SetCardName(CardExtensions.FirstLastNames(componentCard));
 			if (cardManager.DoesOwnCard(componentCard.GUID))
 			{
-				num2++;
+				ownedCount++;
 			}
 		}
 		if (m_amount != null)
 		{
 			// Example: 3 owned of 8 unique parts shows "<b>3</b> / 8".
-			m_amount.text = $"<b>{num2}</b> / {num}";
+			m_amount.text = $"<b>{ownedCount}</b> / {uniqueCount}";
 		}
 	}
 }
