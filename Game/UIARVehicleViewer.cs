@@ -157,9 +157,9 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 		// car.
 		PointerEventData pointerEventData = new PointerEventData(EventSystem.current);
 		pointerEventData.position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-		List<RaycastResult> list = new List<RaycastResult>();
-		EventSystem.current.RaycastAll(pointerEventData, list);
-		if (Input.touchCount > 0 && list.Count == 0)
+		List<RaycastResult> raycastResults = new List<RaycastResult>();
+		EventSystem.current.RaycastAll(pointerEventData, raycastResults);
+		if (Input.touchCount > 0 && raycastResults.Count == 0)
 		{
 			Touch touch = Input.GetTouch(0);
 			// Accumulates hold time so a drag only begins after the finger has been down more than
@@ -190,7 +190,7 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 			}
 			else if (touch.phase == TouchPhase.Moved && m_hasCarBeenPlaced)
 			{
-				Vector3 vector = Input.mousePosition;
+				Vector3 dragPosition = Input.mousePosition;
 				if (!isDragging)
 				{
 					// Before the drag starts, movement only records the position, so the first
@@ -202,12 +202,12 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 				}
 				else
 				{
-					float num = vector.x - previousDragPos.x;
+					float deltaX = dragPosition.x - previousDragPos.x;
 					// Rotates about the local vertical axis; dragging right by 10 pixels with gain
 					// 1 turns the car by -10 degrees.
-					m_carPrefab.transform.Rotate(new Vector3(0f, 0f - num * m_dragGain, 0f), Space.Self);
+					m_carPrefab.transform.Rotate(new Vector3(0f, 0f - deltaX * m_dragGain, 0f), Space.Self);
 				}
-				previousDragPos = vector;
+				previousDragPos = dragPosition;
 			}
 		}
 		Session.GetTrackables(m_allPlanes);
@@ -226,16 +226,16 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 	{
 		if (success)
 		{
-			UIConfirmPopup.Data data = new UIConfirmPopup.Data(ZalnoviaCore.Localise("AR_SCREENSHOT_SAVED_TITLE"), ZalnoviaCore.Localise("AR_SCREENSHOT_SAVED_MESSAGE"));
-			data.SetOneButton(isOneButton: true);
-			ZalnoviaScreenManager.OpenPopup(PopupNames.ConfirmPopup, data);
+			UIConfirmPopup.Data savedPopupData = new UIConfirmPopup.Data(ZalnoviaCore.Localise("AR_SCREENSHOT_SAVED_TITLE"), ZalnoviaCore.Localise("AR_SCREENSHOT_SAVED_MESSAGE"));
+			savedPopupData.SetOneButton(isOneButton: true);
+			ZalnoviaScreenManager.OpenPopup(PopupNames.ConfirmPopup, savedPopupData);
 			m_photoWatermark.SetActive(false);
 			PreviewScreenshot();
 			return;
 		}
-		UIConfirmPopup.Data data2 = new UIConfirmPopup.Data(ZalnoviaCore.Localise("AR_SCREENSHOT_FAILED_TITLE"), ZalnoviaCore.Localise("AR_SCREENSHOT_FAILED_MESSAGE"));
-		data2.SetOneButton(isOneButton: true);
-		ZalnoviaScreenManager.OpenPopup(PopupNames.ConfirmPopup, data2);
+		UIConfirmPopup.Data failedPopupData = new UIConfirmPopup.Data(ZalnoviaCore.Localise("AR_SCREENSHOT_FAILED_TITLE"), ZalnoviaCore.Localise("AR_SCREENSHOT_FAILED_MESSAGE"));
+		failedPopupData.SetOneButton(isOneButton: true);
+		ZalnoviaScreenManager.OpenPopup(PopupNames.ConfirmPopup, failedPopupData);
 		m_photoWatermark.SetActive(false);
 		m_exitARMode.SetActive(value: true);
 		m_buttonCallouts.SetActive(value: true);
@@ -286,18 +286,18 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 		{
 			m_currentLiveryIndex = 0;
 		}
-		string text = string.Empty;
+		string liveryName = string.Empty;
 		if (m_currentLiveryIndex == 0)
 		{
 			m_bodyMesh.material = m_userLivery.FinalMaterial;
-			text = ZalnoviaText.Localise(LocalisationKeys.AR_CUSTOM_CAR_TITLE);
+			liveryName = ZalnoviaText.Localise(LocalisationKeys.AR_CUSTOM_CAR_TITLE);
 		}
 		else
 		{
 			m_bodyMesh.material = Game.Palette.TeamMaterial(m_teamOrder[m_currentLiveryIndex]);
-			text = TeamInfo.GetTeamName(m_teamOrder[m_currentLiveryIndex]);
+			liveryName = TeamInfo.GetTeamName(m_teamOrder[m_currentLiveryIndex]);
 		}
-		m_teamName.text = text;
+		m_teamName.text = liveryName;
 	}
 
 	public void OnScaleUp()
@@ -315,8 +315,8 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 
 	private void UpdateCurrentScale()
 	{
-		float num = m_carScales[m_currentCarScaleIndex];
-		m_carPrefab.transform.localScale = new Vector3(num, num, num);
+		float scale = m_carScales[m_currentCarScaleIndex];
+		m_carPrefab.transform.localScale = new Vector3(scale, scale, scale);
 		m_scaleDownButton.SetActive(m_currentCarScaleIndex != 0);
 		m_scaleUpButton.SetActive(m_currentCarScaleIndex != m_carScales.Count - 1);
 	}
@@ -362,11 +362,11 @@ public partial class UIARVehicleViewer : ZalnoviaScreenBase
 
 	private void CheckForCameraPermissions()
 	{
-		bool flag = ZalnoviaCore.HasCameraPermissions();
+		bool hasCameraPermission = ZalnoviaCore.HasCameraPermissions();
 		// The scan prompt only matters before any plane is found.
 		if (m_arReady && !m_planeDetected)
 		{
-			m_scanRoom.SetActive(flag);
+			m_scanRoom.SetActive(hasCameraPermission);
 		}
 	}
 
