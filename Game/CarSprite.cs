@@ -115,25 +115,25 @@ public partial class CarSprite : MonoBehaviour
         int numCars = Game.Race.Track.NumCars;
         // Rank 1 gets the highest base; e.g. with 20 cars, rank 1 gives 38 and rank 20 gives 0, so
         // leading cars draw above trailing ones.
-        int num = (numCars - m_clientCar.RaceRank) * 2;
+        int order = (numCars - m_clientCar.RaceRank) * 2;
         // Each band offset is a multiple of numCars exceeding the 2*(numCars-1) rank spread, so
         // crashed cars sit above the local player, who sits above the rival, who sits above the
         // rest, regardless of rank.
         if (m_clientCar.Crashed)
         {
-            num += numCars * 4;
+            order += numCars * 4;
         }
         else if (m_clientCar.IsLocalPlayer)
         {
-            num += numCars * 3;
+            order += numCars * 3;
         }
         else if (m_clientCar.IsRival)
         {
-            num += numCars * 2;
+            order += numCars * 2;
         }
         if (m_canvas != null)
         {
-            m_canvas.sortingOrder = num + 1;
+            m_canvas.sortingOrder = order + 1;
         }
     }
 
@@ -147,8 +147,7 @@ public partial class CarSprite : MonoBehaviour
             color.a = k_playerRivalScale;
             if (m_raceSprite != null)
             {
-                Color value = Game.Palette.TeamColor(m_clientCar);
-                m_raceSprite.color = value * color;
+                m_raceSprite.color = Game.Palette.TeamColor(m_clientCar) * color;
             }
             if (m_rankText != null)
             {
