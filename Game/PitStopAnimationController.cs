@@ -260,29 +260,28 @@ public class PitStopAnimationController : MonoBehaviour
 	{
 		float pitStopTime = car.GetPitStopTime();
 		float pitStopRepairTime = car.GetPitStopRepairTime();
-		float num = pitStopTime - pitStopRepairTime;
-		m_pitTime = num;
+		m_pitTime = pitStopTime - pitStopRepairTime;
 		m_pitTimeRepair = pitStopRepairTime;
 		// Subtracts the intro clip and keeps at least 2 s for the change. A 4.0 s stop with no
 		// repair gives 4.0 - 0.867 = 3.133 s, which picks the medium clip at 4.267 / 3.133 ≈ 1.36x
 		// speed.
-		m_pitTime = Mathf.Max(m_pitTime - 0.867f, 2f);
+		m_pitTime = Mathf.Max(m_pitTime - k_introDuration, 2f);
 		if (m_pitTime < 3f)
 		{
 			m_animator.SetInteger("SpeedSelect", 0);
 			// The multiplier stretches the clip to fill m_pitTime. The 2 s floor keeps it at most
 			// 1.25 and rules out division by zero.
-			m_animator.SetFloat("MultiplierFast", 2.5f / m_pitTime);
+			m_animator.SetFloat("MultiplierFast", k_fastDuration / m_pitTime);
 		}
 		else if (m_pitTime < 5f)
 		{
 			m_animator.SetInteger("SpeedSelect", 1);
-			m_animator.SetFloat("MultiplierMedium", 4.267f / m_pitTime);
+			m_animator.SetFloat("MultiplierMedium", k_mediumDuration / m_pitTime);
 		}
 		else
 		{
 			m_animator.SetInteger("SpeedSelect", 2);
-			m_animator.SetFloat("MultiplierSlow", 6.267f / m_pitTime);
+			m_animator.SetFloat("MultiplierSlow", k_slowDuration / m_pitTime);
 		}
 		ResetAnimation();
 		m_animator.SetTrigger("Intro");
@@ -318,14 +317,14 @@ public class PitStopAnimationController : MonoBehaviour
 
 	public void SetRivalMaterials()
 	{
-		Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>(includeInactive: true);
-		if (componentsInChildren != null)
+		Renderer[] renderers = GetComponentsInChildren<Renderer>(includeInactive: true);
+		if (renderers != null)
 		{
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			for (int i = 0; i < renderers.Length; i++)
 			{
 				// The sharedMaterials getter returns a copy, so the edited array must be assigned
 				// back below.
-				Material[] sharedMaterials = componentsInChildren[i].sharedMaterials;
+				Material[] sharedMaterials = renderers[i].sharedMaterials;
 				if (sharedMaterials != null)
 				{
 					for (int j = 0; j < sharedMaterials.Length; j++)
@@ -343,7 +342,7 @@ public class PitStopAnimationController : MonoBehaviour
 						}
 					}
 				}
-				componentsInChildren[i].sharedMaterials = sharedMaterials;
+				renderers[i].sharedMaterials = sharedMaterials;
 			}
 		}
 	}
@@ -352,8 +351,7 @@ public class PitStopAnimationController : MonoBehaviour
 	{
 		if (m_allRenderers != null)
 		{
-			Renderer[] allRenderers = m_allRenderers;
-			foreach (Renderer renderer in allRenderers)
+			foreach (Renderer renderer in m_allRenderers)
 			{
 				renderer.enabled = visible && m_showCharacters;
 			}
@@ -364,8 +362,7 @@ public class PitStopAnimationController : MonoBehaviour
 	{
 		if (m_allRenderers != null)
 		{
-			Renderer[] allRenderers = m_allRenderers;
-			foreach (Renderer renderer in allRenderers)
+			foreach (Renderer renderer in m_allRenderers)
 			{
 				// Crew stays hidden on every camera except the pit camera, and always when
 				// m_showCharacters is off.
