@@ -249,21 +249,21 @@ public class QualifyingCameraManager : MonoBehaviour
 	private void AlignEntireTrack(TrackLayout trackLayout)
 	{
 		List<AITrackPoint> trackPoints = trackLayout.TrackPoints;
-		Vector3 vector = trackPoints[0].Position.Convert();
-		Vector3 vector2 = vector;
-		Vector3 east = vector;
-		Vector3 south = vector;
-		Vector3 west = vector;
+		Vector3 firstPoint = trackPoints[0].Position.Convert();
+		Vector3 north = firstPoint;
+		Vector3 east = firstPoint;
+		Vector3 south = firstPoint;
+		Vector3 west = firstPoint;
 		for (int i = 1; i < trackPoints.Count; i++)
 		{
-			Vector3 vector3 = trackPoints[i].Position.Convert();
-			vector2 = ((vector3.z > vector2.z) ? vector3 : vector2);
-			east = ((vector3.x > east.x) ? vector3 : east);
-			south = ((vector3.z < south.z) ? vector3 : south);
-			west = ((vector3.x < west.x) ? vector3 : west);
+			Vector3 point = trackPoints[i].Position.Convert();
+			north = (point.z > north.z) ? point : north;
+			east = (point.x > east.x) ? point : east;
+			south = (point.z < south.z) ? point : south;
+			west = (point.x < west.x) ? point : west;
 		}
 
-		m_north.position = vector2;
+		m_north.position = north;
 		m_east.position = east;
 		m_south.position = south;
 		m_west.position = west;
@@ -271,24 +271,24 @@ public class QualifyingCameraManager : MonoBehaviour
 
 	public void AlignAllCarsFollow(ClientCar[] cars)
 	{
-		List<CinemachineTargetGroup.Target> list = new List<CinemachineTargetGroup.Target>();
+		List<CinemachineTargetGroup.Target> targets = new List<CinemachineTargetGroup.Target>();
 		// Weights are shared only among non-null cars, e.g. three cars get 1/3 each; with no cars
 		// the list stays empty.
-		int num = cars.Count((ClientCar car) => car != null);
+		int carCount = cars.Count((ClientCar car) => car != null);
 		foreach (ClientCar clientCar in cars)
 		{
 			if (!(clientCar == null))
 			{
-				list.Add(new CinemachineTargetGroup.Target
+				targets.Add(new CinemachineTargetGroup.Target
 				{
 					target = clientCar.transform,
 					radius = 5f,
-					weight = 1f / (float)num
+					weight = 1f / (float)carCount
 				});
 			}
 		}
 
-		m_allCars.m_Targets = list.ToArray();
+		m_allCars.m_Targets = targets.ToArray();
 	}
 
 	public void AlignLeadingCar(ClientCar car)
@@ -312,16 +312,16 @@ public class QualifyingCameraManager : MonoBehaviour
 	/// </summary>
 	private Vector3 GetSmoothedTrackPositionFromProgress(float progress, TrackLayout layout)
 	{
-		Vector3 a = Vector3.zero;
+		Vector3 positionSum = Vector3.zero;
 		float progressRange = m_smoothingRange / layout.TrackDistance;
 		float progressEnd = -(progressRange / 2f);
 		float progressSampleStep = progressRange / (float)m_smoothingSamples;
 		for (int i = 0; i < m_smoothingSamples; i++)
 		{
-			float num = progressEnd + (float)i * progressSampleStep;
-			a += layout.GetPositionFromProgress(progress + num).Convert();
+			float progressOffset = progressEnd + (float)i * progressSampleStep;
+			positionSum += layout.GetPositionFromProgress(progress + progressOffset).Convert();
 		}
-		return a / m_smoothingSamples;
+		return positionSum / m_smoothingSamples;
 	}
 
 	private ClientCar GetLeadingCar()
@@ -356,23 +356,23 @@ public class QualifyingCameraManager : MonoBehaviour
 		}
 
 		ClientCar clientCar = UnityEngine.Object.FindObjectOfType<ClientCar>();
-		AITrack aITrack = UnityEngine.Object.FindObjectOfType<AITrack>();
-		if (!(clientCar == null) && !(aITrack == null))
+		AITrack aiTrack = UnityEngine.Object.FindObjectOfType<AITrack>();
+		if (!(clientCar == null) && !(aiTrack == null))
 		{
 			// An unbaked layout reports zero distance, so it is baked before any position lookup.
-			if (aITrack.layout.TrackDistance <= 0f)
+			if (aiTrack.layout.TrackDistance <= 0f)
 			{
-				aITrack.layout.Bake();
+				aiTrack.layout.Bake();
 			}
 
-			Vector3 vector = aITrack.layout.GetPositionFromProgress(QualifyingCarsProgress).Convert();
-			Vector3 vector2 = aITrack.layout.GetPositionFromProgress(QualifyingCarsProgress + 0.01f).Convert();
-			Quaternion rotation = Quaternion.LookRotation(vector2 - vector);
-			clientCar.transform.SetPositionAndRotation(vector, rotation);
-			vector = GetSmoothedTrackPositionFromProgress(m_leadingCarProgressRemapping.Evaluate(QualifyingCarsProgress), aITrack.layout);
-			vector2 = GetSmoothedTrackPositionFromProgress(m_leadingCarProgressRemapping.Evaluate(QualifyingCarsProgress) + 0.01f, aITrack.layout);
-			rotation = Quaternion.LookRotation(vector2 - vector);
-			m_leadingCar.SetPositionAndRotation(vector, rotation);
+			Vector3 position = aiTrack.layout.GetPositionFromProgress(QualifyingCarsProgress).Convert();
+			Vector3 aheadPosition = aiTrack.layout.GetPositionFromProgress(QualifyingCarsProgress + 0.01f).Convert();
+			Quaternion rotation = Quaternion.LookRotation(aheadPosition - position);
+			clientCar.transform.SetPositionAndRotation(position, rotation);
+			position = GetSmoothedTrackPositionFromProgress(m_leadingCarProgressRemapping.Evaluate(QualifyingCarsProgress), aiTrack.layout);
+			aheadPosition = GetSmoothedTrackPositionFromProgress(m_leadingCarProgressRemapping.Evaluate(QualifyingCarsProgress) + 0.01f, aiTrack.layout);
+			rotation = Quaternion.LookRotation(aheadPosition - position);
+			m_leadingCar.SetPositionAndRotation(position, rotation);
 		}
 	}
 
