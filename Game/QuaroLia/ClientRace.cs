@@ -696,8 +696,7 @@ namespace QuaroLia
 
         public void CmdPlayerReadyForQualifying()
         {
-            QualifyingPlayerLoaded obj = new QualifyingPlayerLoaded();
-            SendNetworkedMessage(obj);
+            SendNetworkedMessage(new QualifyingPlayerLoaded());
         }
 
         public void CmdFinishedQualifyingAnim()
@@ -733,16 +732,14 @@ namespace QuaroLia
 
             Cars.GetTeam(PlayerTeamIndex).m_readyToStartQualifyingCountdown = true;
 
-            QualifyingPlayerFinishedAnim obj = new QualifyingPlayerFinishedAnim();
-            SendNetworkedMessage(obj);
+            SendNetworkedMessage(new QualifyingPlayerFinishedAnim());
         }
 
         public void CmdPlayerSetReadyUp(bool ready)
         {
             Cars.GetTeam(PlayerTeamIndex).m_qualifyingReadiedUp = ready;
 
-            QualifyingPlayerReadyUp obj = new QualifyingPlayerReadyUp(ready);
-            SendNetworkedMessage(obj);
+            SendNetworkedMessage(new QualifyingPlayerReadyUp(ready));
         }
 
         public void CmdSetStartingTyres(int driverIndex, ETyreType tyreType)
@@ -756,14 +753,12 @@ namespace QuaroLia
             ClientCar car = Cars.GetLocalPlayerCar(driverIndex);
             car.CurrentTyres = tyreType;
 
-            SetStartingTyres obj = new SetStartingTyres((byte)driverIndex, tyreType);
-            SendNetworkedMessage(obj);
+            SendNetworkedMessage(new SetStartingTyres((byte)driverIndex, tyreType));
         }
 
         public void CmdSetPitState(int driverIndex, ETyreType tyreType)
         {
-            SetPitState obj = new SetPitState(driverIndex, tyreType);
-            SendNetworkedMessage(obj);
+            SendNetworkedMessage(new SetPitState(driverIndex, tyreType));
 
             ClientCar car = Cars.GetLocalPlayerCar(driverIndex);
             car.OnPlayerSetPitState(tyreType);
@@ -771,8 +766,7 @@ namespace QuaroLia
 
         public void CmdSetDrivingStyle(int driverIndex, EDrivingStyle style)
         {
-            SetDrivingStyle obj = new SetDrivingStyle(driverIndex, style);
-            SendNetworkedMessage(obj);
+            SendNetworkedMessage(new SetDrivingStyle(driverIndex, style));
 
             ClientCar car = Cars.GetLocalPlayerCar(driverIndex);
             car.OnPlayerSetDrivingStyle(style);
@@ -786,8 +780,7 @@ namespace QuaroLia
             if (string.IsNullOrEmpty(boostGuid))
             {
                 // send NONE
-                SetBoost obj1 = new SetBoost(driverIndex, Guid.Empty);
-                SendNetworkedMessage(obj1);
+                SendNetworkedMessage(new SetBoost(driverIndex, Guid.Empty));
 
                 car.Boost = null;
             }
@@ -799,17 +792,15 @@ namespace QuaroLia
                 BoostRaceData modifier = cardManager.GetBoostModifiersData(boostGuid);
                 if (modifier != null)
                 {
-                    int Amount = cardManager.GetCardRecordAmount(boostGuid);
                     // The owned count comes from the local card record and is used for audio and
                     // visuals.
-                    modifier.Owned = Amount;
+                    modifier.Owned = cardManager.GetCardRecordAmount(boostGuid);
                 }
                 car.Boost = modifier;
 
                 ZalnoviaSingleton<AnalyticsCollector>.Get.BoostEquipped(boostGuid);
                 // send boost to the server
-                SetBoost obj2 = new SetBoost(driverIndex, new Guid(car.BoostGuid));
-                SendNetworkedMessage(obj2);
+                SendNetworkedMessage(new SetBoost(driverIndex, new Guid(car.BoostGuid)));
             }
         }
 
@@ -838,8 +829,7 @@ namespace QuaroLia
 
             ZalnoviaScreenManager.OpenPopup(PopupNames.LoadingPopup);
 
-            PurchaseBoosts message = new PurchaseBoosts(new Guid(storeEntryGuid), numRequests);
-            SendNetworkedMessage(message);
+            SendNetworkedMessage(new PurchaseBoosts(new Guid(storeEntryGuid), numRequests));
         }
 
         void SetRaceResult(RaceResult result, string reason)
@@ -855,8 +845,7 @@ namespace QuaroLia
 
             RaceMode = RaceMode.Finish;
 
-            ForfeitRace msg = new ForfeitRace();
-            SendNetworkedMessage(msg);
+            SendNetworkedMessage(new ForfeitRace());
         }
 
         public void CmdDebugMakeThisFinalLap()
@@ -865,27 +854,23 @@ namespace QuaroLia
             // away, before the server confirms.
             LapCount = HighestLap;
 
-            DebugMakeThisFinalLap msg = new DebugMakeThisFinalLap();
-            SendNetworkedMessage(msg);
+            SendNetworkedMessage(new DebugMakeThisFinalLap());
         }
 
         public void CmdDebugWinMatch()
         {
-            DebugEndMatch msg = new DebugEndMatch(PlayerTeamIndex);
-            SendNetworkedMessage(msg);
+            SendNetworkedMessage(new DebugEndMatch(PlayerTeamIndex));
         }
 
         public void CmdDebugLoseMatch()
         {
-            DebugEndMatch msg = new DebugEndMatch(RivalTeamIndex);
-            SendNetworkedMessage(msg);
+            SendNetworkedMessage(new DebugEndMatch(RivalTeamIndex));
         }
 
         public void CmdDebugCarBreakdown(int teamIndex, int driverIndex)
         {
             ClientCar car = Game.Race.Cars.GetCar(teamIndex, driverIndex);
-            DebugCarBreakdown obj = new DebugCarBreakdown(car.CarIndex);
-            SendNetworkedMessage(obj);
+            SendNetworkedMessage(new DebugCarBreakdown(car.CarIndex));
         }
 
         #endregion
@@ -1434,7 +1419,7 @@ namespace QuaroLia
 
         private void rpcUpdateOpponentBoosts(UpdateOpponentBoosts msg)
         {
-            Guid[] Ids = msg.BoostGuids;
+            Guid[] boostGuids = msg.BoostGuids;
             CardManager cardManager = Game.CardManager;
 
             // The rival is assumed to have exactly two cars, and BoostGuids is expected to hold at
@@ -1443,14 +1428,14 @@ namespace QuaroLia
             {
                 ClientCar car = Cars.GetRivalCar(i);
 
-                if (Ids[i] == Guid.Empty)
+                if (boostGuids[i] == Guid.Empty)
                 {
                     car.Boost = null;
                 }
                 else
                 {
-                    string Id = Ids[i].ToString();
-                    BoostRaceData modifier = cardManager.GetBoostModifiersData(Id);
+                    string boostGuid = boostGuids[i].ToString();
+                    BoostRaceData modifier = cardManager.GetBoostModifiersData(boostGuid);
                     if (modifier != null)
                     {
                         // A rival's boost is shown as owning 1, because the client does not know
@@ -1531,8 +1516,7 @@ namespace QuaroLia
             // with this update counts.
             m_hasRained = m_hasRained || IsRaining;
 
-            bool rainyForecast = IsRainForecast;
-            m_rainWarning = rainyForecast;
+            m_rainWarning = IsRainForecast;
 
             OnWeatherChanged?.Invoke(CurrentWeather());
         }
