@@ -238,10 +238,10 @@ public class RaceManager : MonoBehaviour
 	private void OnSelectDriver(Enum enumvalue, object parameter)
 	{
 		// The event parameter must be a boxed int driver index.
-		int num = (int)parameter;
-		if (num != SelectedDriver)
+		int driverIndex = (int)parameter;
+		if (driverIndex != SelectedDriver)
 		{
-			SelectedDriver = num;
+			SelectedDriver = driverIndex;
 			if (Game.RaceMode == RaceMode.Multiplayer || Game.RaceMode == RaceMode.Race)
 			{
 				ClientCar localPlayerCar = Game.Race.Cars.GetLocalPlayerCar(SelectedDriver);
