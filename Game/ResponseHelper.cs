@@ -94,8 +94,7 @@ public class ResponseHelper
         var val = def;
         // When no default is passed, the fallback is default(DateTime) after ToUniversalTime.
         if (val == default(DateTime)) {
-            DateTime temp = default(DateTime);
-            def = temp.ToUniversalTime();
+            def = default(DateTime).ToUniversalTime();
         }
         val = def;
         try {
@@ -124,17 +123,15 @@ public class ResponseHelper
                 else {
                     // Any other type than List<object> throws InvalidCastException, which is not
                     // caught here.
-                    var temp = (List<object>)obj;
-                    for (int i = 0; i < temp.Count; i++) {
+                    var items = (List<object>)obj;
+                    for (int i = 0; i < items.Count; i++) {
                         try {
-                            object temp2 = temp[i];
-                            T newTemp2 = (T)Convert.ChangeType(temp2, typeof(T));
-                            list.Add(newTemp2);
+                            list.Add((T)Convert.ChangeType(items[i], typeof(T)));
                         }
                         catch (Exception) {
                             // If the direct cast also fails, its InvalidCastException leaves the
                             // method.
-                            list.Add((T)temp[i]);
+                            list.Add((T)items[i]);
                         }
                     }
                 }
