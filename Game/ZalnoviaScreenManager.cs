@@ -223,7 +223,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 			if(parameters.Length > 1)
 			{
 				object screenEnum = parameters[0];
-				object data = (object)parameters[1];
+				object data = parameters[1];
 				int id = -1;
 
 				if(screenEnum.GetType() == typeof(ScreenNames))
@@ -505,12 +505,12 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 			}
 			else // this screen has not been used
 			{
-				ScreenResource r = FindScreenResource(m_screens, id);
+				ScreenResource resource = FindScreenResource(m_screens, id);
 				
-				if(r != null)
+				if(resource != null)
 				{
-					m_dict.Add(id, r);
-					prefabPath = r.PrefabPath;
+					m_dict.Add(id, resource);
+					prefabPath = resource.PrefabPath;
 				}
 			}
 			
@@ -518,8 +518,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 			// drops it once LoadRequested is set.
 			if(screenActive == false && string.IsNullOrEmpty(prefabPath) == false)
 			{	
-				ScreenResourceRequest request = new ScreenResourceRequest(prefabPath, id, true, payload, isForward, false);
-				AddToLoadingQueue(request);
+				AddToLoadingQueue(new ScreenResourceRequest(prefabPath, id, true, payload, isForward, false));
 			}
 		}
 		else
@@ -594,8 +593,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 			
 			if(popupActive == false && string.IsNullOrEmpty(prefabPath) == false)
 			{	
-				ScreenResourceRequest request = new ScreenResourceRequest(prefabPath, id, true, payload);
-				AddToLoadingQueue(request);
+				AddToLoadingQueue(new ScreenResourceRequest(prefabPath, id, true, payload));
 			}
 		}
 		else
@@ -629,8 +627,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 			if(m_currentScreen.Source != ScreenNames.None)
 			{
 				m_currentScreen.OnBackButton();
-				EventPayloadGoToScreen payload = new EventPayloadGoToScreen(m_currentScreen.Source, null, false);
-				EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, payload);
+				EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, new EventPayloadGoToScreen(m_currentScreen.Source, null, false));
 			}
 			else if(m_currentScreen.SourceObj != null)
 			{
@@ -749,8 +746,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 			
 			if(overlayActive == false && string.IsNullOrEmpty(prefabPath) == false)
 			{	
-				ScreenResourceRequest request = new ScreenResourceRequest(prefabPath, id, true, payload, false, openImmediate);
-				AddToLoadingQueue(request);
+				AddToLoadingQueue(new ScreenResourceRequest(prefabPath, id, true, payload, false, openImmediate));
 			}
 		}
 	}
@@ -825,8 +821,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 						{
 							m_dict.Add(id, resource);
 						}
-						ScreenResourceRequest request = new ScreenResourceRequest(resource.PrefabPath, id, false, null);
-						AddToLoadingQueue(request);
+						AddToLoadingQueue(new ScreenResourceRequest(resource.PrefabPath, id, false, null));
 					}
 				}
 			}
@@ -844,8 +839,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 						{
 							m_dict.Add(id, resource);
 						}
-						ScreenResourceRequest request = new ScreenResourceRequest(resource.PrefabPath, id, false, null);
-						AddToLoadingQueue(request);
+						AddToLoadingQueue(new ScreenResourceRequest(resource.PrefabPath, id, false, null));
 					}
 				}
 			}
@@ -863,8 +857,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 						{
 							m_dict.Add(id, resource);
 						}
-						ScreenResourceRequest request = new ScreenResourceRequest(resource.PrefabPath, id, false, null);
-						AddToLoadingQueue(request);
+						AddToLoadingQueue(new ScreenResourceRequest(resource.PrefabPath, id, false, null));
 					}
 				}
 			}
@@ -1006,15 +999,15 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 		int count = resourceArr.Length;
 		for(int i=0; i<count; ++i)
 		{
-			ScreenResource res = resourceArr[i];
+			ScreenResource resource = resourceArr[i];
 
-			if(res.ResourceIndex == resourceIndex)
+			if(resource.ResourceIndex == resourceIndex)
 			{
 				bool found = true;
 
 				if(m_useExtraChecks) // only occurs in editor
 				{
-					string resID = res.ID.Replace(" ", string.Empty).ToLower();
+					string resID = resource.ID.Replace(" ", string.Empty).ToLower();
 					if(resID != tried.ToLower())
 					{
 						found = false;
@@ -1023,7 +1016,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 
 				if(found)
 				{
-					return res;
+					return resource;
 				}
 			}
 		}
@@ -1276,8 +1269,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 		int enumValue = (int)enumName;
 		// Screens occupy indices 0..screenCount-2; None (value 0) is excluded by the check above,
 		// so value 1 becomes index 0.
-		int val = enumValue-1;
-		return val;
+		return enumValue-1;
 	}
 	
 	//----------------------------------------------------------------------
@@ -1308,8 +1300,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 		// Popup index = value + screenCount - 2, so popups follow the screens with no gap.
 		// Example: 5 ScreenNames values (None + 4) put screens at 0..3, and popup value 1 maps to
 		// 1 + 5 - 2 = 4.
-		int val = enumValue + m_screenEnumSize - 2;
-		return val;
+		return enumValue + m_screenEnumSize - 2;
 	}
 	
 	//----------------------------------------------------------------------
@@ -1362,9 +1353,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 		// Overlay index = value + screenCount + popupCount - 3, placing overlays after all popups.
 		// Example: 5 ScreenNames (None + 4), 4 PopupNames (None + 3): screens take 0..3, popups
 		// 4..6, and overlay value 1 maps to 1 + 5 + 4 - 3 = 7.
-		int val = enumValue + m_screenEnumSize + m_popupEnumSize - 3;
-		
-		return val;
+		return enumValue + m_screenEnumSize + m_popupEnumSize - 3;
 	}
 
 	//----------------------------------------------------------------------
@@ -1386,20 +1375,17 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 		if(resourceIndex < m_screenEnumSize-1) // is screen
 		{
 			int screenIndex = resourceIndex+1;
-			ScreenNames screen = (ScreenNames)screenIndex;
-			return screen;
+			return (ScreenNames)screenIndex;
 		}
 		else if(resourceIndex < m_screenEnumSize+m_popupEnumSize-2) // is popup
 		{
 			int popupIndex = resourceIndex-m_screenEnumSize+2;
-			PopupNames popup = (PopupNames)popupIndex;
-			return popup;
+			return (PopupNames)popupIndex;
 		}
 		else if(resourceIndex < m_screenEnumSize+m_popupEnumSize+m_overlayEnumSize-3) // is overlay
 		{
 			int overlayIndex = resourceIndex-m_screenEnumSize-m_popupEnumSize+3;
-			OverlayNames overlay = (OverlayNames)overlayIndex;
-			return overlay;
+			return (OverlayNames)overlayIndex;
 		}
 		
 		// An index beyond all three ranges falls back to ScreenNames.None, the same as a negative
@@ -1416,8 +1402,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 	{
 		CheckEnums(); // lazy
 
-		bool screens = (resourceIndex >= 0 && resourceIndex < m_screenEnumSize-1);
-		return screens;
+		return resourceIndex >= 0 && resourceIndex < m_screenEnumSize-1;
 	}
 
 
@@ -1430,9 +1415,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 	{
 		CheckEnums(); // lazy
 		
-		bool popup = (resourceIndex >= m_screenEnumSize-1 && resourceIndex < m_screenEnumSize+m_popupEnumSize-2);
-		
-		return popup;
+		return resourceIndex >= m_screenEnumSize-1 && resourceIndex < m_screenEnumSize+m_popupEnumSize-2;
 	}
 	
 	//----------------------------------------------------------------------
@@ -1444,9 +1427,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 	{
 		CheckEnums(); // lazy
 		
-		bool overlay = (resourceIndex >= m_screenEnumSize+m_popupEnumSize-2 && resourceIndex < m_screenEnumSize+m_popupEnumSize+m_overlayEnumSize-3);
-		
-		return overlay;
+		return resourceIndex >= m_screenEnumSize+m_popupEnumSize-2 && resourceIndex < m_screenEnumSize+m_popupEnumSize+m_overlayEnumSize-3;
 	}
 	
 	/// <summary>
@@ -1464,8 +1445,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 	/// <param name="target">Target.</param>
 	public static void GoToScreen(ScreenNames target, ZalnoviaScreenData data)
 	{
-		object[] parameters = new object[2] { target, data };
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, parameters);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, new object[2] { target, data });
 	}
 	
 	/// <summary>
@@ -1483,8 +1463,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 	/// <param name="target">Target.</param>
 	public static void OpenPopup(PopupNames target, ZalnoviaPopupData data)
 	{
-		object[] parameters = new object[2] { target, data };
-		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenPopup, parameters);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenPopup, new object[2] { target, data });
 	}
 
 	public static void OpenOverlay(OverlayNames target)
@@ -1566,13 +1545,11 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 	{
 		PopupNames[] popups = (PopupNames[]) System.Enum.GetValues(typeof(PopupNames));
 
-		foreach(PopupNames pn in popups)
+		foreach(PopupNames popupName in popups)
 		{
-			bool open = IsPopupOpen(pn);
-			
-			if(open)
+			if(IsPopupOpen(popupName))
 			{
-				ClosePopup(pn);
+				ClosePopup(popupName);
 			}
 		}
 	}
