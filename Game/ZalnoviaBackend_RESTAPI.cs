@@ -817,9 +817,9 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
                             // the parts.
                             headers["Content-Type"] = formData.headers["Content-Type"];
 
-                            var blah = System.BitConverter.ToString(activeRequest.RawData);
-                            blah = blah.Replace("-", string.Empty);
-                            BackendDebugLog("RawData " + blah);
+                            var rawDataHex = System.BitConverter.ToString(activeRequest.RawData);
+                            rawDataHex = rawDataHex.Replace("-", string.Empty);
+                            BackendDebugLog("RawData " + rawDataHex);
                             BackendDebugLog("RawData length: " + activeRequest.RawData.Length);
                         }
                     }
@@ -913,9 +913,9 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
                                           responseHeaders[ContentEncodingKey] == "gzip")
                                         recv = request.bytes.GunZipBytes();
 
-                                    var blah = System.BitConverter.ToString(recv);
-                                    blah = blah.Replace("-", string.Empty);
-                                    BackendDebugLog(string.Format("[RESTAPI][{0}]: Received raw response {1} (Length: {2})", request.url, blah, recv.Length));
+                                    var recvHex = System.BitConverter.ToString(recv);
+                                    recvHex = recvHex.Replace("-", string.Empty);
+                                    BackendDebugLog(string.Format("[RESTAPI][{0}]: Received raw response {1} (Length: {2})", request.url, recvHex, recv.Length));
                                 }
                                 else
                                 {
@@ -1023,7 +1023,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
                                         this.activeRequest.FailureCallback(statusCode, data);
                                 }
                                 break;
-                            case 403:
+                            case ERROR_CODE_BANNED:
                                 // Forbidden - ie. User banned from using the zalnovia backend
                                 BackendDebugLogWarning(string.Format("[RESTAPI][{0}]: Received 403 response - player banned, not retrying", this.activeRequest.Url, data));
                                 if (this.activeRequest.FailureCallback != null)
@@ -1440,19 +1440,19 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
         // The status line is expected to look like "HTTP/1.1 200 OK". The code is the second
         // space-separated field. If there are fewer than three fields, or the field is not a
         // number, the result is 0, which is handled as unreachable.
-        string[] array = statusLine.Split(new char[]
+        string[] statusFields = statusLine.Split(new char[]
         {
             ' '
         });
-        if (array.Length < 3)
+        if (statusFields.Length < 3)
         {
             Debug.LogError("invalid response status: " + statusLine);
         }
         else
         {
-            if (!int.TryParse(array[1], out result))
+            if (!int.TryParse(statusFields[1], out result))
             {
-                Debug.LogError("invalid response code: " + array[1]);
+                Debug.LogError("invalid response code: " + statusFields[1]);
             }
         }
         return result;
@@ -1537,14 +1537,12 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 
     private string ReadTokenForKey(string tokenKey)
     {
-        var result = this.tokenPrefs.GetString(tokenKey, string.Empty);
-        return result;
+        return this.tokenPrefs.GetString(tokenKey, string.Empty);
     }
 
     private int ReadTokenTypeForKey(string tokenTypeKey)
     {
-        var type = this.tokenPrefs.GetInt(tokenTypeKey, 0);
-        return type;
+        return this.tokenPrefs.GetInt(tokenTypeKey, 0);
     }
 
     private void WriteToken()
