@@ -323,7 +323,7 @@ public class Game : ZalnoviaSingleton<Game>
 
         var popupSettings = IsLoaded ? m_serverErrorPopup : m_serverErrorBootPopup;
         // Status 403 always shows the banned popup, before or after boot has finished.
-        if (statusCode == 403)
+        if (statusCode == ZalnoviaBackend_RESTAPI.ERROR_CODE_BANNED)
         {
             popupSettings = m_userBannedPopup;
         }
@@ -708,9 +708,9 @@ public class Game : ZalnoviaSingleton<Game>
             if (containsCohorts)
             {
                 IDictionary<string, object> cohorts = newUserResponseHelper.GetDictionary("cohorts");
-                foreach (KeyValuePair<string, object> obj in cohorts)
+                foreach (KeyValuePair<string, object> cohortEntry in cohorts)
                 {
-                    ResponseHelper cohort = new ResponseHelper(obj.Value as Dictionary<string, object>);
+                    ResponseHelper cohort = new ResponseHelper(cohortEntry.Value as Dictionary<string, object>);
                     if (cohort.ContainsKey("cohortName"))
                     {
                         m_cohorts.Add(cohort.GetString("cohortName", string.Empty));
@@ -1331,11 +1331,10 @@ public class Game : ZalnoviaSingleton<Game>
             {
                 m_lastTimeServerTriedSync = DateTime.UtcNow;
 
-                string endPoint = "api/user/timesync";
-                NetworkRequest(endPoint,
-                    null, null, (error, errorResponse) =>
+                NetworkRequest("api/user/timesync",
+                    null, null, (statusCode, errorResponse) =>
                     {
-                        Debug.LogError("Error syncing time from server " + error + ": " + errorResponse);
+                        Debug.LogError("Error syncing time from server " + statusCode + ": " + errorResponse);
                     }, true);
             }
         }
