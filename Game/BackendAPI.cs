@@ -63,10 +63,9 @@ public class BackendAPI
     /// </summary>
     public static void DebugUnlockAllOffers()
     {
-        var url = kDebugUnlockOffers;
         Dictionary<string, object> payload = new Dictionary<string, object>();
 
-        Game.NetworkRequest(url, payload, response => { Game.Restart(); }, null, false, 10);
+        Game.NetworkRequest(kDebugUnlockOffers, payload, response => { Game.Restart(); }, null, false, 10);
     }
 
 
@@ -129,8 +128,8 @@ public class BackendAPI
 
         Game.NetworkRequest(kAddCrateRecordEndPoint, payload, response =>
         {
-            ResponseHelper reponseHelper = new ResponseHelper(response);
-            IDictionary<string, object> crateRecordDict = reponseHelper.GetDictionary("crateRecord");
+            ResponseHelper responseHelper = new ResponseHelper(response);
+            IDictionary<string, object> crateRecordDict = responseHelper.GetDictionary("crateRecord");
             // A record without an id means no crate was added; the local crate list is left
             // unchanged.
             if (crateRecordDict.ContainsKey("id"))
@@ -169,12 +168,12 @@ public class BackendAPI
         Game.NetworkRequest(kChangeFlagsEndPoint, payload, response => callback?.Invoke(), null, true, 10);
     }
 
-    public static void Debug_ChangeCurrentSeries(int newSseries)
+    public static void Debug_ChangeCurrentSeries(int newSeries)
     {
         var currentSeries = ZalnoviaSaveManager<Save>.Current.GetCurrentSeries();
         // The stat endpoint takes deltas, not absolute values, so the target series is turned into
         // an increment. Example: current series 3, target 5, sends 2.
-        var actualIncrement = newSseries - currentSeries;
+        var actualIncrement = newSeries - currentSeries;
 
         Dictionary<string, object> payload = Debug_GetUserStatdPayload("currentSeries", actualIncrement);
         Game.NetworkRequest(kChangeSeriesEndPoint, payload, null, null, true, 10);
@@ -225,12 +224,11 @@ public class BackendAPI
     /// </summary>
     static Dictionary<string, object> Debug_GetUserStatdPayload(string type, int amount)
     {
-        Dictionary<string, object> payload = new Dictionary<string, object>()
+        return new Dictionary<string, object>()
         {
             { "stats", new string[] { type } },
             { "deltas", new int[] { amount } }
         };
-        return payload;
     }
 
     /// <summary>
