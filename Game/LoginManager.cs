@@ -53,9 +53,9 @@ public class LoginManager : MonoBehaviour
     private System.Collections.Generic.List<RouterSubscription> m_subscriptions = new System.Collections.Generic.List<RouterSubscription>();
 
     [System.Diagnostics.Conditional("VERBOSE")]
-    private void Log(System.String s)
+    private void Log(System.String message)
     {
-        ZalnoviaCore.Log("LoginManager: " + s);
+        ZalnoviaCore.Log("LoginManager: " + message);
     }
 
     void Awake()
@@ -559,18 +559,18 @@ public class LoginManager : MonoBehaviour
 
         if (ZalnoviaSingleton<ZalnoviaBackend>.Get.CheckAssociation(ZalnoviaSocial.ESocialProvider.k_eFacebook))
         {
-            const System.String temp = "N/A";
-            System.String s = ZalnoviaSingleton<ZalnoviaSocial>.Get.PlayerUser.SocialId(
+            const System.String missingId = "N/A";
+            System.String socialId = ZalnoviaSingleton<ZalnoviaSocial>.Get.PlayerUser.SocialId(
                     ZalnoviaSocial.ESocialProvider.k_eFacebook);
-            sb.Append(" (FB: " + (System.String.IsNullOrEmpty(s) == false ? s : temp) + ")");
+            sb.Append(" (FB: " + (System.String.IsNullOrEmpty(socialId) == false ? socialId : missingId) + ")");
         }
         
         if (ZalnoviaSingleton<ZalnoviaBackend>.Get.CheckAssociation(ZalnoviaSocial.ESocialProvider.k_eGooglePlayGameServices))
         {
-            const System.String temp = "N/A";
-            System.String s = ZalnoviaSingleton<ZalnoviaSocial>.Get.PlayerUser.SocialId(
+            const System.String missingId = "N/A";
+            System.String socialId = ZalnoviaSingleton<ZalnoviaSocial>.Get.PlayerUser.SocialId(
                     ZalnoviaSocial.ESocialProvider.k_eGooglePlayGameServices);
-            sb.Append(" (GP: " + (System.String.IsNullOrEmpty(s) == false ? s : temp) + ")");
+            sb.Append(" (GP: " + (System.String.IsNullOrEmpty(socialId) == false ? socialId : missingId) + ")");
         }
         
         return sb.ToString();
@@ -623,13 +623,13 @@ public class LoginManager : MonoBehaviour
         {
             // Stored as 0 for never tried, 1 for enabled and -1 for disabled; any other value
             // reads as disabled.
-            int val = ZalnoviaPlayerPrefs.GetInt("SocialEnabled", 0, true);
-            if (val == 0)
+            int storedState = ZalnoviaPlayerPrefs.GetInt("SocialEnabled", 0, true);
+            if (storedState == 0)
             {
                 return null;
             }
 
-            return val == 1;
+            return storedState == 1;
         }
         set
         {
