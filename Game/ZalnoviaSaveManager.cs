@@ -139,10 +139,10 @@ public class ZalnoviaSaveManager<T> : MonoBehaviour
 		// serving every scene.
 		GameObject saveManager = new GameObject("SaveManager");
 		DontDestroyOnLoad(saveManager);
-		U m = saveManager.AddComponent<U>();
+		U manager = saveManager.AddComponent<U>();
 		// Init must run before any static accessor is used, because they all go through
 		// ms_instance.
-		m.Init();
+		manager.Init();
 	}
 
 	/// <summary>
@@ -391,11 +391,11 @@ public class ZalnoviaSaveManager<T> : MonoBehaviour
 
 			if (memberData.IsSaveType)
 			{
-				object temp = null;
+				object existingChild = null;
 				Dictionary<string, object> child = null;
-				if (d.TryGetValue(pair.Key, out temp))
+				if (d.TryGetValue(pair.Key, out existingChild))
 				{
-					child = (Dictionary<string, object>)temp;
+					child = (Dictionary<string, object>)existingChild;
 				}
 				else
 				{
@@ -411,11 +411,11 @@ public class ZalnoviaSaveManager<T> : MonoBehaviour
 		
 		if (typeof(ZalnoviaSave).IsAssignableFrom(obj.GetType()))
 		{
-			ZalnoviaSave s = (ZalnoviaSave)obj;
+			ZalnoviaSave save = (ZalnoviaSave)obj;
 
-			if(s.m_extras != null)
+			if(save.m_extras != null)
 			{
-				foreach(KeyValuePair<string, object> pair in s.m_extras)
+				foreach(KeyValuePair<string, object> pair in save.m_extras)
 				{
 					// Unknown keys kept from an earlier load are written back out, so data from
 					// other members survives a round trip. These entries can overwrite a member
@@ -456,11 +456,11 @@ public class ZalnoviaSaveManager<T> : MonoBehaviour
 			{
 				// Keys that match no member are kept in m_extras. The cast assumes obj is a
 				// ZalnoviaSave.
-				ZalnoviaSave s = (ZalnoviaSave)obj;
+				ZalnoviaSave ownerSave = (ZalnoviaSave)obj;
 
-				if(s.m_extras != null)
+				if(ownerSave.m_extras != null)
 				{
-					s.m_extras[pair.Key] = pair.Value;
+					ownerSave.m_extras[pair.Key] = pair.Value;
 				}
 			}
 		}
