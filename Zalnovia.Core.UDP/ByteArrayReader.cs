@@ -12,16 +12,16 @@ namespace Zalnovia.Core.UDP
         {
 
         }
-        public void SetBytes(byte[] arr)
+        public void SetBytes(byte[] bytes)
         {
-            payload = arr;
+            payload = bytes;
             cursor = 0;
         }
         public bool ReadBool()
         {
-            bool val = BitConverter.ToBoolean(payload, cursor);
+            bool value = BitConverter.ToBoolean(payload, cursor);
             cursor += 1;
-            return val;
+            return value;
         }
         public byte ReadByte()
         {
@@ -45,11 +45,11 @@ namespace Zalnovia.Core.UDP
             cursor += 4;
             return value;
         }
-        public byte[] ReadBytes(int num)
+        public byte[] ReadBytes(int count)
         {
-            byte[] bytes = new byte[num];
-            Array.Copy(payload, cursor, bytes, 0, num);
-            cursor += num;
+            byte[] bytes = new byte[count];
+            Array.Copy(payload, cursor, bytes, 0, count);
+            cursor += count;
             return bytes;
         }
         public string ReadString(ushort length = 0)
