@@ -48,15 +48,15 @@ public class UINotificationManager : ZalnoviaSingleton<UINotificationManager>
 	public int GetBadgeCountByGroup(UINotificationGroup notificationGroup)
 	{
 		LoadState();
-		int num = 0;
+		int badgeCount = 0;
 		foreach (KeyValuePair<string, UINotificationGroup> item in m_notificationLookup)
 		{
 			if (item.Value == notificationGroup)
 			{
-				num++;
+				badgeCount++;
 			}
 		}
-		return num;
+		return badgeCount;
 	}
 
 	public bool GuidHasNotification(string guid)
@@ -87,11 +87,11 @@ public class UINotificationManager : ZalnoviaSingleton<UINotificationManager>
 		if (!isInit)
 		{
 			m_notificationLookup = new Dictionary<string, UINotificationGroup>();
-			foreach (UINotificationEntry uINotificationEntry in CurrentUINotificationCollection.m_uiNotificationList)
+			foreach (UINotificationEntry entry in CurrentUINotificationCollection.m_uiNotificationList)
 			{
 				// Indexer assignment lets a duplicate guid in the save keep its last group instead
 				// of throwing.
-				m_notificationLookup[uINotificationEntry.Guid] = uINotificationEntry.NotificationGroup;
+				m_notificationLookup[entry.Guid] = entry.NotificationGroup;
 			}
 			isInit = true;
 		}
@@ -100,16 +100,16 @@ public class UINotificationManager : ZalnoviaSingleton<UINotificationManager>
 	private void SaveState()
 	{
 		// Rebuilds the whole list from the lookup so the save always mirrors it exactly.
-		UINotificationCollection uINotificationCollection = new UINotificationCollection();
+		UINotificationCollection collection = new UINotificationCollection();
 		foreach (KeyValuePair<string, UINotificationGroup> item in m_notificationLookup)
 		{
-			uINotificationCollection.m_uiNotificationList.Add(new UINotificationEntry
+			collection.m_uiNotificationList.Add(new UINotificationEntry
 			{
 				Guid = item.Key,
 				NotificationGroup = item.Value
 			});
 		}
-		CurrentUINotificationCollection = uINotificationCollection;
+		CurrentUINotificationCollection = collection;
 		SaveManager.Save();
 	}
 }
