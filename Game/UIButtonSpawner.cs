@@ -159,23 +159,23 @@ public class UIButtonSpawner : MonoBehaviour
 		VerifyInstance();
 		// Sprite index 0 is soft currency and 1 is hard currency, so the order of sprites in the
 		// label's sprite asset must match.
-		int num = ((!isHardCurrency) ? 0 : 1);
-		string arg = ((m_localisationKey.Value == LocalisationKeys.NONE) ? m_text : Game.Localise(m_localisationKey.Value));
+		int spriteIndex = !isHardCurrency ? 0 : 1;
+		string buttonText = m_localisationKey.Value == LocalisationKeys.NONE ? m_text : Game.Localise(m_localisationKey.Value);
 		// Example: "Buy", hard currency, 12500 gives "Buy <sprite=1>12,500", with digit grouping
 		// from the current culture.
-		text = string.Format("{0} <sprite={1}>{2}", arg, num, price.ToString("N0"));
+		text = string.Format("{0} <sprite={1}>{2}", buttonText, spriteIndex, price.ToString("N0"));
 	}
 
 	private GameObject GetButtonPrefab()
 	{
-		GameObject gameObject = null;
+		GameObject prefab = null;
 		if (m_buttonType == EButtonType.Normal)
 		{
 			if (PrefabNormal == null)
 			{
 				PrefabNormal = Resources.Load<GameObject>("Buttons/Button - Normal");
 			}
-			gameObject = PrefabNormal;
+			prefab = PrefabNormal;
 		}
 		else if (m_buttonType == EButtonType.Confirm)
 		{
@@ -183,7 +183,7 @@ public class UIButtonSpawner : MonoBehaviour
 			{
 				PrefabConfirm = Resources.Load<GameObject>("Buttons/Button - Confirm");
 			}
-			gameObject = PrefabConfirm;
+			prefab = PrefabConfirm;
 		}
 		else if (m_buttonType == EButtonType.Purchase)
 		{
@@ -191,7 +191,7 @@ public class UIButtonSpawner : MonoBehaviour
 			{
 				PrefabPurchase = Resources.Load<GameObject>("Buttons/Button - Purchase");
 			}
-			gameObject = PrefabPurchase;
+			prefab = PrefabPurchase;
 		}
 		else if (m_buttonType == EButtonType.Back)
 		{
@@ -199,7 +199,7 @@ public class UIButtonSpawner : MonoBehaviour
 			{
 				PrefabBack = Resources.Load<GameObject>("Buttons/Button - Back");
 			}
-			gameObject = PrefabBack;
+			prefab = PrefabBack;
 		}
 		else if (m_buttonType == EButtonType.Inactive)
 		{
@@ -207,9 +207,9 @@ public class UIButtonSpawner : MonoBehaviour
 			{
 				PrefabInactive = Resources.Load<GameObject>("Buttons/Button - Inactive");
 			}
-			gameObject = PrefabInactive;
+			prefab = PrefabInactive;
 		}
-		return gameObject;
+		return prefab;
 	}
 
 	private void Spawn()
@@ -233,12 +233,12 @@ public class UIButtonSpawner : MonoBehaviour
 				UnityEngine.Object.DestroyImmediate(base.transform.GetChild(0).gameObject);
 			}
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(buttonPrefab, base.transform);
-		m_button = gameObject.GetComponent<ZalnoviaButton>();
-		gameObject.SetActive(value: true);
+		GameObject buttonObject = UnityEngine.Object.Instantiate(buttonPrefab, base.transform);
+		m_button = buttonObject.GetComponent<ZalnoviaButton>();
+		buttonObject.SetActive(value: true);
 		m_button.SetAction(m_actionType, m_targetScreen, m_targetPopup, m_customEvents);
 		m_button.interactable = m_interactable;
-		m_label = gameObject.GetComponentInChildren<ZalnoviaTextPro>();
+		m_label = buttonObject.GetComponentInChildren<ZalnoviaTextPro>();
 		if (m_localisationKey.Value != LocalisationKeys.NONE)
 		{
 			text = Game.Localise(m_localisationKey.Value);
@@ -258,10 +258,10 @@ public class UIButtonSpawner : MonoBehaviour
 			m_button.OnClickSound = m_onClickSound.Value;
 		}
 		// Zero offsets stretch the button to fill this transform's anchors.
-		RectTransform component = gameObject.GetComponent<RectTransform>();
-		component.offsetMin = Vector2.zero;
-		component.offsetMax = Vector2.zero;
-		component.anchoredPosition = Vector3.zero;
+		RectTransform rectTransform = buttonObject.GetComponent<RectTransform>();
+		rectTransform.offsetMin = Vector2.zero;
+		rectTransform.offsetMax = Vector2.zero;
+		rectTransform.anchoredPosition = Vector3.zero;
 	}
 
 	private void VerifyInstance()
