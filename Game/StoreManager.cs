@@ -120,7 +120,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
 	public void CheckIfStoreContentExpired() {
 		// DateTime.MinValue means no refresh time has been received yet.
 		if(ZalnoviaSingleton<StoreManager>.Get.CardsRefreshTime != DateTime.MinValue && ZalnoviaSingleton<StoreManager>.Get.CardsRefreshTime <= Game.ServerTime) {
-			BackendAPI.GetLatestStoreContent((IDictionary<string, object> obj) => { StoreItemsReceived(obj); });
+			BackendAPI.GetLatestStoreContent((IDictionary<string, object> response) => { StoreItemsReceived(response); });
 		}
 	}
 	
