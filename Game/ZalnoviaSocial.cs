@@ -2133,9 +2133,9 @@ public class ZalnoviaSocial: ZalnoviaSingleton<ZalnoviaSocial>
 		{
 			m_bFBUserMeDataRequested				= true;
 			ZalnoviaCore.Log("ZalnoviaSocial[Facebook]: Logged in, requesting user's me data...");
-			FBRequestUserMeData(delegate(string error, object obj)
+			FBRequestUserMeData(delegate(string error, object result)
 			                    {
-				if (error != null || obj == null)
+				if (error != null || result == null)
 				{
 					ZalnoviaCore.LogError("ZalnoviaSocial[Facebook]: ERROR receiving user me data: " + error);
 					if (NetworkLogInFail != null)
@@ -2152,7 +2152,7 @@ public class ZalnoviaSocial: ZalnoviaSingleton<ZalnoviaSocial>
 					return;
 				}
 
-				Dictionary<string, object> userHash		= obj as Dictionary<string, object>;
+				Dictionary<string, object> userHash		= result as Dictionary<string, object>;
 				if (userHash == null)
 				{
 					return;
@@ -2613,7 +2613,7 @@ public class ZalnoviaSocial: ZalnoviaSingleton<ZalnoviaSocial>
 			return;
 		}
 		
-		Leaderboard leaderboard											= (Leaderboard)m_leaderboards[m_leaderboardNames[nIndex]];
+		Leaderboard leaderboard											= m_leaderboards[m_leaderboardNames[nIndex]];
 		Dictionary<string, object> rocData								= result as Dictionary<string, object>;
 		if (rocData != null)
 		{
