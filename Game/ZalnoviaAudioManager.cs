@@ -41,7 +41,7 @@ public class ZalnoviaAudioManager : EventSubscriber
     /// Reads and writes the exposed mixer parameter directly. The getter returns 0 if the parameter
     /// cannot be read.
     /// </summary>
-    public float MusicPitch { get { float v = 0.0f; m_settings.m_masterMixer.GetFloat(k_musicPitchKey, out v); return v; } set { m_settings.m_masterMixer.SetFloat(k_musicPitchKey, value); } }
+    public float MusicPitch { get { float pitch = 0.0f; m_settings.m_masterMixer.GetFloat(k_musicPitchKey, out pitch); return pitch; } set { m_settings.m_masterMixer.SetFloat(k_musicPitchKey, value); } }
 
     [SerializeField]
     private AudioResource[] m_musicClips;
@@ -248,10 +248,10 @@ public class ZalnoviaAudioManager : EventSubscriber
     /// </summary>
     private void DelayedStartMusic()
     {
-        float v = 0.0f;
-        m_settings.m_masterMixer.GetFloat(k_musicVolumeKey, out v);
+        float mixerMusicVolume = 0.0f;
+        m_settings.m_masterMixer.GetFloat(k_musicVolumeKey, out mixerMusicVolume);
 
-        if (m_settings.m_autoPlayMusic != MusicClipNames.None && v > m_mutedMusicVolume)
+        if (m_settings.m_autoPlayMusic != MusicClipNames.None && mixerMusicVolume > m_mutedMusicVolume)
             OnPlayMusic(ZalnoviaAudioEventCode.PlayMusic, m_settings.m_autoPlayMusic);
     }
 
