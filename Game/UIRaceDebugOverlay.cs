@@ -402,39 +402,39 @@ public class UIRaceDebugOverlay : ZalnoviaScreenBase
     /// </summary>
     private void DrawSlowingBlockingLabels()
     {
-        var centré = new GUIStyle()
+        var centredStyle = new GUIStyle()
         { fontSize = 32, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter };
         foreach (var otherCNIAndFlag in otherCars)
         {
             ClientCar otherCar = Game.Race.Cars.GetCar(otherCNIAndFlag.Key);
 
-            Vector3 whereEZ = Camera.main.WorldToScreenPoint(otherCar.transform.position);
+            Vector3 otherCarScreenPos = Camera.main.WorldToScreenPoint(otherCar.transform.position);
 
             const float size = 30.0f;
             // A 60x60 box centred horizontally on the car and raised one box height above it.
-            Rect labelyMcLabelyFace =
-                new Rect(whereEZ.x - size,
-                Screen.height - whereEZ.y - size * 2,
+            Rect labelRect =
+                new Rect(otherCarScreenPos.x - size,
+                Screen.height - otherCarScreenPos.y - size * 2,
                 size * 2, size * 2);
 
             switch (otherCNIAndFlag.Value)
             {
                 case CarDebugFlag.Blocking:
                     {
-                        centré.normal.textColor = Color.green;
-                        GUI.Label(labelyMcLabelyFace, "BLOCK", centré);
+                        centredStyle.normal.textColor = Color.green;
+                        GUI.Label(labelRect, "BLOCK", centredStyle);
                     }
                     break;
                 case CarDebugFlag.Blocked:
                     {
-                        centré.normal.textColor = Color.red;
-                        GUI.Label(labelyMcLabelyFace, "BLOCKED", centré);
+                        centredStyle.normal.textColor = Color.red;
+                        GUI.Label(labelRect, "BLOCKED", centredStyle);
                     }
                     break;
                 case CarDebugFlag.Slowing:
                     {
-                        centré.normal.textColor = Color.white;
-                        GUI.Label(labelyMcLabelyFace, "", centré);
+                        centredStyle.normal.textColor = Color.white;
+                        GUI.Label(labelRect, "", centredStyle);
                     }
                     break;
                 default:
