@@ -41,7 +41,6 @@ namespace UnityEngine
             public ParticleSystemSimulationSpace simulationSpace
             {
                 get { return m_system.m_simulationSpace; }
-                set { m_system.m_simulationSpace = value; }
             }
         }
 
