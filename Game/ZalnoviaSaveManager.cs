@@ -862,6 +862,8 @@ public class ZalnoviaSaveManager<T> : MonoBehaviour
 
 		Serialize();
 
+		Thread saver = new Thread(new ThreadStart(this.SaveThread));
+		saver.Start();
 		return true;
 	}
 
@@ -948,8 +950,8 @@ public class ZalnoviaSaveManager<T> : MonoBehaviour
 	/// </summary>
 	private void SaveThread()
 	{
-		// The loop has no exit condition, so it writes and notifies again on every pass.
-		while (true)
+		// One pass for each save request: clearing the flag ends the loop.
+		while (m_asyncInProgress)
 		{
             SaveToDisk();
 

@@ -57,5 +57,18 @@ public class BootTests
 
         Assert.True(ZalnoviaSaveManager<Save>.LoadLocal(Game.k_saveName));
         Assert.Equal(7, ZalnoviaSaveManager<Save>.Current.m_leagueRaceCount);
+
+        // In the background: written once, and said once.
+        int completions = 0;
+        Action<bool> completed = saved => completions++;
+        ZalnoviaSaveManager<Save>.AsyncSaveComplete += completed;
+        ZalnoviaSaveManager<Save>.Current.m_leagueRaceCount = 9;
+        ZalnoviaSaveManager<Save>.SaveLocalAsync(Game.k_saveName);
+        m_game.RunFramesUntil(() => completions > 0);
+        m_game.RunFrames(20);
+        ZalnoviaSaveManager<Save>.AsyncSaveComplete -= completed;
+        Assert.Equal(1, completions);
+        Assert.True(ZalnoviaSaveManager<Save>.LoadLocal(Game.k_saveName));
+        Assert.Equal(9, ZalnoviaSaveManager<Save>.Current.m_leagueRaceCount);
     }
 }
