@@ -90,9 +90,15 @@ namespace Zalnovia.Core.UDP
             {
                 //Happens when we close the connection while its still trying to end the receive. 
             }
-            catch (SocketException) when (forceQuit)
+            catch (SocketException)
             {
-                // The same close, as .NET (unlike Mono) reports it: the receive was aborted.
+                // The same close, as .NET (unlike Mono) reports it: the receive was aborted. Or an
+                // error such as a closed remote port: nothing was read, and receiving goes on.
+                lock (toProcess)
+                {
+                    waitingForMessage = false;
+                }
+                return;
             }
             if (forceQuit)
             {
@@ -102,7 +108,7 @@ namespace Zalnovia.Core.UDP
             reader.SetBytes(receivingData);
             ZalnoviaUDPProtocolHeader header = new ZalnoviaUDPProtocolHeader(reader);
 
-            if(header.protocolId == 0 || UDPBaseMessageFactory.udpBaseProtocolVersion == header.version)
+            if(header.protocolId == 0 && UDPBaseMessageFactory.udpBaseProtocolVersion == header.version)
             {
                 lock (toProcess)
                 {
@@ -149,6 +155,7 @@ namespace Zalnovia.Core.UDP
                     }
                     catch (SocketException)
                     {
+                        waitingForMessage = false;
                     }
                     catch (ObjectDisposedException)
                     {
