@@ -31,7 +31,7 @@ namespace QuaroLia.Messages
         }
 
         /// <summary>
-        /// Leaves Rival null, and Serialize calls Rival.ToBytes().
+        /// Leaves Rival null; Serialize then sends an empty rival.
         /// </summary>
         public RaceReady(string trackGUID, int lapCount, int playerTeamIndex)
         {
@@ -67,7 +67,7 @@ namespace QuaroLia.Messages
             bytes.Add(LapCount);
             bytes.Add((byte)PlayerTeamIndex);
             bytes.Add((byte)RivalTeamIndex);
-            bytes.AddRange(Rival.ToBytes());
+            bytes.AddRange((Rival ?? new PlayerMatchmakingData("", 0, 0, null)).ToBytes());
         }
 
         public override void Deserialize(ByteArrayReader reader)

@@ -61,6 +61,9 @@ public class RaceMessageTests
                     new QualifyingRun(ETyreType.Soft, 80f), new QualifyingRun(ETyreType.Wet, 90.75f) }));
         AssertSameFields(new QualifyingFinishCountdown(12, true));
         AssertSameFields(new RaceReady(c.ToString(), 5, 0, 1, new PlayerMatchmakingData("Rival", 1234567890123L, 42, loadout)));
+        // Without a rival, an empty one goes out.
+        RaceReady alone = RoundTrip(new RaceReady(c.ToString(), 5, 0));
+        Assert.Equal((c, (byte)5, ""), (alone.TrackGUID, alone.LapCount, alone.Rival.Name));
         AssertSameFields(new RaceCountDown(3));
         AssertSameFields(new RaceFinished(1));
         AssertSameFields(new CarFinishedSector(4, 2, 1, 95.5f));
