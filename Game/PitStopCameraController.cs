@@ -204,9 +204,10 @@ public class PitStopCameraController : MonoBehaviour
 				m_rivalIsInPitLane = rivalIsInPitLane;
 			}
 
-			if (pitAnimation.State != PitStopAnimationController.AnimationState.None)
+			if (car == pitAnimation.ActiveCar && pitAnimation.State != PitStopAnimationController.AnimationState.None)
 			{
-				// Any state other than Idle moves the timeline to the animation state's own clock.
+				// For the car being serviced, any state other than None moves the timeline to the
+				// animation state's own clock.
 				time = pitAnimation.CurrentStateTime;
 			}
         }
@@ -274,6 +275,8 @@ public class PitStopCameraController : MonoBehaviour
 
 	private float GetDrivingOutTime(ClientCar car, PitStopAnimationController pitAnimation)
 	{
+		// With no pit animation there is no release time.
+		if (pitAnimation == null) { return 0.0f; }
 		if (car == m_car1) { return Time.time - pitAnimation.TimeReleasedCar1; }
 		if (car == m_car2) { return Time.time - pitAnimation.TimeReleasedCar2; }
 		return 0.0f;
