@@ -193,9 +193,9 @@ public class ContentManager : MonoBehaviour
 
     /// <summary>
     /// Waits for the network coroutine to finish filling the response before checking it. A
-    /// response containing "errorCode" is a failure and is not cached. Anything else, even an empty
-    /// response, is cached and reported as success. The content is not applied here;
-    /// SetStateFromCache does that.
+    /// response containing "errorCode" is a failure and is not cached. Anything else is reported
+    /// as success; an empty response (no one logged in) is not cached, so the cached content
+    /// stays. The content is not applied here; SetStateFromCache does that.
     /// </summary>
     IEnumerator OnLatestContentRetrieved(Action OnSuccess, Action OnFailure)
     {
@@ -214,7 +214,10 @@ public class ContentManager : MonoBehaviour
             yield break;
         }
 
-        m_save.CacheContent(response);
+        if (response.Count > 0)
+        {
+            m_save.CacheContent(response);
+        }
 
         if(OnSuccess != null)
         {
