@@ -32,7 +32,7 @@ public class RaceWeekendData
     public bool IsStarted { get { return CurrentRoundData != null; } }
 
     /// <summary>
-    /// Like all round dates, this is recomputed from server time on every read.
+    /// Like all round dates, this is in server time (UTC).
     /// </summary>
     public DateTime StartDate { get { return Qualifying1Round.StartDate; } }
 
@@ -172,6 +172,9 @@ public class RaceWeekendData
     {
         /* ------------------------- Public Attributes ------------------------- */
 
+        /// <summary>
+        /// Round dates are seconds since 1970-01-01, as Game.ServerTimeUnix counts them.
+        /// </summary>
         public int StartDateSeconds;
         public int EndDateSeconds;
         public System.Collections.Generic.List<RoundRace> Races;
@@ -184,15 +187,12 @@ public class RaceWeekendData
 
         public DateTime StartDate
         {
-            // Dates are relative to the current server time, so a round with StartDateSeconds 3600
-            // starts one hour from now on every read and a positive offset is never reached; only
-            // offsets of zero or below make HasStarted true.
-            get { return Game.ServerTime.Add(new TimeSpan(0, 0, 0, StartDateSeconds)); }
+            get { return new DateTime(1970, 1, 1).Add(new TimeSpan(0, 0, 0, StartDateSeconds)); }
         }
 
         public DateTime EndDate
         {
-            get { return Game.ServerTime.Add(new TimeSpan(0, 0, 0, EndDateSeconds)); }
+            get { return new DateTime(1970, 1, 1).Add(new TimeSpan(0, 0, 0, EndDateSeconds)); }
         }
     }
 

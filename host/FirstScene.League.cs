@@ -203,17 +203,18 @@ namespace Host
         }
 
         /// <summary>
-        /// The race weekend: under way, its first qualifying round running for a day, the rounds
-        /// after it a day each, three races a round on the track; two difficulties, each with its
-        /// fees and prizes: the first free to enter, the second for the richest.
+        /// The race weekend: under way since an hour before the start, its rounds a week each (the
+        /// clock may be moved on), three races a round on the track; two difficulties, each with
+        /// its fees and prizes: the first free to enter, the second for the richest.
         /// </summary>
         private RaceWeekendData RaceWeekend()
         {
             var weekend = new RaceWeekendData { IsVisible = true, Name = "RACE_WEEKEND" };
-            RaceWeekendData.Round[] rounds = Enumerable.Range(0, 5).Select(day => new RaceWeekendData.Round
+            int start = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 3600;
+            RaceWeekendData.Round[] rounds = Enumerable.Range(0, 5).Select(week => new RaceWeekendData.Round
             {
-                StartDateSeconds = day == 0 ? -3600 : day * 86400,
-                EndDateSeconds = (day + 1) * 86400,
+                StartDateSeconds = start + week * 7 * 86400,
+                EndDateSeconds = start + (week + 1) * 7 * 86400,
                 Races = Enumerable.Range(0, 3).Select(race => new RaceWeekendData.RoundRace { Track = Track() }).ToList()
             }).ToArray();
             weekend.Qualifying1Round = rounds[0];

@@ -81,6 +81,10 @@ public class LeagueAndTutorialTests
         int exceptions = m_game.Exceptions.Count;
         m_game.Tap(m_game.Open<UIHomeScreen>(), "ClickRaceButton");
         m_game.RunFramesUntil(() => m_game.Open<UIGameModeSelectScreen>() != null);
+        // The round under way ends at its set date, however the time goes on.
+        DateTime roundEnd = Game.RaceWeekend.CurrentRoundData.EndDate;
+        m_game.RunFrames(10);
+        Assert.Equal(roundEnd, Game.RaceWeekend.CurrentRoundData.EndDate);
         m_game.Tap(m_game.Open<UIGameModeSelectScreen>(), "SelectGameMode_RaceWeekend");
         m_game.Tap(m_game.Open<UIRaceWeekendRulesPopup>(), "NextPage");
         m_game.Tap(m_game.Open<UIRaceWeekendRulesPopup>(), "NextPage");
