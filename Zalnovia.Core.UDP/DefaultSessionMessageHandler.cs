@@ -137,6 +137,13 @@ namespace Zalnovia.Core.UDP
                 SessionInfo.serverId = redirectMessage.serverId.ToCharArray();
                 sessionInfo.updateFrequnecyInMilliseconds = (int)redirectMessage.newMillisecondSendRate;
             }
+            else if (messageBase.GetMessagePayloadType() == (int)UDPBaseMessages.CHANGE_UDP_RATE)
+            {
+                UDPBaseAdjustRateMessage rateMessage = messageBase as UDPBaseAdjustRateMessage;
+                sessionInfo.updateFrequnecyInMilliseconds = (int)rateMessage.newSendRateInMilliseconds;
+                sessionInfo.retryTimeout = rateMessage.newRetryDelayInMilliseconds;
+                sessionInfo.timeoutMilliseconds = rateMessage.newTimeoutDelayInMilliseconds;
+            }
         }
 
         // Server will queue all messages to be sent in the next tick.

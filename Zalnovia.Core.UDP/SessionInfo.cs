@@ -76,7 +76,7 @@ namespace Zalnovia.Core.UDP
             if (forceDisconnect) return SessionConnectionState.ForceDisconnected;
 
             long curTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            if (timeLastSent + timeoutMilliseconds < curTime && remoteSequenceNumber == 0)
+            if (timeLastSent + timeoutMilliseconds >= curTime && remoteSequenceNumber == 0)
             {
                 return SessionConnectionState.Waiting;
             }

@@ -12,6 +12,7 @@ namespace Zalnovia.Core.UDP
             switch (messageType)
             {
                 case 0: return new UDPBasePingMessage(reader);
+                case (int)UDPBaseMessages.CHANGE_UDP_RATE: return new UDPBaseAdjustRateMessage(reader);
                 case 2: return new UDPBaseMakeConnectionMessage(reader);
                 case 3: return new UDPBaseRedirectMessage(reader);
 

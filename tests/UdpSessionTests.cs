@@ -35,6 +35,10 @@ public class UdpSessionTests
         var handler = new ServerSessionMessageHandler(client, new F1UDPMessageFactory());
         var sent = Enumerable.Range(1, 4).Select(i => Send(client, new CarFinishedLap(i, 60f + i))).ToArray();
         long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        // Sent and not yet answered, the session waits; unanswered past the timeout, it is dropped.
+        Assert.Equal(SessionInfo.SessionConnectionState.Waiting, client.GetState());
+        client.timeLastSent -= client.timeoutMilliseconds + 1;
+        Assert.Equal(SessionInfo.SessionConnectionState.Disconnected, client.GetState());
 
         // The server receives 1, then 3 (2 is late), then 2 out of order; 4 is lost.
         server.TrackReceive(now, sent[0]);
@@ -43,6 +47,7 @@ public class UdpSessionTests
         var reply = new RaceCountDown(3);
         reply.CreateHeader(server);
         uint[] acknowledged = client.TrackReceive(now, reply.Header);
+        Assert.Equal(SessionInfo.SessionConnectionState.Connected, client.GetState());
 
         Assert.Equal(new uint[] { 1, 2, 3 }, acknowledged.OrderBy(s => s));
         Assert.Equal(new[] { sent[3].sequence }, client.sentMessages.Keys);
@@ -72,6 +77,36 @@ public class UdpSessionTests
         Assert.False(server.ValidateMessage(forged));
         Assert.False(server.ValidateMessage(replayed));
         SessionInfo.serverId = null;
+    }
+
+    private class ClientHandler : DefaultSessionMessageHandler
+    {
+        public ClientHandler(SessionInfo info) : base(info, new F1UDPMessageFactory())
+        {
+        }
+
+        public override bool ValidateMessage(UDPMessageBase messageBase)
+        {
+            return true;
+        }
+    }
+
+    [Fact]
+    public void AppliesTheRatesABaseMessageChanges()
+    {
+        SessionInfo.serverId = null;
+        var client = NewSession();
+        var change = new UDPBaseAdjustRateMessage(50, 400, 3000);
+        change.CreateHeader(new SessionInfo(ProtocolIds.DefaultClientApplication, UDPBaseMessageFactory.udpBaseProtocolVersion, 1, 3));
+        var bytes = new List<byte>();
+        change.SerializeHeader(bytes);
+        change.Serialize(bytes);
+        var reader = new ByteArrayReader();
+        reader.SetBytes(bytes.ToArray());
+
+        new ClientHandler(client).RecievePacket(new ReceivedPacket(reader, new ZalnoviaUDPProtocolHeader(reader), client.remoteAddress));
+
+        Assert.Equal((50, 400L, 3000L), (client.updateFrequnecyInMilliseconds, client.retryTimeout, client.timeoutMilliseconds));
     }
 
     static int FreePort()
@@ -118,6 +153,17 @@ public class UdpSessionTests
             sessionA.remoteAddress = new IPEndPoint(IPAddress.Loopback, portB);
             var handlerA = new ServerSessionMessageHandler(sessionA, new F1UDPMessageFactory());
             var handlerB = new ServerSessionMessageHandler(sessionB, new F1UDPMessageFactory());
+
+            // A packet of another protocol is not taken in, even with the base protocol's version.
+            var foreign = new byte[ZalnoviaUDPProtocolHeader.GetSize()];
+            foreign[0] = 7;
+            foreign[1] = UDPBaseMessageFactory.udpBaseProtocolVersion;
+            using (var other = new UdpClient())
+            {
+                other.Send(foreign, foreign.Length, new IPEndPoint(IPAddress.Loopback, portB));
+            }
+            Thread.Sleep(200);
+            Assert.Empty(b.GetMessages());
 
             var request = new SetPitState(1, ETyreType.Hard);
             request.CreateHeader(sessionA);
