@@ -121,8 +121,9 @@ public class UIStrategyOverlay : ZalnoviaScreenBase
 
 	public void ClickConfirm()
 	{
-		// Only the tyre type is sent; the chosen driving style and pit flag are not passed here.
-		Game.Race.CmdSetPitState(RaceManager.SelectedDriver, tyreType);
+		// Staying out sends no tyres (ETyreType.None), which cancels a planned stop.
+		Game.Race.CmdSetDrivingStyle(RaceManager.SelectedDriver, drivingStyle);
+		Game.Race.CmdSetPitState(RaceManager.SelectedDriver, pitStatus ? tyreType : QuaroLia.ETyreType.None);
 		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
 	}
 
