@@ -140,9 +140,8 @@ public class UITrackLoadingHeaderOverlay : ZalnoviaScreenBase
 		Series series = Game.SeriesList?.CurrentSeries;
 		if( series != null ) {
 			m_seriesParent.SetActive( true );
-			// The name field is filled from the difficulty member, and m_seriesDifficulty is not
-			// set here.
-			m_seriesName.text = series.m_seriesDifficulty;
+			m_seriesName.text = series.m_seriesTitle;
+			m_seriesDifficulty.text = series.m_seriesDifficulty;
 			m_seriesImage.sprite = series.m_seriesPreviewImage;
 		} else {
 			m_seriesParent.SetActive( false );

@@ -100,7 +100,8 @@ public class RaceByTappingTests
         var header = m_game.Open<UITrackLoadingHeaderOverlay>();
         Assert.Equal(Game.Race.LapCount.ToString("N0"), BootedGame.Field<ZalnoviaTextPro>(header, "m_lapCount").text);
         Assert.All(BootedGame.Field<Array>(header, "m_weatherRace").Cast<object>(), weather => Assert.Matches(@"^\d+$", BootedGame.Field<ZalnoviaTextPro>(weather, "m_temperature").text));
-        Assert.Equal(Game.SeriesList.CurrentSeries.m_seriesDifficulty, BootedGame.Field<ZalnoviaTextPro>(header, "m_seriesName").text);
+        Assert.Equal(Game.SeriesList.CurrentSeries.m_seriesTitle, BootedGame.Field<ZalnoviaTextPro>(header, "m_seriesName").text);
+        Assert.Equal(Game.SeriesList.CurrentSeries.m_seriesDifficulty, BootedGame.Field<ZalnoviaTextPro>(header, "m_seriesDifficulty").text);
         return qualifying;
     }
 
