@@ -68,7 +68,7 @@ public class UILiveRankings : UpdateDuringRace
                     }
                     else if (leaderCar == null || ccar.CarIndex == leaderCar.CarIndex)
                     {
-                        time = ccar.CurrentLap.ToString("0.000");
+                        time = Game.Localise(LocKeys.HUD_DRIVER_LEADER);
                     }
 
                     m_timeLabel[i].text = time;
