@@ -266,7 +266,7 @@ public class ZalnoviaAudioManager : EventSubscriber
 
     private void SetPlayerPrefs()
     {
-        PlayerPrefs.SetFloat(k_musicVolumeKey, m_musicVolume);
+        PlayerPrefs.SetFloat(k_musicVolumeKey, m_musicMuted ? m_savedMusicVolume : m_musicVolume);
         PlayerPrefs.SetFloat(k_sfxVolumeKey, m_sfxVolume);
     }
 
@@ -439,11 +439,10 @@ public class ZalnoviaAudioManager : EventSubscriber
 
         if (m_settings.m_musicSource.clip != null)
         {
-            // Each name in the group that does not match restarts the fade. With several names the
-            // fade can be restarted even while clipPlaying is set.
+            // A clip of the group keeps playing; any other clip fades out.
             for (int i = 0; i < dontStopClips.Length; i++)
             {
-                if (m_settings.m_musicSource.clip.name != dontStopClips[i])
+                if (Array.IndexOf(dontStopClips, m_settings.m_musicSource.clip.name) < 0)
                 {
                     m_musicSourceSettings.Stop(m_settings.m_musicSource.volume);
                 }
@@ -458,7 +457,7 @@ public class ZalnoviaAudioManager : EventSubscriber
         {
             for (int i = 0; i < dontStopClips.Length; i++)
             {
-                if (m_settings.m_musicSourceAlt.clip.name != dontStopClips[i])
+                if (Array.IndexOf(dontStopClips, m_settings.m_musicSourceAlt.clip.name) < 0)
                 {
                     m_musicSourceSettingsAlt.Stop(m_settings.m_musicSourceAlt.volume);
                 }
@@ -473,9 +472,10 @@ public class ZalnoviaAudioManager : EventSubscriber
         {
             for (int i = 0; i < dontStopClips.Length; i++)
             {
-                if (m_musicSourceSettings.NextMusicClip.name != dontStopClips[i])
+                if (Array.IndexOf(dontStopClips, m_musicSourceSettings.NextMusicClip.name) < 0)
                 {
                     m_musicSourceSettings.NextMusicClip = null;
+                    break;
                 }
                 else
                 {
@@ -488,9 +488,10 @@ public class ZalnoviaAudioManager : EventSubscriber
         {
             for (int i = 0; i < dontStopClips.Length; i++)
             {
-                if (m_musicSourceSettingsAlt.NextMusicClip.name != dontStopClips[i])
+                if (Array.IndexOf(dontStopClips, m_musicSourceSettingsAlt.NextMusicClip.name) < 0)
                 {
                     m_musicSourceSettingsAlt.NextMusicClip = null;
+                    break;
                 }
                 else
                 {
@@ -552,6 +553,7 @@ public class ZalnoviaAudioManager : EventSubscriber
                 if (m_musicSourceSettings.NextMusicClip.name == stopMusicClips[i])
                 {
                     m_musicSourceSettings.NextMusicClip = null;
+                    break;
                 }
             }
         }
@@ -563,6 +565,7 @@ public class ZalnoviaAudioManager : EventSubscriber
                 if (m_musicSourceSettingsAlt.NextMusicClip.name == stopMusicClips[i])
                 {
                     m_musicSourceSettingsAlt.NextMusicClip = null;
+                    break;
                 }
             }
         }
@@ -741,8 +744,7 @@ public class ZalnoviaAudioManager : EventSubscriber
     {
         if (!m_musicMuted && mute != false)
         {
-            // This changes the static music volume, which a later SetPlayerPrefs call would save
-            // as-is.
+            // This changes the static music volume; SetPlayerPrefs saves the level kept here.
             m_savedMusicVolume = m_musicVolume;
             m_musicVolume = m_mutedMusicVolume;
             SetVolumes();
